@@ -1,0 +1,11 @@
+namespace Belsarel.VI.Core.Prediction.Image.Preprocessing;
+
+/// <summary>
+/// Segmented is the default value 0; Fixed is 2.
+/// </summary>
+public enum MaskType
+{
+	Segmented,
+	SegmentedInverse,
+	Fixed
+}

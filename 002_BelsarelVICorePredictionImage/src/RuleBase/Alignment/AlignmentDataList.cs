@@ -1,0 +1,36 @@
+using System;
+using System.Linq;
+using System.Runtime.Serialization;
+
+using Belsarel.VI.Core.Data;
+
+namespace Belsarel.VI.Core.Prediction.Image.RuleBase.Alignment
+{
+	[Serializable]
+	[DataContract]
+	public class AlignmentDataList : RuleBaseDataList
+	{
+		/// <summary>
+		/// Runs, in list order, the alignment steps whose Number is within the inclusive range. It
+		/// always returns null.
+		/// </summary>
+		public override IRuleBaseOutputData Process(IRuleBaseInputData ruleBaseInputData, int startNumber = int.MinValue, int endNumber = int.MaxValue)
+		{
+			foreach (AlignmentData alignmentData in this.RuleBaseDatas.OfType<AlignmentData>())
+			{
+				if (alignmentData == null)
+					continue;
+
+				if (alignmentData.Number < startNumber)
+					continue;
+
+				if (alignmentData.Number > endNumber)
+					continue;
+
+				alignmentData.AlignmentProcessing.Process(null);
+			}
+
+			return null;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace Belsarel.VI.Core.Prediction.Image.RuleBase.Alignment;
+
+/// <summary>
+/// Input is value 0 and the default; FeatureMatchingORB is 3.
+/// </summary>
+public enum AlignmentMethod
+{
+	Input,
+	TemplateMatching,
+	FeatureMatchingAKAZE,
+	FeatureMatchingORB
+}

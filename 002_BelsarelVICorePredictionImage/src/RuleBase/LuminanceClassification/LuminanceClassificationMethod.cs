@@ -1,0 +1,12 @@
+namespace Belsarel.VI.Core.Prediction.Image.RuleBase.LuminanceClassification;
+
+/// <summary>
+/// Input is value 0 and the default; Grayscale is 1.
+/// </summary>
+public enum LuminanceClassificationMethod
+{
+	Input,
+	Grayscale,
+	RGB,
+	HSV
+}

@@ -1,0 +1,8 @@
+namespace Belsarel.Rennemex.Runtime
+{
+    internal struct IntPair
+    {
+        public int First;
+        public int Second;
+    }
+}

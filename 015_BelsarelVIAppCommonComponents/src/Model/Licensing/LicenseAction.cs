@@ -1,0 +1,21 @@
+namespace Belsarel.VI.App.Common.Components.Model.Licensing
+{
+    /// <summary>
+    /// Trial is 0, so an unset or default LicenseAction reads as Trial.
+    /// </summary>
+    public enum LicenseAction
+    {
+        /// <summary>
+        /// Trial
+        /// </summary>
+        Trial,
+        /// <summary>
+        /// Activation
+        /// </summary>
+        Activation,
+        /// <summary>
+        /// Deactivation
+        /// </summary>
+        Deactivation
+    }
+}

@@ -1,0 +1,25 @@
+namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
+{
+    /// <summary>
+    /// メッセージダイアログ既定フォーカス
+    /// </summary>
+    public enum MessageDefaultFocus
+    {
+        /// <summary>
+        /// OK
+        /// </summary>
+        OK,
+        /// <summary>
+        /// キャンセル
+        /// </summary>
+        Cancel,
+        /// <summary>
+        /// はい
+        /// </summary>
+        Yes,
+        /// <summary>
+        /// いいえ
+        /// </summary>
+        No,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Belsarel.VI.App.Common.Components.Prism.Views.RuleBase.ScoreMap
+{
+	public partial class MedianScoreMapProcessingParameterView
+	{
+		/// <summary>
+		/// The XAML holds no named elements, so this view exposes no control fields.
+		/// </summary>
+		public MedianScoreMapProcessingParameterView()
+		{
+			InitializeComponent();
+		}
+	}
+}

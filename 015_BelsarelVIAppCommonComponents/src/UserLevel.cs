@@ -1,0 +1,21 @@
+namespace Belsarel.VI.App.Common.Components
+{
+    /// <summary>
+    /// ユーザーレベル
+    /// </summary>
+    public enum UserLevel
+    {
+        /// <summary>
+        /// 一般
+        /// </summary>
+        Normal,
+        /// <summary>
+        /// 条件出し
+        /// </summary>
+        Expert,
+        /// <summary>
+        /// 開発者
+        /// </summary>
+        Develop
+    }
+}

@@ -1,0 +1,829 @@
+using GongSolutions.Wpf.DragDrop;
+using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components;
+using Belsarel.VI.App.Common.Components.Model;
+using Belsarel.VI.App.Common.Components.Prism.Models;
+using Belsarel.VI.App.Common.Components.Prism.ViewModels;
+using Belsarel.VI.App.Common.Extends;
+using Belsarel.VI.App.ModelingTool.Models;
+using Belsarel.VI.Core.Licensing;
+using Belsarel.VI.Core.Logging;
+using Belsarel.VI.Core.Prediction.Image.Inspection;
+using Microsoft.EntityFrameworkCore.Internal;
+using Microsoft.Win32;
+using Prism.Commands;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Mvvm;
+using Prism.Regions;
+using Prism.Services.Dialogs;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace Belsarel.VI.App.ModelingTool.ViewModels
+{
+	public partial class EditProjectViewModel : BindableBase, IDropTarget, IConfirmNavigationRequest, INavigationAware, IDisposable
+	{
+		private bool _imageFilterEnabled = true;
+
+		private string _imageNameFilter = "";
+
+		private bool _imageGroupNameFiltersOR = true;
+
+		private string _imageCommentFilter = "";
+
+		private bool _selectDatasetNameEnabled = true;
+
+		public IEnumerable<string> FilteredImageGroupNameFilters
+		{
+			get
+			{
+				return aos;
+			}
+			set
+			{
+				SetProperty(ref aos, value);
+				// With zero or one image group the check-state list stays null, because a group
+				// filter has nothing to choose between. Otherwise each group gets a fresh view
+				// model with an empty image list, wired to the check-state handler.
+				List<ImageGroupCheckStateViewModel> list = null;
+				if (Dataset.ImageGroups.Count > 1)
+				{
+					list = new List<ImageGroupCheckStateViewModel>();
+					foreach (DatabaseImageGroup imageGroup in Dataset.ImageGroups)
+					{
+						ImageGroupCheckStateViewModel imageGroupCheckStateViewModel = new ImageGroupCheckStateViewModel(Dataset, imageGroup, new List<DatabaseImage>());
+						imageGroupCheckStateViewModel.CheckStateChanged += OnImageGroupCheckStateChanged;
+						list.Add(imageGroupCheckStateViewModel);
+					}
+				}
+				// Setting the check states raises their change notification even when the new list
+				// is null.
+				ImageGroupFilterCheckStates = list;
+			}
+		}
+
+		public IReadOnlyList<ImageGroupCheckStateViewModel> ImageGroupFilterCheckStates
+		{
+			get
+			{
+				return aot;
+			}
+			set
+			{
+				SetProperty(ref aot, value);
+			}
+		}
+
+		public bool ImageGroupNameFiltersOR
+		{
+			get
+			{
+				return _imageGroupNameFiltersOR;
+			}
+			set
+			{
+				SetProperty(ref _imageGroupNameFiltersOR, value);
+				ApplyImageFilter();
+			}
+		}
+
+		public string ImageCommentFilter
+		{
+			get
+			{
+				return _imageCommentFilter;
+			}
+			set
+			{
+				SetProperty(ref _imageCommentFilter, value);
+				ApplyImageFilter();
+			}
+		}
+
+		public IEnumerable<string> FilteredImageCommentFilters
+		{
+			get
+			{
+				return aow;
+			}
+			set
+			{
+				SetProperty(ref aow, value);
+			}
+		}
+
+		public IEnumerable<string> ClassFilters
+		{
+			get
+			{
+				return aox;
+			}
+			set
+			{
+				SetProperty(ref aox, value);
+			}
+		}
+
+		public string ClassFilter
+		{
+			get
+			{
+				return aoy;
+			}
+			set
+			{
+				SetProperty(ref aoy, value);
+				ApplyImageFilter();
+			}
+		}
+
+		public bool IsInversionFilter
+		{
+			get
+			{
+				return aoz;
+			}
+			set
+			{
+				SetProperty(ref aoz, value);
+				ApplyImageFilter();
+			}
+		}
+
+		/// <summary>
+		/// Backing fields are written directly and each change is raised by hand, so
+		/// ApplyImageFilter runs once at the end instead of once per property. When nimForceChange
+		/// is false, the name filter survives the clear.
+		/// </summary>
+		private void ImageFilterClear(bool nimForceChange)
+		{
+			aoy = null;
+			RaisePropertyChanged("ClassFilter");
+			if (nimForceChange)
+			{
+				_imageNameFilter = "";
+				RaisePropertyChanged("ImageNameFilter");
+			}
+			aop = null;
+			RaisePropertyChanged("DetectStatusTypeFilter");
+			aon = "";
+			RaisePropertyChanged("ImageGroupNameFilters");
+			_imageCommentFilter = "";
+			RaisePropertyChanged("ImageCommentFilter");
+			aoz = false;
+			RaisePropertyChanged("ImageFilterClear");
+			ApplyImageFilter();
+		}
+
+		private void ImageFilterClear()
+		{
+			ImageFilterClear(true);
+		}
+
+		public PredictionInformation PredictionInformation
+		{
+			get
+			{
+				return apa;
+			}
+			set
+			{
+				SetProperty(ref apa, value);
+			}
+		}
+
+		public IReadOnlyList<TrainingHistory> TrainingHistories
+		{
+			get
+			{
+				return apb;
+			}
+			set
+			{
+				SetProperty(ref apb, value);
+			}
+		}
+
+		public bool SelectDatasetNameEnabled
+		{
+			get
+			{
+				return _selectDatasetNameEnabled;
+			}
+			set
+			{
+				SetProperty(ref _selectDatasetNameEnabled, value);
+			}
+		}
+
+		public bool IsAnnotationShow
+		{
+			get
+			{
+				return apd;
+			}
+			set
+			{
+				SetProperty(ref apd, value);
+			}
+		}
+
+		public bool IsTrainingShow
+		{
+			get
+			{
+				return ape;
+			}
+			set
+			{
+				SetProperty(ref ape, value);
+			}
+		}
+
+		public bool IsRuleBaseShow
+		{
+			get
+			{
+				return apf;
+			}
+			set
+			{
+				SetProperty(ref apf, value);
+			}
+		}
+
+		public bool IsRuleBase
+		{
+			get
+			{
+				// This requires SelectedTaskData to be set. A null value throws instead of
+				// returning false.
+				return SelectedTaskData.TaskType.GetCategory() == TaskCategory.RuleBase;
+			}
+		}
+
+		public bool IsPauseTraining
+		{
+			get
+			{
+				return apg;
+			}
+			set
+			{
+				SetProperty(ref apg, value);
+			}
+		}
+
+		public string StatusBarText
+		{
+			get
+			{
+				return aph;
+			}
+			set
+			{
+				SetProperty(ref aph, value);
+			}
+		}
+
+		public bool StatusBarProgressBar
+		{
+			get
+			{
+				return api;
+			}
+			set
+			{
+				SetProperty(ref api, value);
+			}
+		}
+
+		public string ExportFilePath
+		{
+			get
+			{
+				return apk;
+			}
+			set
+			{
+				SetProperty(ref apk, value);
+			}
+		}
+
+		public string InitialReportExportFileName
+		{
+			get
+			{
+				return apl;
+			}
+			set
+			{
+				SetProperty(ref apl, value);
+			}
+		}
+
+		public IReadOnlyList<string> ReportExportFileNames
+		{
+			get
+			{
+				return apm;
+			}
+			set
+			{
+				SetProperty(ref apm, value);
+				// Assigning a non-empty list picks its first entry as the export path and starts
+				// the export immediately. A null or empty list changes the property but exports
+				// nothing.
+				if (apm != null && apm.Any())
+				{
+					ExportFilePath = apm[0];
+					ExportReportViewCommandExecuted();
+				}
+			}
+		}
+
+		public IReadOnlyList<IDatasetImage> DashboardDatasetImages
+		{
+			get
+			{
+				return apj;
+			}
+			set
+			{
+				SetProperty(ref apj, value);
+			}
+		}
+
+		public bool IsDescendingOrder
+		{
+			get
+			{
+				return apn;
+			}
+			set
+			{
+				// The equality guard stops the filter from being reapplied when IsAscendingOrder
+				// forwards a value that is already set.
+				if (apn != value)
+				{
+					SetProperty(ref apn, value);
+					// IsAscendingOrder has no field of its own and is derived from apn, so its
+					// binding must be told separately.
+					RaisePropertyChanged("IsAscendingOrder");
+					ApplyImageFilter();
+				}
+			}
+		}
+
+		public bool IsAscendingOrder
+		{
+			get
+			{
+				return !apn;
+			}
+			set
+			{
+				IsDescendingOrder = !value;
+			}
+		}
+
+		public string SelectedSortOrderType
+		{
+			get
+			{
+				return apo;
+			}
+			set
+			{
+				SetProperty(ref apo, value);
+				ApplyImageFilter();
+			}
+		}
+
+		public IReadOnlyList<string> SortOrderTypes
+		{
+			get
+			{
+				// SortOrderTypes lists the dictionary values, so the displayed names follow its
+				// order.
+				return SortOrderTypeDictionary.Values.ToList();
+			}
+		}
+
+		public IReadOnlyDictionary<SortOrderType, string> SortOrderTypeDictionary
+		{
+			get
+			{
+				// The dictionary is built lazily and rebuilt whenever it is missing or empty.
+				if (app == null || !app.Any())
+				{
+					app = SortImages.GetSortOrderTypeDictionary();
+				}
+				return app;
+			}
+		}
+
+		public DelegateCommand BackProjectListViewCommand { get; }
+
+		public DelegateCommand ApplyProjectCommentCommand { get; }
+
+		public DelegateCommand TasksUpdatedCommand { get; }
+
+		public DelegateCommand EditAnnotationCommand { get; }
+
+		public DelegateCommand EditRuleBaseCommand { get; }
+
+		public DelegateCommand EditTextDetectionCommand { get; }
+
+		public DelegateCommand<IDatasetImage> AnnotationStateChangedCommand { get; }
+
+		public DelegateCommand EditSubImageCommand { get; }
+
+		public DelegateCommand<SwitchImageEventArgs> SwitchImageCommand { get; }
+
+		public DelegateCommand StartTrainingCommand { get; set; }
+
+		public DelegateCommand ClearFilterCommand { get; set; }
+
+		public DelegateCommand StopTrainingCommand { get; set; }
+
+		public DelegateCommand StartRepredictCommand { get; set; }
+
+		public DelegateCommand RecountCommand { get; set; }
+
+		public DelegateCommand ExportReportCommand { get; set; }
+
+		public DelegateCommand<ApplyFilterEventArgs> ApplyFilterCommand { get; set; }
+
+		public DelegateCommand<ChangeTrainingHistoryEventArgs> ChangeTrainingHistoryCommand { get; set; }
+
+		public DelegateCommand<TrainingHistory> RemoveTrainingHistoryCommand { get; set; }
+
+		public DelegateCommand<TrainingHistory> AssignRuntimeTrainingHistoryCommand { get; set; }
+
+		public DelegateCommand<TrainingHistory> RestoreTrainingHistoryCommand { get; set; }
+
+		public DelegateCommand ApplyAllTrainCommand { get; set; }
+
+		public DelegateCommand ApplySelectedImagesTrainCommand { get; set; }
+
+		public DelegateCommand RepredictSelectedImagesCommand { get; set; }
+
+		public DelegateCommand EditCommentCommand { get; set; }
+
+		public DelegateCommand ApplyAllClassificationClassCommand { get; set; }
+
+		public DelegateCommand ApplySelectedImagesClassificationClassCommand { get; set; }
+
+		public DelegateCommand ApplyAllSegmentationDetectStatusCommand { get; set; }
+
+		public DelegateCommand ApplySelectedImagesSegmentationDetectStatusCommand { get; set; }
+
+		public DelegateCommand ImportAllSegmentationLabelCommand { get; set; }
+
+		public DelegateCommand<SelectImageEventArgs> SelectAnnotationImageCommand { get; set; }
+
+		public DelegateCommand BackToDashboardCommand
+		{
+			get
+			{
+				return apr;
+			}
+			set
+			{
+				SetProperty(ref apr, value);
+			}
+		}
+
+		public DelegateCommand ShowEvaluateRuntimeViewCommand { get; }
+
+		public DelegateCommand MoveToEditDatasetViewCommand { get; }
+
+		public DelegateCommand UpdateTrainingPredictionImageCommand { get; }
+
+		public DelegateCommand SaveAnnotationCommand { get; }
+
+		public DelegateCommand CopyFilenamesToClipBoardCommand { get; }
+
+		public DelegateCommand PredictRequestFromAnnotationCommand { get; }
+
+		public bool IsViewBackToDashboardControl
+		{
+			get
+			{
+				return aps;
+			}
+			set
+			{
+				SetProperty(ref aps, value);
+			}
+		}
+
+		public bool IsEditableDataset
+		{
+			get
+			{
+				return apt;
+			}
+			set
+			{
+				SetProperty(ref apt, value);
+			}
+		}
+
+		public AppConfig AppConfig
+		{
+			get
+			{
+				return apu;
+			}
+			set
+			{
+				SetProperty(ref apu, value);
+			}
+		}
+
+		private LockFile lockFile
+		{
+			get
+			{
+				return aqc;
+			}
+			set
+			{
+				aqc = value;
+				// The dataset counts as editable exactly while a lock file is held. Clearing the
+				// lock disables EditCommentCommand and MoveToEditDatasetViewCommand through their
+				// observed CanExecute.
+				IsEditableDataset = value != null;
+			}
+		}
+
+		public EditProjectModeManager EditProjectModeManager
+		{
+			get
+			{
+				return aql;
+			}
+			set
+			{
+				SetProperty(ref aql, value);
+			}
+		}
+
+		public EditProjectViewModel(AppConfig appConfig, IRegionManager regionManager, IDialogService dialogService, IResourceReader resourceReader, AppEventHandler appEventHandler, Dispatcher dispatcher)
+		{
+			AppConfig = appConfig ?? throw new ArgumentNullException("appConfig");
+			apv = regionManager ?? throw new ArgumentNullException("regionManager");
+			apw = dialogService ?? throw new ArgumentNullException("dialogService");
+			apx = resourceReader ?? throw new ArgumentNullException("resourceReader");
+			// The event handler is not stored. It is needed only to subscribe to AppClosing below.
+			if (appEventHandler == null)
+			{
+				throw new ArgumentNullException("appEventHandler");
+			}
+			apy = dispatcher ?? throw new ArgumentNullException("dispatcher");
+			BackProjectListViewCommand = new DelegateCommand(ShowProjectListView);
+			ApplyProjectCommentCommand = new DelegateCommand(ApplyProjectComment);
+			EditAnnotationCommand = new DelegateCommand(AnnotationEditExecute);
+			EditRuleBaseCommand = new DelegateCommand(ShowPreprocessEditViewCommandExecuted);
+			EditTextDetectionCommand = new DelegateCommand(ShowTextDetectEditViewCommandExecuted);
+			AnnotationStateChangedCommand = new DelegateCommand<IDatasetImage>(_ImageStateChangedText);
+			EditSubImageCommand = new DelegateCommand(delegate
+			{
+				// Reloads the image's current secondary file with override off, so the stored file
+				// is reused rather than replaced.
+				DropFileAction(SelectedImage.SubImageFilePath, false);
+			});
+			SwitchImageCommand = new DelegateCommand<SwitchImageEventArgs>(SwitchImage);
+			ClearFilterCommand = new DelegateCommand(ImageFilterClear);
+			StartTrainingCommand = new DelegateCommand(TrainingStartAsyncExecute);
+			StopTrainingCommand = new DelegateCommand(TrainingStopAsyncExecute);
+			StartRepredictCommand = new DelegateCommand(delegate
+			{
+				ImagePredictAsync(null, true);
+			});
+			RecountCommand = new DelegateCommand(RecountExecute);
+			// Export is disabled while the status-bar progress bar is shown, and re-enabled when
+			// it hides.
+			ExportReportCommand = new DelegateCommand(ExportReportViewCommandExecuted, () => !StatusBarProgressBar).ObservesProperty(() => StatusBarProgressBar);
+			ApplyFilterCommand = new DelegateCommand<ApplyFilterEventArgs>(ApplyFilterExecute);
+			ChangeTrainingHistoryCommand = new DelegateCommand<ChangeTrainingHistoryEventArgs>(ChangeTrainingHistoryExecuted);
+			SelectAnnotationImageCommand = new DelegateCommand<SelectImageEventArgs>(OnSelectAnnotationImageExecuted);
+			RemoveTrainingHistoryCommand = new DelegateCommand<TrainingHistory>(RemoveTrainingHistoryExecuted);
+			AssignRuntimeTrainingHistoryCommand = new DelegateCommand<TrainingHistory>(AssignRuntimeTrainingHistoryExecuted);
+			RestoreTrainingHistoryCommand = new DelegateCommand<TrainingHistory>(RestoreTrainingHistoryExecuted);
+			ApplyAllTrainCommand = new DelegateCommand(ApplyAllTrainCommandExecuted);
+			ApplySelectedImagesTrainCommand = new DelegateCommand(delegate
+			{
+				// The selection is copied when the command runs, so later selection changes do not
+				// affect the operation. Every selected item must be a DatasetImageAdapter, or Cast
+				// throws.
+				ApplySelectedImagesTrainEditAsync(SelectedImages.Cast<DatasetImageAdapter>().ToList(), false);
+			});
+			RepredictSelectedImagesCommand = new DelegateCommand(delegate
+			{
+				ImagePredictAsync(SelectedImages.Cast<DatasetImageAdapter>().ToList(), false);
+			});
+			EditCommentCommand = new DelegateCommand(delegate
+			{
+				EditCommentExecute(SelectedImages.Cast<DatasetImageAdapter>().ToList());
+			}, () => IsEditableDataset).ObservesProperty(() => IsEditableDataset);
+			CopyFilenamesToClipBoardCommand = new DelegateCommand(delegate
+			{
+				CopyFilenamesToClipboard(SelectedImages.Cast<DatasetImageAdapter>().ToList());
+			});
+			ApplyAllClassificationClassCommand = new DelegateCommand(ApplyAllClassificationClassCommandExecuted);
+			ApplySelectedImagesClassificationClassCommand = new DelegateCommand(delegate
+			{
+				ApplySelectedImagesClassificationClassCommandExecuted(SelectedImages.Cast<DatasetImageAdapter>().ToList());
+			});
+			ApplyAllSegmentationDetectStatusCommand = new DelegateCommand(ApplyAllSegmentationDetectStatusExecuted);
+			ApplySelectedImagesSegmentationDetectStatusCommand = new DelegateCommand(delegate
+			{
+				ApplySelectedImagesSegmentationDetectStatusAsync(SelectedImages.Cast<DatasetImageAdapter>().ToList(), null);
+			});
+			ImportAllSegmentationLabelCommand = new DelegateCommand(ImportAllSegmentationLabel);
+			UpdateTrainingPredictionImageCommand = new DelegateCommand(UpdateTrainingPredictionImageCommandExecute);
+			MoveToEditDatasetViewCommand = new DelegateCommand(EditProjectViewCommandExecute, () => IsEditableDataset).ObservesProperty(() => IsEditableDataset);
+			ShowEvaluateRuntimeViewCommand = new DelegateCommand(ShowEvaluateRuntimeView);
+			SaveAnnotationCommand = new DelegateCommand(SaveAnnotationExecute);
+			PredictRequestFromAnnotationCommand = new DelegateCommand(RequestPredictFromAnnotation);
+			apz = resourceReader.GetValue<string>("WarningMessage");
+			aqa = resourceReader.GetValue<string>("DefaultDatasetName");
+			aqk = new ImageSwitcher();
+			aqk.ImageSwitched = (EventHandler<SwitchImageEventArgs>)Delegate.Combine(aqk.ImageSwitched, new EventHandler<SwitchImageEventArgs>(delegate(object sender, SwitchImageEventArgs args)
+			{
+				SwitchImage(args);
+			}));
+			// Delegate.Combine appends OnAppClosing to any existing handlers rather than replacing
+			// them.
+			appEventHandler.AppClosing = (EventHandler<CancelEventArgs>)Delegate.Combine(appEventHandler.AppClosing, new EventHandler<CancelEventArgs>(OnAppClosing));
+			// Both inspectors are initialised from the same resource values, and they must be
+			// initialised before any training or prediction runs.
+			TaskInspector.Initialize(resourceReader.GetValue<string>("InspectorClassName"), resourceReader.GetValue<string>("NetCoreAppVersion"));
+			ScriptTaskInspector.Initialize(resourceReader.GetValue<string>("InspectorClassName"), resourceReader.GetValue<string>("NetCoreAppVersion"));
+			// Every session starts in EditProjectMode.All.
+			aql = new EditProjectModeManager(EditProjectMode.All);
+		}
+
+		public void DragOver(IDropInfo? dropInfo)
+		{
+			if (dropInfo == null)
+			{
+				return;
+			}
+			// Without a selected image there is nothing to attach a secondary picture to, so the
+			// drag is never accepted.
+			if (SelectedImage == null)
+			{
+				return;
+			}
+			// Only the first file of a multi-file drop counts. Effects stay at their default for
+			// unsupported types, so the cursor refuses the drop.
+			if (dropInfo.Data is DataObject data && data.GetFileDropList() is { } files && files.Any())
+			{
+				string? filePath = files[0];
+				try
+				{
+					if (Belsarel.VI.Core.Data.Image.IsSupportedFileType(filePath))
+					{
+						dropInfo.Effects = DragDropEffects.Copy;
+					}
+				}
+				catch (Exception ex)
+				{
+					// A failed type check is logged and swallowed, so one bad file does not break
+					// the drag operation.
+					LogManager.Logger.Error("エラー: 画像入替操作に失敗しました。", ex);
+				}
+			}
+		}
+
+		public void Drop(IDropInfo? dropInfo)
+		{
+			if (dropInfo == null)
+			{
+				return;
+			}
+			string? dropFilePath;
+			if (dropInfo.Data is DataObject data && data.GetFileDropList() is { } files && files.Any())
+			{
+				dropFilePath = files[0];
+			}
+			else
+			{
+				return;
+			}
+			// The warning is shown only when a secondary file already exists on disk. With no file
+			// to lose, the drop replaces it straight away. Both paths pass true so the dropped
+			// file overrides the stored one.
+			if (File.Exists(SelectedImage.SubImageFilePath))
+			{
+				MessageParameter parameter = new MessageParameter
+				{
+					Message = apx.GetValue<string>("EditSubImageMessage"),
+					MessageDetail = "",
+					DefaultFocus = MessageDefaultFocus.Back,
+					MessageStyle = MessageStyle.WarningBack
+				};
+				DialogParameters dialogParameters = new DialogParameters();
+				dialogParameters.Add("Message", parameter);
+				apw.ShowDialog("MessageDialog", dialogParameters, delegate(IDialogResult result)
+				{
+					if (result.Result == ButtonResult.OK)
+					{
+						DropFileAction(dropFilePath, true);
+					}
+				});
+			}
+			else
+			{
+				DropFileAction(dropFilePath, true);
+			}
+		}
+
+		/// <summary>
+		/// Reads the dropped or current file as the new secondary picture behind a progress dialog.
+		/// The loaded image lives only until the finally block below. The dialog result callback is
+		/// the only place it is handed on, so ReplaceSubImage must not keep a reference to it.
+		/// </summary>
+		private void DropFileAction(string? subImageFilePath, bool overrideSubImageFile)
+		{
+			Belsarel.VI.Core.Data.Image image = null;
+			try
+			{
+				ProgressMessageParameter parameter = new ProgressMessageParameter
+				{
+					Message = apx.GetValue<string>("ReadImageMessage"),
+					MessageDetail = "",
+					IsIndeterminate = true,
+					Worker = async delegate(CancellationToken cancellationToken, ProgressMessageParameter.UpdateProgress updateProgress)
+					{
+						// The decode runs on a worker thread so the progress dialog keeps drawing.
+						// The token can stop the task from starting, but it does not interrupt a
+						// constructor that is already running.
+						image = await Task.Run(() => new Belsarel.VI.Core.Data.Image(subImageFilePath), cancellationToken);
+					}
+				};
+				DialogParameters dialogParameters = new DialogParameters();
+				dialogParameters.Add("Message", parameter);
+				apw.ShowDialog("ProgressMessageDialog", dialogParameters, delegate(IDialogResult result)
+				{
+					// The image is still null if the load threw or the dialog was left without OK,
+					// and nothing is replaced then.
+					if (result.Result == ButtonResult.OK && image != null)
+					{
+						ReplaceSubImage(image, subImageFilePath, overrideSubImageFile);
+					}
+				});
+			}
+			finally
+			{
+				((IDisposable)image)?.Dispose();
+			}
+		}
+
+		private void EditCommentExecute(IList<DatasetImageAdapter> images)
+		{
+			if (images == null || !images.Any())
+			{
+				return;
+			}
+			DialogParameters dialogParameters = new DialogParameters();
+			// The dialog is prefilled with the first non-empty comment among the selection, or
+			// null when none has one. Mixed comments therefore show only one of them.
+			string text = images.FirstOrDefault((DatasetImageAdapter image) => !string.IsNullOrEmpty(image.Comment))?.Comment;
+			dialogParameters.Add("Comment", text);
+			apw.ShowDialog("EditCommentDialog", dialogParameters, delegate(IDialogResult result)
+			{
+				if (result.Result == ButtonResult.OK && result.Parameters != null && result.Parameters.ContainsKey("Comment"))
+				{
+					string comment = result.Parameters.GetValue<string>("Comment");
+					// Counts only images whose comment actually changed. For example, with 5
+					// images selected and 2 already holding the new text, the status reports 3.
+					int num = 0;
+					foreach (DatasetImageAdapter item in images)
+					{
+						if (item.Comment != comment)
+						{
+							item.Comment = comment;
+							num++;
+						}
+					}
+					StatusBarText = string.Format("{0}件の画像に対して注釈を変更しました", num);
+				}
+			});
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace Belsarel.VI.App.ModelingTool.ViewModels
+{
+    /// <summary>
+    /// Editing type of image group.
+    /// </summary>
+    public enum ImageGroupEditType
+    {
+        /// <summary>
+        /// Create new.
+        /// </summary>
+        New,
+
+        /// <summary>
+        /// Rename type.
+        /// </summary>
+        Rename
+    }
+}

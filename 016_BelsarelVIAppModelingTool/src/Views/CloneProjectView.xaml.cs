@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using Belsarel.VI.App.Common;
+
+namespace Belsarel.VI.App.ModelingTool.Views
+{
+    /// <summary>
+    /// CloneProjectView.xaml の相互作用ロジック
+    /// </summary>
+    public partial class CloneProjectView : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent builds the view from XAML; call it before touching elements.
+        /// </summary>
+        public CloneProjectView()
+        {
+            InitializeComponent();
+        }
+    }
+}
