@@ -17,6 +17,8 @@ namespace Belsarel.VI.App.Common
         public static string AppDataDirectoryPath => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyCompanyAttribute))).Company, ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyTitleAttribute))).Title);
         public static string ProgramDataDirectoryPath => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyCompanyAttribute))).Company, ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyTitleAttribute))).Title);
 
+        public static char LocalSystemPathDelimiter => Path.DirectorySeparatorChar;
+
         public static Version AppVersion => Assembly.GetEntryAssembly().GetName().Version;
 
         public static Version MsixPackageVersion

@@ -19,6 +19,8 @@ namespace Belsarel.VI.App.Common
         /// </summary>
         public EventHandler<FileSystemEventArgs> Changed { get; set; }
 
+        public string Target => _FilePath;
+
         #endregion
         #region Constructor
 

@@ -45,6 +45,8 @@ namespace Belsarel.VI.App.Common
         {
             get
             {
+                try
+                {
                 using (ManagementClass mc = new ManagementClass("Win32_DisplayConfiguration"))
                 using (ManagementObjectCollection moc = mc.GetInstances())
                 {
@@ -70,16 +72,23 @@ namespace Belsarel.VI.App.Common
                             description.IndexOf("AMD", StringComparison.OrdinalIgnoreCase) >= 0 ||
                             description.IndexOf("Radeon", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
-                            availableDevices.Add(gpuDeviceName + "-" + header_ids.ToString(CultureInfo.CurrentCulture));
+                            availableDevices.Add(gpuDeviceName + ":" + header_ids.ToString(CultureInfo.CurrentCulture));
                             header_ids++;
                         }
                     }
 
-                    // CPU is always added last, so two matching adapters give {"GPU-0", "GPU-1",
+                    // CPU is always added last, so two matching adapters give {"GPU:0", "GPU:1",
                     // "CPU"} and none gives {"CPU"}.
                     availableDevices.Add(deviceName);
 
                     return availableDevices;
+                }
+                }
+                catch (PlatformNotSupportedException e)
+                {
+                    // WMI is Windows-only: elsewhere no display adapter is found, as when none matches.
+                    LogManager.Logger.Warning("Cannot list display adapters: " + e.Message);
+                    return new List<string> { DeviceType.CPU.ToString() };
                 }
             }
         }

@@ -79,11 +79,12 @@ namespace Belsarel.VI.App.Common
                             $"{Name}.{i.ToString(System.Globalization.CultureInfo.CurrentCulture)}")
                             + LockFileExtension);
 
-                        // The delete removes files left by holders that have exited. It throws
-                        // while another holder keeps the file open, and that slot then counts as
-                        // taken.
+                        // The delete removes files left by holders that have exited. The
+                        // unshared open throws while another holder keeps the file open (where
+                        // deleting an open file would succeed), and that slot then counts as taken.
                         if (File.Exists(_lockFilePath))
                         {
+                            using (new FileStream(_lockFilePath, FileMode.Open, FileAccess.Read, FileShare.None)) { }
                             File.Delete(_lockFilePath);
                         }
 

@@ -30,6 +30,9 @@ namespace Belsarel.VI.App.Common
         public IList<RuntimeDeviceConfig> RuntimeDeviceConfigs { get; private set; } = new List<RuntimeDeviceConfig>();
 
         [IgnoreDataMember]
+        public const string TaskDataSetParameter = "TaskDataSet";
+
+        [IgnoreDataMember]
         public const string ScriptInspectionFileName = "ScriptInspection.cs";
 
         /// <summary>

@@ -81,6 +81,10 @@ namespace Belsarel.VI.App.Common
         /// </summary>
         public bool NotPossibleRuntime => !IsTrainFinished;
         /// <summary>
+        /// 学習履歴の名前 (its folder's name, which also names its file) を取得します。
+        /// </summary>
+        public string Name => Path.GetFileName(Location);
+        /// <summary>
         /// タスクの名前を取得します。
         /// </summary>
         [DataMember(Name = "taskName")]

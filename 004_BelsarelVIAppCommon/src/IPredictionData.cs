@@ -1,0 +1,15 @@
+using System;
+
+namespace Belsarel.VI.App.Common
+{
+    /// <summary>
+    /// 画像一枚の推論結果 (<see cref="PredictionData"/>)。
+    /// </summary>
+    public interface IPredictionData
+    {
+        DateTime StartTime { get; }
+        DateTime EndTime { get; }
+        TimeSpan ProcessingTime { get; }
+        TaskType PredictionType { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Belsarel.VI.App.Common
+{
+    /// <summary>
+    /// タスクのカテゴリ (<see cref="TaskTypeExtend.GetCategory"/>)。
+    /// </summary>
+    public enum TaskCategory
+    {
+        None,
+        Input,
+        MachineLearning,
+        RuleBase,
+        TextDetection,
+    }
+}
