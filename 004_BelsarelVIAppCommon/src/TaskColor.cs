@@ -1,4 +1,3 @@
-using Belsarel.VI.Core.Options;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -14,7 +14,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Runtime.Serialization;
-using Belsarel.VI.Core.Utils;
 
 namespace Belsarel.VI.App.Common
 {
