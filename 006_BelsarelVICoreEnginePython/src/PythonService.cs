@@ -150,7 +150,7 @@ namespace Belsarel.VI.Core.Engine.Python
             PythonPath = pythonPath ?? throw new ArgumentNullException("Python.EmbeddedのPATHがnullです。");
             ServicePluginScriptPath = servicePluginScriptPath ?? throw new ArgumentNullException("servicePluginScriptPathがnullです。");
             // Without an explicit script, the default sits under the Python folder.
-            ServiceScriptPath = serviceScriptPath ?? Path.Combine(PythonPath, DefaultServiceScriptPath);
+            ServiceScriptPath = serviceScriptPath ?? Path.Combine(PythonPath, DefaultServiceScriptPath.Replace('\\', Path.DirectorySeparatorChar));
             WorkDirectoryPath = workDirectoryPath;
             if (timeout.HasValue)
                 ProcessTimeout = timeout.Value;
@@ -271,6 +271,16 @@ namespace Belsarel.VI.Core.Engine.Python
 
                 LogManager.Logger.Debug($@"python_args:" +pythonProcess.StartInfo.Arguments, null);
 
+                // /bin/sh takes the line as the one argument after -c; the @ before the quoted
+                // python path is cmd's echo-off mark.
+                if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                {
+                    var command = pythonProcess.StartInfo.Arguments.Replace(@" @""", @" """);
+                    pythonProcess.StartInfo.Arguments = "";
+                    pythonProcess.StartInfo.ArgumentList.Add("-c");
+                    pythonProcess.StartInfo.ArgumentList.Add(command);
+                }
+
                 pythonProcess.Start();
                 
                 // Both streams are read asynchronously, which can only begin after Start. An
@@ -347,8 +357,8 @@ namespace Belsarel.VI.Core.Engine.Python
 
                 // Each mapping reserves MaxMMFileSize bytes (1 GiB by default) and lives only for
                 // this call, so Python must be done with both before the method returns.
-                using (var mmfileImage = MemoryMappedFile.CreateNew(_mmfileID_process_image, MaxMMFileSize))
-                using (var mmfileResponse = MemoryMappedFile.CreateNew(_mmfileID_process_result, MaxMMFileSize))
+                using (var mmfileImage = CreateMMF(_mmfileID_process_image, MaxMMFileSize))
+                using (var mmfileResponse = CreateMMF(_mmfileID_process_result, MaxMMFileSize))
                 {
                     WriteImageData(mmfileImage, images.Select(image => image.ToBytes(".png")));
 
@@ -365,6 +375,18 @@ namespace Belsarel.VI.Core.Engine.Python
         }
 
         #region Privates
+
+        /// <summary>
+        /// Named maps exist only on Windows. Elsewhere the map is backed by a file of that name in
+        /// the temp folder, where the Python side opens it; the file is deleted when the map closes.
+        /// </summary>
+        private static MemoryMappedFile CreateMMF(string mapName, int capacity)
+        {
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                return MemoryMappedFile.CreateNew(mapName, capacity);
+            var stream = new FileStream(Path.Combine(Path.GetTempPath(), mapName), FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
+            return MemoryMappedFile.CreateFromFile(stream, null, capacity, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, false);
+        }
 
         /// <summary>
         /// スクリプトパス等のインスペクション
@@ -397,7 +419,7 @@ namespace Belsarel.VI.Core.Engine.Python
             LogManager.Logger.Debug($@"allocate context mmfs.", null);
             // CreateNew throws IOException if a mapping with this name already exists, so a second
             // Startup on the same instance throws while the first mapping is open.
-            _mmfileInitParameter = MemoryMappedFile.CreateNew(_mmfileID_init_parameter, MaxMMFileSize);
+            _mmfileInitParameter = CreateMMF(_mmfileID_init_parameter, MaxMMFileSize);
             WriteParameter(_mmfileInitParameter, parameters);
         }
 
@@ -407,7 +429,7 @@ namespace Belsarel.VI.Core.Engine.Python
         private void AllocResultMMF()
         {
             LogManager.Logger.Debug($@"allocate response mmfs.", null);
-            _mmfileInitResult = MemoryMappedFile.CreateNew(_mmfileID_init_result, MaxMMFileSize);
+            _mmfileInitResult = CreateMMF(_mmfileID_init_result, MaxMMFileSize);
             WriteParameter(_mmfileInitResult, "NOTHING");
         }
 
