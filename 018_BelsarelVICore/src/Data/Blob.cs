@@ -11,8 +11,6 @@ namespace Belsarel.VI.Core.Data
     public interface IBlob
     {
         Rectangle Rect { get; }
-        int X { get; }
-        int Y { get; }
         int Left { get; }
         int Top { get; }
         int Right { get; }
@@ -47,8 +45,6 @@ namespace Belsarel.VI.Core.Data
         [DataMember(Name = "threshold")]
         public double Threshold { get; set; }
 
-        public int X => Rect.X;
-        public int Y => Rect.Y;
         public int Left => Rect.Left;
         public int Top => Rect.Top;
         public int Right => Rect.Right;
@@ -90,10 +86,6 @@ namespace Belsarel.VI.Core.Data
         {
             Blobs = blobs?.ToList() ?? throw new ArgumentNullException(nameof(blobs));
         }
-
-        public BlobList(IList<IBlob> blobs) : this((IEnumerable<IBlob>)blobs) { }
-
-        public BlobList(IReadOnlyList<IBlob> blobs) : this((IEnumerable<IBlob>)blobs) { }
 
         /// <summary>Keeps the blobs whose longer side and area lie in the bounds; a maximum below 1 is no limit.</summary>
         public void Check(int minSize, int maxSize, int minArea, int maxArea)

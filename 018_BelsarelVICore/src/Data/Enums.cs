@@ -26,7 +26,9 @@ namespace Belsarel.VI.Core.Data
     }
 
     /// <summary>
-    /// Interpolation of a resize. The other names are the same modes under the names callers use.
+    /// How an image is resized to exactly the requested size: the interpolation, or CenterCrop
+    /// (scale to cover the size keeping the aspect ratio, then cut the centre). The other names are
+    /// the same modes under the names callers use.
     /// </summary>
     public enum ResizeMode
     {
@@ -35,15 +37,23 @@ namespace Belsarel.VI.Core.Data
         Cubic,
         Area,
         Lanczos,
+        CenterCrop,
         Nearest = NearestNeighbor,
         Fast = NearestNeighbor,
+        FixedPixelSize = NearestNeighbor,
+        Hold = NearestNeighbor,
         Normal = Linear,
         Bilinear = Linear,
+        Fill = Linear,
+        ForceSize = Linear,
+        NoConsiderAspect = Linear,
         CubicInterpolation = Cubic,
         Bicubic = Cubic,
+        Up = Cubic,
         AreaResampling = Area,
+        Down = Area,
         HighQuality = Lanczos,
-        Fill = Linear,
+        CropToAspect = CenterCrop,
     }
 
     public enum KernelShape

@@ -91,6 +91,7 @@ namespace Belsarel.VI.Core.Data
 
         public LinePair() { }
         public LinePair(PointPair pointPair0, PointPair pointPair1) { PointPair0 = pointPair0; PointPair1 = pointPair1; }
+        public LinePair(PointD point0, PointD point1, PointD point2, PointD point3) : this(new PointPair(point0, point1), new PointPair(point2, point3)) { }
 
         /// <summary>The angle between the two segments in degrees (0 to 180).</summary>
         public double Angle

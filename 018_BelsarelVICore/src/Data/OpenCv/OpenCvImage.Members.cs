@@ -125,9 +125,24 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
         public IImage CreateResizedImage(int width, int height, ResizeMode resizeMode = ResizeMode.Linear)
         {
+            return new OpenCvImage(Resized(width, height, resizeMode));
+        }
+
+        private Cv.Mat Resized(int width, int height, ResizeMode resizeMode)
+        {
             var result = new Cv.Mat();
-            Cv.Cv2.Resize(Mat, result, new Cv.Size(width, height), 0, 0, ToInterpolation(resizeMode));
-            return new OpenCvImage(result);
+            if (resizeMode != ResizeMode.CenterCrop)
+            {
+                Cv.Cv2.Resize(Mat, result, new Cv.Size(width, height), 0, 0, ToInterpolation(resizeMode));
+                return result;
+            }
+            var scale = Math.Max((double)width / Width, (double)height / Height);
+            int scaledWidth = Math.Max((int)Math.Ceiling(Width * scale), width), scaledHeight = Math.Max((int)Math.Ceiling(Height * scale), height);
+            using var scaled = new Cv.Mat();
+            Cv.Cv2.Resize(Mat, scaled, new Cv.Size(scaledWidth, scaledHeight), 0, 0, Cv.InterpolationFlags.Linear);
+            using var roi = new Cv.Mat(scaled, new Cv.Rect((scaledWidth - width) / 2, (scaledHeight - height) / 2, width, height));
+            roi.CopyTo(result);
+            return result;
         }
 
         /// <summary>
@@ -441,9 +456,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
         public void Resize(int width, int height, ResizeMode resizeMode = ResizeMode.Linear)
         {
-            var result = new Cv.Mat();
-            Cv.Cv2.Resize(Mat, result, new Cv.Size(width, height), 0, 0, ToInterpolation(resizeMode));
-            Replace(result);
+            Replace(Resized(width, height, resizeMode));
         }
 
         /// <summary>Copies <paramref name="image"/> (brought to this image's channels and depth) to (x, y), through <paramref name="mask"/> when given; what falls outside is dropped.</summary>
