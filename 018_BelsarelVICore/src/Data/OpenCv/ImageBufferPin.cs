@@ -63,7 +63,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 var mat = OpenCvImage.Of(images[i]).Mat;
                 using var padded = new Cv.Mat();
                 Cv.Cv2.CopyMakeBorder(mat, padded, 0, Heights - OriginalHeight, 0, Widths - OriginalWidth, Cv.BorderTypes.Reflect101);
-                using var continuous = padded.IsContinuous() ? padded.Clone() : padded.Clone();
+                using var continuous = padded.Clone();
                 Marshal.Copy(continuous.Data, _Buffer, i * imageBytes, imageBytes);
             }
             _Handle = GCHandle.Alloc(_Buffer, GCHandleType.Pinned);

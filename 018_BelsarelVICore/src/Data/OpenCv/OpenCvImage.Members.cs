@@ -417,8 +417,9 @@ namespace Belsarel.VI.Core.Data.OpenCv
             using var sha = SHA256.Create();
             var header = BitConverter.GetBytes(Width).Concat(BitConverter.GetBytes(Height)).Concat(BitConverter.GetBytes(Mat.Type().Value)).ToArray();
             sha.TransformBlock(header, 0, header.Length, null, 0);
-            using var continuous = Mat.IsContinuous() ? Mat.Clone() : Mat.Clone();
-            continuous.GetArray(out byte[] bytes);
+            using var continuous = Mat.Clone();
+            var bytes = new byte[continuous.Total() * continuous.ElemSize()];
+            System.Runtime.InteropServices.Marshal.Copy(continuous.Data, bytes, 0, bytes.Length);
             sha.TransformFinalBlock(bytes, 0, bytes.Length);
             return Convert.ToHexString(sha.Hash).ToLowerInvariant();
         }
