@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Data.OpenCv;
+using Belsarel.VI.Core.Engine.Python;
 
 namespace Belsarel.VI.Core.Engine.Tests
 {
@@ -104,6 +105,13 @@ namespace Belsarel.VI.Core.Engine.Tests
 
             detector.Dispose();
             Assert.False(ServiceRunning(serviceName));
+        }
+
+        [Fact]
+        public void PythonServiceStartupFailsAsSoonAsTheServiceEnds()
+        {
+            using var service = new PythonService(PythonPath, Path.Combine(_runtimeDirectory, "missing_plugin.py"));
+            Assert.Throws<ApplicationException>(() => service.Startup(""));
         }
 
         [Fact]
