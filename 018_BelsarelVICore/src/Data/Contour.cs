@@ -55,7 +55,7 @@ namespace Belsarel.VI.Core.Data
         }
     }
 
-    /// <summary>The convex hull of an outline and how many of its dents lie in the depth bounds it was calculated with.</summary>
+    /// <summary>The convex hull of an outline and how many of its dents (at least a pixel deep) lie in the depth bounds it was calculated with.</summary>
     public class ConvexHull
     {
         public ContourPoints Points { get; }
@@ -189,7 +189,8 @@ namespace Belsarel.VI.Core.Data
                         foreach (var defect in Cv.Cv2.ConvexityDefects(Points.Points, indices))
                         {
                             var depth = defect.Item3 / 256.0;
-                            if (ContourList.InRange(depth, minLength, maxLength) && depth > 0)
+                            // Dents under a pixel deep are the outline's own pixel steps.
+                            if (depth >= 1.0 && ContourList.InRange(depth, minLength, maxLength))
                                 defects.Add(new PointD(Points.Points[defect.Item2].X, Points.Points[defect.Item2].Y));
                         }
                     }
