@@ -516,8 +516,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
         public void BitwiseOR(IImage image)
         {
             using var other = SameSize(image);
-            Cv.Cv2.Max(Mat, other, Mat);
             if (Mat.Depth() == Cv.MatType.CV_8U) Cv.Cv2.BitwiseOr(Mat, other, Mat);
+            else Cv.Cv2.Max(Mat, other, Mat);
         }
 
         /// <summary>ORs <paramref name="image"/> into this image at (x, y); what falls outside is dropped.</summary>
