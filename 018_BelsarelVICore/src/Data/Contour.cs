@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -9,7 +8,7 @@ using Cv = OpenCvSharp;
 namespace Belsarel.VI.Core.Data
 {
     /// <summary>The points of an outline, in the coordinates of the image it was found in.</summary>
-    public class ContourPoints : IEnumerable<PointD>
+    public class ContourPoints
     {
         internal Cv.Point[] Points { get; }
 
@@ -36,9 +35,6 @@ namespace Belsarel.VI.Core.Data
         {
             OpenCvImage.Of(image).DrawPolyline(Points, color, thickness, offsetX, offsetY);
         }
-
-        public IEnumerator<PointD> GetEnumerator() { return ToPoints(0, 0).GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>The holes of an outline.</summary>
@@ -62,7 +58,7 @@ namespace Belsarel.VI.Core.Data
         /// <summary>Number of dents (convexity defects) whose depth lies in the bounds.</summary>
         public int Count { get; }
         /// <summary>The deepest point of each counted dent.</summary>
-        public List<PointD> DefectPoints { get; }
+        internal List<PointD> DefectPoints { get; }
 
         internal ConvexHull(ContourPoints points, List<PointD> defectPoints) { Points = points; DefectPoints = defectPoints; Count = defectPoints.Count; }
 

@@ -15,9 +15,6 @@ namespace Belsarel.VI.Core.Data
         Red,
         Green,
         Blue,
-        Hue,
-        Saturation,
-        Value,
         Gray = Mono,
         Color = FullColor,
         R = Red,
@@ -71,8 +68,6 @@ namespace Belsarel.VI.Core.Data
         Open,
         Close,
         Gradient,
-        TopHat,
-        BlackHat,
         Opening = Open,
         Closing = Close,
     }

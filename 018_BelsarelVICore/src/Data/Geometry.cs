@@ -273,8 +273,8 @@ namespace Belsarel.VI.Core.Data
 
         public Linearity Clone() { return new Linearity(FitLine.Clone(), AllowableDistance, Rate); }
 
-        public PointPair UpperLine => OffsetLine(-AllowableDistance);
-        public PointPair LowerLine => OffsetLine(AllowableDistance);
+        private PointPair UpperLine => OffsetLine(-AllowableDistance);
+        private PointPair LowerLine => OffsetLine(AllowableDistance);
 
         private PointPair OffsetLine(double distance)
         {

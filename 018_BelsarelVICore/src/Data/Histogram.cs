@@ -18,12 +18,21 @@ namespace Belsarel.VI.Core.Data
         Dictionary<HistogramColorType, IImage> HistogramDictionary { get; }
         /// <summary>A bar chart (one column per bin, 256 pixels high) of one channel's histogram.</summary>
         IImage CreateHistogramImage(HistogramColorType colorType, Color color, Color backgroundColor);
+        /// <summary>A copy of the same kind holding copies of the histograms.</summary>
+        IHistogram Clone();
     }
 
     public abstract class HistogramBase : IHistogram
     {
         public abstract HistogramType HistogramType { get; }
-        public Dictionary<HistogramColorType, IImage> HistogramDictionary { get; } = new Dictionary<HistogramColorType, IImage>();
+        public Dictionary<HistogramColorType, IImage> HistogramDictionary { get; private set; } = new Dictionary<HistogramColorType, IImage>();
+
+        public IHistogram Clone()
+        {
+            var clone = (HistogramBase)MemberwiseClone();
+            clone.HistogramDictionary = HistogramDictionary.ToDictionary(pair => pair.Key, pair => pair.Value.Clone());
+            return clone;
+        }
 
         protected void Add(HistogramColorType colorType, IImage image, int channel, int bins, IImage mask)
         {
@@ -159,7 +168,7 @@ namespace Belsarel.VI.Core.Data
         {
             var clone = new ClassifierHistogram { ClassNameScoreDictionary = new Dictionary<string, double>(ClassNameScoreDictionary) };
             foreach (var pair in Histograms)
-                clone.Histograms[pair.Key] = new CopiedHistogram(pair.Value);
+                clone.Histograms[pair.Key] = pair.Value.Clone();
             return clone;
         }
 
@@ -167,18 +176,6 @@ namespace Belsarel.VI.Core.Data
         {
             foreach (var histogram in Histograms.Values) histogram?.Dispose();
             Histograms.Clear();
-        }
-
-        private class CopiedHistogram : HistogramBase
-        {
-            private readonly HistogramType _HistogramType;
-            public override HistogramType HistogramType => _HistogramType;
-
-            public CopiedHistogram(IHistogram source)
-            {
-                _HistogramType = source.HistogramType;
-                foreach (var pair in source.HistogramDictionary) HistogramDictionary[pair.Key] = pair.Value.Clone();
-            }
         }
     }
 

@@ -85,7 +85,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             return new OpenCvImage(new Cv.Mat(Height, Width, Type8U(isAlpha ? 4 : 3), new Cv.Scalar(b, g, r, 255)));
         }
 
-        /// <summary>One channel of a colour image (Blue, Green, Red; Hue, Saturation, Value of its HSV form); a grey copy otherwise.</summary>
+        /// <summary>One channel (Blue, Green, Red) of a colour image; a grey copy for the other colour types or a grey image.</summary>
         public IImage CreateSplitImage(ColorType colorType)
         {
             if (ChannelNum == 1) return Clone();
@@ -95,12 +95,6 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 case ColorType.Blue: Cv.Cv2.ExtractChannel(Mat, result, 0); break;
                 case ColorType.Green: Cv.Cv2.ExtractChannel(Mat, result, 1); break;
                 case ColorType.Red: Cv.Cv2.ExtractChannel(Mat, result, 2); break;
-                case ColorType.Hue:
-                case ColorType.Saturation:
-                case ColorType.Value:
-                    using (var hsv = (OpenCvImage)CreateHSVImage())
-                        Cv.Cv2.ExtractChannel(hsv.Mat, result, colorType - ColorType.Hue);
-                    break;
                 default:
                     result.Dispose();
                     return CreateGrayscaledImage();
@@ -598,8 +592,6 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 case MorphologyType.Open: type = Cv.MorphTypes.Open; break;
                 case MorphologyType.Close: type = Cv.MorphTypes.Close; break;
                 case MorphologyType.Gradient: type = Cv.MorphTypes.Gradient; break;
-                case MorphologyType.TopHat: type = Cv.MorphTypes.TopHat; break;
-                case MorphologyType.BlackHat: type = Cv.MorphTypes.BlackHat; break;
                 default: throw new ArgumentOutOfRangeException(nameof(morphologyType));
             }
             Cv.Cv2.MorphologyEx(Mat, Mat, type, kernel);
