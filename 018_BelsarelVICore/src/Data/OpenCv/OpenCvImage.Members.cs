@@ -579,7 +579,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Replace(binary.Clone());
         }
 
-        /// <summary>A morphology operation with a kernel of <paramref name="kernelSize"/>; with <paramref name="isBinary"/> the result is binarized at half scale.</summary>
+        /// <summary>
+        /// A grey-level morphology operation with a kernel of <paramref name="kernelSize"/> (at least 1).
+        /// <paramref name="isBinary"/> marks a binary mask, which the operation keeps binary.
+        /// </summary>
         public void Morphology(MorphologyType morphologyType, int kernelSize, KernelShape kernelShape = KernelShape.Rectangle, bool isBinary = false)
         {
             var shape = kernelShape == KernelShape.Ellipse ? Cv.MorphShapes.Ellipse : kernelShape == KernelShape.Cross ? Cv.MorphShapes.Cross : Cv.MorphShapes.Rect;
@@ -595,7 +598,6 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 default: throw new ArgumentOutOfRangeException(nameof(morphologyType));
             }
             Cv.Cv2.MorphologyEx(Mat, Mat, type, kernel);
-            if (isBinary) Replace(Binarize(Mat, 0.5, false));
         }
 
         public void GaussianFilter(int kernelSize, double sigma = 0)
