@@ -85,7 +85,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             return new OpenCvImage(new Cv.Mat(Height, Width, Type8U(isAlpha ? 4 : 3), new Cv.Scalar(b, g, r, 255)));
         }
 
-        /// <summary>One channel of a colour image (Blue, Green, Red; Hue, Saturation, Value of its HSV form); a grey copy otherwise.</summary>
+        /// <summary>One channel (Blue, Green, Red) of a colour image; a grey copy for the other colour types or a grey image.</summary>
         public IImage CreateSplitImage(ColorType colorType)
         {
             if (ChannelNum == 1) return Clone();
@@ -95,12 +95,6 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 case ColorType.Blue: Cv.Cv2.ExtractChannel(Mat, result, 0); break;
                 case ColorType.Green: Cv.Cv2.ExtractChannel(Mat, result, 1); break;
                 case ColorType.Red: Cv.Cv2.ExtractChannel(Mat, result, 2); break;
-                case ColorType.Hue:
-                case ColorType.Saturation:
-                case ColorType.Value:
-                    using (var hsv = (OpenCvImage)CreateHSVImage())
-                        Cv.Cv2.ExtractChannel(hsv.Mat, result, colorType - ColorType.Hue);
-                    break;
                 default:
                     result.Dispose();
                     return CreateGrayscaledImage();
@@ -516,8 +510,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
         public void BitwiseOR(IImage image)
         {
             using var other = SameSize(image);
-            Cv.Cv2.Max(Mat, other, Mat);
             if (Mat.Depth() == Cv.MatType.CV_8U) Cv.Cv2.BitwiseOr(Mat, other, Mat);
+            else Cv.Cv2.Max(Mat, other, Mat);
         }
 
         /// <summary>ORs <paramref name="image"/> into this image at (x, y); what falls outside is dropped.</summary>
@@ -585,7 +579,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Replace(binary.Clone());
         }
 
-        /// <summary>A morphology operation with a kernel of <paramref name="kernelSize"/>; with <paramref name="isBinary"/> the result is binarized at half scale.</summary>
+        /// <summary>
+        /// A grey-level morphology operation with a kernel of <paramref name="kernelSize"/> (at least 1).
+        /// <paramref name="isBinary"/> marks a binary mask, which the operation keeps binary.
+        /// </summary>
         public void Morphology(MorphologyType morphologyType, int kernelSize, KernelShape kernelShape = KernelShape.Rectangle, bool isBinary = false)
         {
             var shape = kernelShape == KernelShape.Ellipse ? Cv.MorphShapes.Ellipse : kernelShape == KernelShape.Cross ? Cv.MorphShapes.Cross : Cv.MorphShapes.Rect;
@@ -598,12 +595,9 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 case MorphologyType.Open: type = Cv.MorphTypes.Open; break;
                 case MorphologyType.Close: type = Cv.MorphTypes.Close; break;
                 case MorphologyType.Gradient: type = Cv.MorphTypes.Gradient; break;
-                case MorphologyType.TopHat: type = Cv.MorphTypes.TopHat; break;
-                case MorphologyType.BlackHat: type = Cv.MorphTypes.BlackHat; break;
                 default: throw new ArgumentOutOfRangeException(nameof(morphologyType));
             }
             Cv.Cv2.MorphologyEx(Mat, Mat, type, kernel);
-            if (isBinary) Replace(Binarize(Mat, 0.5, false));
         }
 
         public void GaussianFilter(int kernelSize, double sigma = 0)
