@@ -8,7 +8,8 @@ public enum RuleBaseType
 	None,
 	ImageProcessing,
 	ScoreMapProcessing,
-	ShapeExtract,
+	ShapeExtraction,
 	Alignment,
-	LuminanceClassification
+	LuminanceClassification,
+	ShapeExtract = ShapeExtraction
 }

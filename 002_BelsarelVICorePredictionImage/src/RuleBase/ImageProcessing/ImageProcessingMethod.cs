@@ -26,5 +26,6 @@ public enum ImageProcessingMethod
 	Closing,
 	Blob,
 	Fill,
-	BrightnessAndContrast
+	BrightnessAndContrast,
+	None = Input
 }

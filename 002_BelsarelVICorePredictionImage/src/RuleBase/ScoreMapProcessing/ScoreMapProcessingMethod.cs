@@ -22,5 +22,6 @@ public enum ScoreMapProcessingMethod
 	WaterShed,
 	Blob,
 	Fill,
-	Resize
+	Resize,
+	None = Input
 }

@@ -16,5 +16,6 @@ public enum ShapeExtractionMethod
 	LineLength,
 	PolygonApproximation,
 	FarthestDistance,
-	LineSlope
+	LineSlope,
+	None = InputContour
 }
