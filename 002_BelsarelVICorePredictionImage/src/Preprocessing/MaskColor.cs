@@ -7,5 +7,10 @@ public enum MaskColor
 {
 	Transpose,
 	Black,
-	White
+	White,
+	Red,
+	Magenta,
+	Transparency = Transpose,
+	Default = Transpose,
+	None = Transpose
 }

@@ -7,5 +7,6 @@ public enum MaskType
 {
 	Segmented,
 	SegmentedInverse,
-	Fixed
+	Fixed,
+	AddFixedMask = Fixed
 }

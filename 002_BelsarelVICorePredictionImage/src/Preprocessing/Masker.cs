@@ -262,6 +262,8 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
                 case MaskColor.Transpose: return Color.Transparent;
                 case MaskColor.Black: return Color.Black;
                 case MaskColor.White: return Color.White;
+                case MaskColor.Red: return Color.Red;
+                case MaskColor.Magenta: return Color.Magenta;
                 default: throw new ArgumentOutOfRangeException(maskColor.ToString());
             }
         }

@@ -6,5 +6,7 @@ namespace Belsarel.VI.Core.Prediction.Image.RuleBase.ShapeExtraction;
 public enum InputContourType
 {
 	Image,
-	ScoreMap
+	ScoreMap,
+	OriginalImage = Image,
+	Binary = Image
 }
