@@ -27,9 +27,20 @@ namespace Belsarel.VI.Core.Prediction.Image.RuleBase.Alignment
 				if (alignmentData.Number > endNumber)
 					continue;
 
+				if (alignmentData.AlignmentMethod == AlignmentMethod.None)
+					continue;
+
 				alignmentData.AlignmentProcessing.Process(null);
 			}
 
+			return null;
+		}
+
+		/// <summary>
+		/// Process reads no input, so there is none to make.
+		/// </summary>
+		public override IRuleBaseInputData CreateInputData(Preprocessing.ProcessingImageBuffer processingImageBuffer)
+		{
 			return null;
 		}
 	}

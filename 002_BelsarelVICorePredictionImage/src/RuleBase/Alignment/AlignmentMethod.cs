@@ -8,5 +8,6 @@ public enum AlignmentMethod
 	Input,
 	TemplateMatching,
 	FeatureMatchingAKAZE,
-	FeatureMatchingORB
+	FeatureMatchingORB,
+	None = Input
 }
