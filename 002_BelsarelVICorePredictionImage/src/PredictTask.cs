@@ -415,7 +415,7 @@ namespace Belsarel.VI.Core.Prediction.Image
                                 }
                                 #endregion
 
-                                var clsRegion = new SegmentationClassOutput() { ClassName = scoreMap.Key, ScoreMap = new ScoreMap(img.ToBytes()) };
+                                var clsRegion = new SegmentationClassOutput() { ClassName = scoreMap.Key, ScoreMap = new ScoreMap(img.ToBytes(".png")) };
                                 segRegion.Classes.Add(clsRegion);
                             }
                             taskOutput.Regions.Add(segRegion);

@@ -154,7 +154,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
 
 								// The new buffer owns the crop. Its classifier output gets a
 								// separate clone and reuses the source Scores.
-								results.Add(new ProcessingImageBuffer(cropedImage, ownsImage: true) { BoundingBox = box, MaskImage = cropedMaskImage, IsMasked = imageBuffer.IsMasked, Output = new ImageClassifierOutput() { InputImage = cropedImage.Clone(), Scores = imageClassifierOutput.Scores } });
+								results.Add(new ProcessingImageBuffer(cropedImage, disposableImage: true) { BoundingBox = box, MaskImage = cropedMaskImage, IsMasked = imageBuffer.IsMasked, Output = new ImageClassifierOutput() { InputImage = cropedImage.Clone(), Scores = imageClassifierOutput.Scores } });
 							}
 						}
 					}
