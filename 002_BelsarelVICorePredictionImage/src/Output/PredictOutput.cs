@@ -11,6 +11,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Output
     /// </summary>
     [Serializable]
     [DataContract]
+    [KnownType(typeof(TaskOutput))]
     [KnownType(typeof(SegmentationTaskOutput))]
     [KnownType(typeof(ClassificationTaskOutput))]
     [KnownType(typeof(TextDetectionTaskOutput))]

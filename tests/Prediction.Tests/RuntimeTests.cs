@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Belsarel.VI.Core.Data;
+using Belsarel.VI.Core.Engine;
+using Belsarel.VI.Core.Prediction.Image.Inspection;
+using Belsarel.VI.Core.Prediction.Image.Output;
+using Belsarel.VI.Core.Prediction.Image.Preprocessing;
+using Belsarel.VI.Core.Prediction.Image.RuleBase.ImageProcessing;
+using Belsarel.VI.Core.Serialization;
+using Ionic.Zip;
+using OpenCvSharp;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Belsarel.VI.Core.Prediction.Image.Tests
+{
+    /// <summary>
+    /// A runtime of a grayscale rule-base task with a classification child on the native
+    /// classifier stand-in, whose inspection answers "NG" for a bright image.
+    /// </summary>
+    public class RuntimeTests : IDisposable
+    {
+        private readonly string _location = Directory.CreateTempSubdirectory("runtime").FullName;
+
+        private PredictRuntime MakeRuntime()
+        {
+            File.WriteAllText(Path.Combine(_location, "model.pt"), "model");
+            var classifier = new LibTorchImageClassifier { ModelFilePath = "model.pt", OutputClassNames = new[] { "dark", "bright" } };
+
+            var item = new TaskInspectionItem { MatchedValue = "NG" };
+            item.AppendCondition(new ClassificationInspectionItemCondition { ClassName = "bright", LogicalOperator = LogicalOperator.Or });
+            var inspector = new TaskInspector { DefaultResult = "OK" };
+            inspector.AppendItem(item);
+            var classify = new PredictTask(false, null, null, false, null, null, null, new CropNoneProcessor(), null, classifier, "classify") { Inspector = inspector };
+
+            var dataList = new ImageProcessingDataList();
+            dataList.Add(new ImageProcessingData(ImageProcessingMethod.Input, null, 0));
+            dataList.Add(new ImageProcessingData(ImageProcessingMethod.Grayscale, new GrayscaleImageProcessing(GrayscaleType.NTSC), 0));
+            var gray = new RuleBaseTask(dataList, null, new CropNoneProcessor(), null, "gray", null);
+            gray.Children.Add(classify);
+
+            return new PredictRuntime { Tasks = new List<ImageProcessingTask> { gray }, Version = new Version(1, 0, 0, 0), ImageChannelNum = 3 };
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_location, true);
+        }
+
+        [Fact]
+        public void Load_RefusesWithoutLicence_AndLeavesNoTempFolder()
+        {
+            var exportFile = Path.Combine(_location, "..", Path.GetFileName(_location) + PredictRuntime.Extension);
+            MakeRuntime().Save(_location, exportFile);
+            var temp = Directory.CreateTempSubdirectory("tmp").FullName;
+            var oldTemp = Environment.GetEnvironmentVariable("TMPDIR");
+            try
+            {
+                Environment.SetEnvironmentVariable("TMPDIR", temp);
+                var e = Assert.ThrowsAny<Exception>(() => PredictRuntime.Load(exportFile));
+                Assert.Contains("ライセンス", e.Message);
+                Assert.Empty(Directory.EnumerateFileSystemEntries(temp));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TMPDIR", oldTemp);
+                Directory.Delete(temp, true);
+                File.Delete(exportFile);
+            }
+        }
+
+        [Fact]
+        public void Save_WritesProtectedZipWithRuntimeJson()
+        {
+            var exportFile = Path.Combine(_location, "..", Path.GetFileName(_location) + PredictRuntime.Extension);
+            try
+            {
+                MakeRuntime().Save(_location, exportFile);
+                using (var zip = ZipFile.Read(exportFile))
+                {
+                    var entry = zip["PredictRuntime.json"];
+                    Assert.NotNull(entry);
+                    Assert.Equal(EncryptionAlgorithm.WinZipAes256, entry.Encryption);
+                    Assert.Throws<BadPasswordException>(() => entry.Extract(Stream.Null));
+                }
+            }
+            finally
+            {
+                File.Delete(exportFile);
+            }
+        }
+
+        [Theory]
+        [InlineData(false, 230, "NG")]
+        [InlineData(true, 20, "OK")]
+        public void RuntimeJson_ReadInitialisedAndPredicted(bool parallel, byte brightness, string verdict)
+        {
+            var written = MakeRuntime();
+            written.IsParallelPredictTasks = parallel;
+            written.Save(_location, Path.Combine(_location, "..", Path.GetFileName(_location) + ".zip"));
+            File.Delete(Path.Combine(_location, "..", Path.GetFileName(_location) + ".zip"));
+
+            var jsonPath = Path.Combine(_location, "PredictRuntime.json");
+            using (var runtime = JsonSerializer.Deserialize<PredictRuntime>(jsonPath))
+            using (var image = TestImages.Make(32, 32, 3, background: brightness))
+            {
+                runtime.Initialize(jsonPath);
+                var output = runtime.Predict(image);
+
+                Assert.Equal(new[] { "classify", "gray" }, output.TaskOutputs.Select(task => task.Name).OrderBy(name => name));
+                var classification = Assert.IsType<ClassificationTaskOutput>(output.TaskOutputs.Single(task => task.Name == "classify"));
+                Assert.Equal("gray", classification.ParentTaskName);
+                Assert.Equal(verdict, classification.InspectionOutput.TotalResult);
+
+                var reloaded = PredictOutput.LoadFromJson(JsonSerializer.ToJsonString(output));
+                Assert.Equal(32, reloaded.InputWidth);
+                Assert.Equal(verdict, reloaded.TaskOutputs.Single(task => task.Name == "classify").InspectionOutput.TotalResult);
+            }
+        }
+    }
+}
