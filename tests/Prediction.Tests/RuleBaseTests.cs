@@ -36,17 +36,20 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
         }
 
         [Fact]
-        public void ScoreMapProcessing_WaterShedAndBlobKeepTheLargeRegion()
+        public void ScoreMapProcessing_WaterShedGrowsThePartAndBlobDropsTheSpeck()
         {
             var dataList = new ScoreMapProcessingDataList();
             dataList.Add(new ScoreMapProcessingData(ScoreMapProcessingMethod.Input, null, 0));
             dataList.Add(new ScoreMapProcessingData(ScoreMapProcessingMethod.WaterShed, new WaterShedScoreMapProcessing(0.8, 0.2), 0));
             dataList.Add(new ScoreMapProcessingData(ScoreMapProcessingMethod.Blob, new BlobScoreMapProcessing(0, -1, 100, -1), 0));
 
-            using (var image = TestImages.Make(64, 64, 3, background: 128))
+            // The image shows a 30x30 part; the score map is sure of its 20x20 core only, unsure
+            // of the rest of it, and has a small speck elsewhere.
+            using (var image = TestImages.Make(64, 64, 3, mat => mat.Rectangle(new Rect(5, 5, 30, 30), Scalar.White, -1)))
             using (var scoreMap = TestImages.Make(64, 64, 1, mat =>
             {
-                mat.Rectangle(new Rect(5, 5, 20, 20), Scalar.All(255), -1);
+                mat.Rectangle(new Rect(5, 5, 30, 30), Scalar.All(128), -1);
+                mat.Rectangle(new Rect(10, 10, 20, 20), Scalar.All(255), -1);
                 mat.Rectangle(new Rect(50, 50, 5, 5), Scalar.All(255), -1);
             }))
             {
@@ -55,7 +58,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
 
                 var map = output.ScoreMaps["defect"];
                 var count = TestImages.CountNonZero(map);
-                Assert.Equal(20 * 20, count);
+                Assert.InRange(count, 27 * 27, 30 * 30);
                 output.Dispose();
             }
         }
