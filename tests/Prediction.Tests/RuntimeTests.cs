@@ -41,7 +41,11 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             var gray = new RuleBaseTask(dataList, null, new CropNoneProcessor(), null, "gray", null);
             gray.Children.Add(classify);
 
-            return new PredictRuntime { Tasks = new List<ImageProcessingTask> { gray }, Version = new Version(1, 0, 0, 0), ImageChannelNum = 3 };
+            File.WriteAllText(Path.Combine(_location, "judge.csx"), "TaskOutputs.Count == 2");
+            var judge = new ScriptTask { Name = "judge", UseScript = true, ScriptPath = "judge.csx" };
+            judge.Inspector.DefaultResult = "OK";
+
+            return new PredictRuntime { Tasks = new List<ImageProcessingTask> { gray }, ScriptTask = judge, Version = new Version(1, 0, 0, 0), ImageChannelNum = 3 };
         }
 
         public void Dispose()
@@ -106,10 +110,11 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             using (var runtime = JsonSerializer.Deserialize<PredictRuntime>(jsonPath))
             using (var image = TestImages.Make(32, 32, 3, background: brightness))
             {
-                runtime.Initialize(jsonPath);
+                runtime.Initialize(jsonPath, scriptParameterType: typeof(TestScriptParameter));
                 var output = runtime.Predict(image);
 
-                Assert.Equal(new[] { "classify", "gray" }, output.TaskOutputs.Select(task => task.Name).OrderBy(name => name));
+                Assert.Equal(new[] { "classify", "gray", "judge" }, output.TaskOutputs.Select(task => task.Name).OrderBy(name => name));
+                Assert.IsType<ScriptTaskOutput>(output.TaskOutputs.Last());
                 var classification = Assert.IsType<ClassificationTaskOutput>(output.TaskOutputs.Single(task => task.Name == "classify"));
                 Assert.Equal("gray", classification.ParentTaskName);
                 Assert.Equal(verdict, classification.InspectionOutput.TotalResult);
