@@ -253,7 +253,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
         }
 
         /// <summary>
-        /// Any MaskColor outside the three handled values throws ArgumentOutOfRangeException.
+        /// Any MaskColor outside the handled values throws ArgumentOutOfRangeException.
         /// </summary>
         public static Color GetColor(MaskColor maskColor)
         {
