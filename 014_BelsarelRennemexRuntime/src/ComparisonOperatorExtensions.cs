@@ -14,7 +14,7 @@ namespace Belsarel.Rennemex.Runtime
         /// </summary>
         /// <param name="comparisonOperator">比較演算子。</param>
         /// <returns><see cref="ComparisonOperator"/></returns>
-        public static ComparisonOperator ConvertComparisonOperator(Belsarel.VI.Core.Data.ComparisonOperator comparisonOperator)
+        public static ComparisonOperator ConvertComparisonOperator(this Belsarel.VI.Core.Data.ComparisonOperator comparisonOperator)
         {
             // Maps the core operator one to one onto this runtime's ComparisonOperator. Any value
             // outside the six named members, such as an integer cast to the enum, throws
@@ -46,7 +46,7 @@ namespace Belsarel.Rennemex.Runtime
         /// <param name="comparisonOperator">サイズ制限付き比較演算子。</param>
         /// <returns><see cref="ComparisonOperator"/></returns>
         public static ComparisonOperator ConvertComparisonOperator(
-            Belsarel.VI.Core.Data.ComparisonSizeLimitedOperator comparisonOperator)
+            this Belsarel.VI.Core.Data.ComparisonSizeLimitedOperator comparisonOperator)
         {
             // The size-limited operator has only the four ordering comparisons, so Equal and
             // NotEqual never come out of this overload. Any other value throws

@@ -569,6 +569,13 @@ namespace Belsarel.Rennemex.Runtime
     }
 
     /// <summary>
+    /// The interface of inspection item condition about Script.
+    /// </summary>
+    public interface IScriptInspectionItemCondition : ITaskInspectionItemCondition
+    {
+    }
+
+    /// <summary>
     /// Provides information regarding results of image processing by script.
     /// </summary>
     public interface IScriptTaskResult : IPredictionTaskResult

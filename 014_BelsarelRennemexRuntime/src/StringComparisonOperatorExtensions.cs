@@ -8,7 +8,7 @@ namespace Belsarel.Rennemex.Runtime
     /// </summary>
     internal static class StringComparisonOperatorExtensions
     {
-        public static StringComparisonOperator ConvertComparisonOperator(VI.Core.Data.StringComparisonOperator comparisonOperator)
+        public static StringComparisonOperator ConvertComparisonOperator(this VI.Core.Data.StringComparisonOperator comparisonOperator)
         {
             // Members are mapped by name, not by cast, so the numeric values of the two enums need
             // not line up.

@@ -18,7 +18,7 @@ namespace Belsarel.Rennemex.Runtime
     /// from Load, which sets the host and runtime names, and Dispose asks the server to close that
     /// runtime.
     /// </summary>
-    public class WebPredictor : Core.IPredictor, IDisposable
+    public class WebPredictor : IPredictor, IDisposable
     {
         #region Variables
 
@@ -53,7 +53,7 @@ namespace Belsarel.Rennemex.Runtime
 
         public IReadOnlyCollection<string> TaskNames { get; set; }
 
-        public IReadOnlyCollection<Core.ITaskInspector> TaskInspectors { get; set; }
+        public IReadOnlyCollection<ITaskInspector> TaskInspectors { get; set; }
 
         #endregion
 
@@ -112,7 +112,7 @@ namespace Belsarel.Rennemex.Runtime
         /// it. The caller owns the result and must dispose it so the runtime is closed on the
         /// server.
         /// </summary>
-        public static Core.IPredictor Load(string hostName, string runtimeName)
+        public static IPredictor Load(string hostName, string runtimeName)
         {
             if (string.IsNullOrEmpty(hostName)) { throw new ArgumentNullException(nameof(hostName)); }
             if (string.IsNullOrEmpty(runtimeName)) { throw new ArgumentNullException(nameof(runtimeName)); }
@@ -162,13 +162,13 @@ namespace Belsarel.Rennemex.Runtime
         /// The file is read outside any try, so a missing or unreadable file throws its IO
         /// exception as-is, not wrapped in ApplicationException.
         /// </summary>
-        public Core.IPredictionResult Predict(string imageFilePath)
+        public IPredictionResult Predict(string imageFilePath)
         {
             if (string.IsNullOrEmpty(imageFilePath)) { throw new ArgumentNullException(nameof(imageFilePath)); }
 
             return Predict(File.ReadAllBytes(imageFilePath));
         }
-        public Core.IPredictionResult Predict(byte[] image)
+        public IPredictionResult Predict(byte[] image)
         {
             if (image == null) { throw new ArgumentNullException(nameof(image)); }
 
@@ -209,11 +209,11 @@ namespace Belsarel.Rennemex.Runtime
         /// sending. Any other type throws NotSupportedException; for a null image the exception
         /// message is null.
         /// </summary>
-        public virtual Core.IPredictionResult Predict(Core.IBelsarelImage image)
+        public virtual IPredictionResult Predict(IBelsarelImage image)
         {
             switch (image)
             {
-                case Core.IBelsarelImageInternal belsarelImage:
+                case IBelsarelImageInternal belsarelImage:
                     return Predict(belsarelImage.InternalImage.ToBytes("jpg"));
                 default:
                     throw new NotSupportedException(image?.GetType().ToString());

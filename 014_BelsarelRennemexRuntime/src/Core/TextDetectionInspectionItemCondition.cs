@@ -7,7 +7,7 @@ namespace Belsarel.Rennemex.Runtime.Core
     /// <summary>
     /// 文字検出検査項目条件クラス
     /// </summary>
-    internal class TextDetectionInspectionItemCondition : RuntimeImageInspection.TaskInspectionItemCondition, RuntimeImageInspection.ITextDetectionInspectionItemCondition
+    internal class TextDetectionInspectionItemCondition : TaskInspectionItemCondition, RuntimeImageInspection.ITextDetectionInspectionItemCondition
     {
         #region プロパティー
 
