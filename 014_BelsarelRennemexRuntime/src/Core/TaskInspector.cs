@@ -40,7 +40,7 @@ namespace Belsarel.Rennemex.Runtime.Core
         /// <summary>
         /// 内部のタスク検査
         /// </summary>
-        private CoreImageInspection.ITaskInspector InnerTaskInspector { get; set; }
+        internal CoreImageInspection.ITaskInspector InnerTaskInspector { get; private set; }
 
         /// <summary>
         /// インスタンスを生成する。
