@@ -76,6 +76,14 @@ namespace Belsarel.Rennemex.Runtime
                 throw new System.ArgumentNullException("runtimeFilePath");
             }
 
+            return Create(() => VI.Core.Prediction.Image.PredictRuntime.Load(runtimeFilePath, "", licenseDirectoryPath, pythonPath, typeof(ScriptParameter)));
+        }
+
+        /// <summary>
+        /// Builds a predictor over the runtime that loadRuntime gives, walking its tasks.
+        /// </summary>
+        internal static IPredictor Create(Func<VI.Core.Prediction.Image.IPredictRuntime> loadRuntime)
+        {
             Predictor predictor = null;
             try
             {
@@ -83,7 +91,7 @@ namespace Belsarel.Rennemex.Runtime
 
                 // Runtime is assigned before the task walk, so if the walk throws, Dispose in the
                 // catch block releases the loaded runtime.
-                predictor.Runtime = VI.Core.Prediction.Image.PredictRuntime.Load(runtimeFilePath, "", licenseDirectoryPath, pythonPath, typeof(ScriptParameter));
+                predictor.Runtime = loadRuntime();
 
                 List<string> taskNames = new List<string>();
                 List<ITaskInspector> taskInspectors = new List<ITaskInspector>();
