@@ -1,4 +1,4 @@
-using Belsarel.Rennemex.Runtime.Core;
+using PredictionResult = Belsarel.Rennemex.Runtime.Core.PredictionResult;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Data.OpenCv;
 using Belsarel.VI.Core.Prediction.Image.Inspection;
