@@ -106,13 +106,13 @@ namespace Belsarel.VI.App.Common
             this.TaskSettingsJson = JsonSerializer.ToJsonString(taskData);
             this.ResultJson = JsonSerializer.ToJsonString(taskOutput, new List<Type>() { typeof(TextDetectionTaskOutput) });
 
-            // The Select is deferred, so _TargetROIs re-reads targetROIs on every enumeration. The
-            // caller's sequence must stay unchanged afterwards.
+            // Copied into a list: the serializer cannot write a deferred Select, and later changes
+            // to the caller's sequence do not reach _TargetROIs.
             var targetROIs2 = targetROIs.Select(targetROI => new BoundingBox
             {
                 Angle = targetROI.Angle,
                 Rect = new System.Drawing.Rectangle(targetROI.X, targetROI.Y, targetROI.Width, targetROI.Height)
-            });
+            }).ToList();
 
             this._TargetROIs = targetROIs2;
             this.TargetROIsJson = JsonSerializer.ToJsonString(targetROIs2);
