@@ -76,12 +76,20 @@ namespace Belsarel.VI.App.Common
                 convertVirtualPathProc.StartInfo.ArgumentList.Add("-u");
                 convertVirtualPathProc.StartInfo.ArgumentList.Add(targetPath);
 
+                try
+                {
                 convertVirtualPathProc.Start();
                 convertVirtualPathProc.WaitForExit();
 
                 if (convertVirtualPathProc.ExitCode == 0)
                 {
                     isVirtual = true;
+                }
+                }
+                catch (System.ComponentModel.Win32Exception e)
+                {
+                    // wsl is Windows-only: where it cannot start, the path goes on as when wsl fails.
+                    LogManager.Logger.Debug("wsl not started: " + e.Message);
                 }
 
             }
