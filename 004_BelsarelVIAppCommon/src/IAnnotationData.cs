@@ -1,14 +1,11 @@
-using System;
-
 namespace Belsarel.VI.App.Common
 {
     /// <summary>
     /// 画像一枚のアノテーション (<see cref="AnnotationData"/>)。
     /// </summary>
-    public interface IAnnotationData : IDisposable
+    public interface IAnnotationData
     {
         bool IsTrainable { get; }
-        TaskType AnnotationType { get; }
         bool IsTrain { get; set; }
     }
 }

@@ -21,7 +21,7 @@ namespace Belsarel.VI.App.Common.Tests
         public BoundingBox SubImagePosition => null;
         public event EventHandler SubImageUpdated { add { } remove { } }
         public TaskData TaskData => null;
-        public TaskType TaskType => AnnotationData.AnnotationType;
+        public TaskType TaskType => TaskType.Classification;
         public IAnnotationData AnnotationData { get; set; }
         public IPredictionData PredictionData { get; set; }
         public IReadOnlyList<IBoundingBox> ROIs => null;
