@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf (Behavior, Behavior<T>, Interaction, TypeConstraint): plain stand-in.
-// Behaviors listed in XAML under <i:Interaction.Behaviors> are attached to the element that holds them.
+// Behaviors listed in XAML under <i:Interaction.Behaviors> are attached to the element that holds them (triggers
+// under <i:Interaction.Triggers>: see Triggers.cs).
 using System;
 using System.Collections.Specialized;
 using System.Windows;
@@ -144,6 +145,25 @@ namespace Microsoft.Xaml.Behaviors
             }
 
             return behaviors;
+        }
+
+        private static readonly DependencyProperty ShadowTriggersProperty = DependencyProperty.RegisterAttached(
+            "ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
+
+        /// <summary>
+        /// The element's triggers; a trigger added to the collection listens on the element.
+        /// </summary>
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(ShadowTriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection();
+                obj.SetValue(ShadowTriggersProperty, triggers);
+                triggers.Attach(obj);
+            }
+
+            return triggers;
         }
     }
 
