@@ -73,8 +73,15 @@ namespace Prism.Services.Dialogs
             var loaded = false;
             var closeRequested = false;
 
-            Action<IDialogResult> requestClose = result =>
+            Action<IDialogResult> requestClose = null;
+            requestClose = result =>
             {
+                if (window is System.Windows.Threading.DispatcherObject dispatcherObject && !dispatcherObject.CheckAccess())
+                {
+                    dispatcherObject.Dispatcher.Invoke(() => requestClose(result));
+                    return;
+                }
+
                 window.Result = result;
                 if (loaded)
                 {
