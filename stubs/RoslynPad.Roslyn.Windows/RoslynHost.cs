@@ -32,10 +32,11 @@ namespace RoslynPad.Roslyn
     public class RoslynHostReferences
     {
         /// <summary>
-        /// The core library with the usual namespaces imported.
+        /// The core libraries with the usual namespaces imported.
         /// </summary>
         public static RoslynHostReferences NamespaceDefault { get; } = new RoslynHostReferences(
-            ImmutableArray.Create<MetadataReference>(MetadataReference.CreateFromFile(typeof(object).Assembly.Location)),
+            new[] { typeof(object).Assembly, Assembly.Load("System.Runtime"), typeof(Enumerable).Assembly }
+                .Select(assembly => (MetadataReference)MetadataReference.CreateFromFile(assembly.Location)).ToImmutableArray(),
             ImmutableArray.Create("System", "System.Collections.Generic", "System.IO", "System.Linq", "System.Text", "System.Threading.Tasks"));
 
         private RoslynHostReferences(ImmutableArray<MetadataReference> references, ImmutableArray<string> imports)
