@@ -102,6 +102,7 @@ namespace Prism.Regions
 
         private void Execute(string name, NavigationContext context, Action<NavigationResult> callback)
         {
+            var view = FindView(name, context) ?? CreateView(name);
             var active = _region.ActiveView;
             if (active != null)
             {
@@ -111,7 +112,6 @@ namespace Prism.Regions
                 }
             }
 
-            var view = FindView(name, context) ?? CreateView(name);
             _region.Activate(view);
             _journal.Record(new JournalEntry(context.Uri, context.Parameters));
             foreach (var aware in ViewAndViewModel(view).OfType<INavigationAware>())
