@@ -1,7 +1,7 @@
 // Stand-in for Prism.Regions.RegionNavigationService and its journal (Prism 7): plain stand-in. Navigating asks
-// the shown view (and its view model) to confirm, calls OnNavigatedFrom on it, reuses a view of the target that
-// says it is the navigation target or creates the registered view with its view model, shows it, calls
-// OnNavigatedTo and records the step for GoBack.
+// the shown view (and its view model) to confirm, takes a view of the target already in the region that says it
+// is the navigation target or creates the registered view with its view model, calls OnNavigatedFrom on the shown
+// view, shows the target, calls OnNavigatedTo on it and records the step for GoBack.
 using System;
 using System.Collections.Generic;
 using System.Linq;
