@@ -270,7 +270,7 @@ namespace Belsarel.VI.App.Common.Components
 
             var rgbColor = ColorConverter.ToMediaColor(store[SelectedClassData]);
             DialogParameters parameters = new DialogParameters();
-            parameters.Add("TARGET_COLOR", rgbColor);
+            parameters.Add("SelectedColor", rgbColor);
 
             var result = DialogServices.ShowDialog("ColorPickerView", parameters);
             if (result.Result != ButtonResult.OK)
@@ -278,7 +278,7 @@ namespace Belsarel.VI.App.Common.Components
                 return;
             }
 
-            var newColor = ColorConverter.ToDrawingColor(result.Parameters.GetValue<Color>("TARGET_COLOR"));
+            var newColor = ColorConverter.ToDrawingColor(result.Parameters.GetValue<Color>("SelectedColor"));
             EditImage.TaskData.UpdateClassColor(SelectedClassData, newColor);
             // sf is updated as well, so the repaint uses the new colour without rebuilding sf.
             sf[SelectedClassData] = newColor;

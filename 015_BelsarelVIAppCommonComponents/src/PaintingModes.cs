@@ -15,6 +15,13 @@ namespace Belsarel.VI.App.Common.Components
         FillAuto,
         EraserBlob,
         SuperPixel,
-        Idling
+        Idling,
+        // Other names the callers use for the same modes.
+        AutoFill = FillAuto,
+        BlobErase = EraserBlob,
+        EraseBlob = EraserBlob,
+        Eraser = Erase,
+        FillErase = EraseFill,
+        FillPaint = PaintFill,
     }
 }

@@ -16,6 +16,12 @@ namespace Belsarel.VI.App.Common.Components
         /// <summary>
         /// 開発者
         /// </summary>
-        Develop
+        Develop,
+        /// <summary>
+        /// 未設定
+        /// </summary>
+        None = -1,
+        // Another name the callers use.
+        Developer = Develop,
     }
 }

@@ -16,6 +16,10 @@ namespace Belsarel.VI.App.Common.Components.Model.Licensing
         /// <summary>
         /// Deactivation
         /// </summary>
-        Deactivation
+        Deactivation,
+        /// <summary>
+        /// Resume: the wizard opened at a start without a valid licence; the user picks the action
+        /// </summary>
+        Resume,
     }
 }

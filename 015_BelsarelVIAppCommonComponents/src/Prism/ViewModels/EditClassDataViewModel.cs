@@ -75,7 +75,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             var currentColorMedia = ColorConverter.ToMediaColor(ClassColor);
             var dialogParam = new DialogParameters
             {
-                { "SelectedColorParameter", currentColorMedia }
+                { "SelectedColor", currentColorMedia }
             };
             var result = DialogServices.ShowDialog("SelectColorDialogView", dialogParam);
             // Any result other than OK leaves the colour unchanged.
@@ -83,7 +83,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             {
                 return;
             }
-            var selectedColor = ColorConverter.ToDrawingColor(result.Parameters.GetValue<System.Windows.Media.Color>("SelectedColorParameter"));
+            var selectedColor = ColorConverter.ToDrawingColor(result.Parameters.GetValue<System.Windows.Media.Color>("SelectedColor"));
             // The local property is updated first, then the same colour is written to TaskData.
             ClassColor = selectedColor;
 

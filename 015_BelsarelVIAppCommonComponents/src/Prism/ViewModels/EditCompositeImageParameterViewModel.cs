@@ -897,7 +897,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 
 
             this.DialogService.ShowDialog(
-                VisualProgressViewModel.ID,
+                ProgressMessageViewModel.ID,
                 parameters,
                 (result) =>
                 {
@@ -943,7 +943,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 // ShowDialog is modal and returns only after the worker finishes. By the line
                 // after the try block, successfulImaging holds its final value.
                 this.DialogService.ShowDialog(
-                    VisualProgressViewModel.ID,
+                    ProgressMessageViewModel.ID,
                     parameters,
                     (result) =>
                     {
@@ -1312,7 +1312,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             parameters.Add(ProgressMessageParameter.Key, progressMessageParameter);
 
             this.DialogService.ShowDialog(
-                VisualProgressViewModel.ID,
+                ProgressMessageViewModel.ID,
                 parameters,
                 (result) =>
                 {
@@ -1434,7 +1434,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             parameters.Add(ProgressMessageParameter.Key, progressMessageParameter);
 
             this.DialogService.ShowDialog(
-                VisualProgressViewModel.ID,
+                ProgressMessageViewModel.ID,
                 parameters,
                 (_) =>
                 {

@@ -21,5 +21,15 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
         /// いいえ
         /// </summary>
         No,
+        /// <summary>
+        /// 戻る (キャンセルの位置)
+        /// </summary>
+        Back = Cancel,
+        /// <summary>
+        /// いいえ側 (キャンセル / いいえ)
+        /// </summary>
+        NoActive = No,
+        // Another name the callers use.
+        Ok = OK,
     }
 }

@@ -6,6 +6,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
     public class MessageParameter
     {
         /// <summary>
+        /// Dialog parameter key under which the message dialog reads this parameter.
+        /// </summary>
+        public const string Key = "MessageParameter";
+
+        /// <summary>
         /// OK ボタンで表示される文字列
         /// </summary>
         public string OKText { get; set; }

@@ -16,6 +16,29 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
         /// <summary>
         /// はい / いいえ
         /// </summary>
-        YesNo
+        YesNo,
+        /// <summary>
+        /// 警告 (OK)
+        /// </summary>
+        Warning = 4,
+        /// <summary>
+        /// エラー (OK)
+        /// </summary>
+        Error = 8,
+        /// <summary>
+        /// 質問 (OK / キャンセル)
+        /// </summary>
+        Question = 16,
+        /// <summary>
+        /// 確認 (はい / いいえ)
+        /// </summary>
+        PromptYesNo = Question | YesNo,
+        /// <summary>
+        /// 警告 (OK / 戻る)
+        /// </summary>
+        WarningBack = Warning | OKCancel,
+        // Other names the callers use for the same styles.
+        Ok = OK,
+        OkCancel = OKCancel,
     }
 }

@@ -11,6 +11,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
     /// </summary>
     public class MessageViewModel : DialogWindowViewModel
     {
+        /// <summary>
+        /// Dialog name under which PrismModule registers this dialog.
+        /// </summary>
+        public const string ID = DialogNames.MessageViewModel;
+
         public string Message
         {
             get => _message;

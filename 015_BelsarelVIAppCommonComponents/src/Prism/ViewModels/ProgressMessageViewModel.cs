@@ -16,6 +16,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
     public class ProgressMessageParameter
     {
         /// <summary>
+        /// Dialog parameter key under which the progress dialog reads this parameter.
+        /// </summary>
+        public const string Key = "ProgressMessageParameter";
+
+        /// <summary>
         /// Default arguments mean leave unchanged: null strings, a currentValue below 0, a maxValue
         /// of 0 or less, or a null isIndeterminate.
         /// </summary>
@@ -38,6 +43,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 
     public class ProgressMessageViewModel : DialogWindowViewModel, IDisposable
     {
+        /// <summary>
+        /// Dialog name under which PrismModule registers this dialog.
+        /// </summary>
+        public const string ID = DialogNames.ProgressMessageViewModel;
+
         public string? Message
         {
             get => _message;

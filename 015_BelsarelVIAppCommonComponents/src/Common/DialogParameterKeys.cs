@@ -1,0 +1,15 @@
+namespace Belsarel.VI.App.Common.Components.Common
+{
+    /// <summary>
+    /// Keys under which callers hand a dialog its parameter object; each equals the name of the
+    /// parameter class the dialog reads.
+    /// </summary>
+    public static class DialogParameterKeys
+    {
+        public const string Parameter = "AppVersionParameter";
+
+        public const string MessageParameterKey = "MessageParameter";
+
+        public const string ProgressMessageParameterKey = "ProgressMessageParameter";
+    }
+}
