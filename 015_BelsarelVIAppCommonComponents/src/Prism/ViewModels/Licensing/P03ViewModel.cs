@@ -1,4 +1,3 @@
-using Belsarel.VI.App.Common.Components.Common.Extensions;
 using Belsarel.VI.App.Common.Components.Model.Licensing;
 using Belsarel.VI.Core.Licensing;
 using Belsarel.VI.Core.Logging;
