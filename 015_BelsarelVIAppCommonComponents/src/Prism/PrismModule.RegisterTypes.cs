@@ -1,7 +1,11 @@
 using Prism.Ioc;
 
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
+using Belsarel.VI.App.Common.Components.Prism.ViewModels.Licensing;
 using Belsarel.VI.App.Common.Components.Prism.Views;
+using Belsarel.VI.App.Common.Components.Prism.Views.Licensing;
+using Belsarel.VI.App.Common.Components.Prism.Views.Picker;
+using Belsarel.VI.App.Common.Components.ViewModels;
 
 namespace Belsarel.VI.App.Common.Components.Prism
 {
@@ -20,6 +24,21 @@ namespace Belsarel.VI.App.Common.Components.Prism
                 ViewNames.MessageView, DialogNames.MessageViewModel, DialogNames.MessageDialog, ViewServiceFullClassName.MessageView);
             RegisterDialog<ProgressMessageView, ProgressMessageViewModel>(containerRegistry,
                 ViewNames.ProgressMessageView, DialogNames.ProgressMessageViewModel, DialogNames.ProgressMessageDialog);
+            RegisterDialog<AppVersionView, AppVersionViewModel>(containerRegistry,
+                ViewNames.AppVersionDialogView, nameof(AppVersionView));
+            RegisterDialog<ColorPickerView, PaintColorChangeDialogViewModel>(containerRegistry,
+                ViewNames.PaintColorChangeDialog, DialogNames.SelectColor, DialogNames.ColorPickerDialog,
+                DialogNames.ColorPickerView, DialogNames.SelectColorDialogView);
+
+            // Licence wizard: the dialog and its pages, navigated by their view model names.
+            RegisterDialog<LicenseWizardView, LicenseWizardViewModel>(containerRegistry,
+                ViewNames.LicenseWizardView, DialogNames.LicenseWizardViewModel);
+            RegisterForNavigation<P01View, P01ViewModel>(containerRegistry, nameof(P01ViewModel));
+            RegisterForNavigation<P02View, P02ViewModel>(containerRegistry, nameof(P02ViewModel));
+            RegisterForNavigation<P03View, P03ViewModel>(containerRegistry, nameof(P03ViewModel));
+            RegisterForNavigation<P04View, P04ViewModel>(containerRegistry, nameof(P04ViewModel));
+            RegisterForNavigation<P05View, P05ViewModel>(containerRegistry, nameof(P05ViewModel));
+            RegisterForNavigation<P08View, P08ViewModel>(containerRegistry, nameof(P08ViewModel));
         }
 
         private static void RegisterDialog<TView, TViewModel>(IContainerRegistry containerRegistry, params string[] names)
