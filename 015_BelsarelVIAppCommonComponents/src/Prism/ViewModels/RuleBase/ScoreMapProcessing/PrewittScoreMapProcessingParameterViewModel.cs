@@ -25,9 +25,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
 
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
-            // Each navigation replaces the parameter. A null context or a missing "parameter"
+            // Each navigation replaces the parameter. A null context or a missing parameter
             // entry leaves it null.
-            PrewittScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<PrewittScoreMapProcessingParameter>("parameter");
+            PrewittScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<PrewittScoreMapProcessingParameter>(nameof(PrewittScoreMapProcessingParameter));
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext) => true;

@@ -137,7 +137,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
 
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
-            ResizeScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<ResizeScoreMapProcessingParameter>("parameter");
+            ResizeScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<ResizeScoreMapProcessingParameter>(nameof(ResizeScoreMapProcessingParameter));
 
             if (resizeScoreMapProcessingParameter == null) return;
             foreach (var resizeModeViewModel in resizeModeViewModels

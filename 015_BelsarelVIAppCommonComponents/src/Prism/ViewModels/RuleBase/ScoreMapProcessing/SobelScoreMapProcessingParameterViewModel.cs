@@ -38,9 +38,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
 
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
-            // Each navigation replaces the parameter. A null context or a missing "parameter"
+            // Each navigation replaces the parameter. A null context or a missing parameter
             // entry leaves it null.
-            SobelScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<SobelScoreMapProcessingParameter>("parameter");
+            SobelScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<SobelScoreMapProcessingParameter>(nameof(SobelScoreMapProcessingParameter));
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext) => true;

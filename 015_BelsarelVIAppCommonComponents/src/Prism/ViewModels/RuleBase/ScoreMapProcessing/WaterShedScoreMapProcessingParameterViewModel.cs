@@ -35,9 +35,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
 
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
-            // Each navigation replaces the parameter. A null context or a missing "parameter"
+            // Each navigation replaces the parameter. A null context or a missing parameter
             // entry leaves it null.
-            WaterShedScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<WaterShedScoreMapProcessingParameter>("parameter");
+            WaterShedScoreMapProcessingParameter = navigationContext?.Parameters.GetValue<WaterShedScoreMapProcessingParameter>(nameof(WaterShedScoreMapProcessingParameter));
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext) => true;

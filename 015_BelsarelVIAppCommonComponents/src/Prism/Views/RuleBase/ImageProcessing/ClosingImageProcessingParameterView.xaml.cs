@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Belsarel.VI.App.Common.Components.Prism.Views.RuleBase.ImageProcessing
+{
+    /// <summary>
+    /// Settings view of a rule-base step, navigated into RegionNames.RuleBaseParameterContent; its
+    /// view model is ClosingImageProcessingParameterViewModel.
+    /// </summary>
+    public partial class ClosingImageProcessingParameterView : UserControl
+    {
+        public ClosingImageProcessingParameterView()
+        {
+            InitializeComponent();
+        }
+    }
+}
