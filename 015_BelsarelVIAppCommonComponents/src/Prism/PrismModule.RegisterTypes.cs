@@ -39,7 +39,19 @@ namespace Belsarel.VI.App.Common.Components.Prism
             RegisterForNavigation<P04View, P04ViewModel>(containerRegistry, nameof(P04ViewModel));
             RegisterForNavigation<P05View, P05ViewModel>(containerRegistry, nameof(P05ViewModel));
             RegisterForNavigation<P08View, P08ViewModel>(containerRegistry, nameof(P08ViewModel));
+
+            RegisterEditDialogs(containerRegistry);
+            RegisterNavigationViews(containerRegistry);
+            RegisterRuleBaseSettingsViews(containerRegistry);
         }
+
+        // Parts of the registration that sit beside this file: edit dialogs (PrismModule.Dialogs.cs),
+        // navigation views (PrismModule.Navigation.cs), rule-base settings views (PrismModule.RuleBase.cs).
+        static partial void RegisterEditDialogs(IContainerRegistry containerRegistry);
+
+        static partial void RegisterNavigationViews(IContainerRegistry containerRegistry);
+
+        static partial void RegisterRuleBaseSettingsViews(IContainerRegistry containerRegistry);
 
         private static void RegisterDialog<TView, TViewModel>(IContainerRegistry containerRegistry, params string[] names)
             where TViewModel : global::Prism.Services.Dialogs.IDialogAware

@@ -62,9 +62,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Information
             // TypeList with no entry here throws KeyNotFoundException in ChangeControlNames.
             ControlNameDictionary = new Dictionary<InformationControlType, string>()
             {
-                {InformationControlType.TaskConnectionThumbnail,nameof(Contents.TaskConnectionThumbnailControl)},
-                {InformationControlType.SegmentationInformation,nameof(Contents.SegmentationInformation)},
-                {InformationControlType.RuleBaseParameter,nameof(Contents.RuleParameter)}
+                {InformationControlType.TaskConnectionThumbnail,nameof(Views.Information.Contents.TaskConnectionThumbnailView)},
+                {InformationControlType.SegmentationInformation,nameof(Views.Information.Contents.SegmentationInformationView)},
+                {InformationControlType.RuleBaseParameter,nameof(Views.Information.Contents.RuleBaseParameterView)}
             };
 
             LoadedCommand = new DelegateCommand(Loaded);

@@ -21,6 +21,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.Views.Information
             // Loads the markup and creates PrevButton, ViewAreaGrid and NextButton; those fields
             // stay null until this call returns.
             InitializeComponent();
+            Loaded += (sender, e) => (DataContext as ViewModels.Information.InformationControlViewModel)?.LoadedCommand.Execute();
         }
     }
 }

@@ -1,0 +1,36 @@
+using Prism.Ioc;
+
+using Belsarel.VI.App.Common.Components.Prism.ViewModels;
+using Belsarel.VI.App.Common.Components.Prism.Views;
+
+namespace Belsarel.VI.App.Common.Components.Prism
+{
+    public partial class PrismModule
+    {
+        /// <summary>
+        /// Registers the edit dialogs under their view names and the other names their callers use.
+        /// </summary>
+        static partial void RegisterEditDialogs(IContainerRegistry containerRegistry)
+        {
+            RegisterDialog<OverwriteMessageView, OverwriteMessageViewModel>(containerRegistry,
+                nameof(OverwriteMessageView), nameof(OverwriteMessageViewModel));
+            RegisterDialog<RenameClassView, RenameClassViewModel>(containerRegistry,
+                nameof(RenameClassView), DialogNames.CreateNewClass, DialogNames.EditClassNameDialogView);
+            RegisterDialog<RenameTaskView, RenameTaskViewModel>(containerRegistry,
+                nameof(RenameTaskView), DialogNames.RenameTaskViewModel, DialogNames.TaskNameDialog);
+            RegisterDialog<AppInstallerView, AppInstallerViewModel>(containerRegistry, nameof(AppInstallerView));
+            RegisterDialog<CreateAppConfigView, CreateAppConfigViewModel>(containerRegistry,
+                nameof(CreateAppConfigView), DialogNames.CreateConfigFileNameDialogView);
+            RegisterDialog<EditAppConfigView, EditAppConfigViewModel>(containerRegistry, nameof(EditAppConfigView));
+            RegisterDialog<EditCompositeImageParameterView, EditCompositeImageParameterViewModel>(containerRegistry,
+                nameof(EditCompositeImageParameterView), DialogNames.CompositeImageParameterEditViewModel);
+            RegisterDialog<EditFixedMaskView, EditFixedMaskViewModel>(containerRegistry,
+                nameof(EditFixedMaskView), DialogNames.EditFixedMaskWindow);
+            RegisterDialog<EditMaskView, EditMaskViewModel>(containerRegistry, nameof(EditMaskView));
+            RegisterDialog<EditPreprocessView, EditPreprocessViewModel>(containerRegistry, nameof(EditPreprocessView));
+            RegisterDialog<EditROIWindowView, EditROIWindowViewModel>(containerRegistry, nameof(EditROIWindowView));
+            RegisterDialog<EditTemplateImageView, EditTemplateImageViewModel>(containerRegistry, nameof(EditTemplateImageView));
+            RegisterDialog<ExplanationMaskView, ExplanationMaskViewModel>(containerRegistry, nameof(ExplanationMaskView));
+        }
+    }
+}
