@@ -608,7 +608,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase {
                     return alignmentDataList;
                 }
                 case RuleBaseType.LuminanceClassification: {
-                    var luminanceClassificationDataList = new LuminanceClassificationDataList(new ResourceDictionaryReader(null).GetValue<string>(nameof(this._parentTaskType)));
+                    var luminanceClassificationDataList = new LuminanceClassificationDataList(new ResourceDictionaryReader(null).GetValue<string>(Belsarel.VI.Core.Lang.GlobalLang.Unknown));
 
                     foreach (var ruleBaseBlock in this._ruleBaseBlocks) {
                         if (ruleBaseBlock is LuminanceClassificationBlock luminanceClassificationBlock) {
