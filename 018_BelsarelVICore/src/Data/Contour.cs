@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -9,7 +8,7 @@ using Cv = OpenCvSharp;
 namespace Belsarel.VI.Core.Data
 {
     /// <summary>The points of an outline, in the coordinates of the image it was found in.</summary>
-    public class ContourPoints : IEnumerable<PointD>
+    public class ContourPoints
     {
         internal Cv.Point[] Points { get; }
 
@@ -36,9 +35,6 @@ namespace Belsarel.VI.Core.Data
         {
             OpenCvImage.Of(image).DrawPolyline(Points, color, thickness, offsetX, offsetY);
         }
-
-        public IEnumerator<PointD> GetEnumerator() { return ToPoints(0, 0).GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>The holes of an outline.</summary>
@@ -55,14 +51,14 @@ namespace Belsarel.VI.Core.Data
         }
     }
 
-    /// <summary>The convex hull of an outline and how many of its dents lie in the depth bounds it was calculated with.</summary>
+    /// <summary>The convex hull of an outline and how many of its dents (at least a pixel deep) lie in the depth bounds it was calculated with.</summary>
     public class ConvexHull
     {
         public ContourPoints Points { get; }
         /// <summary>Number of dents (convexity defects) whose depth lies in the bounds.</summary>
         public int Count { get; }
         /// <summary>The deepest point of each counted dent.</summary>
-        public List<PointD> DefectPoints { get; }
+        internal List<PointD> DefectPoints { get; }
 
         internal ConvexHull(ContourPoints points, List<PointD> defectPoints) { Points = points; DefectPoints = defectPoints; Count = defectPoints.Count; }
 
@@ -189,7 +185,8 @@ namespace Belsarel.VI.Core.Data
                         foreach (var defect in Cv.Cv2.ConvexityDefects(Points.Points, indices))
                         {
                             var depth = defect.Item3 / 256.0;
-                            if (ContourList.InRange(depth, minLength, maxLength) && depth > 0)
+                            // Dents under a pixel deep are the outline's own pixel steps.
+                            if (depth >= 1.0 && ContourList.InRange(depth, minLength, maxLength))
                                 defects.Add(new PointD(Points.Points[defect.Item2].X, Points.Points[defect.Item2].Y));
                         }
                     }
