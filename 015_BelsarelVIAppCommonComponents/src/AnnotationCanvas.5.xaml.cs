@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Interactivity;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Belsarel.VI.App.Common.Components.Data;
 using Belsarel.VI.App.Common.Components.Model.Background;
 using Belsarel.VI.Core.Data;
 using Prism.Commands;

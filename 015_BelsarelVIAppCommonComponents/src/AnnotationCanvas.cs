@@ -1,7 +1,6 @@
 using Belsarel.VI.App.Common.Components.Model;
 using Belsarel.VI.App.Common.Components.Prism;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
-using Belsarel.VI.App.Common.Components.ViewModels.Annotation;
 using Prism.Commands;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Prism.Ioc;
 using Belsarel.VI.Core.Imaging;
 using Belsarel.VI.Core.Logging;
-using Belsarel.VI.App.Data;
 
 using System.Windows.Threading;
 

@@ -5,11 +5,7 @@ using System.Runtime.CompilerServices;
 
 using Microsoft.Win32;
 
-using Belsarel.VI.Core.Data.ImageProcessing;
-using Belsarel.VI.Core.Data.Dispatcher;
-using Belsarel.VI.Core.Data.Messaging;
 using Belsarel.VI.Core.Prediction.Image;
-using Belsarel.VI.App.Setting.UserSetting;
 using Belsarel.VI.Core.Data.OpenCv;
 using Belsarel.VI.Core.Logging;
 

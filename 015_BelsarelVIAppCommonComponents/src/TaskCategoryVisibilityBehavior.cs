@@ -1,4 +1,3 @@
-using Belsarel.VI.App.Common.UI;
 using Prism.Ioc;
 using System;
 using System.Collections.Generic;

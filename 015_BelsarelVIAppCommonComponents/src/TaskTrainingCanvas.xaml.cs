@@ -1,4 +1,3 @@
-using Belsarel.VI.App.Common.Components.Framework;
 using Belsarel.VI.App.Common.Components.Prism;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Prism.Commands;

@@ -30,7 +30,7 @@ namespace Belsarel.VI.App.Common.Components
         /// バックグラウンド表示のタイプ
         /// </summary>
         [DataMember(Name = "backgroundType")]
-        public Common.Components.Model.Background.BackgroundType BackgroundType
+        public Model.Background.BackgroundType BackgroundType
         {
             get
             {
@@ -49,7 +49,7 @@ namespace Belsarel.VI.App.Common.Components
         /// スーパーピクセル処理のパラメータ
         /// </summary>
         [DataMember(Name = "superPixelParameter")]
-        public Common.Components.Model.SuperPixelParameter SuperPixelParameter
+        public Model.SuperPixelParameter SuperPixelParameter
         {
             get
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prism.Commands;
-using Image = Belsarel.VI.Core.Data.Image;
 using IImage = Belsarel.VI.Core.Data.IImage;
 using System.Windows.Media.Imaging;
 using Belsarel.VI.Core.Prediction.Image.Preprocessing;

@@ -10,7 +10,6 @@ using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Logging;
 using Belsarel.VI.Core.Prediction.Image;
 using Belsarel.VI.Core.Prediction.Image.Preprocessing;
-using Belsarel.VI.Core.Prediction.Image.Processing;
 using Belsarel.VI.Core.Prediction.Image.RuleBase;
 using Belsarel.VI.Core.Serialization;
 using Microsoft.AppCenter.Crashes;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Media;
-using Belsarel.VI.App.Common.Components.Model.Definition;
 using Prism.Mvvm;
 
 namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Contents
