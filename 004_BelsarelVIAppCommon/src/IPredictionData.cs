@@ -7,8 +7,8 @@ namespace Belsarel.VI.App.Common
     /// </summary>
     public interface IPredictionData
     {
-        DateTime StartTime { get; }
-        DateTime EndTime { get; }
+        DateTime StartTime { get; set; }
+        DateTime EndTime { get; set; }
         TimeSpan ProcessingTime { get; }
         TaskType PredictionType { get; }
     }
