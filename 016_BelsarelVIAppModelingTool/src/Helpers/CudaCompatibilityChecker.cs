@@ -1,4 +1,5 @@
 using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components;
 using Belsarel.VI.App.Common.Components.Prism;
 using Belsarel.VI.Core.Engine;
 using Belsarel.VI.Core.Logging;

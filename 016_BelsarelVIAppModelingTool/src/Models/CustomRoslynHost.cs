@@ -41,7 +41,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
         {
         }
 
-        protected override Project CreateProject(Solution solution, DocumentCreationArgs args, CompilationOptions compilationOptions, Project previousProject = null)
+        protected override Microsoft.CodeAnalysis.Project CreateProject(Solution solution, DocumentCreationArgs args, CompilationOptions compilationOptions, Microsoft.CodeAnalysis.Project previousProject = null)
         {
             if (args is null)
                 throw new ArgumentNullException(nameof(args));

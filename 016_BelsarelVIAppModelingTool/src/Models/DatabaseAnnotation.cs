@@ -74,7 +74,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 // Segmentation and anomaly detection both read Entity.Segmentation. The image is
                 // loaded only if its file exists; otherwise AnnotationImage stays unset. Only
                 // segmentation records the file path.
-                if (Entity.TaskType == TaskType.SemanticSegmentation)
+                if (Entity.TaskType == TaskType.Segmentation)
                 {
                     var data = new SegmentationAnnotationData()
                     {

@@ -166,7 +166,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     ThumbnailFileName = ThumbnailFileName
                 };
                 dataset.Create(Path.GetDirectoryName(Location));
-                FileUtils.CopyDirectory(Location, dataset.Location, copyMode: true);
+                FileUtils.CopyDirectory(Location, dataset.Location, copySubDirs: true);
                 // CopyDirectory also copied the source's own dataset file, named after the source
                 // directory (e.g. "Cats.belsarel.dataset"). Create already wrote the clone's file,
                 // named after its own directory, so the copied one is deleted.
@@ -203,7 +203,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             try
             {
                 string text3 = Path.Combine(directoryName, FileUtils.ToValidFileName(name));
-                FileUtils.CopyDirectory(text2, text3, copyMode: true);
+                FileUtils.CopyDirectory(text2, text3, copySubDirs: true);
                 Name = name;
                 Location = text3;
                 // Save writes a new dataset file named after the new directory, e.g.
@@ -385,7 +385,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     select fileName;
                 fileNameFilter = "";
             }
-            List<DatabaseImage> list = imageDbAccessor.FindImagesByFilter(fileNameFilter, commentFilter, groupNameFilter, fileNameCaseSensitive, includeSubImage: true);
+            List<DatabaseImage> list = imageDbAccessor.FindImagesByFilter(fileNameFilter, commentFilter, groupNameFilter, fileNameCaseSensitive);
             if (list != null && targetFileNames != null)
             {
                 StringComparison comparison = (fileNameCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
@@ -432,7 +432,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
         public List<DatabaseImage> FindImagesByGroup(string groupNameFilter)
         {
             // Empty name and comment filters leave only the group filter.
-            return imageDbAccessor.FindImagesByFilter("", "", groupNameFilter, fileNameCaseSensitive: false, includeSubImage: true);
+            return imageDbAccessor.FindImagesByFilter("", "", groupNameFilter, fileNameCaseSensitive: false);
         }
 
         public bool IsRegisteredImageGroup(string name)

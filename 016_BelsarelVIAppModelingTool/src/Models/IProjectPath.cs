@@ -6,6 +6,16 @@ namespace Belsarel.VI.App.ModelingTool.Models
     public interface IProjectPath
     {
         /// <summary>
+        /// Gets the name of the workspace the project is edited in.
+        /// </summary>
+        string EditingWorkspaceName { get; }
+
+        /// <summary>
+        /// Gets the name of the project's directory.
+        /// </summary>
+        string ProjectDirectoryName { get; }
+
+        /// <summary>
         /// Gets the path name of the annotations directory.
         /// </summary>
         string AnnotationDirectoryPath { get; }

@@ -1,5 +1,4 @@
 using Belsarel.VI.Core.Data;
-using Belsarel.VI.Core.Imaging;
 using Microsoft.CodeAnalysis;
 using Microsoft.EntityFrameworkCore.Internal;
 using Prism.Ioc;

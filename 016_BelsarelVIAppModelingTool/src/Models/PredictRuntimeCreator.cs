@@ -46,7 +46,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
             // First throws InvalidOperationException when no config carries the selected name.
             if (string.IsNullOrEmpty(TaskDataSet.UseRuntimeDeviceConfigName))
-                _deviceConfig = RuntimeDeviceConfig.CreateDefaultConfig(TaskDataSet);
+                _deviceConfig = RuntimeDeviceConfig.CreateDefaultConfig(TaskDataSet, string.Empty);
             else
                 _deviceConfig = TaskDataSet.RuntimeDeviceConfigs.First(config => config.Name == TaskDataSet.UseRuntimeDeviceConfigName);
         }
@@ -85,7 +85,8 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                         switch (task.TaskType.GetCategory())
                         {
-                            case TaskCategory.Classification:
+                            case TaskCategory.MachineLearning:
+                            case TaskCategory.TextDetection:
                             case TaskCategory.None:
                                 {
                                     PredictTask predictJob = null;
@@ -127,7 +128,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                                     }
                                     break;
                                 }
-                            case TaskCategory.RuleBased:
+                            case TaskCategory.RuleBase:
                                 {
                                     RuleBaseTask ruleBaseTask = null;
                                     try
@@ -391,9 +392,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                         predictor = new WindowsImageTextDetector(textParameters.TargetLanguage, textParameters.ErrorCorrections);
                     }
                     break;
-                case TaskType.ObjectDetection:
-                case TaskType.InstanceSegmentation:
-                case TaskType.LongRangeObjectDetection:
+                case TaskType.Detection:
                 default:
                     // These types are rejected with NotSupportedException, which Create turns into
                     // cleanup and a rethrow.

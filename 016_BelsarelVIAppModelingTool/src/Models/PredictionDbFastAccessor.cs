@@ -1,16 +1,13 @@
 using System;
 using static Belsarel.VI.App.ModelingTool.Models.Database.FastModels;
 using Belsarel.VI.App.ModelingTool.Models.Database;
-using Belsarel.VI.App.ModelingTool.Models.Metadatas;
 using Belsarel.VI.Core.Logging;
 using Microsoft.EntityFrameworkCore;
 using Belsarel.VI.Core.Data.OpenCv;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.Core.Serialization;
-using Belsarel.VI.Core.Data.Converters;
 using Belsarel.VI.App.Common.Components.Common;
-using Belsarel.VI.App.Common.Components.ROI;
 
 namespace Belsarel.VI.App.ModelingTool.Models
 {

@@ -4,8 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Belsarel.VI.App.Common;
-using Belsarel.VI.App.Common.Components.ROI;
-using Belsarel.VI.App.ModelingTool.Models.State;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Data.OpenCv;
 using Belsarel.VI.Core.Engine;
@@ -13,6 +11,7 @@ using Belsarel.VI.Core.Logging;
 using Belsarel.VI.Core.Prediction.Image;
 using Belsarel.VI.Core.Prediction.Image.Output;
 using Belsarel.VI.Core.Prediction.Image.Preprocessing;
+using TaskType = Belsarel.VI.App.Common.TaskType;
 
 namespace Belsarel.VI.App.ModelingTool.Models
 {
@@ -451,7 +450,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                         // Only the EastPython model type uses the Python detector with a language
                         // list; any other type uses the Windows detector with a single language.
                         // Neither takes the device string.
-                        if (textDetectionProcessingParameters.ModelType == TextDetectionModelType.EastPython)
+                        if (textDetectionProcessingParameters.ModelType == TextDetectionModelType.DeepLearning)
                         {
                             imagePredictor = new PythonImageTextDetector(
                                 this.PythonPath,

@@ -96,6 +96,22 @@ namespace Belsarel.VI.App.ModelingTool.Models
             get { return FileUtils.ToValidFileName(this.Name); }
         }
 
+        /// <summary>
+        /// The name of the project's folder (Location's last part).
+        /// </summary>
+        public string ProjectDirectoryName
+        {
+            get { return Path.GetFileName(this.Location); }
+        }
+
+        /// <summary>
+        /// The name of the workspace folder holding the project (Location is workspace/Projects/name).
+        /// </summary>
+        public string EditingWorkspaceName
+        {
+            get { return Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(this.Location))); }
+        }
+
         public string AnnotationDirectoryPath
         {
             get { return Path.Combine(this.Location, "Annotations"); }

@@ -90,10 +90,10 @@ namespace Belsarel.VI.App.ModelingTool.Models
             List<ProcessingImageBuffer> imageBuffers = new List<ProcessingImageBuffer>();
             try
             {
-                // The caller's image enters as the first buffer with isManaged false. The buffers
+                // The caller's image enters as the first buffer with disposableImage false. The buffers
                 // this class builds from crops pass true. This buffer's box covers the whole image
                 // at angle 0.
-                imageBuffers.Add(new ProcessingImageBuffer(originalImage, isManaged: false)
+                imageBuffers.Add(new ProcessingImageBuffer(originalImage, disposableImage: false)
                 {
                     BoundingBox = new BoundingBox()
                     {
@@ -105,7 +105,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 // When the target's direct parent has no parent and is not the input task, no
                 // earlier step can have cut regions. Only the whole-image buffer is returned.
                 TaskData currentTask = this.TaskDataSet.GetTask(targetTask.ParentTaskName);
-                if (!currentTask.HasParent() && currentTask.TaskType != TaskType.Input)
+                if (!currentTask.HasParent() && currentTask.TaskType != TaskType.InputImage)
                 {
                     return imageBuffers;
                 }
@@ -127,7 +127,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                     // A prediction task's results for this image are read back from the store, not
                     // recomputed. Stored predictions come first, and annotations are the fallback.
-                    if (lastParentTask.TaskType.GetCategory() == TaskCategory.Prediction)
+                    if (lastParentTask.TaskType.GetCategory() == TaskCategory.MachineLearning)
                     {
                         LogManager.Logger.Debug("基本情報を取得");
                         if (!PrepareImageBufferFromPrediction(databaseImage, lastParentTask, imageBuffers))
@@ -227,13 +227,13 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                                     imageBuffers = result;
                                     break;
-                                case TaskType.SegmentationScoreMapProcessing:
+                                case TaskType.ScoreMapProcessing:
                                     ScoreMapProcessing(parentTask, imageBuffers);
                                     break;
                                 case TaskType.ShapeExtraction:
                                     ShapeExtraction(parentTask, imageBuffers);
                                     break;
-                                case TaskType.ClassificationLuminanceClassification:
+                                case TaskType.LuminanceClassification:
                                     LuminanceClassification(parentTask, imageBuffers);
                                     break;
                             }
@@ -288,7 +288,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 System.Drawing.Size imageSize = targetImage.ImageSize;
 
                 TaskData currentTask = this.TaskDataSet.GetTask(targetTask.ParentTaskName);
-                if (!currentTask.HasParent() && currentTask.TaskType != TaskType.Input)
+                if (!currentTask.HasParent() && currentTask.TaskType != TaskType.InputImage)
                 {
                     returnedROIs.Add(new BoundingBox()
                     {
@@ -308,7 +308,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                             (parentTask.TaskType == TaskType.ShapeExtraction &&
                              parentTask.RuleBaseDataList is ShapeExtractionDataList dataList &&
                              dataList.InputContourType == InputContourType.OriginalImage) ||
-                            parentTask.TaskType == TaskType.ClassificationLuminanceClassification);
+                            parentTask.TaskType == TaskType.LuminanceClassification);
                 IImage original;
                 if (!needCreateOriginal)
                 {
@@ -607,7 +607,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                         // The new buffer owns the processed image. Output and MaskImage are cloned
                         // because the caller disposes the input buffers right after this returns.
-                        ProcessingImageBuffer outputImageBuffer = new ProcessingImageBuffer(imageProcessingOutputData.Image, isManaged: true)
+                        ProcessingImageBuffer outputImageBuffer = new ProcessingImageBuffer(imageProcessingOutputData.Image, disposableImage: true)
                         {
                             Output = inputImageBuffer.Output?.Clone(),
                             BoundingBox = new BoundingBox()
@@ -954,7 +954,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                         // The new buffer owns the crop, but BoundingBox is the caller's own box
                         // instance, not a copy.
-                        ProcessingImageBuffer imageBuffer = new ProcessingImageBuffer(image.CropRotatedRect(boundingBox), isManaged: true)
+                        ProcessingImageBuffer imageBuffer = new ProcessingImageBuffer(image.CropRotatedRect(boundingBox), disposableImage: true)
                         {
                             BoundingBox = boundingBox
                         };
@@ -967,7 +967,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     try
                     {
                         clone = image.Clone();
-                        ProcessingImageBuffer imageBuffer = new ProcessingImageBuffer(clone, isManaged: true)
+                        ProcessingImageBuffer imageBuffer = new ProcessingImageBuffer(clone, disposableImage: true)
                         {
                             BoundingBox = new BoundingBox()
                             {

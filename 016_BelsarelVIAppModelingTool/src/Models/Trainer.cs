@@ -235,7 +235,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 case TaskType.Detection:
                     param = $@"""{pythonExeFilePath_Eval}""";
                     break;
-                case TaskType.InstanceSegmentation:
+                case TaskType.Segmentation:
                     param = $@"""{pythonExeFilePath_Train}""";
                     break;
                 case TaskType.Classification:
@@ -297,7 +297,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 case TaskType.Detection:
                     pretrainWeightFilePath = Path.Combine(pretrainWeightFilePath, "FasterRCNN.irm");
                     break;
-                case TaskType.InstanceSegmentation:
+                case TaskType.Segmentation:
                     pretrainWeightFilePath = Path.Combine(pretrainWeightFilePath, "MaskRCNN.irm");
                     break;
             }
@@ -313,8 +313,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             switch (TaskData.TaskType)
             {
                 case TaskType.Detection:
-                case TaskType.InstanceSegmentation:
-                case TaskType.SegmentationSimple:
+                case TaskType.Segmentation:
                     LogManager.Logger.Information("TorchScript 出力。");
                     break;
                 case TaskType.Classification:
@@ -662,7 +661,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             // Only Detection and InstanceSegmentation can produce ONNX. SegmentationSimple always
             // gets TorchScript only.
             bool isExportOnnx =
-                (dataset.TaskData.TaskType == TaskType.InstanceSegmentation) ||
+                (dataset.TaskData.TaskType == TaskType.Segmentation) ||
                 (dataset.TaskData.TaskType == TaskType.Detection);
 
             bool isExportOnnxFile = isExportOnnx && exportOnnxFile;

@@ -49,6 +49,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
         private const int PixelMax = 512;
 
         public TaskData TaskData { get; private set; }
+        public TrainingParameters TrainingParameters => TaskData.TrainingParameters;
         public ROIImageProvider ROIImageProvider { get; private set; }
 
         public string TrainingCsvFilePath => Path.Combine(TrainingDirectoryPath, TrainingCsvFileName);
@@ -132,7 +133,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 case TaskType.Classification:
                     trainingInformation = ExportClassification(images);
                     break;
-                case TaskType.ImageAnomalyDetection:
+                case TaskType.AnomalyDetection:
                     trainingInformation = ExportAnomalyDetection(images, TaskData.TrainingParameters.IsContainsOverDetectBlob);
                     break;
                 case TaskType.Segmentation:
@@ -382,9 +383,8 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 using (var saveImage = PredictTask.ConvertPredictableImage(
                     trainImage,
                     TaskData.TaskType == Common.TaskType.Classification ? Output.TaskType.Classification :
-                    TaskData.TaskType == Common.TaskType.ImageAnomalyDetection ? Output.TaskType.ImageAnomalyDetection :
-                    TaskData.TaskType == Common.TaskType.SemanticSegmentation ? Output.TaskType.SemanticSegmentation :
-                    TaskData.TaskType == Common.TaskType.Segmentation ? Output.TaskType.Segmentation : Output.TaskType.ImageAnomalyDetection
+                    TaskData.TaskType == Common.TaskType.AnomalyDetection ? Output.TaskType.AnomalyDetection :
+                    TaskData.TaskType == Common.TaskType.Segmentation ? Output.TaskType.Segmentation : Output.TaskType.AnomalyDetection
                     ))
                 {
                     if (saveImage != null)

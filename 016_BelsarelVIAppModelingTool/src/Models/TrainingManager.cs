@@ -1,6 +1,5 @@
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.ViewModels;
-using Belsarel.VI.Core.Imaging;
 using Belsarel.VI.Core.Logging;
 using System;
 using System.Collections.Generic;
@@ -196,14 +195,14 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                 switch (task.TaskData.TaskType)
                 {
-                    case TaskType.物体検出:
-                    case TaskType.欠陥検出:
-                    case TaskType.物体測定:
+                    case TaskType.Detection:
+                    case TaskType.Classification:
+                    case TaskType.AnomalyDetection:
                         await task.ExportModelFileAsync(true, true).ConfigureAwait(false);
                         history.IsTrainFinished = true;
                         break;
 
-                    case TaskType.領域セグメンテーション:
+                    case TaskType.Segmentation:
                         var progress = history.GetTrainingProgress();
 
                         // A segmentation model is exported and marked finished only when the last
@@ -309,16 +308,15 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 switch (taskData.TaskType)
                 {
                     // OCRsは学習フェーズがないが学習前と後のコードが似ているため、削除しないようにする。
-                    case TaskType.OCR文字認識:
-                    case TaskType.色判定:
-                    case TaskType.六面体色判定:
+                    case TaskType.TextDetection:
+                    case TaskType.LuminanceClassification:
                         // These types set the flag so that an empty result is still returned
                         // instead of null when no training-category task exists.
                         continueTrain = true;
                         break;
                 }
 
-                if (taskData.TaskType.GetCategory() != TaskCategory.Training)
+                if (taskData.TaskType.GetCategory() != TaskCategory.MachineLearning)
                 {
                     continue;
                 }
@@ -576,7 +574,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             foreach (var task in tasks)
             {
                 // 閾値学習はモデル学習が発生しないので読み取りを実施しない。
-                if (task.TaskType == TaskType.二値化学習 || task.TaskType == TaskType.エリア学習)
+                if (task.TaskType.GetCategory() != TaskCategory.MachineLearning)
                 {
                     continue;
                 }
@@ -687,7 +685,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     // 利用可能なGPUストレージ容量が存在するならば計算を行う。
                     switch (taskData.TaskType)
                     {
-                        case TaskType.物体検出:
+                        case TaskType.Detection:
                             {
                                 // A worked example with a 728×728 crop: the area is 529984, so the
                                 // cost per sample is 10000 / 12 / 529984 × 529984 ≈ 833.3, in the
@@ -767,7 +765,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                             }
 
                         // パターン検出(ResNet)だけ計算の形式が違う。
-                        case TaskType.欠陥検出:
+                        case TaskType.Classification:
                             {
                                 // 計算上の使用バッチサイズを確認
                                 // バッチサイズ2未満はトレーニングできない。
@@ -828,7 +826,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                                 return batchSize;
                             }
 
-                        case TaskType.領域セグメンテーション:
+                        case TaskType.Segmentation:
                             {
                                 const int maxBatchSize = 5;
 

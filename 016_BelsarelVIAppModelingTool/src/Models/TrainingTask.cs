@@ -1,3 +1,4 @@
+using Belsarel.VI.App.Common;
 using Belsarel.VI.Core.Logging;
 using System;
 using System.Linq;

@@ -89,7 +89,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                             , targetDatabaseImage
                             , Path.GetDirectoryName(trainingTask.History.ModelFilePath)
                             , TemporaryYoloResultFileName
-                            , availableMemory: intAvailableMemory
+                            , useMemory: intAvailableMemory
                             );
                         LogManager.Logger.Information("モデルロードと推論終了。task=" + trainingTask.TaskData.Name);
                     }, token).ConfigureAwait(true); //メイン

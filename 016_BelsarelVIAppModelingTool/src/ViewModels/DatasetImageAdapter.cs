@@ -102,7 +102,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         public TaskData TaskData { get; private set; }
 
-        public TaskType TaskType => TaskData?.TaskType ?? TaskType.Unknown;
+        public TaskType TaskType => TaskData?.TaskType ?? TaskType.None;
 
         public IAnnotationData AnnotationData => DatabaseAnnotation?.AnnotationData;
 
@@ -231,7 +231,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     return annotationData.DetectStatus;
                 }
                 // Every non-segmentation task reports Unknwon.
-                return DetectStatus.Unknwon;
+                return DetectStatus.NotDetect;
             }
             private set
             {
@@ -268,12 +268,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 }
                 else if (AnnotationData is SegmentationAnnotationData segmentationAnnotationData)
                 {
-                    if (segmentationAnnotationData.DetectStatus == DetectStatus.NoDefects)
+                    if (segmentationAnnotationData.DetectStatus == DetectStatus.Normal)
                     {
                         // 欠陥なし有効時
                         hasLabel = true;
                     }
-                    else if (segmentationAnnotationData.DetectStatus == DetectStatus.Defects)
+                    else if (segmentationAnnotationData.DetectStatus == DetectStatus.Detect)
                     {
                         // 欠陥あり有効時
                         if (segmentationAnnotationData.HasAnnotationImageRegion)
@@ -689,11 +689,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                     if (max > 0)
                     {
-                        DetectStatus = DetectStatus.Defects;
+                        DetectStatus = DetectStatus.Detect;
                     }
                     else
                     {
-                        DetectStatus = DetectStatus.NoDefects;
+                        DetectStatus = DetectStatus.Normal;
                     }
                 }
             }
@@ -707,13 +707,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             }
             DetectStatus = detectStatus;
 
-            if (DetectStatus == DetectStatus.Unknwon)
+            if (DetectStatus == DetectStatus.NotDetect)
             {
                 // Unknown
                 segmentationAnnotationData.IsTrain = false;
                 return;
             }
-            else if (DetectStatus == DetectStatus.Defects)
+            else if (DetectStatus == DetectStatus.Detect)
             {
                 // 欠陥あり
                 if (segmentationAnnotationData.HasAnnotationImageRegion)

@@ -17,6 +17,17 @@ using Belsarel.VI.Core.Engine.Python;
 using Belsarel.VI.Core.Prediction.Image;
 using Belsarel.VI.Core.Prediction.Image.Inspection;
 using Belsarel.VI.Core.Prediction.Image.Output;
+using IBlob = Belsarel.Rennemex.Runtime.IBlob;
+using TaskType = Belsarel.VI.App.Common.TaskType;
+using Blob = Belsarel.VI.Core.Data.Blob;
+using PointD = Belsarel.VI.Core.Data.PointD;
+using PointPair = Belsarel.VI.Core.Data.PointPair;
+using LinePair = Belsarel.VI.Core.Data.LinePair;
+using SegmentationInspectionItemCondition = Belsarel.VI.Core.Prediction.Image.Inspection.SegmentationInspectionItemCondition;
+using ClassificationInspectionItemCondition = Belsarel.VI.Core.Prediction.Image.Inspection.ClassificationInspectionItemCondition;
+using ShapeExtractionInspectionItemCondition = Belsarel.VI.Core.Prediction.Image.Inspection.ShapeExtractionInspectionItemCondition;
+using ScriptInspectionItemCondition = Belsarel.VI.Core.Prediction.Image.Inspection.ScriptInspectionItemCondition;
+using TextDetectionInspectionItemCondition = Belsarel.VI.Core.Prediction.Image.Inspection.TextDetectionInspectionItemCondition;
 
 namespace Belsarel.TE.Reports
 {
@@ -520,7 +531,7 @@ namespace Belsarel.TE.Reports
                             var taskData = new TaskData()
                             {
                                 Name = task.TaskName,
-                                TaskType = task.TaskType,
+                                TaskType = TaskType.Classification,
                             };
                             // The annotation is looked up by dataset name, task and file name, and
                             // disposed at the end of this block once UseTraining has been read.
@@ -556,7 +567,7 @@ namespace Belsarel.TE.Reports
                             var taskData = new TaskData()
                             {
                                 Name = task.TaskName,
-                                TaskType = task.TaskType,
+                                TaskType = TaskType.Segmentation,
                             };
                             using var taskAnnotation = _annotationDbAccessor.FindAnnotation(_conditionSet["dataset"], taskData,
                                 item.value.FileName);

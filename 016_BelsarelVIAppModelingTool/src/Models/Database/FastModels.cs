@@ -1,0 +1,6 @@
+namespace Belsarel.VI.App.ModelingTool.Models.Database
+{
+    public static class FastModels
+    {
+    }
+}
