@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Belsarel.VI.Core.Imaging.Exceptions;
 using Belsarel.VI.Core.Imaging.VideoCapture;
 using Belsarel.VI.Core.Imaging.VideoCapture.Windows;
 using Belsarel.VI.Core.Imaging.Nikon;
 using Belsarel.VI.Core.Imaging.Omron;
 using Belsarel.VI.Core.Logging;
-using Belsarel.VI.Util;
 using Belsarel.VI.Core.Imaging.Keyence;
 using Belsarel.VI.Core.Imaging.Basler;
 
@@ -25,7 +23,7 @@ namespace Belsarel.VI.Core.Imaging.Devices
         /// <summary>
         /// Returns a fresh copy on every call, or null before the first Initialize.
         /// </summary>
-        public System.Collections.Generic.IReadOnlyList<Belsarel.VI.Core.Imaging.Devices.IImagingDevice> Devices => this.devices?.ToList();
+        public System.Collections.Generic.IReadOnlyList<Belsarel.VI.Core.Imaging.IImagingDevice> Devices => this.devices?.ToList();
 
         #region DeviceEntity
         /// <summary>

@@ -191,7 +191,7 @@ namespace Belsarel.VI.Core.Imaging.Keyence
                 {
                     LogManager.Logger.Error("【KeyenceImaging】Buffer allocation Fail");
                 }
-                if (_stream.queueBuffer(buffer) != KglResult.E_INVALIDHANDLE)
+                if (_stream.queueBuffer(buffer) != KglResult.SUCCESS)
                 {
                     LogManager.Logger.Error("【KeyenceImaging】queue acq-buffer Fail");
 

@@ -18,7 +18,7 @@ namespace Belsarel.VI.Core.Imaging.Keyence
         /// </summary>
         private static readonly string KeyenceMachinePath = Path.Combine(
             Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
-            @"KEYENCEMachine_exe\KEYENCEMachine.exe");
+            @"KEYENCEMachine_exe\KEYENCEMachine.exe".Replace('\\', Path.DirectorySeparatorChar));
         private KglSystem _system;
 
         public IList<IImagingDevice> Devices { get; private set; } = new List<IImagingDevice>();

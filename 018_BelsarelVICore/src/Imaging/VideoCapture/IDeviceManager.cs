@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Belsarel.VI.Core.Imaging.VideoCapture
+{
+    public interface IDeviceManager
+    {
+        IList<IDevice> Devices { get; }
+
+        void Initialize();
+    }
+}
