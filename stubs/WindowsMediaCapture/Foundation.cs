@@ -61,7 +61,10 @@ namespace Windows.Foundation
         private static RuntimeTypeHandle Implement(Type target)
         {
             var method = ByteAccessMethod(target);
-            var module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("MemoryBufferByteAccess"), AssemblyBuilderAccess.Run)
+            // The caller's interface and this class are internal to their assemblies.
+            var access = new[] { target.Assembly, typeof(MemoryBufferReference).Assembly }.Select(assembly => new CustomAttributeBuilder(
+                typeof(System.Runtime.CompilerServices.IgnoresAccessChecksToAttribute).GetConstructor(new[] { typeof(string) }), new object[] { assembly.GetName().Name }));
+            var module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("MemoryBufferByteAccess"), AssemblyBuilderAccess.Run, access)
                 .DefineDynamicModule("MemoryBufferByteAccess");
             var type = module.DefineType("MemoryBufferByteAccess", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract,
                 null, new[] { target });
@@ -78,5 +81,20 @@ namespace Windows.Foundation
             type.DefineMethodOverride(implementation, method);
             return type.CreateType().TypeHandle;
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Lets a generated assembly implement another assembly's internal interface.</summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    internal sealed class IgnoresAccessChecksToAttribute : Attribute
+    {
+        public IgnoresAccessChecksToAttribute(string assemblyName)
+        {
+            AssemblyName = assemblyName;
+        }
+
+        public string AssemblyName { get; }
     }
 }
