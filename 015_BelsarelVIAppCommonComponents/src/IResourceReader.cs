@@ -1,4 +1,4 @@
-namespace Belsarel.VI.App.Common.Components
+namespace Belsarel.VI.App.Common
 {
     /// <summary>
     /// Reads a value by key from the application's resources.

@@ -12,6 +12,9 @@ namespace Belsarel.VI.Core.Data
     {
         private static readonly string[] SupportedExtensions = { ".bmp", ".dib", ".jpg", ".jpeg", ".jpe", ".png", ".tif", ".tiff" };
 
+        /// <summary>The extensions as a file dialog filter ("*.bmp;*.dib;...").</summary>
+        public static string SupportedFileTypeFilter => string.Join(";", SupportedExtensions.Select(e => "*" + e));
+
         /// <summary>True when the file's extension names an image format the images are read from.</summary>
         public static bool IsSupportedFileType(string filePath)
         {

@@ -39,5 +39,10 @@ namespace Belsarel.VI.App.ModelingTool.Models
         /// return from evaluation screen.
         /// </summary>
         Evaluation = 6,
+
+        // Names the screens use for their step (aliases) and, through ToString(), as view names.
+        Create = CreateProject, Dataset = CreateDataset, Forward = CreateDataset, FromDatasetList = CreateDataset, Project = SelectModel,
+        EditProject = 7,
+        CloneProject = 8,
     }
 }

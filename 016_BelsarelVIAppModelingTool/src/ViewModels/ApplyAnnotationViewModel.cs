@@ -5,6 +5,7 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
 using System.Windows;

@@ -7,10 +7,10 @@ using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows;
 using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components.Common;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.Core.Logging;
-using Belsarel.VI.Core.Serialization.Extensions;
 
 namespace Belsarel.VI.App.ModelingTool.ViewModels
 {

@@ -5,6 +5,7 @@ using Prism.Regions;
 using Prism.Services.Dialogs;
 using Prism.Commands;
 using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components.Common;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
 using System.Globalization;
@@ -22,6 +23,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     /// </summary>
     public class CloneProjectViewModel : BindableBase, INavigationAware, IDisposable
     {
+        // Keys the project list hands the project, its lock and where it comes from under.
+        public const string CloneProjectParameter = CloneProjectViewModelParameter.CloneProjectKey, LockFileParameter = CloneProjectViewModelParameter.ProjectLockFileKey, IsProjectCloneParameter = ProjectParameters.FromProjectListViewParameter;
+
         /// <summary>
         /// 他画面から遷移されてきたかを判別するパラメータキー
         /// true:プロジェクト一覧画面

@@ -292,11 +292,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels {
 						taskName = this.resourceReader.GetValue<string>("CreateProjectFromTask_TaskTypeName002");
 						break;
 
-					case TaskType.BBox:
+					case TaskType.Segmentation:
 						taskName = this.resourceReader.GetValue<string>("CreateProjectFromTask_TaskTypeName003");
 						break;
 
-					case TaskType.Matting:
+					case TaskType.AnomalyDetection:
 						taskName = this.resourceReader.GetValue<string>("CreateProjectFromTask_TaskTypeName004");
 						break;
 				}

@@ -1,6 +1,7 @@
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.Common.Components.Prism;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
+using Belsarel.VI.App.Common.Components.Prism.Views;
 using Belsarel.VI.App.ModelingTool.Helpers;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.App.ModelingTool.Views;
@@ -194,7 +195,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
             NavigationParameters? navigationParameters = new NavigationParameters();
             // The target view receives the task type under the key "TaskType".
-            navigationParameters.Add(nameof(Project.TaskType), TaskType.Classification);
+            navigationParameters.Add(NavigationParameterNames.TaskType, TaskType.Classification);
             regionManager.RequestNavigate(RegionNames.CreateProjectParametersContent, nameof(CreateClassificationProjectView), navigationParameters);
         }
 
@@ -204,7 +205,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             CloneProjectSelected();
 
             NavigationParameters? navigationParameters = new NavigationParameters();
-            navigationParameters.Add(nameof(Project.TaskType), TaskType.Segmentation);
+            navigationParameters.Add(NavigationParameterNames.TaskType, TaskType.Segmentation);
             regionManager.RequestNavigate(RegionNames.CreateProjectParametersContent, nameof(CreateSegmentationProjectView), navigationParameters);
         }
 
@@ -214,7 +215,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             CloneProjectSelected();
 
             NavigationParameters? navigationParameters = new NavigationParameters();
-            navigationParameters.Add(nameof(Project.TaskType), TaskType.AnomalyDetection);
+            navigationParameters.Add(NavigationParameterNames.TaskType, TaskType.AnomalyDetection);
             regionManager.RequestNavigate(RegionNames.CreateProjectParametersContent, nameof(CreateAnomalyDetectionProjectView), navigationParameters);
         }
 
@@ -321,7 +322,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // Only Updated events rebuild the list. The list is re-read from memory and not
             // reloaded from disk.
-            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.Updated)
+            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.TrainingStatus)
             {
                 Projects = AppConfig.CurrentWorkspace.Projects.ToList();
             }

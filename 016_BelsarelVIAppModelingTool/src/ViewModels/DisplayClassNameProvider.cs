@@ -33,18 +33,18 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // Task types other than the three below yield an empty list.
             switch (taskData.TaskType)
             {
-                case TaskType.Prediction:
+                case TaskType.Classification:
                     ret.AddRange(taskData.ClassNames);
-                    // The none entry is the same resource text that DetectStatus.None maps to, so
+                    // The none entry is the same resource text that DetectStatus.NotDetect maps to, so
                     // ToDetectStatus reads it back as None.
                     ret.Add(_resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_None"));
                     break;
                 case TaskType.Detection:
-                case TaskType.KeyPointDetection:
+                case TaskType.Segmentation:
                     // The user always sees these in the order OK, NG, then none.
-                    ret.Add(DetectStatusToString(DetectStatus.OK));
-                    ret.Add(DetectStatusToString(DetectStatus.NG));
-                    ret.Add(DetectStatusToString(DetectStatus.None));
+                    ret.Add(DetectStatusToString(DetectStatus.Normal));
+                    ret.Add(DetectStatusToString(DetectStatus.Detect));
+                    ret.Add(DetectStatusToString(DetectStatus.NotDetect));
                     break;
             }
             return ret;
@@ -61,9 +61,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // an empty string.
             return detectStatus switch
             {
-                DetectStatus.OK => _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_OK"),
-                DetectStatus.NG => _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_NG"),
-                DetectStatus.None => _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_None"),
+                DetectStatus.Normal => _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_OK"),
+                DetectStatus.Detect => _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_NG"),
+                DetectStatus.NotDetect => _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_None"),
                 _ => "",
             };
         }
@@ -78,9 +78,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             if (detectStatusString == null) throw new ArgumentNullException(nameof(detectStatusString));
             // This is an exact, case-sensitive match against the current resource texts. None is
             // tested first, so it wins if two texts coincide.
-            if (detectStatusString == _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_None")) return DetectStatus.None;
-            if (detectStatusString == _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_OK")) return DetectStatus.OK;
-            if (detectStatusString == _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_NG")) return DetectStatus.NG;
+            if (detectStatusString == _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_None")) return DetectStatus.NotDetect;
+            if (detectStatusString == _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_OK")) return DetectStatus.Normal;
+            if (detectStatusString == _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_NG")) return DetectStatus.Detect;
             // Any text matching none of the three throws.
             throw new NotImplementedException("判定状態に使えない文字です。: " + detectStatusString);
         }

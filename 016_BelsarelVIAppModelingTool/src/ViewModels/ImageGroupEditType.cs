@@ -13,6 +13,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// <summary>
         /// Rename type.
         /// </summary>
-        Rename
+        Rename,
+
+        /// <summary>
+        /// Create new (the name the edit dialog compares with).
+        /// </summary>
+        NewGroup = New,
     }
 }

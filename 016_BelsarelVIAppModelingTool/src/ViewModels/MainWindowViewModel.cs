@@ -2,12 +2,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 {
     using Belsarel.VI.App.Common;
     using Belsarel.VI.App.Common.Components;
-    using Belsarel.VI.App.Common.Components.Messages;
     using Belsarel.VI.App.Common.Components.Model.Licensing;
     using Belsarel.VI.App.Common.Components.Prism;
     using Belsarel.VI.App.Common.Components.Prism.ViewModels;
     using Belsarel.VI.App.ModelingTool.Models;
     using Belsarel.VI.Core.Licensing;
+    using License = Belsarel.VI.Core.Licensing.License;
+    using LicenseManager = Belsarel.VI.Core.Licensing.LicenseManager;
     using Belsarel.VI.Core.Logging;
     using Prism.Commands;
     using Prism.Mvvm;
@@ -516,9 +517,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             dialogParam.Add(nameof(AppVersionParameter), param);
             // The dialog starts from the current user level and update-check setting.
             dialogParam.Add(nameof(UserLevel), this.AppConfig.UserLevel);
-            dialogParam.Add(nameof(Common.Components.Model.AppConfigKeys.IsCheckPackageUpdated), this.AppConfig.IsCheckPackageUpdated);
+            dialogParam.Add(AppVersionViewModel.IsCheckPackageUpdatedKey, this.AppConfig.IsCheckPackageUpdated);
 
-            this.dialogService.ShowDialog(Common.Components.Messages.ViewNames.AppVersionDialogView, dialogParam, (result) =>
+            this.dialogService.ShowDialog(Common.Components.ViewNames.AppVersionDialogView, dialogParam, (result) =>
             {
                 var isUserLevelChanged = false;
 
@@ -542,7 +543,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 }
 
                 // Applied whatever button closed the dialog, not only OK.
-                this.AppConfig.IsCheckPackageUpdated = result.Parameters.GetValue<bool>(nameof(Common.Components.Model.AppConfigKeys.IsCheckPackageUpdated));
+                this.AppConfig.IsCheckPackageUpdated = result.Parameters.GetValue<bool>(AppVersionViewModel.IsCheckPackageUpdatedKey);
 
                 // isInitializing suppresses the notice and navigation; the only caller shown
                 // passes false.

@@ -5,7 +5,6 @@ using System.Linq;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
-using Belsarel.VI.App.ModelingTool.Prism;
 using Belsarel.VI.Core.Logging;
 using Prism.Commands;
 using Prism.Services.Dialogs;

@@ -714,7 +714,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 }
                 var parameters = new DialogParameters();
                 parameters.Add(TextInputDialogConsts.TextInputParameter, selectedProject.Name);
-                DialogService_.ShowDialog(RegionNames.Dialog, parameters, result =>
+                DialogService_.ShowDialog(DialogNames.RenameProjectView, parameters, result =>
                         {
                             if (result.Result == ButtonResult.OK)
                             {
@@ -963,7 +963,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // Only Update events rebuild the list. Reassigning Projects gives the bindings a new
             // list and rewires the TasksUpdated handlers.
-            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.Update)
+            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.TrainingStatus)
             {
                 // プロジェクトリストのプロパティを更新する。
                 Projects = GetFilteredProjects();

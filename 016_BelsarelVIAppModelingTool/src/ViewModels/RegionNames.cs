@@ -44,5 +44,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// <see cref="RuleBaseCanvasContent"/>
         /// </summary>
         public static readonly string RuleBaseCanvasContent = nameof(RuleBaseCanvasContent);
+
+        /// <summary>
+        /// The message dialog the screens open under this name.
+        /// </summary>
+        public static readonly string Dialog = DialogNames.MessageDialog;
     }
 }

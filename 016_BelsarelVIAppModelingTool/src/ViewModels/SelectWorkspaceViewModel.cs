@@ -249,7 +249,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         resourceReader.GetValue<string>("OpenWorkspaceErrorMessage") + Environment.NewLine + resourceReader.GetValue<string>("DeleteWorkspaceConfirmMessage"),
                         "",
                         VI.App.Common.Components.Prism.ViewModels.MessageStyle.OkCancel,
-                        defaultNoButtonFocus: MessageDefaultFocus.NoActive)
+                        defaultFocus: MessageDefaultFocus.NoActive)
                             == ButtonResult.OK)
                     {
                         // OKならWorkspaceリストから削除する

@@ -250,8 +250,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     this.resourceReader.GetValue<string>("TermsOfUseMessage"),
                     this.resourceReader.GetValue<string>("AgreeTermsOfUseMessage"),
                     MessageStyle.YesNo,
-                    yesButtonString: this.resourceReader.GetValue<string>("TermsOfUseYesButton"),
-                    noButtonString: this.resourceReader.GetValue<string>("TermsOfUseNoButton"));
+                    yesText: this.resourceReader.GetValue<string>("TermsOfUseYesButton"),
+                    noText: this.resourceReader.GetValue<string>("TermsOfUseNoButton"));
                 if (result != ButtonResult.Yes)
                 {
                     Application.Current.Shutdown();
@@ -320,8 +320,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                 param = new()
                 {
-                    { InstallPackagesViewModel.PackagesViewModelParamKey, this.AppConfig.CurrentPackages },
-                    { InstallPackagesViewModel.OnlyCheckParamKey, !this.AppConfig.IsCheckPackageUpdated },
+                    { AppInstallerViewModel.DependencyPackagesParameter, this.AppConfig.CurrentPackages },
+                    { AppInstallerViewModel.IgnoreUpdateParameter, !this.AppConfig.IsCheckPackageUpdated },
                 };
                 // Prism's ShowDialog is modal, so the callback has already run when it returns.
                 // This flag carries the callback's decision back so that OnLoaded stops here

@@ -28,7 +28,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             Skip,
             NewFileName,
             AutoNumbered,
-            Suffix
+            Suffix,
+            // Names 016's image import uses: None = no choice made yet.
+            None = -1, Rename = NewFileName, Autonumber = AutoNumbered,
         };
 
         public SelectedType Selected { get; set; }

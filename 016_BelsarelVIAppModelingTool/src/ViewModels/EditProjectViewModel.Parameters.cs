@@ -1,0 +1,29 @@
+namespace Belsarel.VI.App.ModelingTool.ViewModels
+{
+    public partial class EditProjectViewModel
+    {
+        // Keys the project list hands the project, its locks and the edit mode under (read in
+        // OnNavigatedTo under ParameterKeys).
+        public const string ProjectParameter = ParameterKeys.Project;
+        public const string LockFileParameter = ParameterKeys.ProjectUserInputLock;
+        public const string DatasetLockFileParameter = ParameterKeys.ProjectSaveProjectLock;
+        public const string EditProjectModeParameter = ParameterKeys.EditProjectMode;
+    }
+
+    /// <summary>
+    /// Keys of the parameters the project editor reads and hands on.
+    /// </summary>
+    public static class ParameterKeys
+    {
+        public const string Project = "ProjectParameter";
+        public const string ProjectUserInputLock = NavigationParameterNames.LockFile;
+        public const string ProjectSaveProjectLock = "SaveProjectLockParameter";
+        public const string EditProjectMode = "EditProjectModeParameter";
+        public const string ApplyAnnotationType = ApplyAnnotationViewModel.ApplyAnnotationTypeKey;
+        public const string StatusItems = ApplyAnnotationViewModel.AnnotationStatusTextListKey;
+        public const string UseRandom = ApplyAnnotationViewModel.UseRandomKey;
+        public const string SelectedStatus = ApplyAnnotationViewModel.SelectedAnnotationStatusTextKey;
+        public const string MessageParameter = DialogParameterNames.MessageParameter;
+        public const string ButtonResult = nameof(ButtonResult);
+    }
+}
