@@ -1,0 +1,34 @@
+using System.IO;
+using System.Linq;
+using Belsarel.VI.App.ModelingTool.Models;
+
+namespace Belsarel.VI.App.ModelingTool.Tests
+{
+    public class WorkspaceTests
+    {
+        [Fact]
+        public void DatasetOfMadeImagesIsClonedAndRenamedWithItsImagesDatabase()
+        {
+            using var folder = new TestFolder();
+            var workspace = new Workspace("ws", Path.Combine(folder.Path, "ws"));
+            workspace.Setup();
+            var dataset = new Dataset { Name = "cats", Comment = "made" };
+            workspace.AddDataset(dataset);
+            dataset.ImportImageFile(folder.MakeImage("in/a.png", 40, 30, (x, y) => x), null);
+            dataset.ImportImageFile(folder.MakeImage("in/b.png", 300, 200, (x, y) => y), null);
+
+            workspace.CloneDataset(dataset, "dogs", "clone");
+            workspace.Datasets.Single(d => d.Name == "dogs").Rename("wolves");
+            workspace.RenameWorkspace("ws2");
+
+            var reloaded = Workspace.Load(Directory.GetFiles(Path.Combine(folder.Path, "ws2"), "*.belsarel.workspace").Single());
+            Assert.Equal(new[] { "cats", "wolves" }, reloaded.Datasets.Select(d => d.Name).OrderBy(n => n));
+            var wolves = reloaded.Datasets.Single(d => d.Name == "wolves");
+            Assert.Equal(Path.Combine(folder.Path, "ws2", "Datasets", "wolves"), wolves.Location);
+            Assert.Equal(new[] { "a.png", "b.png" }, wolves.Images.Select(i => i.FileName).OrderBy(n => n));
+            Assert.True(File.Exists(Path.Combine(wolves.ImagesDirectoryPath, "b.png")));
+            Assert.True(File.Exists(Path.Combine(wolves.ThumbnailsDirectoryPath, "b_THUMBNAIL.png")));
+            Assert.False(Directory.Exists(Path.Combine(folder.Path, "ws2", "Datasets", "dogs")));
+        }
+    }
+}
