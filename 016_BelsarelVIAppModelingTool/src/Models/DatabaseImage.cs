@@ -46,6 +46,14 @@ namespace Belsarel.VI.App.ModelingTool.Models
         {
             get
             {
+                // System.Drawing decodes images on Windows only; elsewhere OpenCV reads the size.
+                if (!OperatingSystem.IsWindows())
+                {
+                    using (var image = new OpenCvImage(ImageFilePath))
+                    {
+                        return new Size(image.Width, image.Height);
+                    }
+                }
                 using (FileStream stream = new FileStream(ImageFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     // Only the size is needed. Skipping data validation and colour management

@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Belsarel.VI.App.Common;
+using Belsarel.VI.App.ModelingTool.Models;
+using Belsarel.VI.App.ModelingTool.ViewModels;
+
+namespace Belsarel.VI.App.ModelingTool.Tests
+{
+    public class ProjectTests
+    {
+        /// <summary>
+        /// A workspace with a dataset of two made images and a classification project (task "AI",
+        /// classes OK and NG) on it, made the way the create-project dialog makes it.
+        /// </summary>
+        internal static (Workspace, Dataset, Project, TaskData) CreateClassificationProject(TestFolder folder)
+        {
+            var workspace = new Workspace("ws", Path.Combine(folder.Path, "ws"));
+            workspace.Setup();
+            var dataset = new Dataset { Name = "parts" };
+            workspace.AddDataset(dataset);
+            dataset.ImportImageFile(folder.MakeImage("in/dark.png", 32, 24, (x, y) => 20), null);
+            dataset.ImportImageFile(folder.MakeImage("in/bright.png", 32, 24, (x, y) => 230), null);
+
+            var project = new Project { Name = "inspect", DatasetName = dataset.Name, TaskDataSet = new TaskDataSet() };
+            var task = new TaskData { TaskType = TaskType.Classification, Name = "AI" };
+            task.AppendClass(new ClassData("OK", TaskColor.GetClassColorByIndex(0)));
+            task.AppendClass(new ClassData("NG", TaskColor.GetClassColorByIndex(1)));
+            project.TaskDataSet.AppendTask(task);
+            // The task editor puts the input-image root above every task without a parent.
+            var root = new TaskData { Name = "Input", TaskType = TaskType.InputImage };
+            root.AppendClass(new ClassData("Input"));
+            project.TaskDataSet.InsertTask(0, root);
+            task.ParentTaskName = root.Name;
+            workspace.AddProject(project);
+            return (workspace, dataset, project, task);
+        }
+
+        internal static DatasetImageAdapter Annotate(Project project, TaskData task, DatabaseImage image, string className)
+        {
+            var adapter = new DatasetImageAdapter(image, task, project.GetROIImageProvider());
+            adapter.UpdateAnnotationClassName(className);
+            adapter.UpdateTrainFlag(true);
+            adapter.SaveAnnotation(project.GetAnnotationDbAccessor());
+            return adapter;
+        }
+
+        [Fact]
+        public void AnnotationsAreSavedReadBackAndAClassRenamedInAnnotationsAndPredictions()
+        {
+            using var folder = new TestFolder();
+            var (workspace, dataset, project, task) = CreateClassificationProject(folder);
+            var dark = dataset.Images.Single(i => i.FileName == "dark.png");
+            var adapter = Annotate(project, task, dark, "NG");
+            var roi = adapter.ROIs.Single();
+            adapter.SavePrediction(new ClassificationPredictionData(new List<ClassificationRegionPredictionData>
+            {
+                new ClassificationRegionPredictionData { ROI = roi, BestClassName = "NG", BestScore = 0.9, ClassScores = new Dictionary<string, double> { ["OK"] = 0.1, ["NG"] = 0.9 } }
+            }), project.GetROIImageProvider().PredictionDbAccessor);
+
+            // The class editor renames the task's class, the editor then the databases' entries.
+            task.RenameClass(task.ClassList.Single(c => c.ClassName == "NG"), "Bad");
+            project.Save();
+            project.RenameClass("AI", "NG", "Bad", workspace.Datasets.Select(d => d.Name).ToList());
+
+            var loaded = Project.Load(project.ProjectFilePath);
+            var loadedTask = loaded.TaskDataSet.GetTask("AI");
+            var reread = new DatasetImageAdapter(dark, loadedTask, loaded.GetROIImageProvider());
+            Assert.True(reread.IsTrain);
+            Assert.Equal("Bad", reread.ClassificationAnnotationClassName);
+            var prediction = (ClassificationPredictionData)reread.PredictionData;
+            Assert.Equal("Bad", prediction.Regions.Single().BestClassName);
+            Assert.Equal(0.9, prediction.Regions.Single().ClassScores["Bad"]);
+        }
+    }
+}
