@@ -1,9 +1,11 @@
+using System;
+
 namespace Belsarel.VI.App.Common
 {
     /// <summary>
     /// 画像一枚のアノテーション (<see cref="AnnotationData"/>)。
     /// </summary>
-    public interface IAnnotationData
+    public interface IAnnotationData : IDisposable
     {
         bool IsTrainable { get; }
         bool IsTrain { get; set; }
