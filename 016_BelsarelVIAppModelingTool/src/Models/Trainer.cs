@@ -89,7 +89,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
         /// <summary>
         /// トレーニングログファイルへのパス。
         /// </summary>
-        public string TrainingLogFilePath => Path.Combine(dataset.TrainingDirectoryPath, "training.log");
+        public string TrainingLogFilePath => Path.Combine(dataset.TrainingDirectoryPath, TrainingHistory.TrainingLogFileName);
 
         /// <summary>
         /// トレーニングの途中経過の推論結果出力先フォルダのパス。
@@ -455,6 +455,14 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     process.StartInfo.Arguments += @"pushd """ + workDirectoryPath + @""" & ";
                     process.StartInfo.Arguments += @"""" + Path.Combine(pythonDirectoryPath, "python") + @""" ";
                     process.StartInfo.Arguments += parameter + " & popd &exit";
+                    // Off Windows the same run goes through /bin/sh: into the work directory, then python.
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        process.StartInfo.FileName = "/bin/sh";
+                        process.StartInfo.Arguments = "";
+                        process.StartInfo.ArgumentList.Add("-c");
+                        process.StartInfo.ArgumentList.Add($@"cd ""{workDirectoryPath}"" && ""{Path.Combine(pythonDirectoryPath, "python")}"" {parameter}");
+                    }
                     process.Start();
 
                     // Both redirected streams are read asynchronously after Start. Undrained pipes
