@@ -9,7 +9,7 @@ namespace Belsarel.VI.App.Common
     /// <summary>
     /// データセットの画像一枚: its files, its task, and its annotation and prediction.
     /// </summary>
-    public interface IDatasetImage
+    public interface IDatasetImage : IDisposable
     {
         string FileName { get; }
         string Comment { get; }

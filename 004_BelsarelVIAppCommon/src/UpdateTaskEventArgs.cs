@@ -42,6 +42,9 @@ namespace Belsarel.VI.App.Common
             ProcessingParameters,
             AnnotationColor,
             ClassColors,
+            // Other names the components (015) use.
+            Removed = Remove,
+            Name = Rename,
         }
 
         /// <summary>

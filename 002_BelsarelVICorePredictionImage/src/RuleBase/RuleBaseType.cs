@@ -11,5 +11,7 @@ public enum RuleBaseType
 	ShapeExtraction,
 	Alignment,
 	LuminanceClassification,
-	ShapeExtract = ShapeExtraction
+	ShapeExtract = ShapeExtraction,
+	// A kind the components (015) name; no rule base here stands for it.
+	ColorTransformation = 100,
 }

@@ -80,7 +80,7 @@ namespace Belsarel.VI.App.Common.Components.Prism
 			// ウィンドウ
 			//-----------------------
 			this.WindowState = WindowState.Maximized;
-			this.ResizeMode = ResizeMode.CanResize;
+			this.ResizeMode = System.Windows.ResizeMode.CanResize;
 			this.WindowStartupLocation = FramelessWindowStartupLocation
 				.CenterScreen;
 			this.Title = this.resourceReader.GetValue<string>(

@@ -41,15 +41,22 @@ namespace Belsarel.VI.App.Common.Components.Prism
             RegisterForNavigation<P08View, P08ViewModel>(containerRegistry, nameof(P08ViewModel));
 
             RegisterEditDialogs(containerRegistry);
+            RegisterImagingDialogs(containerRegistry);
+            RegisterMaskAndRoiEditors(containerRegistry);
             RegisterNavigationViews(containerRegistry);
             RegisterRuleBaseSettingsViews(containerRegistry);
         }
 
         // Parts of the registration that sit beside this file: edit dialogs (PrismModule.Dialogs.cs),
-        // navigation views (PrismModule.Navigation.cs), rule-base settings views (PrismModule.RuleBase.cs).
+        // navigation views (PrismModule.Navigation.cs), rule-base settings views (PrismModule.RuleBase.cs),
+        // dialogs over the imaging devices (PrismModule.Imaging.cs), mask and ROI editors (PrismModule.Editors.cs).
         static partial void RegisterEditDialogs(IContainerRegistry containerRegistry);
 
         static partial void RegisterNavigationViews(IContainerRegistry containerRegistry);
+
+        static partial void RegisterImagingDialogs(IContainerRegistry containerRegistry);
+
+        static partial void RegisterMaskAndRoiEditors(IContainerRegistry containerRegistry);
 
         static partial void RegisterRuleBaseSettingsViews(IContainerRegistry containerRegistry);
 

@@ -9,5 +9,9 @@ public enum AlignmentMethod
 	TemplateMatching,
 	FeatureMatchingAKAZE,
 	FeatureMatchingORB,
-	None = Input
+	None = Input,
+	// Methods the components (015) name in their method texts; no processing here stands for them.
+	VariableMagnification = 100,
+	CircleDetection = 101,
+	MultipleValueMatching = 102,
 }

@@ -9,5 +9,8 @@ public enum LuminanceClassificationMethod
 	Grayscale,
 	RGB,
 	HSV,
-	None = Input
+	None = Input,
+	// Other names the components (015) use.
+	GrayScale = Grayscale,
+	Non = None,
 }

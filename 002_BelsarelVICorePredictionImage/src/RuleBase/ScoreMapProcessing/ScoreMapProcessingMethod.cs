@@ -23,5 +23,18 @@ public enum ScoreMapProcessingMethod
 	Blob,
 	Fill,
 	Resize,
-	None = Input
+	None = Input,
+	// Methods the components (015) name in their method texts; no processing here stands for them.
+	Normalize = 100,
+	Threshold = 101,
+	Blur = 102,
+	Scharr = 103,
+	MorphologyEx = 104,
+	AdaptiveThreshold = 105,
+	CannyEdgeDetection = 106,
+	Hatch = 107,
+	Negaposi = 108,
+	Adaptive4 = 109,
+	Adaptive8 = 110,
+	K_Means = 111,
 }

@@ -8,5 +8,8 @@ public enum InputContourType
 	Image,
 	ScoreMap,
 	OriginalImage = Image,
-	Binary = Image
+	Binary = Image,
+	// Other names the components (015) use.
+	External = Image,
+	Edge = ScoreMap,
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Prism.Commands;
 using IImage = Belsarel.VI.Core.Data.IImage;
+using Belsarel.VI.Core.Data;
 using System.Windows.Media.Imaging;
 using Belsarel.VI.Core.Prediction.Image.Preprocessing;
 using Prism.Services.Dialogs;
@@ -359,7 +360,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 
             CancelCommand = new(() =>
             {
-                Close(new(ButtonResult.Cancel));
+                Close(new DialogResult(ButtonResult.Cancel));
             });
 
             ApplyCommand = new(() =>
@@ -380,7 +381,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             }
             WindowState = WindowState.Maximized;
             WindowStartupLocation = FramelessWindowStartupLocation.CenterScreen;
-            ResizeMode = ResizeMode.CanResize;
+            ResizeMode = System.Windows.ResizeMode.CanResize;
             TaskData = parameters.GetValue<TaskData>(TaskDataKey);
             ResizeDictionary = parameters.GetValue<IDictionary<string, int?>>(ResizeDictionaryKey); 
             ApplyHistDictionary = parameters.GetValue<IDictionary<string, int?>>(ApplyHistDictionaryKey);

@@ -258,7 +258,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 throw new ArgumentNullException(nameof(parameters));
             }
 
-            ResizeMode = ResizeMode.CanResize;
+            ResizeMode = System.Windows.ResizeMode.CanResize;
             WindowState = WindowState.Maximized;
             WindowStartupLocation = FramelessWindowStartupLocation.CenterScreen;
 

@@ -234,7 +234,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             // The editor always opens maximized and resizable, whatever the base dialog defaults
             // are.
             this.WindowState = WindowState.Maximized;
-            this.ResizeMode = ResizeMode.CanResize;
+            this.ResizeMode = System.Windows.ResizeMode.CanResize;
             this.WindowStartupLocation = FramelessWindowStartupLocation.CenterScreen;
 
             // PreviewImageKey must be supplied, because its FileName is read below.
@@ -322,7 +322,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 };
 
                 DialogParameters dlgParam = new DialogParameters();
-                dlgParam.Add(ProgressMessageDialogViewModel.MessageParameterKey, param);
+                dlgParam.Add(ProgressMessageParameter.Key, param);
                 dialogService.ShowDialog(PrismRegionNames.ProgressMessageDialog, dlgParam, result => { });
             }
 

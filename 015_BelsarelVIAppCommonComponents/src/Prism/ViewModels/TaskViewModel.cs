@@ -44,8 +44,8 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 {
                     foreach (ClassDataViewModel classData in ClassList)
                     {
-                        classData._isFixedDisplay = value;
-                        classData.RaisePropertyChanged(nameof(IsFixedDisplay));
+                        classData.isFixedDisplay = value;
+                        classData.NotifyPropertyChanged(nameof(IsFixedDisplay));
                     }
                 }
 
@@ -78,7 +78,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 }
                 else if (Entity.TaskType == TaskType.Classification)
                 {
-                    var viewModels = Entity.ClassList.Select(cl => new ClassDataViewModel(cl)).ToList();
+                    var viewModels = Entity.ClassList.Select(cl => new ClassDataViewModel(cl, 0)).ToList();
                     viewModels.ForEach(cl =>
                     {
                         cl.IsFixedDisplayPropertyChanged += (sender, e) =>

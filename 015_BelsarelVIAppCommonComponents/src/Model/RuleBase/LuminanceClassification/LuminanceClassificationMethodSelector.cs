@@ -70,7 +70,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
         public LuminanceClassificationMethodSelector(LuminanceClassificationMethod luminanceClassificationMethod)
         {
             // Always Image, which matches the rule type of the luminance parameters.
-            this.ruleBaseType = RuleBaseType.Image;
+            this.ruleBaseType = RuleBaseType.LuminanceClassification;
             this.luminanceClassificationMethod = luminanceClassificationMethod;
             // A new text table is read for each selector. The name is taken once and not
             // refreshed.

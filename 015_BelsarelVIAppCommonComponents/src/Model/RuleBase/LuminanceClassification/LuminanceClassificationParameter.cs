@@ -72,7 +72,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
         protected LuminanceClassificationParameter(LuminanceClassificationMethod luminanceClassificationMethod)
         {
             this.luminanceClassificationMethod = luminanceClassificationMethod;
-            this.ruleBaseType = RuleBaseType.Image;
+            this.ruleBaseType = RuleBaseType.LuminanceClassification;
         }
 
         #endregion コンストラクタ

@@ -193,6 +193,11 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.ShapeExtraction
         public ShapeExtractionMethod ShapeExtractionMethod => shapeExtractionMethod;
 
         /// <summary>
+        /// Task type of the block list this block belongs to; callers use its name as a navigation key.
+        /// </summary>
+        public TaskType ParentTaskType { get; set; }
+
+        /// <summary>
         /// <see cref="ShapeExtractionBlock"/> に設定できるセレクター。
         /// </summary>
         public List<IRuleBaseMethodSelector> RuleBaseMethodSelectors => ruleBaseMethodSelectors;
