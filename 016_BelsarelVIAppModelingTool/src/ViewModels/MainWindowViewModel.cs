@@ -563,7 +563,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     var navigeParams = new NavigationParameters();
                     // Navigating to WorkspaceView again applies the new user level; this parameter
                     // tells it to show the workspace selection view.
-                    navigeParams.Add(NavigateKeys.NavigateViewModelParameter, Belsarel.VI.App.Common.ViewNames.SelectWorkspaceView);
+                    navigeParams.Add(NavigateKeys.NavigateViewModelParameter, nameof(SelectWorkspaceViewModel));
 
                     // 画面遷移
                     this.regionManager.RequestNavigate(RegionNames.MainContent, Common.ViewNames.WorkspaceView, navigeParams);
