@@ -9,7 +9,6 @@ using Belsarel.VI.App.Common.Components;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.Common.Components.Model.Information;
 using Belsarel.VI.App.Common.Components.Model.RuleBase;
-using Belsarel.VI.App.Common.Plugins;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Logging;
@@ -18,9 +17,6 @@ using Belsarel.VI.Core.Prediction.Image.Preprocessing;
 using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;
-using Belsarel.VI.App.ModelingTool.Models.Plugins;
-using Belsarel.VI.App.ModelingTool.Commit;
-using Belsarel.VI.App.ModelingTool.Models.Extensions;
 
 namespace Belsarel.VI.App.ModelingTool.ViewModels
 {

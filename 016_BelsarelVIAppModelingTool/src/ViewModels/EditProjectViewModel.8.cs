@@ -10,13 +10,10 @@ using System.IO;
 using System.Windows.Threading;
 using System.Windows;
 using System.Threading.Tasks;
-using Belsarel.VI.Core.Engines;
-using Belsarel.VI.Core.Serializing;
 using Prism.Services.Dialogs;
 using Prism.Regions;
 using Prism.Commands;
 using Prism.Mvvm;
-using DatasetImageAdapter = Belsarel.VI.App.ModelingTool.Models.DatasetImageAdapter;
 
 namespace Belsarel.VI.App.ModelingTool.ViewModels
 {

@@ -9,7 +9,6 @@ using Belsarel.VI.App.Common.Components;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Contents;
 using Belsarel.VI.App.ModelingTool.Models;
-using Belsarel.VI.App.ModelingTool.Extensions;
 using Belsarel.VI.App.ModelingTool.Resources.Rennemex;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Data.OpenCv;

@@ -2,11 +2,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 {
     public partial class EditProjectViewModel
     {
-        // Keys the project list hands the project, its locks and the edit mode under (read in
-        // OnNavigatedTo under ParameterKeys).
+        // Keys the project list hands the project, its lock and the edit mode under (read in
+        // OnNavigatedTo under ParameterKeys; the dataset lock under DatasetLockFileParameter).
         public const string ProjectParameter = ParameterKeys.Project;
         public const string LockFileParameter = ParameterKeys.ProjectUserInputLock;
-        public const string DatasetLockFileParameter = ParameterKeys.ProjectSaveProjectLock;
         public const string EditProjectModeParameter = ParameterKeys.EditProjectMode;
     }
 
@@ -17,7 +16,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     {
         public const string Project = "ProjectParameter";
         public const string ProjectUserInputLock = NavigationParameterNames.LockFile;
-        public const string ProjectSaveProjectLock = "SaveProjectLockParameter";
+        public const string ProjectSaveProjectLock = EditProjectViewModel.DatasetLockFileParameter;
         public const string EditProjectMode = "EditProjectModeParameter";
         public const string ApplyAnnotationType = ApplyAnnotationViewModel.ApplyAnnotationTypeKey;
         public const string StatusItems = ApplyAnnotationViewModel.AnnotationStatusTextListKey;

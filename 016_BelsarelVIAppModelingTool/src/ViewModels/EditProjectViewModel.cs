@@ -13,7 +13,6 @@ using Belsarel.VI.App.ModelingTool.Models.Import;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.Common.Components;
 using Belsarel.VI.App.Common.Components.Model;
-using Belsarel.VI.App.Common.Components.Model.Imaging;
 using Belsarel.VI.App.Common.Components.Model.Information;
 using Belsarel.VI.App.Common.Components.Model.RuleBase;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;

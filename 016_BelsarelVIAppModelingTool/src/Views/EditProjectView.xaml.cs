@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.Common.Components;
-using Belsarel.VI.App.Common.Converter;
 using Belsarel.VI.Core.Data;
 
 namespace Belsarel.VI.App.ModelingTool.Views
