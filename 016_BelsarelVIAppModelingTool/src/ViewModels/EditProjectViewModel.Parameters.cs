@@ -16,7 +16,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     {
         public const string Project = "ProjectParameter";
         public const string ProjectUserInputLock = NavigationParameterNames.LockFile;
-        public const string ProjectSaveProjectLock = EditProjectViewModel.DatasetLockFileParameter;
+        public const string ProjectSaveProjectLock = "DatasetLockFileParameter"; // = EditProjectViewModel.DatasetLockFileParameter
         public const string EditProjectMode = "EditProjectModeParameter";
         public const string ApplyAnnotationType = ApplyAnnotationViewModel.ApplyAnnotationTypeKey;
         public const string StatusItems = ApplyAnnotationViewModel.AnnotationStatusTextListKey;
