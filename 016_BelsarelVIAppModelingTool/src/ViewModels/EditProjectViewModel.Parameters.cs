@@ -2,6 +2,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 {
     public partial class EditProjectViewModel
     {
+        /// <summary>
+        /// パラメーター：データセットのロックファイルのパスを表します。
+        /// </summary>
+        public const string DatasetLockFileParameter = "DatasetLockFileParameter";
+
         // Keys the project list hands the project, its lock and the edit mode under (read in
         // OnNavigatedTo under ParameterKeys; the dataset lock under DatasetLockFileParameter).
         public const string ProjectParameter = ParameterKeys.Project;
@@ -16,7 +21,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     {
         public const string Project = "ProjectParameter";
         public const string ProjectUserInputLock = NavigationParameterNames.LockFile;
-        public const string ProjectSaveProjectLock = "DatasetLockFileParameter"; // = EditProjectViewModel.DatasetLockFileParameter
+        public const string ProjectSaveProjectLock = EditProjectViewModel.DatasetLockFileParameter;
         public const string EditProjectMode = "EditProjectModeParameter";
         public const string ApplyAnnotationType = ApplyAnnotationViewModel.ApplyAnnotationTypeKey;
         public const string StatusItems = ApplyAnnotationViewModel.AnnotationStatusTextListKey;
