@@ -74,11 +74,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aot;
+				return _imageGroupFilterCheckStates;
 			}
 			set
 			{
-				SetProperty(ref aot, value);
+				SetProperty(ref _imageGroupFilterCheckStates, value);
 			}
 		}
 
@@ -192,11 +192,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apa;
+				return _predictionInformation;
 			}
 			set
 			{
-				SetProperty(ref apa, value);
+				SetProperty(ref _predictionInformation, value);
 			}
 		}
 
@@ -204,11 +204,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apb;
+				return _trainingHistories;
 			}
 			set
 			{
-				SetProperty(ref apb, value);
+				SetProperty(ref _trainingHistories, value);
 			}
 		}
 
@@ -519,11 +519,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aps;
+				return _isViewBackToDashboardControl;
 			}
 			set
 			{
-				SetProperty(ref aps, value);
+				SetProperty(ref _isViewBackToDashboardControl, value);
 			}
 		}
 
@@ -543,11 +543,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apu;
+				return _appConfig;
 			}
 			set
 			{
-				SetProperty(ref apu, value);
+				SetProperty(ref _appConfig, value);
 			}
 		}
 
@@ -555,11 +555,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aqc;
+				return _datasetLockFile;
 			}
 			set
 			{
-				aqc = value;
+				_datasetLockFile = value;
 				// The dataset counts as editable exactly while a lock file is held. Clearing the
 				// lock disables EditCommentCommand and MoveToEditDatasetViewCommand through their
 				// observed CanExecute.
@@ -571,26 +571,26 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aql;
+				return _editProjectModeManager;
 			}
 			set
 			{
-				SetProperty(ref aql, value);
+				SetProperty(ref _editProjectModeManager, value);
 			}
 		}
 
 		public EditProjectViewModel(AppConfig appConfig, IRegionManager regionManager, IDialogService dialogService, IResourceReader resourceReader, AppEventHandler appEventHandler, Dispatcher dispatcher)
 		{
 			AppConfig = appConfig ?? throw new ArgumentNullException("appConfig");
-			apv = regionManager ?? throw new ArgumentNullException("regionManager");
-			apw = dialogService ?? throw new ArgumentNullException("dialogService");
-			apx = resourceReader ?? throw new ArgumentNullException("resourceReader");
+			_regionManager = regionManager ?? throw new ArgumentNullException("regionManager");
+			_dialogService = dialogService ?? throw new ArgumentNullException("dialogService");
+			_resourceReader = resourceReader ?? throw new ArgumentNullException("resourceReader");
 			// The event handler is not stored. It is needed only to subscribe to AppClosing below.
 			if (appEventHandler == null)
 			{
 				throw new ArgumentNullException("appEventHandler");
 			}
-			apy = dispatcher ?? throw new ArgumentNullException("dispatcher");
+			_uiDispatcher = dispatcher ?? throw new ArgumentNullException("dispatcher");
 			BackProjectListViewCommand = new DelegateCommand(ShowProjectListView);
 			ApplyProjectCommentCommand = new DelegateCommand(ApplyProjectComment);
 			EditAnnotationCommand = new DelegateCommand(AnnotationEditExecute);
@@ -659,8 +659,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			PredictRequestFromAnnotationCommand = new DelegateCommand(RequestPredictFromAnnotation);
 			apz = resourceReader.GetValue<string>("WarningMessage");
 			aqa = resourceReader.GetValue<string>("DefaultDatasetName");
-			aqk = new ImageSwitcher();
-			aqk.ImageSwitched = (EventHandler<SwitchImageEventArgs>)Delegate.Combine(aqk.ImageSwitched, new EventHandler<SwitchImageEventArgs>(delegate(object sender, SwitchImageEventArgs args)
+			_imageSwitcher = new ImageSwitcher();
+			_imageSwitcher.ImageSwitched = (EventHandler<SwitchImageEventArgs>)Delegate.Combine(_imageSwitcher.ImageSwitched, new EventHandler<SwitchImageEventArgs>(delegate(object sender, SwitchImageEventArgs args)
 			{
 				SwitchImage(args);
 			}));
@@ -672,7 +672,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			TaskInspector.Initialize(resourceReader.GetValue<string>("InspectorClassName"), resourceReader.GetValue<string>("NetCoreAppVersion"));
 			ScriptTaskInspector.Initialize(resourceReader.GetValue<string>("InspectorClassName"), resourceReader.GetValue<string>("NetCoreAppVersion"));
 			// Every session starts in EditProjectMode.All.
-			aql = new EditProjectModeManager(EditProjectMode.All);
+			_editProjectModeManager = new EditProjectModeManager(EditProjectMode.All);
 		}
 
 		public void DragOver(IDropInfo? dropInfo)
@@ -730,14 +730,14 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			{
 				MessageParameter parameter = new MessageParameter
 				{
-					Message = apx.GetValue<string>("EditSubImageMessage"),
+					Message = _resourceReader.GetValue<string>("EditSubImageMessage"),
 					MessageDetail = "",
 					DefaultFocus = MessageDefaultFocus.Back,
 					MessageStyle = MessageStyle.WarningBack
 				};
 				DialogParameters dialogParameters = new DialogParameters();
 				dialogParameters.Add("Message", parameter);
-				apw.ShowDialog("MessageDialog", dialogParameters, delegate(IDialogResult result)
+				_dialogService.ShowDialog("MessageDialog", dialogParameters, delegate(IDialogResult result)
 				{
 					if (result.Result == ButtonResult.OK)
 					{
@@ -763,7 +763,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			{
 				ProgressMessageParameter parameter = new ProgressMessageParameter
 				{
-					Message = apx.GetValue<string>("ReadImageMessage"),
+					Message = _resourceReader.GetValue<string>("ReadImageMessage"),
 					MessageDetail = "",
 					IsIndeterminate = true,
 					Worker = async delegate(CancellationToken cancellationToken, ProgressMessageParameter.UpdateProgress updateProgress)
@@ -776,7 +776,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 				};
 				DialogParameters dialogParameters = new DialogParameters();
 				dialogParameters.Add("Message", parameter);
-				apw.ShowDialog("ProgressMessageDialog", dialogParameters, delegate(IDialogResult result)
+				_dialogService.ShowDialog("ProgressMessageDialog", dialogParameters, delegate(IDialogResult result)
 				{
 					// The image is still null if the load threw or the dialog was left without OK,
 					// and nothing is replaced then.
@@ -803,7 +803,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			// null when none has one. Mixed comments therefore show only one of them.
 			string text = images.FirstOrDefault((DatasetImageAdapter image) => !string.IsNullOrEmpty(image.Comment))?.Comment;
 			dialogParameters.Add("Comment", text);
-			apw.ShowDialog("EditCommentDialog", dialogParameters, delegate(IDialogResult result)
+			_dialogService.ShowDialog("EditCommentDialog", dialogParameters, delegate(IDialogResult result)
 			{
 				if (result.Result == ButtonResult.OK && result.Parameters != null && result.Parameters.ContainsKey("Comment"))
 				{

@@ -36,27 +36,27 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     new DialogParameters();
                 MessageParameter parameter = new MessageParameter();
 
-                parameter.Message = apx.GetValue<string>("ConfirmDataUpdate");
+                parameter.Message = _resourceReader.GetValue<string>("ConfirmDataUpdate");
                 parameters.Add("Message", parameter);
 
-                this.apw.ShowDialog(
+                this._dialogService.ShowDialog(
                     "WarningDialogView", parameters, result => { });
                 return;
             }
 
             // Both are disposed and cleared before saving and leaving this screen.
-            aqb?.Dispose();
-            aqb = null;
+            _datasetEditWatcher?.Dispose();
+            _datasetEditWatcher = null;
 
-            dhp?.Dispose();
-            dhp = null;
+            _datasetImageAdapterWatcher?.Dispose();
+            _datasetImageAdapterWatcher = null;
             OnPreConfirmation();
             
             NavigationParameters navParameters =
                 new NavigationParameters();
 
             navParameters.Add(DataName.DatasetSelected.ToString(), "EditProject");
-            apv.RequestNavigate(RegionNames.MainContent, "DataSetManagerView", navParameters);
+            _regionManager.RequestNavigate(RegionNames.MainContent, "DataSetManagerView", navParameters);
         }
 
         /// <summary>
@@ -70,10 +70,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     new DialogParameters();
                 MessageParameter parameter = new MessageParameter();
 
-                parameter.Message = apx.GetValue<string>("ConfirmOpenFolder");
+                parameter.Message = _resourceReader.GetValue<string>("ConfirmOpenFolder");
                 parameters.Add("Message", parameter);
 
-                this.apw.ShowDialog(
+                this._dialogService.ShowDialog(
                     "ConfirmDialogView", parameters, _result => { });
                 return;
             }
@@ -88,15 +88,15 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 new NavigationParameters();
 
             navParameters.Add(DataName.DatasetSelected.ToString(), Dataset);
-            // dhp is handed to the management view as a parameter, so the field is cleared here
+            // _datasetImageAdapterWatcher is handed to the management view as a parameter, so the field is cleared here
             // without disposing it.
-            navParameters.Add("DatabaseImageWatcher", dhp);
-            navParameters.Add("DatabaseImageWatcher", dhp);
+            navParameters.Add("DatabaseImageWatcher", _datasetImageAdapterWatcher);
+            navParameters.Add("DatabaseImageWatcher", _datasetImageAdapterWatcher);
 
-            aqb = null;
+            _datasetEditWatcher = null;
 
-            dhp = null;
-            apv.RequestNavigate(RegionNames.MainContent, "ManagementView", navParameters);
+            _datasetImageAdapterWatcher = null;
+            _regionManager.RequestNavigate(RegionNames.MainContent, "ManagementView", navParameters);
         }
 
         /// <summary>
@@ -119,14 +119,14 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 // Because the early return is inside the try, the finally block still runs and
                 // calls Start without a preceding Stop.
-                if (!aql.IsUpdatable)
+                if (!_editProjectModeManager.IsUpdatable)
                 {
                     return;
                 }
                 LogManager.Logger.Debug("Save Precok start");
-                // aqe is stopped for the duration of the save and restarted in finally whether the
+                // _projectFileWatcher is stopped for the duration of the save and restarted in finally whether the
                 // save succeeds or fails.
-                aqe?.Stop();
+                _projectFileWatcher?.Stop();
                 Project?.Save();
                 LogManager.Logger.Debug("Save Precok end");
             }
@@ -136,14 +136,14 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 DialogParameters parameters = new DialogParameters();
                 MessageParameter messageParameter = new MessageParameter()
                 {
-                    Message = apx.GetValue<string>("Save_Annotation_and_Project_failed")
+                    Message = _resourceReader.GetValue<string>("Save_Annotation_and_Project_failed")
                 };
                 parameters.Add("Message", messageParameter);
-                apw.ShowDialog("ConfirmDialogView", parameters, result => { });
+                _dialogService.ShowDialog("ConfirmDialogView", parameters, result => { });
             }
             finally
             {
-                aqe?.Start();
+                _projectFileWatcher?.Start();
             }
         }
 
@@ -180,7 +180,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 if (this.SelectedImage != null)
                 {
                     // Annotation-only mode never opens tab 4.
-                    if(aql.IsAnnotationOnly)
+                    if(_editProjectModeManager.IsAnnotationOnly)
                     {
                         return;
                     }
@@ -253,7 +253,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             case TaskType.SemanticSegmentation:
                                 // The localized unknown label stands for annotations with no class
                                 // name, so it is passed on as null.
-                                return image.ContainsAnnotationClassName(ClassFilter == apx.GetValue<string>("UnknownText")
+                                return image.ContainsAnnotationClassName(ClassFilter == _resourceReader.GetValue<string>("UnknownText")
                                     ? null
                                     : ClassFilter);
                             // Detection and instance segmentation images match on the detect
@@ -262,7 +262,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             case TaskType.Detection:
                             case TaskType.InstanceSegmentation:
                                 return image.DetectStatus ==
-                                       new DisplayClassNameProvider(apx).ToDetectStatus(ClassFilter);
+                                       new DisplayClassNameProvider(_resourceReader).ToDetectStatus(ClassFilter);
                             default:
                                 return false;
                         }
@@ -405,19 +405,19 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     new DialogParameters();
                 MessageParameter parameter = new MessageParameter();
 
-                parameter.Message = apx.GetValue<string>("ApplyRuntime00");
+                parameter.Message = _resourceReader.GetValue<string>("ApplyRuntime00");
                 parameters.Add("Message", parameter);
 
-                this.apw.ShowDialog(
+                this._dialogService.ShowDialog(
                     "WarningDialogView", parameters, result => { });
 
                 // The tab change is delayed by about 100 ms on a worker thread and then sent back
-                // through apy.Invoke, so it happens after this method has returned rather than
+                // through _uiDispatcher.Invoke, so it happens after this method has returned rather than
                 // inside it.
                 Task.Run(() =>
                 {
                     Thread.Sleep(100);
-                    this.apy.Invoke(() =>
+                    this._uiDispatcher.Invoke(() =>
                     {
                         this.SelectedTaskEditTabIndex = 2;
                     });
@@ -448,29 +448,29 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     new DialogParameters();
                 MessageParameter parameter = new MessageParameter();
 
-                parameter.Message = apx.GetValue<string>("Datasaving_Datasetimages_Training");
+                parameter.Message = _resourceReader.GetValue<string>("Datasaving_Datasetimages_Training");
                 parameters.Add("Message", parameter);
 
-                this.apw.ShowDialog(
+                this._dialogService.ShowDialog(
                     "WarningDialogView", parameters, result => { });
                 return;
             }
 
-            // Everything is saved before disposal. aqe is disposed only after OnPreConfirmation,
+            // Everything is saved before disposal. _projectFileWatcher is disposed only after OnPreConfirmation,
             // because that method restarts it.
             OnPreConfirmation();
             SaveAnnotations();
 
             SelectedImage?.SaveSubImagePosition();
 
-            this.aqd?.Dispose();
-            this.aqd = null;
+            this._trainingImageEditWatcher?.Dispose();
+            this._trainingImageEditWatcher = null;
 
-            aqe?.Dispose();
-            aqe = null;
+            _projectFileWatcher?.Dispose();
+            _projectFileWatcher = null;
 
-            aqf?.Dispose();
-            aqf = null;
+            _datasetImageAdapterWatcher?.Dispose();
+            _datasetImageAdapterWatcher = null;
         }
 
         /// <summary>
@@ -655,10 +655,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 DialogParameters parameters = new DialogParameters();
                 MessageParameter messageParameter = new MessageParameter()
                 {
-                    Message = apx.GetValue<string>("Save_Annotation_failed")
+                    Message = _resourceReader.GetValue<string>("Save_Annotation_failed")
                 };
                 parameters.Add("Message", messageParameter);
-                apw.ShowDialog("ConfirmDialogView", parameters, result => { });
+                _dialogService.ShowDialog("ConfirmDialogView", parameters, result => { });
             }
         }
     }

@@ -54,7 +54,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     var databaseImages = Dataset.Images;
                     var message = new ProgressMessageParameter()
                     {
-                        Message = apx.GetValue<string>("SwitchImageMessage"),
+                        Message = _resourceReader.GetValue<string>("SwitchImageMessage"),
                         IsIndeterminate = true,
                         Cancellable = false,
                         Worker = (token, update) =>
@@ -68,7 +68,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     };
                     var parameters = new DialogParameters();
                     parameters.Add("ProgressMessageParameter", message);
-                    apw.ShowDialog(DialogNames.ProgressMessageDialog, parameters, result => { });
+                    _dialogService.ShowDialog(DialogNames.ProgressMessageDialog, parameters, result => { });
                     LogManager.Logger.Information("SwitchImage: end");
                 }
             }
@@ -107,10 +107,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// <param name="dstClassName">置換後に使用する部品名</param>
         private void DoEditClassName(string taskName, string srcClassName, string? dstClassName = null)
         {
-            var message = new ProgressMessageParameter() { Message = apx.GetValue<string>("EditClassNameMessage"), IsIndeterminate = true, Cancellable = false, Worker = (token, update) => Task.CompletedTask };
+            var message = new ProgressMessageParameter() { Message = _resourceReader.GetValue<string>("EditClassNameMessage"), IsIndeterminate = true, Cancellable = false, Worker = (token, update) => Task.CompletedTask };
             var parameters = new DialogParameters();
             parameters.Add("ProgressMessageParameter", message);
-            apw.ShowDialog(DialogNames.ProgressMessageDialog, parameters, result => { });
+            _dialogService.ShowDialog(DialogNames.ProgressMessageDialog, parameters, result => { });
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             //推論の再計算を行う
             var message = new ProgressMessageParameter()
             {
-                Message = apx.GetValue<string>("RecalculateMessage"),
+                Message = _resourceReader.GetValue<string>("RecalculateMessage"),
                 IsIndeterminate = true,
                 Cancellable = false,
                 Worker = (token, update) =>
@@ -184,7 +184,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         // throws. The notification always lists the file names of every image, not
                         // only the ones that were saved.
                         dbAccessor?.Dispose();
-                        aqf?.NotifyUpdated(Images.Select(image => image.FileName).ToList());
+                        _datasetImageAdapterWatcher?.NotifyUpdated(Images.Select(image => image.FileName).ToList());
                     }
                     return Task.CompletedTask;
                 }
@@ -193,7 +193,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             //プログレスバーの表示
             var parameters = new DialogParameters();
             parameters.Add("ProgressMessageParameter", message);
-            apw.ShowDialog(DialogNames.ProgressMessageDialog,
+            _dialogService.ShowDialog(DialogNames.ProgressMessageDialog,
                 parameters,
                 result =>
                 {
@@ -201,8 +201,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     if (result.Result != ButtonResult.OK)
                     {
                         var parameters2 = new DialogParameters();
-                        parameters2.Add("MessageParameter", new MessageParameter { Message = apx.GetValue<string>("RecalculateErrorMessage") });
-                        apw.ShowDialog("MessageViewModel", parameters2, result2 => { });
+                        parameters2.Add("MessageParameter", new MessageParameter { Message = _resourceReader.GetValue<string>("RecalculateErrorMessage") });
+                        _dialogService.ShowDialog("MessageViewModel", parameters2, result2 => { });
                     }
                 });
 
@@ -221,7 +221,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             //プログレスバーの表示
             var message = new ProgressMessageParameter()
             {
-                Message = apx.GetValue<string>("PrepareImageMessage"),
+                Message = _resourceReader.GetValue<string>("PrepareImageMessage"),
                 IsIndeterminate = true,
                 Cancellable = false,
                 Worker = (token, update) =>
@@ -242,7 +242,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             //プログレスバーの表示
             var parameters = new DialogParameters();
             parameters.Add("ProgressMessageParameter", message);
-            apw.ShowDialog(DialogNames.ProgressMessageDialog,
+            _dialogService.ShowDialog(DialogNames.ProgressMessageDialog,
                 parameters,
                 result =>
                 {
@@ -251,16 +251,16 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     if (result.Result != ButtonResult.OK)
                     {
                         var parameters2 = new DialogParameters();
-                        parameters2.Add("MessageParameter", new MessageParameter { Message = apx.GetValue<string>("RecalculateErrorMessage") });
-                        apw.ShowDialog("MessageViewModel", parameters2, result2 => { });
+                        parameters2.Add("MessageParameter", new MessageParameter { Message = _resourceReader.GetValue<string>("RecalculateErrorMessage") });
+                        _dialogService.ShowDialog("MessageViewModel", parameters2, result2 => { });
                     }
                 });
 
             //MaterialProcessingの場合は、画像の再準備後にPredictorを破棄しておく
             if (SelectedTaskData?.TaskType == TaskType.MaterialProcessing)
             {
-                aqm?.Dispose();
-                aqm = null;
+                _predictor?.Dispose();
+                _predictor = null;
             }
 
             // The images are reselected so the information area shows the rebuilt state.
@@ -287,7 +287,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 case TaskCategory.RuleBase:
                     IsAnnotationShow = false;
                     IsTrainingShow = false;
-                    IsRuleBaseShow = !aql.IsAnnotationOnly;
+                    IsRuleBaseShow = !_editProjectModeManager.IsAnnotationOnly;
                     break;
                 case TaskCategory.Annotation:
                     IsAnnotationShow = true;
@@ -296,7 +296,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     break;
                 default:
                     IsAnnotationShow = true;
-                    IsTrainingShow = !aql.IsAnnotationOnly;
+                    IsTrainingShow = !_editProjectModeManager.IsAnnotationOnly;
                     IsRuleBaseShow = false;
                     break;
             }
@@ -363,9 +363,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 LogManager.Logger.Error("Failed to save annotation data.", ex);
 
                 var parameters = new DialogParameters();
-                var messageParameter = new MessageParameter { Message = apx.GetValue<string>("AnnotationSavingFailedMessage") };
+                var messageParameter = new MessageParameter { Message = _resourceReader.GetValue<string>("AnnotationSavingFailedMessage") };
                 parameters.Add("MessageParameter", messageParameter);
-                apw.ShowDialog(DialogNames.MessageDialog, parameters, result => { });
+                _dialogService.ShowDialog(DialogNames.MessageDialog, parameters, result => { });
             }
         }
 
@@ -419,24 +419,24 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             navigationParameters.Add("SelectedImage", SelectedImage);
             navigationParameters.Add("RuleBaseBlockList", RuleBaseBlockList);
             navigationParameters.Add("UserCustom", AppConfig.UserCustom);
-            navigationParameters.Add("ImageSwitcher", aqk);
-            navigationParameters.Add("IsEditable", aql.IsEditable);
+            navigationParameters.Add("ImageSwitcher", _imageSwitcher);
+            navigationParameters.Add("IsEditable", _editProjectModeManager.IsEditable);
 
             // Each rule-base type opens its own canvas. Any other type throws.
             var ruleBaseType = SelectedTaskData!.TaskType.ToRuleBaseType();
             switch (ruleBaseType)
             {
                 case RuleBaseType.Blob:
-                    apv.RequestNavigate(RegionNames.RuleBaseCanvasContent, "BlobRuleBaseCanvas", navigationParameters);
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "BlobRuleBaseCanvas", navigationParameters);
                     return;
                 case RuleBaseType.Edge:
-                    apv.RequestNavigate(RegionNames.RuleBaseCanvasContent, "EdgeRuleBaseCanvas", navigationParameters);
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "EdgeRuleBaseCanvas", navigationParameters);
                     return;
                 case RuleBaseType.Pattern:
-                    apv.RequestNavigate(RegionNames.RuleBaseCanvasContent, "PatternRuleBaseCanvas", navigationParameters);
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "PatternRuleBaseCanvas", navigationParameters);
                     return;
                 case RuleBaseType.Color:
-                    apv.RequestNavigate(RegionNames.RuleBaseCanvasContent, "ColorRuleBaseCanvas", navigationParameters);
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "ColorRuleBaseCanvas", navigationParameters);
                     return;
                 default:
                     throw new ArgumentOutOfRangeException(ruleBaseType.ToString());
@@ -449,9 +449,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void DoBuildInformationData()
         {
             //タスク未使用状態のサムネイルを作出する
-            aqh = new TaskConnectionThumbnail(TaskConnectionImage);
+            _taskConnectionThumbnail = new TaskConnectionThumbnail(TaskConnectionImage);
             // A new thumbnail is created and subscribed on every call.
-            aqh.Clicked += TaskConnectionThumbnail_Clicked;
+            _taskConnectionThumbnail.Clicked += TaskConnectionThumbnail_Clicked;
 
             //表示する情報の定義を作る
             var imageState = aog == 1;
@@ -467,7 +467,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             }
 
             // The previous indexer's position is kept across rebuilds, or 0 on the first build.
-            var index = aqi?.Index ?? 0;
+            var index = _informationControlIndexer?.Index ?? 0;
             if (SelectedImage != null && SelectedImage.TaskType.GetCategory() == TaskCategory.RuleBase)
             {
                 list.Add(InformationControlType.BlobEditViewer);
@@ -477,17 +477,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     index = 1;
                 }
             }
-            aqi = new InformationControlIndexer(list, index);
+            _informationControlIndexer = new InformationControlIndexer(list, index);
 
             //画面遷移の情報を作る
             var navigationParameters = new NavigationParameters();
-            navigationParameters.Add("InformationControlIndexer", aqi);
-            navigationParameters.Add("TaskConnectionThumbnail", aqh);
+            navigationParameters.Add("InformationControlIndexer", _informationControlIndexer);
+            navigationParameters.Add("TaskConnectionThumbnail", _taskConnectionThumbnail);
             navigationParameters.Add("TaskImageViewModelList", TaskImageViewModelList);
             navigationParameters.Add("RuleBaseBlockList", RuleBaseBlockList);
-            navigationParameters.Add("IsEditable", aql.IsEditable);
+            navigationParameters.Add("IsEditable", _editProjectModeManager.IsEditable);
 
-            apv.RequestNavigate(RegionNames.InformationControlContent, InformationControlViewModel.NavigationPath, navigationParameters);
+            _regionManager.RequestNavigate(RegionNames.InformationControlContent, InformationControlViewModel.NavigationPath, navigationParameters);
 
         }
 

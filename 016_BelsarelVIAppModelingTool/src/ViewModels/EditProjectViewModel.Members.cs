@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using Belsarel.VI.App.Common;
+using Belsarel.VI.App.ModelingTool.Models;
+using Prism.Commands;
+using Prism.Regions;
+using Prism.Services.Dialogs;
+using System.Windows.Threading;
+
+namespace Belsarel.VI.App.ModelingTool.ViewModels
+{
+    // The pieces of the project editor name the same services and state differently: the
+    // renamed ones (apv, apw, ...) are joined in the pieces to the readable fields of the main
+    // piece that their constructor assignments show; the other names stand here for those fields.
+    public partial class EditProjectViewModel
+    {
+        // Services (.8, .9, .10, .Events name them so).
+        private IResourceReader resources => _resourceReader;
+        private IResourceReader resource => _resourceReader;
+        private IResourceReader _res => _resourceReader;
+        private IResourceReader resourceReader => _resourceReader;
+        private IResourceReader ResourceReader => _resourceReader;
+        private IResourceReader DialogMessageService => _resourceReader;
+        private IDialogService dialogService => _dialogService;
+        private IDialogService DialogService => _dialogService;
+        private IDialogService commonPopup => _dialogService;
+        private Dispatcher dispatcher => _uiDispatcher;
+        private Dispatcher invokeDispatcher => _uiDispatcher;
+        private Dispatcher CurrentDispatcher => _uiDispatcher;
+
+        // State under other names.
+        private Predictor predictor { get => _predictor; set => _predictor = value; }
+        private TrainingTaskPredictor trainingTaskPredictor { get => _trainingTaskPredictor; set => _trainingTaskPredictor = value; }
+        private DatasetImageAdapterWatcher mDatasetImageWatcher { get => _datasetImageAdapterWatcher; set => _datasetImageAdapterWatcher = value; }
+        private DatasetImageAdapterWatcher EditStateNotifier => _datasetImageAdapterWatcher;
+        private DatasetImageAdapterWatcher ImageDbWatcher { get => _datasetImageAdapterWatcher; set => _datasetImageAdapterWatcher = value; }
+        private FileEditWatcher DatasetWatcher { get => _datasetEditWatcher; set => _datasetEditWatcher = value; }
+        private FileEditWatcher ImageFilesWatcher { get => _trainingImageEditWatcher; set => _trainingImageEditWatcher = value; }
+        private LockFile datasetLock { get => _datasetLockFile; set => _datasetLockFile = value; }
+
+        // Fields the pieces use that no piece declares.
+        private LockFile _datasetLockFile;
+        private FileEditWatcher _projectFileWatcher;
+        private LockFile _userInputLock;
+        private LockFile _saveProjectLock;
+
+        // Backing fields of the properties in the pieces.
+        private int aog;
+        private string aon;
+        private DetectStatus? aop;
+        private bool aoq;
+        private string aor;
+        private IEnumerable<string> aos;
+        private IEnumerable<string> aow;
+        private IEnumerable<string> aox;
+        private string aoy;
+        private bool aoz;
+        private bool apd;
+        private bool ape;
+        private bool apf;
+        private bool apg;
+        private string aph;
+        private bool api;
+        private IReadOnlyList<IDatasetImage> apj;
+        private string apk;
+        private string apl;
+        private IReadOnlyList<string> apm;
+        private bool apn;
+        private string apo;
+        private IReadOnlyDictionary<SortOrderType, string> app;
+        private DelegateCommand apr;
+        private bool apt;
+
+        // Resource strings read in the constructor.
+        private string apz;
+        private string aqa;
+    }
+}
