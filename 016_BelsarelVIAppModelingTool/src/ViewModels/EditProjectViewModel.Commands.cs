@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components;
+using Belsarel.VI.App.ModelingTool.Models;
+using Prism.Regions;
+using Prism.Services.Dialogs;
+
+namespace Belsarel.VI.App.ModelingTool.ViewModels
+{
+    // The constructor (.2) wires the commands to handler names; the pieces hold the handlers under
+    // other names. Each handler here hands on to the piece that does the work.
+    public partial class EditProjectViewModel
+    {
+        private void ApplyProjectComment() => OnSaveCommment();
+
+        private void _ImageStateChangedText(IDatasetImage image) => DoUpdateAnnotation(image);
+
+        private void SwitchImage(SwitchImageEventArgs e) => OnSwitchImage(e);
+
+        private void TrainingStartAsyncExecute() => OnStartTraining();
+
+        private async void TrainingStopAsyncExecute() => await StopTraining(SelectedTaskData).ConfigureAwait(true);
+
+        private void RecountExecute() => UpdateCounter(SelectedTaskData?.Name);
+
+        private void ExportReportViewCommandExecuted() => ExportReport();
+
+        private void ApplyFilterExecute(ApplyFilterEventArgs e) => OnApplyFilter(e);
+
+        private void ChangeTrainingHistoryExecuted(ChangeTrainingHistoryEventArgs e) => OnChangeHistory(e);
+
+        private void OnSelectAnnotationImageExecuted(SelectImageEventArgs e) => OnSearch(e);
+
+        private void RemoveTrainingHistoryExecuted(TrainingHistory history) => OnDeleteTrainingHistory(history);
+
+        private void AssignRuntimeTrainingHistoryExecuted(TrainingHistory history) => SetRuntimeModel(history);
+
+        private void RestoreTrainingHistoryExecuted(TrainingHistory history) => OnRestoreTrainingHistory(history);
+
+        private void ApplyAllTrainCommandExecuted() => ApplyTrainMode(FilteredImages, true);
+
+        private void ApplySelectedImagesTrainEditAsync(IList<DatasetImageAdapter> images, bool useRandom) => ApplyTrainMode(images, useRandom);
+
+        private void ApplyAllClassificationClassCommandExecuted() => ClassificationClassApply();
+
+        private void ApplySelectedImagesClassificationClassCommandExecuted(IList<DatasetImageAdapter> images) => ClassificationClassApply(images);
+
+        private void ApplyAllSegmentationDetectStatusExecuted() => ApplyDetection();
+
+        private void ApplySelectedImagesSegmentationDetectStatusAsync(IList<DatasetImageAdapter> images, DetectStatus? detectStatus) => ApplyDetectStatus(images, detectStatus);
+
+        private void EditProjectViewCommandExecute() => OnNavigateFromOutsideButtonClicked();
+
+        private void SaveAnnotationExecute() => SaveAnnotations();
+
+        private void RequestPredictFromAnnotation() => ExecuteOnCommandPredictImage();
+
+        private void UpdateTrainingPredictionImageCommandExecute() => OnPredictAreaAsync();
+
+        private void OnAppClosing(object sender, CancelEventArgs e) => OnClosedProject(sender, e);
+
+        /// <summary>
+        /// Predicts the given images again, or with none given the whole selected task.
+        /// </summary>
+        private void ImagePredictAsync(IList<DatasetImageAdapter> images, bool all)
+        {
+            if (all || images == null)
+            {
+                SetupAndExecutePredictTask(SelectedTaskData);
+            }
+            else
+            {
+                ExecuteOnCommandPredictImage();
+            }
+        }
+
+        /// <summary>
+        /// Back to the workspace, which shows the project list with this project selected.
+        /// </summary>
+        private void ShowProjectListView()
+        {
+            var parameters = new NavigationParameters
+            {
+                { WorkspaceViewModel.NavigateViewModelParameter, nameof(ProjectListViewModel) },
+                { WorkspaceViewModel.SelectProjectNameParameter, Project?.Name },
+            };
+            _regionManager.RequestNavigate(RegionNames.MainContent, NavigationNames.WorkspaceViewModel, parameters);
+        }
+
+        private void CopyFilenamesToClipboard(IList<DatasetImageAdapter> images)
+        {
+            Clipboard.SetText(string.Join("\r\n", images.Select(image => image.FileName)));
+        }
+    }
+}
