@@ -69,10 +69,21 @@ namespace Belsarel.VI.App.ModelingTool
             Dialog<ComponentViews.AppInstallerView, ComponentViewModels.AppInstallerViewModel>(containerRegistry, DialogNames.InstallPackagesDialog);
             Dialog<ComponentViews.MessageView, ComponentViewModels.MessageViewModel>(containerRegistry, DialogNames.ConfirmDialogView);
             Dialog<ComponentViews.ProgressMessageView, ComponentViewModels.ProgressMessageViewModel>(containerRegistry, DialogNames.ProgressDialog);
+            Dialog<ComponentViews.MessageView, ComponentViewModels.MessageViewModel>(containerRegistry, DialogNames.MessageDialogWindow);
         }
 
-        // The project editor and the runtime evaluation come in with their view models.
-        partial void RegisterEditProject(IContainerRegistry containerRegistry);
+        /// <summary>
+        /// The project editor, under the names the project list, the project creation and the
+        /// editor itself navigate to.
+        /// </summary>
+        private static void RegisterEditProject(IContainerRegistry containerRegistry)
+        {
+            Navigation<EditProjectView, EditProjectViewModel>(containerRegistry, NavigationNames.EditProject, nameof(EditProjectView));
+        }
+
+        // The runtime evaluation (EvaluateRuntimeView/ViewModel as the dialog
+        // DialogNames.EvaluateRuntimeView, EvaluateRuntimeContentView/ViewModel for navigation)
+        // comes in with 007.
 
         partial void RegisterEvaluateRuntime(IContainerRegistry containerRegistry);
 

@@ -17,6 +17,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
     public class Project : IProjectPath
     {
         public static readonly string ProjectFileExtension = ".imagesxproj";
+        public const string RuntimeProjectParameter = nameof(RuntimeProjectParameter); // key the runtime evaluation dialog is handed the project under
 
         [DataMember(Name = "name")]
         public string Name { get; set; }

@@ -64,6 +64,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string NavigationViewModel = nameof(NavigationViewModel);
         public const string ConfigNameInputViewModel = nameof(ConfigNameInputViewModel);
         public const string ProgressDialog = nameof(ProgressDialog);
+        public const string MessageDialogWindow = nameof(ViewModels.MessageDialogWindow);
+        public const string EvaluateRuntimeView = nameof(Views.EvaluateRuntimeView);
     }
 
     /// <summary>
@@ -186,6 +188,24 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string ProgressDatasetCloneMessageKey = nameof(ProgressDatasetCloneMessageKey);
         public const string ProgressProjectCloneMessageKey = nameof(ProgressProjectCloneMessageKey);
         public const string TrainAnnotationTextKey = nameof(TrainAnnotationTextKey);
+    }
+
+    /// <summary>
+    /// Keys of the strings the runtime evaluation reads.
+    /// </summary>
+    public static class StringTable
+    {
+        public const string EvaluateRuntimeDialogMessage = nameof(EvaluateRuntimeDialogMessage);
+        public const string RuntimeRestoreError = nameof(RuntimeRestoreError);
+        public const string ViewTitleKeyEvaluateRuntime = nameof(ViewTitleKeyEvaluateRuntime);
+    }
+
+    /// <summary>
+    /// The message dialog as the runtime evaluation opens it (registered under its name).
+    /// </summary>
+    public static class MessageDialogWindow
+    {
+        public const string MessageParameterKey = DialogParameterNames.MessageParameter;
     }
 
     /// <summary>
