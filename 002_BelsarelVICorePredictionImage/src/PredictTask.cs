@@ -24,6 +24,7 @@ namespace Belsarel.VI.Core.Prediction.Image
     [KnownType(typeof(LibTorchImageSegmenter))]
     [KnownType(typeof(LibTorchImageClassifier))]
     [KnownType(typeof(OpenVinoImageSegmenter))]
+    [KnownType(typeof(OpenVinoImageClassifier))]
     [KnownType(typeof(PythonImageAnomalyDetector))]
     [KnownType(typeof(PythonImageTextDetector))]
     [KnownType(typeof(WindowsImageTextDetector))]
