@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.App.ModelingTool.ViewModels;
 
@@ -14,10 +15,11 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         /// </summary>
         internal static readonly string PythonPath = Path.Combine(AppContext.BaseDirectory, "PythonService");
 
-        [Fact]
-        public async Task TrainingOnTheStandInCompletesAndRecordsItsHistory()
+        /// <summary>
+        /// The classification project with dark annotated OK and bright NG, trained on the stand-in.
+        /// </summary>
+        internal static async Task<(Dataset, Project, TaskData, TrainingHistory)> TrainClassificationProject(TestFolder folder)
         {
-            using var folder = new TestFolder();
             var (_, dataset, project, task) = ProjectTests.CreateClassificationProject(folder);
             ProjectTests.Annotate(project, task, dataset.Images.Single(i => i.FileName == "dark.png"), "OK");
             ProjectTests.Annotate(project, task, dataset.Images.Single(i => i.FileName == "bright.png"), "NG");
@@ -28,6 +30,14 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             var images = dataset.Images.Select(i => new DatasetImageAdapter(i, task, provider.ROIImageProvider)).ToList();
             var history = project.TrainingManager.PrepareTraining(images, provider);
             await project.TrainingManager.StartTrainingAsync(provider, history, PythonPath);
+            return (dataset, project, task, history);
+        }
+
+        [Fact]
+        public async Task TrainingOnTheStandInCompletesAndRecordsItsHistory()
+        {
+            using var folder = new TestFolder();
+            var (_, project, _, _) = await TrainClassificationProject(folder);
 
             var recorded = new TrainingManager(project.TrainingDirectoryPath, project.TaskDataSet.Tasks).Histories["AI"].Single();
             Assert.True(recorded.IsTrainFinished);
