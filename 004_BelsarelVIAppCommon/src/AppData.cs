@@ -17,6 +17,8 @@ namespace Belsarel.VI.App.Common
         public static string AppDataDirectoryPath => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyCompanyAttribute))).Company, ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyTitleAttribute))).Title);
         public static string ProgramDataDirectoryPath => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyCompanyAttribute))).Company, ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyTitleAttribute))).Title);
 
+        public static char LocalSystemPathDelimiter => Path.DirectorySeparatorChar;
+
         public static Version AppVersion => Assembly.GetEntryAssembly().GetName().Version;
 
         public static Version MsixPackageVersion
@@ -74,12 +76,20 @@ namespace Belsarel.VI.App.Common
                 convertVirtualPathProc.StartInfo.ArgumentList.Add("-u");
                 convertVirtualPathProc.StartInfo.ArgumentList.Add(targetPath);
 
+                try
+                {
                 convertVirtualPathProc.Start();
                 convertVirtualPathProc.WaitForExit();
 
                 if (convertVirtualPathProc.ExitCode == 0)
                 {
                     isVirtual = true;
+                }
+                }
+                catch (System.ComponentModel.Win32Exception e)
+                {
+                    // wsl is Windows-only: where it cannot start, the path goes on as when wsl fails.
+                    LogManager.Logger.Debug("wsl not started: " + e.Message);
                 }
 
             }

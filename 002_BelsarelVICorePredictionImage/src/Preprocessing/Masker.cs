@@ -253,7 +253,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
         }
 
         /// <summary>
-        /// Any MaskColor outside the three handled values throws ArgumentOutOfRangeException.
+        /// Any MaskColor outside the handled values throws ArgumentOutOfRangeException.
         /// </summary>
         public static Color GetColor(MaskColor maskColor)
         {
@@ -262,6 +262,8 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
                 case MaskColor.Transpose: return Color.Transparent;
                 case MaskColor.Black: return Color.Black;
                 case MaskColor.White: return Color.White;
+                case MaskColor.Red: return Color.Red;
+                case MaskColor.Magenta: return Color.Magenta;
                 default: throw new ArgumentOutOfRangeException(maskColor.ToString());
             }
         }
