@@ -10,19 +10,26 @@ namespace Belsarel.VI.App.ModelingTool.Tests
 {
     public class PredictionTests
     {
-        [Fact]
-        public async Task ImagesArePredictedWithTheTrainedModelAndTheirPredictionsStored()
+        /// <summary>
+        /// Predicts every image of the dataset with the history's model and stores the predictions.
+        /// </summary>
+        internal static void PredictAll(Dataset dataset, Project project, TaskData task, TrainingHistory history)
         {
-            using var folder = new TestFolder();
-            var (dataset, project, task, history) = await TrainingTests.TrainClassificationProject(folder);
             var predictor = new Predictor(task, project.GetROIImageProvider(), history, TrainingTests.PythonPath);
-
             foreach (var image in dataset.Images)
             {
                 var adapter = new DatasetImageAdapter(image, task, project.GetROIImageProvider());
                 var prediction = predictor.LoadAndPredict(null, null, image, project.GetTaskPredictionDirectoryPath(dataset.Name, task.Name));
                 adapter.SavePrediction(prediction, project.GetROIImageProvider().PredictionDbAccessor);
             }
+        }
+
+        [Fact]
+        public async Task ImagesArePredictedWithTheTrainedModelAndTheirPredictionsStored()
+        {
+            using var folder = new TestFolder();
+            var (dataset, project, task, history) = await TrainingTests.TrainClassificationProject(folder);
+            PredictAll(dataset, project, task, history);
 
             foreach (var image in dataset.Images)
             {

@@ -1953,10 +1953,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 var framesName = new Dictionary<string, string>()
                 {
-                    {  "Dataset", DatasetName },
-                    {  "imageFileNameFilter", ImageFileNameFilter },
-                    {  "imageCommentFilter", ImageCommentFilter },
-                    {  "imageGroupNameFilter", ImageGroupNameFilter },
+                    {  "dataset", DatasetName },
+                    {  "image", ImageFileNameFilter },
+                    {  "comment", ImageCommentFilter },
+                    {  "group", ImageGroupNameFilter },
                 };
                 var annotationDbAccessor = _selectedProject.GetAnnotationDbAccessor();
                 var export = new ExportCsv(ExportFilePath, AppConfig.RealPythonPath, _filteredImages, reportPredictOutputList, annotationDbAccessor, SelectedDataset, ImageGroupNames, framesName, Tasks, SelectedTask);

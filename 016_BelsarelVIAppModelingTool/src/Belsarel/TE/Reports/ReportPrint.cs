@@ -961,8 +961,9 @@ namespace Belsarel.TE.Reports
         {
             return Task.Run(() =>
             {
-                // Execute the python script.
-                PythonService.StartPythonProcess(_baseDir, parameter, null, true);
+                // Execute the python script. The script paths are written with backslashes; off
+                // Windows they become slashes.
+                PythonService.StartPythonProcess(_baseDir, OperatingSystem.IsWindows() ? parameter : parameter.Replace('\\', '/'), null, true);
             });
         }
     }
