@@ -30,5 +30,29 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             Assert.True(File.Exists(Path.Combine(wolves.ThumbnailsDirectoryPath, "b_THUMBNAIL.png")));
             Assert.False(Directory.Exists(Path.Combine(folder.Path, "ws2", "Datasets", "dogs")));
         }
+
+        [Fact]
+        public void ImportingAFolderWithAClashingNameAutoNumbersIt()
+        {
+            using var folder = new TestFolder();
+            var workspace = new Workspace("ws", Path.Combine(folder.Path, "ws"));
+            workspace.Setup();
+            var dataset = new Dataset { Name = "cats" };
+            workspace.AddDataset(dataset);
+            dataset.ImportImageFile(folder.MakeImage("first/a.png", 20, 10, (x, y) => 10), null);
+            var second = folder.MakeImage("second/a.png", 20, 10, (x, y) => 200);
+
+            // The dataset editor's import with "auto number" chosen: the next free numbered name.
+            var newFileName = Path.GetFileName(second);
+            while (dataset.IsRegisteredImage(newFileName))
+            {
+                newFileName = Common.FileUtils.GetNumberedFileName(Path.Combine(dataset.ImagesDirectoryPath, newFileName)) ?? newFileName;
+            }
+            dataset.ImportImageFile(second, newFileName);
+
+            Assert.Equal(new[] { "a(1).png", "a.png" }, dataset.Images.Select(i => i.FileName).OrderBy(n => n, System.StringComparer.Ordinal));
+            using var imported = new Core.Data.OpenCv.OpenCvImage(Path.Combine(dataset.ImagesDirectoryPath, "a(1).png"));
+            Assert.Equal(20, imported.Width);
+        }
     }
 }
