@@ -39,5 +39,20 @@ namespace Belsarel.VI.App.ModelingTool.Models
         /// return from evaluation screen.
         /// </summary>
         Evaluation = 6,
+
+        // Where a screen was reached from; several name the view navigated to.
+        EditProject = 7,
+
+        CloneProject = 8,
+
+        Project = 9,
+
+        Dataset = 10,
+
+        Create = 11,
+
+        Forward = 12,
+
+        FromDatasetList = 13,
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Media.Imaging;
 using Belsarel.VI.App.Common;
@@ -17,6 +18,11 @@ namespace Belsarel.VI.App.ModelingTool.Models
     public class Project : IProjectPath
     {
         public static readonly string ProjectFileExtension = ".imagesxproj";
+
+        /// <summary>
+        /// The parameter key under which dialogs and views hand on the project whose runtime is evaluated.
+        /// </summary>
+        public const string RuntimeProjectParameter = nameof(RuntimeProjectParameter);
 
         [DataMember(Name = "name")]
         public string Name { get; set; }
@@ -72,6 +78,12 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
         [IgnoreDataMember]
         public string Location { get; set; }
+
+        /// <summary>
+        /// The type of the project's first task after the input image: the task it was created with.
+        /// </summary>
+        [IgnoreDataMember]
+        public TaskType TaskType => TaskDataSet?.Tasks.FirstOrDefault(task => task.TaskType != TaskType.InputImage)?.TaskType ?? TaskType.None;
 
         [DataMember(Name = "taskDataset")]
         public TaskDataSet TaskDataSet { get; set; }
