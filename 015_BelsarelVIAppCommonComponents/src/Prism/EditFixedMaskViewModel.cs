@@ -3,9 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 using System.Windows;
 using Belsarel.VI.App.Common.Components.Model;
-using Belsarel.VI.App.Common.Mvvm;
-using Belsarel.VI.App.Common.Prism.Dialog;
-using Belsarel.VI.App.Common.Resources;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Logging;
 using Microsoft.AppCenter.Crashes;
@@ -83,7 +80,7 @@ namespace Belsarel.VI.App.Common.Components.Prism
 			// ウィンドウ
 			//-----------------------
 			this.WindowState = WindowState.Maximized;
-			this.ResizeMode = ResizeMode.CanResize;
+			this.ResizeMode = System.Windows.ResizeMode.CanResize;
 			this.WindowStartupLocation = FramelessWindowStartupLocation
 				.CenterScreen;
 			this.Title = this.resourceReader.GetValue<string>(
