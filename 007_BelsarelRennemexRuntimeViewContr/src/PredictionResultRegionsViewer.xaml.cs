@@ -297,7 +297,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
         /// </summary>
         private async Task ReloadImplAsync(CancellationToken token)
         {
-            var newCollection = new ObservableCollection<PredictionResultRegion>();
+            var newCollection = new List<PredictionResultRegion>();
 
             // The selection is cleared before the new list exists. This raises
             // PredictionResultRegionSelected with a null region if something was selected.
@@ -375,7 +375,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                     // needed.
                     Color bbColor =
                         BoundingBoxColors?.FirstOrDefault(data => data.Key == segmentationTaskResult.TaskName).Value ??
-                        DefaultColors.GetDefaultColor();
+                        DefaultColors.GetDefaultColor(boundingBoxColorsList);
                     // A missing key, or a mapped colour equal to default(Color), is replaced here
                     // using the list of configured colours.
                     if (bbColor == default)
@@ -459,7 +459,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                         new List<Color>();
                     Color boundingBoxColor =
                         BoundingBoxColors?.FirstOrDefault(data => data.Key == textDetectionTaskResult.TaskName).Value ??
-                        DefaultColors.GetDefaultColor();
+                        DefaultColors.GetDefaultColor(boundingBoxColors);
                     if (boundingBoxColor == default)
                     {
                         boundingBoxColor = DefaultColors.GetDefaultColor(boundingBoxColors);
@@ -494,7 +494,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                         new List<Color>();
                     Color boundingBoxColor =
                         BoundingBoxColors?.FirstOrDefault(data => data.Key == shapeExtractionTaskResult.TaskName).Value ??
-                        DefaultColors.GetDefaultColor();
+                        DefaultColors.GetDefaultColor(boundingBoxColors);
                     if (boundingBoxColor == default)
                     {
                         boundingBoxColor = DefaultColors.GetDefaultColor(boundingBoxColors);

@@ -19,6 +19,7 @@ using Size = System.Drawing.Size;
 
 namespace Belsarel.Rennemex.Runtime.ViewControls
 {
+    using IBoundingBox = Belsarel.VI.Core.Data.IBoundingBox;
     public partial class PredictionResultViewer : UserControl
     {
         public static readonly DependencyProperty PredictionResultRegionsViewerProperty =
@@ -1341,7 +1342,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
         /// A lineWidth of 0 returns an unpadded copy; for example, lineWidth 2 turns (10,10,40,25)
         /// into (8,8,44,29). Angle is left at its default.
         /// </summary>
-        private static IBoundingBox CreateBoundingBox(IBoundingBox boundingBox, int lineWidth = 0)
+        private static IBoundingBox CreateBoundingBox(Runtime.IBoundingBox boundingBox, int lineWidth = 0)
         {
             return new BoundingBox()
             {
