@@ -10,5 +10,12 @@ public enum CropType
 	ClassifiedRect,
 	SegmentedAutoRect,
 	None,
-	ContourFixedRect
+	ContourFixedRect,
+	// ROI shapes the ROI editor of the components (015) switches on; no processor here stands for them.
+	BoundingBox = 100,
+	Padding = 101,
+	Stretch = 102,
+	ImageSize = 103,
+	WithoutCrop = 104,
+	Crop = 105,
 }

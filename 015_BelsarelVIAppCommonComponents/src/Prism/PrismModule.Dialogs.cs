@@ -24,7 +24,9 @@ namespace Belsarel.VI.App.Common.Components.Prism
             RegisterDialog<EditAppConfigView, EditAppConfigViewModel>(containerRegistry, nameof(EditAppConfigView));
             RegisterDialog<EditFixedMaskView, EditFixedMaskViewModel>(containerRegistry,
                 nameof(EditFixedMaskView), DialogNames.EditFixedMaskWindow);
+            RegisterDialog<EditMaskView, EditMaskViewModel>(containerRegistry, nameof(EditMaskView));
             RegisterDialog<EditPreprocessView, EditPreprocessViewModel>(containerRegistry, nameof(EditPreprocessView));
+            RegisterDialog<EditROIWindowView, EditROIWindowViewModel>(containerRegistry, nameof(EditROIWindowView));
             RegisterDialog<EditTemplateImageView, EditTemplateImageViewModel>(containerRegistry, nameof(EditTemplateImageView));
             RegisterDialog<ExplanationMaskView, ExplanationMaskViewModel>(containerRegistry, nameof(ExplanationMaskView));
         }

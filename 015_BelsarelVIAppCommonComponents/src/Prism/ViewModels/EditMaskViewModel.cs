@@ -759,7 +759,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 
             int processTime = 0;
             try {
-                buffers = datasetImage.CreateInputImageBuffers(grayscale: true, useBoundingRect: true);
+                buffers = datasetImage.CreateInputImageBuffers(true, true);
 
                 var sw = new Stopwatch();
                 sw.Start();
