@@ -1,4 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf (Behavior, Behavior<T>, Interaction, TypeConstraint): plain stand-in.
+// Built a second time, with INTERACTIVITY defined, as the stand-in for System.Windows.Interactivity (same API).
 // Behaviors listed in XAML under <i:Interaction.Behaviors> are attached to the element that holds them (triggers
 // under <i:Interaction.Triggers>: see Triggers.cs).
 using System;
@@ -7,10 +8,17 @@ using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 
+#if INTERACTIVITY
+[assembly: XmlnsPrefix("http://schemas.microsoft.com/expression/2010/interactivity", "i")]
+[assembly: XmlnsDefinition("http://schemas.microsoft.com/expression/2010/interactivity", "System.Windows.Interactivity")]
+
+namespace System.Windows.Interactivity
+#else
 [assembly: XmlnsPrefix("http://schemas.microsoft.com/xaml/behaviors", "i")]
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/xaml/behaviors", "Microsoft.Xaml.Behaviors")]
 
 namespace Microsoft.Xaml.Behaviors
+#endif
 {
     public abstract class Behavior : Animatable
     {

@@ -9,7 +9,11 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 
+#if INTERACTIVITY
+namespace System.Windows.Interactivity
+#else
 namespace Microsoft.Xaml.Behaviors
+#endif
 {
     public abstract class TriggerAction : Animatable
     {
