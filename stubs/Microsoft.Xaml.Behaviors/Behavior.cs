@@ -1,15 +1,24 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf (Behavior, Behavior<T>, Interaction, TypeConstraint): plain stand-in.
-// Behaviors listed in XAML under <i:Interaction.Behaviors> are attached to the element that holds them.
+// Built a second time, with INTERACTIVITY defined, as the stand-in for System.Windows.Interactivity (same API).
+// Behaviors listed in XAML under <i:Interaction.Behaviors> are attached to the element that holds them (triggers
+// under <i:Interaction.Triggers>: see Triggers.cs).
 using System;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 
+#if INTERACTIVITY
+[assembly: XmlnsPrefix("http://schemas.microsoft.com/expression/2010/interactivity", "i")]
+[assembly: XmlnsDefinition("http://schemas.microsoft.com/expression/2010/interactivity", "System.Windows.Interactivity")]
+
+namespace System.Windows.Interactivity
+#else
 [assembly: XmlnsPrefix("http://schemas.microsoft.com/xaml/behaviors", "i")]
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/xaml/behaviors", "Microsoft.Xaml.Behaviors")]
 
 namespace Microsoft.Xaml.Behaviors
+#endif
 {
     public abstract class Behavior : Animatable
     {
@@ -144,6 +153,25 @@ namespace Microsoft.Xaml.Behaviors
             }
 
             return behaviors;
+        }
+
+        private static readonly DependencyProperty ShadowTriggersProperty = DependencyProperty.RegisterAttached(
+            "ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
+
+        /// <summary>
+        /// The element's triggers; a trigger added to the collection listens on the element.
+        /// </summary>
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(ShadowTriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection();
+                obj.SetValue(ShadowTriggersProperty, triggers);
+                triggers.Attach(obj);
+            }
+
+            return triggers;
         }
     }
 
