@@ -30,6 +30,7 @@ namespace Belsarel.VI.App.Common.Tests
         public IImage CreateMaskImage() => throw new NotSupportedException();
         public IImage CreateProcessedImage() => throw new NotSupportedException();
         public List<ProcessingImageBuffer> CreateInputImageBuffers(bool excludeSelfPreprocess = false, bool excludeSelfProcessing = false) => throw new NotSupportedException();
+        public void Dispose() { }
     }
 
     public class AggregateResultTests
