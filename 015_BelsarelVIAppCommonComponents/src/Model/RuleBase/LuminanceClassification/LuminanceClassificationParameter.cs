@@ -100,7 +100,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
                         // Only removals are handled. Removing the class in use sets the name to
                         // null, which itself raises the change event; other update types are
                         // ignored.
-                        if (updateClassEventArgs.UpdateType == UpdateClassEventArgs.UpdateTypes.Removed)
+                        if (updateClassEventArgs.UpdateType == UpdateClassEventArgs.UpdateTypes.RemoveClass)
                         {
                             if (updateClassEventArgs.ClassData.ClassName == this.className)
                             {
