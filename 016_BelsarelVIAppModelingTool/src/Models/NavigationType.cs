@@ -40,9 +40,19 @@ namespace Belsarel.VI.App.ModelingTool.Models
         /// </summary>
         Evaluation = 6,
 
-        // Names the screens use for their step (aliases) and, through ToString(), as view names.
-        Create = CreateProject, Dataset = CreateDataset, Forward = CreateDataset, FromDatasetList = CreateDataset, Project = SelectModel,
+        // Where a screen was reached from; several name the view navigated to.
         EditProject = 7,
+
         CloneProject = 8,
+
+        Project = 9,
+
+        Dataset = 10,
+
+        Create = 11,
+
+        Forward = 12,
+
+        FromDatasetList = 13,
     }
 }
