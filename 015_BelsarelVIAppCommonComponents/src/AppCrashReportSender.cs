@@ -48,8 +48,8 @@ namespace Belsarel.VI.App.Common.Components
                 resouceReader.GetValue<string>("AppErrorMessage"),
                 resouceReader.GetValue<string>("ConfirmSendErrorReportMessage"),
                 MessageStyle.YesNo,
-                yesButtonText: resouceReader.GetValue<string>("SendErrorMessage"),
-                noButtonText: resouceReader.GetValue<string>("NotSendErrorMessage"),
+                yesText: resouceReader.GetValue<string>("SendErrorMessage"),
+                noText: resouceReader.GetValue<string>("NotSendErrorMessage"),
                 defaultFocus: MessageDefaultFocus.Yes);
             }));
 

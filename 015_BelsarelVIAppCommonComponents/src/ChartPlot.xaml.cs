@@ -381,7 +381,7 @@ namespace Belsarel.VI.App.Common.Components
             if (series.IsViewLabel)
                 seriesName = series.Name;
 
-            this.Plot.plt.PlotScatter(itemsXPoint, itemsYPoint, ColorConverter.ToDrawingColor(series.Color), series.LineWidth, series.MarkerSize, seriesName, null, null, series.LineWidth, series.MarkerSize, series.MarkerShape.ToScottPlot(), series.LineStyle.ToScottPlot());
+            this.Plot.plt.PlotScatter(itemsXPoint, itemsYPoint, ColorConverter.ToDrawingColor(series.Color), series.LineWidth, series.MarkerSize, seriesName, null, null, series.LineWidth, series.MarkerSize, series.MarkerShape.Normalize(), series.LineStyle.GetCastedScottPlotLineStyle());
             // Called for every plotted series, with null arrays when this series has no tick
             // labels. A series that returns early makes no call.
             this.Plot.plt.XTicks(customTickPositions, customTickLabels);
@@ -415,18 +415,18 @@ namespace Belsarel.VI.App.Common.Components
 
         private void PlotStackedBar(StackedBarChartSeries series)
         {
-            if (series.SeriesValuesList is null || !series.SeriesValuesList.Any())
+            if (series.SeriesValues is null || !series.SeriesValues.Any())
                 return;
             // Only the first layer is checked for emptiness.
-            if (!series.SeriesValuesList[0].Any())
+            if (!series.SeriesValues[0].Any())
                 return;
 
-            var itemsXPoint = series.XPoints;
+            var itemsXPoint = series.Xs;
             double[]? customTickPositions = null;
             string[]? customTickLabels = null;
             // Keys and Values come from the same dictionary, so each position lines up with its
             // label. An empty dictionary leaves both arrays null.
-            if (series.CustomXTicks is { } customTicks)
+            if (series.Ticks is { } customTicks)
                 if (customTicks.Any())
                 {
                     customTickPositions = customTicks.Keys.ToArray();
@@ -438,13 +438,13 @@ namespace Belsarel.VI.App.Common.Components
             // Every stack starts at zero for each X position. A repeated value in XPoints makes
             // ToDictionary throw.
             var yStacks = itemsXPoint.ToDictionary(data => data, data => 0.0);
-            for (var i = 0; i < series.SeriesValuesList.Count; i++)
+            for (var i = 0; i < series.SeriesValues.Count; i++)
             {
                 // Adds this layer's Y to the running total at each X. Every X in a layer must also
                 // appear in XPoints, or the yStacks lookup throws. A repeated X within one layer
                 // makes ToDictionary throw. Example: XPoints [1,2], layer 0 Y [3,4], layer 1 Y
                 // [1,2] gives totals [3,4] then [4,6].
-                yStacks = series.SeriesValuesList[i]
+                yStacks = series.SeriesValues[i]
                     .ToDictionary(data => data.X, data => data.Y)
                     .ToDictionary(data => data.Key, data => data.Value + yStacks[data.Key]);
                 // These totals are paired with XPoints by position, so each layer should list its
@@ -452,8 +452,8 @@ namespace Belsarel.VI.App.Common.Components
                 itemsYPointsList.Add(yStacks.Values.ToArray());
                 // SeriesNames and SeriesColors must hold at least as many entries as
                 // SeriesValuesList, or indexing throws.
-                seriesNames.Add(series.SeriesNames[i]);
-                seriesColors.Add(series.SeriesColors[i]);
+                seriesNames.Add(series.Names[i]);
+                seriesColors.Add(series.Colors[i]);
             }
             // Draws the largest running total first, so each smaller total paints over the lower
             // part of the bar before it. In the example, [4,6] is drawn and then [3,4] over it,
