@@ -18,7 +18,6 @@ namespace Belsarel.VI.App.ModelingTool.Models
     public class Project : IProjectPath
     {
         public static readonly string ProjectFileExtension = ".imagesxproj";
-        public const string RuntimeProjectParameter = nameof(RuntimeProjectParameter); // key the runtime evaluation dialog is handed the project under
 
         /// <summary>
         /// The parameter key under which dialogs and views hand on the project whose runtime is evaluated.
