@@ -17,7 +17,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // The device name is fixed for Inspection tasks and for any task in the
             // InferenceResult category.
-            get => Entity.TaskType != TaskType.Inspection && Entity.TaskType.GetCategory() != TaskCategory.InferenceResult;
+            get => Entity.TaskType != TaskType.Script && Entity.TaskType.GetCategory() != TaskCategory.RuleBase;
         }
 
 
@@ -58,7 +58,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // Batch size is fixed only for the InferenceResult category. Inspection tasks can
             // still change it.
-            get => Entity.TaskType.GetCategory() != TaskCategory.InferenceResult;
+            get => Entity.TaskType.GetCategory() != TaskCategory.RuleBase;
         }
 
 
