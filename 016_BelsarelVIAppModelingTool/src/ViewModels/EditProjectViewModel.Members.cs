@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.Models;
@@ -69,6 +70,55 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private IReadOnlyDictionary<SortOrderType, string> app;
         private DelegateCommand apr;
         private bool apt;
+
+        // Filtering, refreshing and saving under the names the pieces call them by.
+        private void ApplyImageFilter() => ApplyFilter();
+
+        private void FilterImages() => ApplyFilter();
+
+        private void UpdateFilteredImages() => ApplyFilter();
+
+        private void RefreshTrainingHistories() => UpdateTrainingHistories();
+
+        private void UpdateClassOrder() => UpdateClassFilters();
+
+        private void SaveImageList() => SaveAnnotations();
+
+        // Other pieces' names for the main piece's state.
+        private Dispatcher _dispatcher => _uiDispatcher;
+        private Dispatcher EventAggregator => _uiDispatcher;
+        private bool alreadyDisposed { get => _isDisposed; set => _isDisposed = value; }
+        private Belsarel.VI.Core.Prediction.Image.Preprocessing.TemporaryPreprocessing tmpPreprocessing { get => _temporaryPreprocessing; set => _temporaryPreprocessing = value; }
+        private string imageGroupNameFilter { get => aor; set => aor = value; }
+
+        // State the pieces keep that no piece declares.
+        private DatasetImageAdapter _currentDatasetImageAdapter;
+        private bool _isUpdatingProjectSettings;
+        private bool _highlightKeywords;
+        private readonly object _lock = new object();
+        private readonly object _itemsLock = new object();
+        private readonly TimeSpan _updateInterval = TimeSpan.FromMilliseconds(100);
+        private DateTimeOffset _lastProgressUpdatedTime;
+        private DispatcherTimer timer;
+        private TaskData copySourceTaskData;
+        private string categorizeFilterValue => aqa;
+
+        // Held only to be released when the editor closes; nothing in the pieces opens them.
+        private IDisposable _displayLog;
+        private IDisposable _downloadAndPreprocessLock;
+        private IDisposable PreprocessiImageProvider;
+        private IDisposable noImage;
+        private IDisposable dbLock;
+        private IDisposable ovekillTask;
+
+        /// <summary>
+        /// The list that shows the images, when a view hands one over (read to keep its order).
+        /// </summary>
+        private System.Windows.Controls.ItemsControl ImageView { get; set; }
+
+        public bool HighlightKeywords => _highlightKeywords;
+
+        public bool IsHighlightKeywordsEnbaled => _highlightKeywords;
 
         // Resource strings read in the constructor.
         private string apz;
