@@ -10,6 +10,7 @@ using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.Common.Components.Model.Information;
 using Belsarel.VI.App.Common.Components.Model.RuleBase;
 using Belsarel.VI.App.ModelingTool.Models;
+using Belsarel.VI.App.ModelingTool.Helpers;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Logging;
 using Belsarel.VI.Core.Prediction.Image;

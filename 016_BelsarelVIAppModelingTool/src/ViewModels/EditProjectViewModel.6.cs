@@ -5,6 +5,7 @@ using Belsarel.VI.App.Common.Components.Model.Information;
 using Belsarel.VI.App.Common.Components.Model.RuleBase;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Contents;
+using Belsarel.VI.App.Common.Components.Prism.ViewModels.Information;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.Core.Engine;
 using Belsarel.VI.Core.Imaging;

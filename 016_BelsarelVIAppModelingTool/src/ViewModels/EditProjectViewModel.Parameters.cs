@@ -31,3 +31,35 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string ButtonResult = nameof(ButtonResult);
     }
 }
+
+namespace Belsarel.VI.App.ModelingTool.ViewModels
+{
+    /// <summary>
+    /// Keys of the dialog parameters the project editor hands its message and progress dialogs.
+    /// </summary>
+    public static class ParameterNames
+    {
+        public const string Message = DialogParameterNames.MessageParameter;
+        public const string Progress = DialogParameterNames.ProgressMessageParameter;
+    }
+
+    /// <summary>
+    /// Keys of the parameters the project editor's event handlers hand the dialogs they open.
+    /// </summary>
+    public static class CommandParameters
+    {
+        public const string MessageQueryKey = DialogParameterNames.MessageParameter;
+        public const string ProgressMessageQueryKey = DialogParameterNames.ProgressMessageParameter;
+        public const string ProjectQueryKey = ParameterKeys.Project;
+        public const string CanCopyTaskQueryKey = nameof(CanCopyTaskQueryKey);
+        public const string IsEditableQueryKey = nameof(IsEditableQueryKey);
+    }
+
+    /// <summary>
+    /// Names of the data the editor hands the dataset views (as ToString()).
+    /// </summary>
+    public enum DataName
+    {
+        DatasetSelected,
+    }
+}
