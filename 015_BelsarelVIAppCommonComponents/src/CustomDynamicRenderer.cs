@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Ink;
 using System.Windows.Input.StylusPlugIns;
 using System.Windows.Media;
 

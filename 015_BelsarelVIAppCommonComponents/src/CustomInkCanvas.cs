@@ -392,7 +392,7 @@ namespace Belsarel.VI.App.Common.Components
 
                 // Nearest-neighbour resizing keeps the mask edges hard before thresholding.
                 if (image2.Width != grayImage.Width || image2.Height != grayImage.Height)
-                    image2.Resize(grayImage.Width, grayImage.Height, ResizeMode.Nearest);
+                    image2.Resize(grayImage.Width, grayImage.Height, Belsarel.VI.Core.Data.ResizeMode.Nearest);
 
                 image2.Threshold(0.5, false);
                 var orImage = grayImage.CreateBitwiseORImage(image2);
