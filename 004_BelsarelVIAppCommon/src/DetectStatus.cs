@@ -9,5 +9,15 @@ namespace Belsarel.VI.App.Common
         Normal,
         Detect,
         NotDetect,
+        // Names the annotation canvas (015) uses.
+        Unknown,
+        DifficultTarget,
+        OK,
+        NG,
+        Detected = Detect,
+        DetectTarget = Detect,
+        Rejection = NotDetect,
+        NotTarget = NotDetect,
+        Idling = Normal,
     }
 }

@@ -42,5 +42,10 @@ namespace Belsarel.VI.App.Common
         SurfaceMatchingClass,
         ImageStatisticsCalculation,
         BinaryImageStatisticsCalculation,
+        // Other names the annotation canvas (015) uses.
+        Unknown = None,
+        MultiClassSegmentation = SemanticSegmentation,
+        TextRecognition = TextDetection,
+        Counting = ObjectCounting,
     }
 }

@@ -42,6 +42,7 @@ namespace Belsarel.VI.App.Common
             ProcessingParameters,
             AnnotationColor,
             ClassColors,
+            Prediction,
             // Other names the components (015) use.
             Removed = Remove,
             Name = Rename,

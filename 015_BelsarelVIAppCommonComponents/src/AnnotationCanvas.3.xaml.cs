@@ -21,7 +21,6 @@ using Rectangle = System.Windows.Shapes.Rectangle;
 using Size = System.Drawing.Size;
 using Microsoft.Win32;
 using System.Globalization;
-using ImageConverter = Belsarel.VI.Core.Imaging.ImageConverter;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Logging;
 using Belsarel.VI.Core.Prediction.Image.Output;
@@ -335,26 +334,26 @@ namespace Belsarel.VI.App.Common.Components
             {
                 OriginalImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
                 AnnotationImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
-                MaskImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
+                settingImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
                 ScoreMapImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
                 PredictionImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
                 ContourMaskImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
                 HeatmapImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
-                BackgroundImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
-                OverlayImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
+                roiImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
+                finalImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
             }
             else
             {
                 OriginalImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
                 AnnotationImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
-                MaskImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
+                settingImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
                 ScoreMapImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
                 PredictionImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
                 ContourMaskImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
                 HeatmapImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
-                BackgroundImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
+                roiImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Small);
                 // OverlayImage uses the original size in both branches.
-                OverlayImage.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
+                finalImageCanvas.ChangeImageSizeType(ImageCanvas.ImageSizeType.Original);
             }
 
             switch (TaskType)

@@ -37,7 +37,7 @@ namespace Belsarel.VI.App.Common.Components
                 try
                 {
                     BitmapImage subImage = null;
-                    BitmapImage? canvasImage = null;
+                    ImageSource canvasImage = null;
                     try
                     {
                         await Task.Run(() =>
@@ -52,29 +52,26 @@ namespace Belsarel.VI.App.Common.Components
                             subImage.EndInit();
                             subImage.Freeze();
 
-                            canvasImage = backgroundImageClone.Clone().Image as BitmapImage;
-                            canvasImage.BeginInit();
+                            var backgroundSource = backgroundImageClone.ToBitmapSource();
                             var rb = new DrawingGroup();
 
                             using (var dc = rb.Open())
                             {
-                                dc.DrawRectangle(new ImageBrush(canvasImage), null, new System.Windows.Rect(0, 0, this.ImageSize.Width, this.ImageSize.Height));
+                                dc.DrawRectangle(new ImageBrush(backgroundSource), null, new System.Windows.Rect(0, 0, this.ImageSize.Width, this.ImageSize.Height));
 
                                 if (positionBoundingBox != null)
                                 {
-                                    var size = positionBoundingBox.Value;
+                                    var size = positionBoundingBox.Rect;
                                     if (this.PositionRotation)
                                     {
                                         // With PositionRotation set, the stored box is turned by
                                         // -90 degrees before placement.
-                                        size = positionBoundingBox.Rotate(-90).Value;
+                                        size = new System.Drawing.Rectangle(size.X + (size.Width - size.Height) / 2, size.Y + (size.Height - size.Width) / 2, size.Height, size.Width);
                                     }
 
-                                    // Converts the stored centre to a top-left corner. A centre of
-                                    // 100 and a width of 40 give x = 80. The cast truncates
-                                    // fractions.
-                                    int x = (int)(size.CenterX - size.Width / 2f);
-                                    int y = (int)(size.CenterY - size.Height / 2f);
+                                    // The stored box gives the top-left corner and the size.
+                                    int x = size.X;
+                                    int y = size.Y;
                                     var subImageRect = new System.Windows.Rect(x, y, size.Width, size.Height);
 
                                     dc.DrawImage(subImage, subImageRect);
@@ -82,11 +79,10 @@ namespace Belsarel.VI.App.Common.Components
                             }
 
                             var rt = new DrawingImage(rb);
-                            rt.Freeze();
                             RenderOptions.SetBitmapScalingMode(rt, BitmapScalingMode.LowQuality);
+                            rt.Freeze();
 
-                            canvasImage.EndInit();
-                            canvasImage.Freeze();
+                            canvasImage = rt;
                         });
                         this.HasSubImage = true;
                     }
@@ -94,7 +90,7 @@ namespace Belsarel.VI.App.Common.Components
                     {
                         // Runs even when loading throws. canvasImage is then null or partly built,
                         // and the sub-image canvas is updated with whatever exists.
-                        this.UDSubImageCanvas.SetImage(canvasImage);
+                        this.subImageCanvas.Content = new System.Windows.Controls.Image { Source = canvasImage };
                     }
                 }
                 finally
@@ -105,7 +101,7 @@ namespace Belsarel.VI.App.Common.Components
             else
             {
                 this.HasSubImage = false;
-                this.UDSubImageCanvas.SetImage(null);
+                this.subImageCanvas.Content = null;
             }
         }
 

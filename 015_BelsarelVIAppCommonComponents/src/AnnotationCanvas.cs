@@ -1,6 +1,7 @@
 using Belsarel.VI.App.Common.Components.Model;
 using Belsarel.VI.App.Common.Components.Prism;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
+using Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Contents;
 using Prism.Commands;
 using System;
 using System.Collections.Generic;
@@ -125,7 +126,7 @@ namespace Belsarel.VI.App.Common.Components
         /// <summary>
         /// ローカルリソース辞書
         /// </summary>
-        ResourceDictionaryReader resource = new ResourceDictionaryReader("ResourceDictionary/AnnotationCanvasResource");
+        ResourceDictionaryReader resource;
 
         /// <summary>
         /// タスク別表示言語リソース
@@ -170,7 +171,7 @@ namespace Belsarel.VI.App.Common.Components
         /// <summary>
         /// 未分類
         /// </summary>
-        readonly ClassData noneCategoryClass = new ClassData("", new System.Windows.Media.Color() { A = 0, R = 244, G = 244, B = 244 });
+        ClassData noneCategoryClass = new ClassData("", System.Drawing.Color.FromArgb(0, 244, 244, 244));
 
         /// <summary>
         /// カテゴライズ済みクラスリスト
@@ -212,123 +213,6 @@ namespace Belsarel.VI.App.Common.Components
         bool disposed;
 
         #endregion Fields
-
-        #region Layout
-
-        internal AnnotationCanvas Root;
-        internal Border TrainFlagCanvas;
-        internal System.Windows.Controls.Image TrainContorolImage;
-        internal CheckBox TrainFlagCheckBox;
-        internal Border ToolBackgroundMaskBorder;
-        internal Button AnomalyDetectionDetectStatus_NotDetectButton;
-        internal Button AnomalyDetectionDetectStatus_DetectButton;
-        internal Button AnomalyDetectionDetectStatus_UnknownButton;
-        internal TextBlock DetailAnnotationToolVisibleTextBlock;
-        internal TextBlock DetailAnnotationToolHiddenTextBlock;
-        internal Button PaintClearButton;
-        internal System.Windows.Controls.Image PaintClearButtonImage;
-        internal Button UndoButton;
-        internal System.Windows.Controls.Image UndoButtonImage;
-        internal Button RedoButton;
-        internal System.Windows.Controls.Image RedoButtonImage;
-        internal Button PaintColorChangeButton;
-        internal Ellipse PenColorEllipse;
-        internal Button PaintButton;
-        internal System.Windows.Controls.Image PaintButtonImage;
-        internal Button EraseButton;
-        internal System.Windows.Controls.Image EraseButtonImage;
-        internal ComboBox PenSizeComboBox;
-        internal Button MoveSelectButton;
-        internal Button FillButton;
-        internal System.Windows.Controls.Image FillButtonImage;
-        internal Button FillAutoButton;
-        internal System.Windows.Controls.Image FillAutoButtonImage;
-        internal Button PaintFillButton;
-        internal Button EraseFillButton;
-        internal System.Windows.Controls.Image EraseFillButtonImage;
-        internal Button EraseBlobButton;
-        internal System.Windows.Controls.Image EraseBlobButtonImage;
-        internal Button SuperPixelButton;
-        internal System.Windows.Controls.Image SuperPixelButtonImage;
-        internal WaitingCircle WaitingCircle;
-        internal StackPanel SuperPixelParameterStackPanel;
-        internal StackPanel SuperPixelCancelStackPanel;
-        internal Button MaskInverseButton;
-        internal System.Windows.Controls.Image MaskInverseButtonImage;
-        internal Button ImportLabelButton;
-        internal System.Windows.Controls.Image ImportLabelButtonImage;
-        internal Button ApplyPredictionButton;
-        internal System.Windows.Controls.Image ApplyPredictionButtonImage;
-        internal Button ClassAddButton;
-        internal System.Windows.Controls.Image ClassAnnotationImage;
-        internal ComboBox ClassComboBox;
-        internal TextBox ClassNameChangeBox;
-        internal Button ClassNameEditButton;
-        internal Button ClassNameConfirmedButton;
-        internal Button ClassDeleteButton;
-        internal Button ClassColorChangeButton;
-        internal Rectangle ClassColorRectangle;
-        internal Grid AnnotationCommonTool;
-        internal TextBox BackgroundImageFileNameTextBox;
-        internal TextBlock ImageInformationText;
-        internal StackPanel ImageResizedInformation;
-        internal TextBlock ImageInformationResizedText;
-        internal CheckBox DisplayPredictResultCheckBox;
-        internal Expander ROIExpander;
-        internal TextBlock ROIInformationText;
-        internal VirtualizingStackPanel ROIImageListCnavas;
-        internal Grid ImageViewArea;
-        internal ScrollWheelViewer ScrollWheelViewer;
-        internal Border DragableCnavas;
-        internal Grid ImageNavigateCanvas;
-        internal System.Windows.Controls.Image ThumbnailNavigateImage;
-        internal Rectangle NavigateFocusRect;
-        internal Canvas NavigateROIsCanvas;
-        internal Button ImageFullFocusButton;
-        internal System.Windows.Controls.Image ImageFullFocusButtonImage;
-        internal Button ImageZoominButton;
-        internal System.Windows.Controls.Image ImageZoominButtonImage;
-        internal Button ImageZoomoutButton;
-        internal System.Windows.Controls.Image ImageZoomoutButtonImage;
-        internal Button BackROIFocusButton;
-        internal System.Windows.Controls.Image BackROIFocusButtonImage;
-        internal Button NextROIFocusButton;
-        internal System.Windows.Controls.Image NextROIFocusButtonImage;
-        internal Button BackItemButton;
-        internal System.Windows.Controls.Image BackItemButtonImage;
-        internal Button NextItemButton;
-        internal System.Windows.Controls.Image NextItemButtonImage;
-        internal Button DetectStatusChangeButton;
-        internal System.Windows.Controls.Image DetectStatus_DetectImage;
-        internal System.Windows.Controls.Image DetectStatus_NotDetectImage;
-        internal System.Windows.Controls.Image DetectStatus_UnknownImage;
-        internal System.Windows.Controls.Image DetectStatus_ChangeImage;
-        internal System.Windows.Controls.Image AnnotationRegionElement;
-        internal BlobImageViewer BlobImageViewer;
-        internal Button ClassChangeButton;
-        internal System.Windows.Controls.Image ClassChangeButtonImage;
-        internal Button ClassPredictApplyButton;
-        internal System.Windows.Controls.Image ClassPredictApplyButtonImage;
-        internal Border CursorImage;
-        internal Viewbox CursorImageText;
-        internal TextBlock CursorClassNameText;
-        internal CommandCircle CommandCircle;
-        internal Grid PredictionDetailPanel;
-        internal StackPanel SegmentationPredictionDetailPanel;
-        internal Grid SegmentationPredictionDetailDetectPanel;
-        internal TextBlock SegmentationPredictionRegionCountTextBlock;
-        internal Button SearchPredictRegionButton;
-        internal Grid SegmentationPredictionDetailNotDetectPanel;
-        internal TextBlock SegmentationPredictionScoreTextBlock;
-        internal Button ApplyPredictDetectStatusButton;
-        internal Grid ImageInfomationPanel;
-        internal Canvas TaskChangeAnimationCanvas;
-        internal Grid TextDetectionResultGrid;
-        internal TextBox DetectedTextCountTextBox;
-        internal ListView DetectedTextListView;
-        internal ToggleButton TextDetectionResultsToggleButton;
-
-        #endregion Layout
 
         #region Events
 
