@@ -50,7 +50,7 @@ namespace Belsarel.VI.App.Common.Components
             DependencyProperty.Register(nameof(IsImageVerticalFlip), typeof(bool), typeof(AnnotationCanvas), new PropertyMetadata(false));
 
         public static readonly DependencyProperty OverlayImageProperty =
-            DependencyProperty.Register(nameof(OverlayImage), typeof(IImage), typeof(AnnotationCanvas), new PropertyMetadata(null));
+            DependencyProperty.Register(nameof(OverlayImage), typeof(IImage), typeof(AnnotationCanvas), new PropertyMetadata(null, OverlayImagePropertyChanged));
 
         public static readonly DependencyProperty DatasetImageProperty =
             DependencyProperty.Register(nameof(DatasetImage), typeof(IDatasetImage), typeof(AnnotationCanvas),
@@ -916,7 +916,7 @@ namespace Belsarel.VI.App.Common.Components
         #region ClassBuildings
 
         public static readonly DependencyProperty TaskImageViewModelListProperty =
-            DependencyProperty.RegisterAttached(nameof(TaskImageViewModelListProperty), typeof(TaskImageViewModel), typeof(AnnotationCanvas), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached(nameof(TaskImageViewModelList), typeof(TaskImageViewModelList), typeof(AnnotationCanvas), new PropertyMetadata(null, TaskImageViewModelListPropertyChanged));
 
         #endregion ClassBuildings
 
@@ -924,7 +924,7 @@ namespace Belsarel.VI.App.Common.Components
         #region CommandCircle
 
         public static readonly DependencyProperty UserCustomProperty =
-            DependencyProperty.RegisterAttached(nameof(UserCustomProperty), typeof(UserCustom), typeof(AnnotationCanvas), new PropertyMetadata());
+            DependencyProperty.RegisterAttached(nameof(UserCustom), typeof(UserCustom), typeof(AnnotationCanvas), new PropertyMetadata(null, UserCustomPropertyChanged));
 
         #endregion CommandCircle
 
