@@ -15,8 +15,6 @@ using Prism.Mvvm;
 using Prism.Common;
 
 using System.Windows.Threading;
-using AnnotationCanvasChangedCommandParam = Belsarel.VI.App.Common.Components.Prism.ViewModels.AnnotationCanvasChangedCommandParam;
-using TaskChangeState = Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Contents.TaskChangeState;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Data.OpenCv;
