@@ -1,28 +1,24 @@
 using System.Windows;
 using System.Windows.Controls;
+
 using Belsarel.VI.Core.Data;
 
 namespace Belsarel.VI.App.Common.Components
 {
     /// <summary>
-    /// Shows the image whose blobs are being examined.
+    /// Shows the image of the blob the annotation canvas is pointing at (TargetImage); null shows
+    /// nothing.
     /// </summary>
-    public class BlobImageViewer : ContentControl
+    public class BlobImageViewer : Image
     {
-        public static readonly DependencyProperty TargetImageProperty =
-            DependencyProperty.Register(nameof(TargetImage), typeof(IImage), typeof(BlobImageViewer),
-                new PropertyMetadata(null, (d, e) =>
-                {
-                    if (d is BlobImageViewer viewer)
-                    {
-                        viewer.Content = e.NewValue is IImage image ? new Image { Source = image.ToBitmapSource() } : null;
-                    }
-                }));
+        public static readonly DependencyProperty TargetImageProperty = DependencyProperty.Register(
+            nameof(TargetImage), typeof(IImage), typeof(BlobImageViewer),
+            new PropertyMetadata(null, (d, e) => ((BlobImageViewer)d).Source = (e.NewValue as IImage)?.ToBitmapSource()));
 
         public IImage TargetImage
         {
-            get { return (IImage)GetValue(TargetImageProperty); }
-            set { SetValue(TargetImageProperty, value); }
+            get => (IImage)GetValue(TargetImageProperty);
+            set => SetValue(TargetImageProperty, value);
         }
     }
 }

@@ -47,6 +47,24 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         public string ImageFilePath => DatabaseImage.ImageFilePath;
 
+        public string OriginalFilePath => DatabaseImage.ImageFilePath;
+
+        /// <summary>
+        /// The path of the annotation image file, whether or not it exists yet.
+        /// </summary>
+        public string AnnotationFilePath => DatabaseAnnotation.GetAnnotationFilePath();
+
+        private DateTimeOffset _lastModified;
+
+        /// <summary>
+        /// When the image's annotation was last changed here; views refresh on it.
+        /// </summary>
+        public DateTimeOffset LastModified
+        {
+            get => _lastModified;
+            set => SetProperty(ref _lastModified, value);
+        }
+
         public string ThumbnailImageFilePath => DatabaseImage.ThumbnailImageFilePath;
 
         public BitmapSource ThumbnailImage => DatabaseImage.ThumbnailImage;
@@ -102,7 +120,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         public TaskData TaskData { get; private set; }
 
-        public TaskType TaskType => TaskData?.TaskType ?? TaskType.Unknown;
+        public TaskType TaskType => TaskData?.TaskType ?? TaskType.None;
 
         public IAnnotationData AnnotationData => DatabaseAnnotation?.AnnotationData;
 
@@ -231,7 +249,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     return annotationData.DetectStatus;
                 }
                 // Every non-segmentation task reports Unknwon.
-                return DetectStatus.Unknwon;
+                return DetectStatus.NotDetect;
             }
             private set
             {
@@ -268,12 +286,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 }
                 else if (AnnotationData is SegmentationAnnotationData segmentationAnnotationData)
                 {
-                    if (segmentationAnnotationData.DetectStatus == DetectStatus.NoDefects)
+                    if (segmentationAnnotationData.DetectStatus == DetectStatus.Normal)
                     {
                         // 欠陥なし有効時
                         hasLabel = true;
                     }
-                    else if (segmentationAnnotationData.DetectStatus == DetectStatus.Defects)
+                    else if (segmentationAnnotationData.DetectStatus == DetectStatus.Detect)
                     {
                         // 欠陥あり有効時
                         if (segmentationAnnotationData.HasAnnotationImageRegion)
@@ -689,11 +707,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                     if (max > 0)
                     {
-                        DetectStatus = DetectStatus.Defects;
+                        DetectStatus = DetectStatus.Detect;
                     }
                     else
                     {
-                        DetectStatus = DetectStatus.NoDefects;
+                        DetectStatus = DetectStatus.Normal;
                     }
                 }
             }
@@ -707,13 +725,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             }
             DetectStatus = detectStatus;
 
-            if (DetectStatus == DetectStatus.Unknwon)
+            if (DetectStatus == DetectStatus.NotDetect)
             {
                 // Unknown
                 segmentationAnnotationData.IsTrain = false;
                 return;
             }
-            else if (DetectStatus == DetectStatus.Defects)
+            else if (DetectStatus == DetectStatus.Detect)
             {
                 // 欠陥あり
                 if (segmentationAnnotationData.HasAnnotationImageRegion)
