@@ -48,7 +48,7 @@ namespace Belsarel.VI.App.ModelingTool
             Navigation<CreateSegmentationProjectView, CreateProjectFromTaskViewModel>(containerRegistry, nameof(CreateSegmentationProjectView));
             Navigation<CreateAnomalyDetectionProjectView, CreateProjectFromTaskViewModel>(containerRegistry, nameof(CreateAnomalyDetectionProjectView));
             Navigation<CloneProjectView, CloneProjectViewModel>(containerRegistry, nameof(CloneProjectView), NavigationNames.CloneProject);
-            RegisterEvaluateRuntime(containerRegistry);
+            Navigation<EvaluateRuntimeContentView, EvaluateRuntimeContentViewModel>(containerRegistry, nameof(EvaluateRuntimeContentView), nameof(EvaluateRuntimeContentViewModel));
 
             // Dialogs of this program.
             Dialog<SelectWorkspaceView, SelectWorkspaceViewModel>(containerRegistry, DialogNames.SelectWorkspaceDialog, nameof(SelectWorkspaceView));
@@ -64,6 +64,7 @@ namespace Belsarel.VI.App.ModelingTool
             Dialog<NavigationExplanationView, NavigationExplanationViewModel>(containerRegistry, DialogNames.NavigationViewModel, nameof(NavigationExplanationView));
             Dialog<AppendRuntimeDeviceConfigView, AppendRuntimeDeviceConfigViewModel>(containerRegistry, DialogNames.ConfigNameInputViewModel, nameof(AppendRuntimeDeviceConfigView));
             Dialog<RenameRuntimeDeviceConfigView, RenameRuntimeDeviceConfigViewModel>(containerRegistry, nameof(RenameRuntimeDeviceConfigView));
+            Dialog<EvaluateRuntimeView, EvaluateRuntimeViewModel>(containerRegistry, DialogNames.EvaluateRuntimeView);
 
             // 015 dialogs under the other names this program opens them by.
             Dialog<ComponentViews.AppInstallerView, ComponentViewModels.AppInstallerViewModel>(containerRegistry, DialogNames.InstallPackagesDialog);
@@ -81,11 +82,6 @@ namespace Belsarel.VI.App.ModelingTool
             Navigation<EditProjectView, EditProjectViewModel>(containerRegistry, NavigationNames.EditProject, nameof(EditProjectView));
         }
 
-        // The runtime evaluation (EvaluateRuntimeView/ViewModel as the dialog
-        // DialogNames.EvaluateRuntimeView, EvaluateRuntimeContentView/ViewModel for navigation)
-        // comes in with 007.
-
-        partial void RegisterEvaluateRuntime(IContainerRegistry containerRegistry);
 
         private static void Navigation<TView, TViewModel>(IContainerRegistry containerRegistry, params string[] names)
         {

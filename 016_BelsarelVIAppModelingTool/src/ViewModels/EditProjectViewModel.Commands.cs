@@ -90,6 +90,20 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             _regionManager.RequestNavigate(RegionNames.MainContent, NavigationNames.WorkspaceViewModel, parameters);
         }
 
+        /// <summary>
+        /// Opens the runtime evaluation of this project (EvaluateRuntimeViewModel reads these keys).
+        /// </summary>
+        private void ShowEvaluateRuntimeView()
+        {
+            var parameters = new DialogParameters
+            {
+                { Project.RuntimeProjectParameter, Project },
+                { EvaluateRuntimeViewModel.IsLockedDatasetParameter, !IsEditableDataset },
+                { EvaluateRuntimeViewModel.IsEditableParameter, EditProjectModeManager.IsEditable },
+            };
+            _dialogService.ShowDialog(DialogNames.EvaluateRuntimeView, parameters, result => { });
+        }
+
         private void CopyFilenamesToClipboard(IList<DatasetImageAdapter> images)
         {
             Clipboard.SetText(string.Join("\r\n", images.Select(image => image.FileName)));

@@ -15,6 +15,7 @@ using Belsarel.VI.App.Common.Components;
 using Belsarel.VI.App.Common.Components.Model;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
+using Belsarel.VI.App.ModelingTool.Helpers;
 using Belsarel.VI.Core.Engine;
 using Belsarel.VI.Core.Logging;
 using Belsarel.VI.Core.Prediction.Image;
@@ -922,12 +923,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     case TaskType.Classification:
                     case TaskType.TextDetection:
                     case TaskType.ShapeExtraction:
-                    case TaskType.Imaging:
-                    case TaskType.Barcode:
+                    case TaskType.InputImage:
                     case TaskType.Script:
                     case TaskType.FixedScript:
-                    case TaskType.AnnotationDifference:
-                    case TaskType.AnnotationTextDetection:
                         return true;
                     default:
                         return false;
@@ -946,11 +944,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                 // Enabled when a non-Imaging task is fixed for display, or else when the selected
                 // task is not Imaging.
-                if (Tasks.Count(task => task.IsFixedDisplay && task.Entity.TaskType != TaskType.Imaging) == 0)
+                if (Tasks.Count(task => task.IsFixedDisplay && task.Entity.TaskType != TaskType.InputImage) == 0)
                 {
                     if (_selectedTask != null)
                     {
-                        return _selectedTask.Entity.TaskType != TaskType.Imaging;
+                        return _selectedTask.Entity.TaskType != TaskType.InputImage;
                     }
 
                     return false;
@@ -1309,9 +1307,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 // Script-type tasks from the list are left out, and the script task is added once
                 // below as its own entry when enabled.
                 taskList.AddRange(TaskDataSet
-                    .Tasks.Where(task => task.TaskType != TaskType.Barcode && task.TaskType != TaskType.AnnotationTemplateMatching
-                                                                           && task.TaskType != TaskType.AnnotationTextDetection
-                                                                           && task.TaskType != TaskType.Script)
+                    .Tasks.Where(task => task.TaskType != TaskType.Script)
                     .Select(task => new TaskViewModel(task)));
 
                 if (TaskDataSet.ScriptTask?.UseScript == true)
@@ -1460,7 +1456,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var parameters = new NavigationParameters();
             parameters.Add("InspectorParameter", SelectedTask.Entity.TaskInspector);
             parameters.Add("TaskDataParameter", SelectedTask.Entity);
-            parameters.Add("SizeType", EditTaskInspectionItemsContentSizeType.Normal);
+            parameters.Add("SizeType", EditTaskInspectionItemsContentSizeType.Default);
 
             _regionManager.RequestNavigate(RegionNames.EditTaskInspectionsContent, "EditTaskInspectionItemsContentView", parameters);
         }
@@ -1711,7 +1707,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void AppendRuntimeDeviceConfig()
         {
             var dialogParameters = new DialogParameters();
-            dialogParameters.Add("TargetChildNames", RuntimeDeviceConfigNames);
+            dialogParameters.Add(AppendRuntimeDeviceConfigViewModel.UsedNamesParameter, RuntimeDeviceConfigNames);
             _dialogService.ShowDialog("ConfigNameInputViewModel", dialogParameters, result =>
             {
                 if (result.Result == ButtonResult.OK)
@@ -1764,9 +1760,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void RenameRuntimeDeviceConfig()
         {
             var dialogParameters = new DialogParameters();
-            dialogParameters.Add("ChangeNameParameter", SelectedRuntimeDeviceConfigName);
-            dialogParameters.Add("TargetChildNames", RuntimeDeviceConfigNames);
-            _dialogService.ShowDialog("ConfigNameInputViewModel", dialogParameters, result =>
+            dialogParameters.Add(RenameRuntimeDeviceConfigViewModel.NameParameter, SelectedRuntimeDeviceConfigName);
+            dialogParameters.Add(RenameRuntimeDeviceConfigViewModel.UsedNamesParameter, RuntimeDeviceConfigNames);
+            _dialogService.ShowDialog(nameof(Views.RenameRuntimeDeviceConfigView), dialogParameters, result =>
             {
                 if (result.Result != ButtonResult.OK)
                 {
@@ -2262,7 +2258,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         }
                         break;
                     case TaskType.Classification:
-                    case TaskType.AnnotationDifference:
                         foreach (var classData in task.ClassList)
                         {
                             if (boundingBoxColors.ContainsKey(classData.ClassName) == true)

@@ -112,7 +112,7 @@ namespace Belsarel.VI.App.ModelingTool.Views {
                             sender.ResultRegionViewerTasks = regionViewerTasks;
 
                             // スクリプト関連を初期化
-                            sender.UseScript = sender.Tasks?.Any(task => task.TaskType == TaskType.Script || task.TaskType == TaskType.RegionScript) == true;
+                            sender.UseScript = sender.Tasks?.Any(task => task.TaskType == TaskType.Script || task.TaskType == TaskType.FixedScript) == true;
                         }));
 
         /// <summary>
