@@ -9,5 +9,7 @@ namespace Belsarel.VI.App.Common
         Normal,
         Detect,
         NotDetect,
+        // The task dashboard (015) counts images of unknown status apart.
+        Unknown,
     }
 }

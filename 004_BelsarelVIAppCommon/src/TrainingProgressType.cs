@@ -10,5 +10,9 @@ namespace Belsarel.VI.App.Common
         Embedding,
         CalculateRange,
         PredictModel,
+        // Stages the training progress viewer (015) names.
+        Prepare,
+        Train,
+        Validation,
     }
 }

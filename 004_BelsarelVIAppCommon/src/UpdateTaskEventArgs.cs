@@ -45,6 +45,14 @@ namespace Belsarel.VI.App.Common
             // Other names the components (015) use.
             Removed = Remove,
             Name = Rename,
+            Added = Append,
+            TrainingStatusChanged = TrainingStatus,
+            ProcessingParametersValue = ProcessingParameters,
+            Modified = ClassColors + 1,
+            Prediction,
+            Segmentation,
+            TrainingParametersValue,
+            Feature,
         }
 
         /// <summary>

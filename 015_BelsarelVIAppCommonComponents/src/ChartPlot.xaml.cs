@@ -381,7 +381,7 @@ namespace Belsarel.VI.App.Common.Components
             if (series.IsViewLabel)
                 seriesName = series.Name;
 
-            this.Plot.plt.PlotScatter(itemsXPoint, itemsYPoint, ColorConverter.ToDrawingColor(series.Color), series.LineWidth, series.MarkerSize, seriesName, null, null, series.LineWidth, series.MarkerSize, series.MarkerShape.ToScottPlot(), series.LineStyle.ToScottPlot());
+            this.Plot.plt.PlotScatter(itemsXPoint, itemsYPoint, ColorConverter.ToDrawingColor(series.Color), series.LineWidth, series.MarkerSize, seriesName, null, null, series.LineWidth, series.MarkerSize, series.MarkerShape.Normalize(), series.LineStyle.GetCastedScottPlotLineStyle());
             // Called for every plotted series, with null arrays when this series has no tick
             // labels. A series that returns early makes no call.
             this.Plot.plt.XTicks(customTickPositions, customTickLabels);

@@ -18,16 +18,16 @@ public class StackedBarChartSeries : BarChartSeries
 
     private List<Color> colors = new List<Color>();
 
-    internal IReadOnlyList<IReadOnlyList<SeriesValue>> SeriesValues => this.seriesValues;
+    internal IReadOnlyList<IReadOnlyList<SeriesValue>> SeriesValuesList => this.seriesValues;
 
-    internal IReadOnlyList<string> Names => this.names;
+    internal IReadOnlyList<string> SeriesNames => this.names;
 
-    internal IReadOnlyList<Color> Colors => this.colors;
+    internal IReadOnlyList<Color> SeriesColors => this.colors;
 
     /// <summary>
     /// X values come from the first series only; every series has the same count.
     /// </summary>
-    internal double[] Xs =>
+    internal double[] XPoints =>
         this.seriesValues is not null && this.seriesValues.Any()
             ? this.seriesValues[0].Select(data => data.X).ToArray()
             : Array.Empty<double>();
@@ -35,7 +35,7 @@ public class StackedBarChartSeries : BarChartSeries
     /// <summary>
     /// ToDictionary throws if two ticked values in the first series share an X.
     /// </summary>
-    internal IReadOnlyDictionary<double, string> Ticks =>
+    internal IReadOnlyDictionary<double, string> CustomXTicks =>
         this.seriesValues is not null && this.seriesValues.Any()
             ? this.seriesValues[0].Where(data => data.XTick is not null).ToDictionary(data => data.X, data => data.XTick)
             : new Dictionary<double, string?>();

@@ -1311,18 +1311,18 @@ namespace Belsarel.VI.App.Common.Components
                     {
                         var length = (int)(cropRect.Width * 2 / 3.0);
                         var yOffset = (length - cropRect.Height) / 2;
-                        cropRect.Rect = new System.Drawing.Rectangle(cropRect.X, cropRect.Y - yOffset, cropRect.Width, length);
+                        cropRect = new System.Drawing.Rectangle(cropRect.X, cropRect.Y - yOffset, cropRect.Width, length);
                     }
                     else
                     {
                         var length = (int)(cropRect.Height * 2 / 3.0);
                         var xOffset = (length - cropRect.Width) / 2;
-                        cropRect.Rect = new System.Drawing.Rectangle(cropRect.X - xOffset, cropRect.Y, length, cropRect.Height);
+                        cropRect = new System.Drawing.Rectangle(cropRect.X - xOffset, cropRect.Y, length, cropRect.Height);
                     }
                 }
 
-                using (var cropMask = blobMaskImage.Crop(cropRect.Rect))
-                using (var cropResizeImage = tmpImage.Crop(cropRect.Rect))
+                using (var cropMask = blobMaskImage.Crop(cropRect))
+                using (var cropResizeImage = tmpImage.Crop(cropRect))
                 {
                     var resultImage = cropResizeImage.CreateAlphaImage(cropMask);
                     if (resultImage is null)

@@ -295,18 +295,18 @@ namespace Belsarel.VI.App.Common.Components
                         // stops reacting to a task it no longer shows.
                         if (e.OldValue is TaskData oldData)
                         {
-                            oldData.TaskNameUpdated -= ownerWindow.TaskData_TaskNameUpdated;
+                            oldData.TaskNameUpdated -= ownerWindow.TaskData_ParameterUpdated;
                             oldData.ProcessingParametersValueUpdated -= ownerWindow.TaskData_ParameterUpdated;
-                            oldData.ClassUpdated -= ownerWindow.TaskData_ClassUpdated;
+                            oldData.ClassUpdated -= ownerWindow.TaskData_ParameterUpdated;
 
                             var hoge = oldData.Name;
                         }
 
                         if (e.NewValue is TaskData newData)
                         {
-                            newData.TaskNameUpdated += ownerWindow.TaskData_TaskNameUpdated;
+                            newData.TaskNameUpdated += ownerWindow.TaskData_ParameterUpdated;
                             newData.ProcessingParametersValueUpdated += ownerWindow.TaskData_ParameterUpdated;
-                            newData.ClassUpdated += ownerWindow.TaskData_ClassUpdated;
+                            newData.ClassUpdated += ownerWindow.TaskData_ParameterUpdated;
                             var hoge = newData.Name;
 
                         }

@@ -18,4 +18,13 @@ public enum CropType
 	ImageSize = 103,
 	WithoutCrop = 104,
 	Crop = 105,
+	// Names the task editors of the components (015) use for the processor crop types above.
+	ManualRect = FixedRect,
+	NextLayerRect = SegmentedRect,
+	NextLayerAutoRect = SegmentedAutoRect,
+	CropContourSquareImage = ContourFixedRect,
+	Segmentation = SegmentedRect,
+	Classification = SegmentedAutoRect,
+	Specified = None,
+	Contour = ContourFixedRect,
 }

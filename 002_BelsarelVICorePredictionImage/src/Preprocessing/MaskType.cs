@@ -8,5 +8,7 @@ public enum MaskType
 	Segmented,
 	SegmentedInverse,
 	Fixed,
-	AddFixedMask = Fixed
+	AddFixedMask = Fixed,
+	// The task graph (015) keeps this mask behind raw and classification inputs, where the editor offers only Fixed.
+	MaskClassifiedRect = Fixed
 }
