@@ -61,12 +61,6 @@ namespace Belsarel.VI.App.Common
         ClassifyByFeature,
         ClassifyByPixel,
         TransferLearning,
-        // Other names those controls use for the kinds above.
-        Unknown = None,
-        Root = InputImage,
-        Anomaly = AnomalyDetection,
-        ClassifyAll = Classification,
-        ClassifyByImage = Classification,
-        SegmentByDeepLearning = Segmentation,
+        Unknown,
     }
 }

@@ -188,7 +188,7 @@ namespace Belsarel.VI.App.Common.Components
                     // Root and None blocks are selectable on the graph but never exposed through
                     // SelectedTaskData. TaskDataClickSelected is still raised with their TaskData.
                     if (taskData == null
-                        || taskData.TaskType == TaskType.Root
+                        || taskData.TaskType == TaskType.InputImage
                         || taskData.TaskType == TaskType.None)
                     {
                         SelectedTaskData = null;
@@ -535,7 +535,7 @@ namespace Belsarel.VI.App.Common.Components
                 bool hasRootTask = false;
                 foreach (TaskData task in taskDataSet.Tasks)
                 {
-                    // The root is recognised by its resource name, not by TaskType.Root. Every
+                    // The root is recognised by its resource name, not by TaskType.InputImage. Every
                     // other task with no parent is attached to it, so the graph always has one top
                     // node.
                     if (task.Name == rootTaskName)
@@ -584,7 +584,7 @@ namespace Belsarel.VI.App.Common.Components
 
         private TaskData CreateRootTask()
         {
-            var rootTask = new TaskData { Name = rootTaskName, TaskType = TaskType.Root };
+            var rootTask = new TaskData { Name = rootTaskName, TaskType = TaskType.InputImage };
             rootTask.AppendClass(new ClassData(rootTaskName));
             return rootTask;
         }

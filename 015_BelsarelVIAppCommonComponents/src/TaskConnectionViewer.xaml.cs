@@ -371,7 +371,7 @@ namespace Belsarel.VI.App.Common.Components
                 tb.ContextMenuClosing += (sender, e) => { SetPathAnimation(_connectors, true); };
                 var cm = new ContextMenu();
                 // Root tasks get an empty menu and cannot be renamed or deleted from it.
-                if (tb.TaskData.TaskType != TaskType.Root)
+                if (tb.TaskData.TaskType != TaskType.InputImage)
                 {
                     var renameMenuItem = new MenuItem()
                     {
@@ -484,7 +484,7 @@ namespace Belsarel.VI.App.Common.Components
             if (isSelected)
             {
                 var parenTask = GetTaskBlock(parentTaskName);
-                if (parenTask != null && parenTask.TaskType != TaskType.Root)
+                if (parenTask != null && parenTask.TaskType != TaskType.InputImage)
                 {
                     TaskBlockClick?.Invoke(parenTask, System.EventArgs.Empty);
                 }
@@ -493,7 +493,7 @@ namespace Belsarel.VI.App.Common.Components
                     // 親がいないならほかのTaskを選択状態にする
                     foreach (var taskData in workDataSet.Tasks)
                     {
-                        if (taskData.TaskType != TaskType.Root)
+                        if (taskData.TaskType != TaskType.InputImage)
                         {
                             var taskBlock = GetTaskBlock(taskData.Name);
                             if (taskBlock != null)
@@ -891,13 +891,13 @@ namespace Belsarel.VI.App.Common.Components
                 return;
             }
             //Anomalyの場合はその親の出力Taskを入力とする
-            if (parentTask.TaskType == TaskType.Anomaly)
+            if (parentTask.TaskType == TaskType.AnomalyDetection)
             {
                 parentTask = EditTaskDataSet.GetParentOutputTaskData(parentTask);
             }
             switch (parentTask.TaskType)
             {
-                case TaskType.Root:
+                case TaskType.InputImage:
                     {
                         //入力が生画像の場合は、ManualRect以外のCropをなしにする。
                         if (targetTaskData.CropProcessor == null || targetTaskData.CropProcessor.CropType != CropType.ManualRect)
@@ -907,7 +907,7 @@ namespace Belsarel.VI.App.Common.Components
 
                         break;
                     }
-                case TaskType.ClassifyAll:
+                case TaskType.Classification:
                 case TaskType.ClassifyMaxOne:
                     {
                         //入力が画像分類の場合は、以下にして全体学習とする
@@ -1079,8 +1079,8 @@ namespace Belsarel.VI.App.Common.Components
             {
                 // Behind a raw or classification input, only a MaskClassifiedRect mask is kept.
                 // Segmentation-family inputs keep any mask, and all other inputs clear it.
-                case TaskType.Root:
-                case TaskType.ClassifyAll:
+                case TaskType.InputImage:
+                case TaskType.Classification:
                 case TaskType.ClassifyMaxOne:
                     var maskProcessor = targetTaskData.MaskProcessor;
 

@@ -104,7 +104,7 @@ namespace Belsarel.VI.App.Common.Components
                     UpdateClassificationResult();
                     break;
                 case TaskType.Segmentation:
-                case TaskType.Anomaly:
+                case TaskType.AnomalyDetection:
                     UpdateSegmentationResult();
                     break;
             }

@@ -367,7 +367,7 @@ namespace Belsarel.VI.App.Common.Components
                     switch (result.TrainingInformation?.TaskData?.TaskType)
                     {
                         case TaskType.ClassifyByFeature:
-                        case TaskType.ClassifyByImage:
+                        case TaskType.Classification:
                         case TaskType.ClassifyByPixel:
                             {
                                 // Classification tasks use tab 0 and segmentation uses tab 1. With
@@ -380,7 +380,7 @@ namespace Belsarel.VI.App.Common.Components
                                 break;
                             }
 
-                        case TaskType.SegmentByDeepLearning:
+                        case TaskType.Segmentation:
                             {
                                 if (this.SelectedTrainingInformationTabIndex is 2 or 0)
                                 {
@@ -399,14 +399,14 @@ namespace Belsarel.VI.App.Common.Components
                     switch (this.SelectedTaskData?.TaskType)
                     {
                         case TaskType.ClassifyByFeature:
-                        case TaskType.ClassifyByImage:
+                        case TaskType.Classification:
                         case TaskType.ClassifyByPixel:
                             {
                                 this.SelectedTrainingInformationTabIndex = 0;
                                 break;
                             }
 
-                        case TaskType.SegmentByDeepLearning:
+                        case TaskType.Segmentation:
                             {
                                 this.SelectedTrainingInformationTabIndex = 1;
                                 break;
