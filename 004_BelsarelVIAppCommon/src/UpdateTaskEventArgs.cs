@@ -48,9 +48,9 @@ namespace Belsarel.VI.App.Common
             Added = Append,
             TrainingStatusChanged = TrainingStatus,
             ProcessingParametersValue = ProcessingParameters,
+            Prediction = ProcessingParameters,
+            Segmentation = ProcessingParameters,
             Modified = ClassColors + 1,
-            Prediction,
-            Segmentation,
             TrainingParametersValue,
             Feature,
         }
