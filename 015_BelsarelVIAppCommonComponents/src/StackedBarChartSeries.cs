@@ -18,16 +18,16 @@ public class StackedBarChartSeries : BarChartSeries
 
     private List<Color> colors = new List<Color>();
 
-    internal IReadOnlyList<IReadOnlyList<SeriesValue>> SeriesValuesList => this.seriesValues;
+    internal IReadOnlyList<IReadOnlyList<SeriesValue>> SeriesValues => this.seriesValues;
 
-    internal IReadOnlyList<string> SeriesNames => this.names;
+    internal IReadOnlyList<string> Names => this.names;
 
-    internal IReadOnlyList<Color> SeriesColors => this.colors;
+    internal IReadOnlyList<Color> Colors => this.colors;
 
     /// <summary>
     /// X values come from the first series only; every series has the same count.
     /// </summary>
-    internal double[] XPoints =>
+    internal double[] Xs =>
         this.seriesValues is not null && this.seriesValues.Any()
             ? this.seriesValues[0].Select(data => data.X).ToArray()
             : Array.Empty<double>();
@@ -35,7 +35,7 @@ public class StackedBarChartSeries : BarChartSeries
     /// <summary>
     /// ToDictionary throws if two ticked values in the first series share an X.
     /// </summary>
-    internal IReadOnlyDictionary<double, string> CustomXTicks =>
+    internal IReadOnlyDictionary<double, string> Ticks =>
         this.seriesValues is not null && this.seriesValues.Any()
             ? this.seriesValues[0].Where(data => data.XTick is not null).ToDictionary(data => data.X, data => data.XTick)
             : new Dictionary<double, string?>();
