@@ -89,7 +89,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
         /// <summary>
         /// トレーニングログファイルへのパス。
         /// </summary>
-        public string TrainingLogFilePath => Path.Combine(dataset.TrainingDirectoryPath, "training.log");
+        public string TrainingLogFilePath => Path.Combine(dataset.TrainingDirectoryPath, TrainingHistory.TrainingLogFileName);
 
         /// <summary>
         /// トレーニングの途中経過の推論結果出力先フォルダのパス。
@@ -235,7 +235,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 case TaskType.Detection:
                     param = $@"""{pythonExeFilePath_Eval}""";
                     break;
-                case TaskType.InstanceSegmentation:
+                case TaskType.Segmentation:
                     param = $@"""{pythonExeFilePath_Train}""";
                     break;
                 case TaskType.Classification:
@@ -297,7 +297,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 case TaskType.Detection:
                     pretrainWeightFilePath = Path.Combine(pretrainWeightFilePath, "FasterRCNN.irm");
                     break;
-                case TaskType.InstanceSegmentation:
+                case TaskType.Segmentation:
                     pretrainWeightFilePath = Path.Combine(pretrainWeightFilePath, "MaskRCNN.irm");
                     break;
             }
@@ -313,8 +313,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             switch (TaskData.TaskType)
             {
                 case TaskType.Detection:
-                case TaskType.InstanceSegmentation:
-                case TaskType.SegmentationSimple:
+                case TaskType.Segmentation:
                     LogManager.Logger.Information("TorchScript 出力。");
                     break;
                 case TaskType.Classification:
@@ -456,6 +455,14 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     process.StartInfo.Arguments += @"pushd """ + workDirectoryPath + @""" & ";
                     process.StartInfo.Arguments += @"""" + Path.Combine(pythonDirectoryPath, "python") + @""" ";
                     process.StartInfo.Arguments += parameter + " & popd &exit";
+                    // Off Windows the same run goes through /bin/sh: into the work directory, then python.
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        process.StartInfo.FileName = "/bin/sh";
+                        process.StartInfo.Arguments = "";
+                        process.StartInfo.ArgumentList.Add("-c");
+                        process.StartInfo.ArgumentList.Add($@"cd ""{workDirectoryPath}"" && ""{Path.Combine(pythonDirectoryPath, "python")}"" {parameter}");
+                    }
                     process.Start();
 
                     // Both redirected streams are read asynchronously after Start. Undrained pipes
@@ -662,7 +669,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             // Only Detection and InstanceSegmentation can produce ONNX. SegmentationSimple always
             // gets TorchScript only.
             bool isExportOnnx =
-                (dataset.TaskData.TaskType == TaskType.InstanceSegmentation) ||
+                (dataset.TaskData.TaskType == TaskType.Segmentation) ||
                 (dataset.TaskData.TaskType == TaskType.Detection);
 
             bool isExportOnnxFile = isExportOnnx && exportOnnxFile;
