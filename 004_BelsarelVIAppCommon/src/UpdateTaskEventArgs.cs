@@ -45,6 +45,14 @@ namespace Belsarel.VI.App.Common
             // Other names the components (015) use.
             Removed = Remove,
             Name = Rename,
+            Added = Append,
+            TrainingStatusChanged = TrainingStatus,
+            ProcessingParametersValue = ProcessingParameters,
+            Prediction = ProcessingParameters,
+            Segmentation = ProcessingParameters,
+            Modified = ClassColors + 1,
+            TrainingParametersValue,
+            Feature,
         }
 
         /// <summary>
