@@ -9,15 +9,11 @@ namespace Belsarel.VI.App.Common
         Normal,
         Detect,
         NotDetect,
-        // Names the annotation canvas (015) uses.
+        // The task dashboard (015) counts images of unknown status apart.
         Unknown,
+        // Statuses the annotation canvas (015) names that have no counterpart above.
         DifficultTarget,
         OK,
         NG,
-        Detected = Detect,
-        DetectTarget = Detect,
-        Rejection = NotDetect,
-        NotTarget = NotDetect,
-        Idling = Normal,
     }
 }

@@ -242,9 +242,9 @@ namespace Belsarel.VI.App.Common.Components
         private void UpdateDetectFlagStatus()
         {
             var status = SelectedDetectStatus;
-            DetectStatus_DetectImage.Visibility = status == DetectStatus.Detected ? Visibility.Visible : Visibility.Collapsed;
-            DetectStatus_NotDetectImage.Visibility = status == DetectStatus.Rejection ? Visibility.Visible : Visibility.Collapsed;
-            DetectStatus_UnknownImage.Visibility = status != DetectStatus.Detected && status != DetectStatus.Rejection ? Visibility.Visible : Visibility.Collapsed;
+            DetectStatus_DetectImage.Visibility = status == DetectStatus.Detect ? Visibility.Visible : Visibility.Collapsed;
+            DetectStatus_NotDetectImage.Visibility = status == DetectStatus.Normal ? Visibility.Visible : Visibility.Collapsed;
+            DetectStatus_UnknownImage.Visibility = status != DetectStatus.Detect && status != DetectStatus.Normal ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Belsarel.VI.App.Common.Components
         {
             // Has no backing field and always reads the edited image. An image without
             // SegmentationAnnotationData reports Idling.
-            get { return (EditImage?.AnnotationData as SegmentationAnnotationData)?.DetectStatus ?? DetectStatus.Idling; }
+            get { return (EditImage?.AnnotationData as SegmentationAnnotationData)?.DetectStatus ?? DetectStatus.NotDetect; }
         }
 
         /// <summary>
@@ -94,11 +94,11 @@ namespace Belsarel.VI.App.Common.Components
                 // painted region. A dialog is shown and the setter calls itself with the Detected
                 // text. That inner call takes the Detected branch, so it recurses only one level,
                 // and a painted image never stays Idling or Rejection.
-                if (status != DetectStatus.Detected && qy?.HasAnnotationRegion == true)
+                if (status != DetectStatus.Detect && qy?.HasAnnotationRegion == true)
                 {
                     DialogServices.ShowMessageDialog(ro.GetValue<string>("AnnotationCanvas_PaintedAnimationExistsSwitchingWillBePredicted"));
 
-                    SelectedDetectStatusText = this.GetDetectStatusText(DetectStatus.Detected);
+                    SelectedDetectStatusText = this.GetDetectStatusText(DetectStatus.Detect);
 
                     IsHiddenPaintToolInAnomalyDetection = false;
                 }
@@ -333,11 +333,11 @@ namespace Belsarel.VI.App.Common.Components
             // This order fixes the order the statuses are offered in.
             this.DetectStatusTextList = new List<string>
             {
-                this.GetDetectStatusText(DetectStatus.Idling),
-                this.GetDetectStatusText(DetectStatus.Rejection),
-                this.GetDetectStatusText(DetectStatus.Detected)
+                this.GetDetectStatusText(DetectStatus.NotDetect),
+                this.GetDetectStatusText(DetectStatus.Normal),
+                this.GetDetectStatusText(DetectStatus.Detect)
             };
-            this.SelectedDetectStatusText = this.GetDetectStatusText(DetectStatus.Idling);
+            this.SelectedDetectStatusText = this.GetDetectStatusText(DetectStatus.NotDetect);
             // A null argument becomes the enum's default value. Any value other than Detected or
             // Rejection is shown as the not-judged text.
             this.SetDetectStatusCommand = new DelegateCommand<DetectStatus?>((detectStatus) =>
@@ -432,16 +432,16 @@ namespace Belsarel.VI.App.Common.Components
         {
             // Compares against the localized texts, so only strings produced by
             // GetDetectStatusText round-trip.
-            if (detectStatus == this.GetDetectStatusText(DetectStatus.Detected))
+            if (detectStatus == this.GetDetectStatusText(DetectStatus.Detect))
             {
-                return DetectStatus.Detected;
+                return DetectStatus.Detect;
             }
-            else if (detectStatus == this.GetDetectStatusText(DetectStatus.Rejection))
+            else if (detectStatus == this.GetDetectStatusText(DetectStatus.Normal))
             {
-                return DetectStatus.Rejection;
+                return DetectStatus.Normal;
             }
 
-            return DetectStatus.Idling;
+            return DetectStatus.NotDetect;
         }
 
         /// <summary>
@@ -453,12 +453,12 @@ namespace Belsarel.VI.App.Common.Components
         {
             switch (detectStatus)
             {
-                case DetectStatus.Detected:
+                case DetectStatus.Detect:
                     // FindResource throws when the key is missing. Idling text comes from rp
                     // instead.
                     return (String)FindResource("AnnotationCanvas_Detected");
 
-                case DetectStatus.Rejection:
+                case DetectStatus.Normal:
                     return (String)FindResource("AnnotationCanvas_Rejection");
 
                 default:
@@ -511,7 +511,7 @@ namespace Belsarel.VI.App.Common.Components
                         // does not move the status back.
                         if (annotationData.AnnotationImage != null && annotationData.HasAnnotationImageRegion == true)
                         {
-                            annotationData.DetectStatus = DetectStatus.Detected;
+                            annotationData.DetectStatus = DetectStatus.Detect;
                         }
                     }
                     break;
