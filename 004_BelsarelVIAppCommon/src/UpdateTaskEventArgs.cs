@@ -42,10 +42,17 @@ namespace Belsarel.VI.App.Common
             ProcessingParameters,
             AnnotationColor,
             ClassColors,
-            Prediction,
             // Other names the components (015) use.
             Removed = Remove,
             Name = Rename,
+            Added = Append,
+            TrainingStatusChanged = TrainingStatus,
+            ProcessingParametersValue = ProcessingParameters,
+            Prediction = ProcessingParameters,
+            Segmentation = ProcessingParameters,
+            Modified = ClassColors + 1,
+            TrainingParametersValue,
+            Feature,
         }
 
         /// <summary>

@@ -286,7 +286,7 @@ namespace Belsarel.VI.App.Common.Components
                 switch (EditImage)
                 {
                     case IDatasetImage { TaskType: TaskType.Segmentation }:
-                    case IDatasetImage { TaskType: TaskType.MultiClassSegmentation }:
+                    case IDatasetImage { TaskType: TaskType.SemanticSegmentation }:
                         using (var imageCore = EditImage.LoadImage())
                         {
                             var regionSize = SuperPixelParameter.RegionSize;
@@ -362,7 +362,7 @@ namespace Belsarel.VI.App.Common.Components
                     ClassificationCanvas.CanvasScale = ScrollWheelViewer.Scale;
                     break;
                 case TaskType.Segmentation:
-                case TaskType.MultiClassSegmentation:
+                case TaskType.SemanticSegmentation:
                     PaintingCanvas.CanvasScale = ScrollWheelViewer.Scale;
                     if (isOriginalSize)
                     {

@@ -409,7 +409,7 @@ namespace Belsarel.VI.App.Common.Components
                         case TaskType.Segmentation:
                             break;
 
-                        case TaskType.Counting:
+                        case TaskType.ObjectCounting:
                             break;
                     }
 
