@@ -21,11 +21,16 @@ namespace Belsarel.VI.App.Common.Components
         public const string RenameTaskViewModel = nameof(RenameTaskViewModel);
         public const string TaskNameDialog = nameof(TaskNameDialog);
 
-        // Message (MessageViewModel), also ViewNames.MessageView and ViewServiceFullClassName.MessageView.
+        // Message (MessageViewModel), also ViewServiceFullClassName.MessageView.
+        public const string MessageView = ViewNames.MessageView;
         public const string MessageViewModel = nameof(MessageViewModel);
         public const string MessageDialog = nameof(MessageDialog);
 
-        // Progress (ProgressMessageViewModel), also ViewNames.ProgressMessageView.
+        // Overwrite confirmation (OverwriteMessageViewModel).
+        public const string OverwriteMessageView = nameof(OverwriteMessageView);
+
+        // Progress (ProgressMessageViewModel).
+        public const string ProgressMessageView = ViewNames.ProgressMessageView;
         public const string ProgressMessageViewModel = nameof(ProgressMessageViewModel);
         public const string ProgressMessageDialog = nameof(ProgressMessageDialog);
 

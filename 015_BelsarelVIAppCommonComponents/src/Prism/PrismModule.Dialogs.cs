@@ -13,7 +13,7 @@ namespace Belsarel.VI.App.Common.Components.Prism
         static partial void RegisterEditDialogs(IContainerRegistry containerRegistry)
         {
             RegisterDialog<OverwriteMessageView, OverwriteMessageViewModel>(containerRegistry,
-                nameof(OverwriteMessageView), nameof(OverwriteMessageViewModel));
+                DialogNames.OverwriteMessageView, nameof(OverwriteMessageViewModel));
             RegisterDialog<RenameClassView, RenameClassViewModel>(containerRegistry,
                 nameof(RenameClassView), DialogNames.CreateNewClass, DialogNames.EditClassNameDialogView);
             RegisterDialog<RenameTaskView, RenameTaskViewModel>(containerRegistry,
