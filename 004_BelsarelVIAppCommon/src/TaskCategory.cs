@@ -10,5 +10,13 @@ namespace Belsarel.VI.App.Common
         MachineLearning,
         RuleBase,
         TextDetection,
+        // Other names the components (015) use for the same categories.
+        RuleBaseTask = RuleBase,
+        BuildInAiTask = MachineLearning,
+        // Categories the components (015) name.
+        AnnotationTask = 100,
+        ImageProcessingTask = 101,
+        TaskGroup = 102,
+        Classification = 103,
     }
 }
