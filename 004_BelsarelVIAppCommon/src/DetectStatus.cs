@@ -9,5 +9,7 @@ namespace Belsarel.VI.App.Common
         Normal,
         Detect,
         NotDetect,
+        // A status the components (015) name.
+        Unknown,
     }
 }

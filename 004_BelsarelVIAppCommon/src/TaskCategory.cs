@@ -13,6 +13,7 @@ namespace Belsarel.VI.App.Common
         // Other names the components (015) use for the same categories.
         RuleBaseTask = RuleBase,
         BuildInAiTask = MachineLearning,
+        DeepLearning = MachineLearning,
         // Categories the components (015) name.
         AnnotationTask = 100,
         ImageProcessingTask = 101,

@@ -10,5 +10,9 @@ namespace Belsarel.VI.App.Common
         Embedding,
         CalculateRange,
         PredictModel,
+        // Stages the components (015) name.
+        Prepare,
+        Train,
+        Validation,
     }
 }

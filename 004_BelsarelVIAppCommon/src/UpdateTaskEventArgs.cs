@@ -45,6 +45,14 @@ namespace Belsarel.VI.App.Common
             // Other names the components (015) use.
             Removed = Remove,
             Name = Rename,
+            Added = Append,
+            TrainingStatusChanged = TrainingStatus,
+            ProcessingParametersValue = ProcessingParameters,
+            // Kinds of update the components (015) name; nothing here raises them yet.
+            Modified = 100,
+            TrainingParametersValue = 101,
+            Feature = 102,
+            Prediction = 103,
         }
 
         /// <summary>
