@@ -134,14 +134,14 @@ namespace Belsarel.VI.App.Common.Components
 
                 switch (this.TrainingHistory.TrainingInformation.TaskData.TaskType)
                 {
-                    case Core.Data.TaskType.Classification:
+                    case TaskType.Classification:
                         // Reads the last entry's value as the class count and the first entry's as
                         // the loaded count, so the order of TrainingDataInformations matters here.
                         trainingImageText = $"{this.classTextData}：{this.TrainingHistory.TrainingInformation.TrainingDataInformations.LastOrDefault().Value}" +
                                             $"    {this.loadedNameData}：{this.TrainingHistory.TrainingInformation.TrainingDataInformations.FirstOrDefault().Value}";
                         break;
 
-                    case Core.Data.TaskType.SemanticSegmentation:
+                    case TaskType.Segmentation:
                         var firstTrainingDataInformation = this.TrainingHistory.TrainingInformation.TrainingDataInformations.FirstOrDefault();
                         trainingImageText = $"{firstTrainingDataInformation.Key}：{firstTrainingDataInformation.Value}";
                         foreach (var information in this.TrainingHistory.TrainingInformation.TrainingDataInformations.Skip(1))
@@ -150,7 +150,7 @@ namespace Belsarel.VI.App.Common.Components
                         }
                         break;
 
-                    case Core.Data.TaskType.AnomalyDetection:
+                    case TaskType.AnomalyDetection:
                         trainingImageText = $"{this.loadedNameData}：{this.TrainingHistory.TrainingInformation.TrainingDataInformations.FirstOrDefault().Value}";
                         break;
 
