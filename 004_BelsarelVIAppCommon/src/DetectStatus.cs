@@ -9,7 +9,11 @@ namespace Belsarel.VI.App.Common
         Normal,
         Detect,
         NotDetect,
-        // A status the components (015) name.
+        // The task dashboard (015) counts images of unknown status apart.
         Unknown,
+        // Statuses the annotation canvas (015) names that have no counterpart above.
+        DifficultTarget,
+        OK,
+        NG,
     }
 }

@@ -10,7 +10,7 @@ namespace Belsarel.VI.App.Common
         Embedding,
         CalculateRange,
         PredictModel,
-        // Stages the components (015) name.
+        // Stages the training progress viewer (015) names.
         Prepare,
         Train,
         Validation,

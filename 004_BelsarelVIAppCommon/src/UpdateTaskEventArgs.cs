@@ -48,11 +48,11 @@ namespace Belsarel.VI.App.Common
             Added = Append,
             TrainingStatusChanged = TrainingStatus,
             ProcessingParametersValue = ProcessingParameters,
-            // Kinds of update the components (015) name; nothing here raises them yet.
-            Modified = 100,
-            TrainingParametersValue = 101,
-            Feature = 102,
-            Prediction = 103,
+            Prediction = ProcessingParameters,
+            Segmentation = ProcessingParameters,
+            Modified = ClassColors + 1,
+            TrainingParametersValue,
+            Feature,
         }
 
         /// <summary>

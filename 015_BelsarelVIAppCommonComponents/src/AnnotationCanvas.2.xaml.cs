@@ -576,7 +576,7 @@ namespace Belsarel.VI.App.Common.Components
             // image. It is cancelled below when text detection results already exist.
             var requestsPrediction = IsTextDetectionAutoRun &&
                                      (PredictRequestCommand?.CanExecute() ?? false) &&
-                                     EditImage?.TaskType == TaskType.TextRecognition;
+                                     EditImage?.TaskType == TaskType.TextDetection;
 
             if (EditImage?.PredictionData is SegmentationPredictionData segmentationPrediction)
             {

@@ -403,11 +403,11 @@ namespace Belsarel.VI.App.Common.Components
                 case SegmentationAnnotationData data:
                     switch (detectStatus)
                     {
-                        case DetectStatus.NotTarget:
-                        case DetectStatus.DetectTarget:
+                        case DetectStatus.Normal:
+                        case DetectStatus.Detect:
                             if (data.HasAnnotationImageRegion)
                             {
-                                SelectedDetectStatusText = GetStatusName(DetectStatus.DetectTarget);
+                                SelectedDetectStatusText = GetStatusName(DetectStatus.Detect);
                             }
                             else
                             {
@@ -415,7 +415,7 @@ namespace Belsarel.VI.App.Common.Components
                             }
                             break;
                         case DetectStatus.DifficultTarget:
-                            SelectedDetectStatusText = GetStatusName(DetectStatus.DetectTarget);
+                            SelectedDetectStatusText = GetStatusName(DetectStatus.Detect);
                             break;
                     }
                     return;
