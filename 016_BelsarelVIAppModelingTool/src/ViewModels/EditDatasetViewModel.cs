@@ -1514,7 +1514,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             this.ShowTitleEx = true;
             this.NavigationType = NavigationType.Dataset;
 
-            this.backAction = navigationContext.Parameters.GetValue<Action>("BackAction");
+            this.backAction = navigationContext.Parameters.GetValue<Action>(EvaluateRuntimeContentViewModel.CloseActionParameter);
 
             // dataset must be assigned before Name and the filters, because the Name setter writes
             // back to dataset and the filter setters query it.

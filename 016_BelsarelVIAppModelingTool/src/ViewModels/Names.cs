@@ -112,7 +112,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     /// </summary>
     public static class NavigationParameterNames
     {
-        public const string Dataset = "DatasetParameter";
+        public const string Dataset = "SelectedDataset"; // as the runtime evaluation hands it to the dataset editor
         public const string LockFile = "LockFileParameter";
         public const string Mode = nameof(Mode);
         public const string ProjectName = nameof(ProjectName);
@@ -136,8 +136,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
     public static class CloneProjectViewModelParameter
     {
-        public const string CloneProjectKey = "ProjectParameter";
-        public const string ProjectLockFileKey = NavigationParameterNames.LockFile;
+        // As the project creation view hands them over (nameof(Project), nameof(LockFile)).
+        public const string CloneProjectKey = nameof(Models.Project);
+        public const string ProjectLockFileKey = nameof(Common.LockFile);
     }
 
     public static class CloneDatasetViewModelParameter
