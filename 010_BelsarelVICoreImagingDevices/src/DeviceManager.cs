@@ -168,6 +168,25 @@ namespace Belsarel.VI.Core.Imaging.Devices
                 this.omronManager = null;
             }
         }
+
+        /// <summary>
+        /// Connects again a device released by Disconnect and returns the device to capture with.
+        /// </summary>
+        public IImagingDevice Reconnect(IImagingDevice imagingDevice)
+        {
+            // Only Omron devices are released by Disconnect: the Omron manager is opened again,
+            // its devices take the place of the released ones in Devices, and the one of the same
+            // name is returned. A device not found again is returned as it was.
+            if (imagingDevice is OmronImagingDevice && this.omronManager == null && this.devices != null)
+            {
+                var reconnected = this.InitOmronDeviceManager().ToList();
+                var list = this.devices.Where(device => !(device is OmronImagingDevice)).ToList();
+                list.AddRange(reconnected);
+                this.devices = list;
+                return reconnected.FirstOrDefault(device => device.Name == imagingDevice.Name) ?? imagingDevice;
+            }
+            return imagingDevice;
+        }
         #endregion
 
 

@@ -378,9 +378,9 @@ namespace Belsarel.VI.App.Common.Components
                     parameters = new DialogParameters();
                     // The edit dialog receives the selected instance itself, along with
                     // DeviceManager and CaptureConfig.
-                    parameters.Add(CompositeImageParameter.Key, SelectedCompositeImageParameter);
-                    parameters.Add(DeviceManager.Key, DeviceManager);
-                    parameters.Add(CaptureConfig.Key, CaptureConfig);
+                    parameters.Add(EditCompositeImageParameterViewModel.CompositeImageParameterKey, SelectedCompositeImageParameter);
+                    parameters.Add(EditCompositeImageParameterViewModel.ImagingDeviceManagerKey, DeviceManager);
+                    parameters.Add(EditCompositeImageParameterViewModel.CaptureConfigKey, CaptureConfig);
                     _dialogService.ShowDialog("CompositeImageParameterEditViewModel", parameters, result =>
                     {
                     });

@@ -1565,7 +1565,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 throw new ArgumentNullException($"{nameof(parameters)} is null.");
 
             this.WindowState = WindowState.Maximized;
-            this.ResizeMode = ResizeMode.CanResize;
+            this.ResizeMode = System.Windows.ResizeMode.CanResize;
             this.WindowStartupLocation = FramelessWindowStartupLocation.CenterScreen;
             // The dialog cannot be closed until a path that sets CanClose to true, such as Apply,
             // a capture error or a timeout.

@@ -61,7 +61,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
 
             // A missing context or task type gives null, which matches none of the 2D task types
             // below.
-            var taskType = navigationContext != null ? navigationContext.Parameters.GetValue<Core.Engine.TaskType?>(nameof(Core.Engine.TaskType)) : default;
+            var taskType = navigationContext != null && System.Enum.TryParse(navigationContext.Parameters.GetValue<object>(nameof(ShapeExtractionBlock.ParentTaskType))?.ToString(), out Core.Engine.TaskType parsed) ? parsed : default(Core.Engine.TaskType?);
             var is2d = taskType == Core.Engine.TaskType.EncoderOffset ||
                        taskType == Core.Engine.TaskType.Contour2d ||
                        taskType == Core.Engine.TaskType.ContourPosition2d ||
