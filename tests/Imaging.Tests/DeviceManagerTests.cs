@@ -48,5 +48,21 @@ namespace Imaging.Tests
                 LogManager.Logger = previous;
             }
         }
+
+        [Fact]
+        public void Reconnect_AfterDisconnect_ReturnsTheOmronDeviceOpenedAgain_InDevices()
+        {
+            using var manager = new DeviceManager();
+            manager.Initialize();
+            var released = manager.Devices.OfType<OmronImagingDevice>().Single();
+
+            manager.Disconnect(released);
+            var device = manager.Reconnect(released);
+
+            Assert.NotSame(released, device);
+            Assert.Equal(released.Name, device.Name);
+            Assert.Contains(device, manager.Devices);
+            Assert.DoesNotContain(released, manager.Devices);
+        }
     }
 }
