@@ -9,11 +9,5 @@ namespace Belsarel.VI.App.Common
         Normal,
         Detect,
         NotDetect,
-        // The task dashboard (015) counts images of unknown status apart.
-        Unknown,
-        // Statuses the annotation canvas (015) names that have no counterpart above.
-        DifficultTarget,
-        OK,
-        NG,
     }
 }

@@ -10,13 +10,5 @@ namespace Belsarel.VI.App.Common
         MachineLearning,
         RuleBase,
         TextDetection,
-        // Categories the task blocks and graph of the components (015) name.
-        AnnotationTask,
-        ImageProcessingTask,
-        TaskGroup,
-        Classification,
-        DeepLearning = MachineLearning,
-        BuildInAiTask = MachineLearning,
-        RuleBaseTask = RuleBase,
     }
 }

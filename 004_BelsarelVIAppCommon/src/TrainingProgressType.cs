@@ -10,9 +10,5 @@ namespace Belsarel.VI.App.Common
         Embedding,
         CalculateRange,
         PredictModel,
-        // Stages the training progress viewer (015) names.
-        Prepare,
-        Train,
-        Validation,
     }
 }

@@ -42,17 +42,6 @@ namespace Belsarel.VI.App.Common
             ProcessingParameters,
             AnnotationColor,
             ClassColors,
-            // Other names the components (015) use.
-            Removed = Remove,
-            Name = Rename,
-            Added = Append,
-            TrainingStatusChanged = TrainingStatus,
-            ProcessingParametersValue = ProcessingParameters,
-            Prediction = ProcessingParameters,
-            Segmentation = ProcessingParameters,
-            Modified = ClassColors + 1,
-            TrainingParametersValue,
-            Feature,
         }
 
         /// <summary>

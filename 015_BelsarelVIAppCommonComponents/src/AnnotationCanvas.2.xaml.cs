@@ -490,7 +490,7 @@ namespace Belsarel.VI.App.Common.Components
         private void OnProcessingTaskChanged(object sender, UpdateTaskEventArgs e)
         {
             // Only prediction updates refresh the view. Other parameter changes are ignored here.
-            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.Prediction)
+            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.ProcessingParameters)
             {
                 UpdatePredictionResult();
             }

@@ -72,13 +72,13 @@ namespace Belsarel.VI.App.Common.Components
                     {
                         SegmentationPredictionDetailDetectPanel.Visibility = Visibility.Visible;
                         SegmentationPredictionDetailNotDetectPanel.Visibility = Visibility.Collapsed;
-                        SegmentationDetectStatus = DetectStatus.OK;
+                        SegmentationDetectStatus = DetectStatus.Normal;
                     }
                     else
                     {
                         SegmentationPredictionDetailDetectPanel.Visibility = Visibility.Collapsed;
                         SegmentationPredictionDetailNotDetectPanel.Visibility = Visibility.Visible;
-                        SegmentationDetectStatus = DetectStatus.NG;
+                        SegmentationDetectStatus = DetectStatus.Detect;
                     }
 
                     if (SelectedSegmentationDrawingHeatmap)
@@ -286,7 +286,6 @@ namespace Belsarel.VI.App.Common.Components
                 switch (EditImage)
                 {
                     case IDatasetImage { TaskType: TaskType.Segmentation }:
-                    case IDatasetImage { TaskType: TaskType.SemanticSegmentation }:
                         using (var imageCore = EditImage.LoadImage())
                         {
                             var regionSize = SuperPixelParameter.RegionSize;
@@ -362,7 +361,6 @@ namespace Belsarel.VI.App.Common.Components
                     ClassificationCanvas.CanvasScale = ScrollWheelViewer.Scale;
                     break;
                 case TaskType.Segmentation:
-                case TaskType.SemanticSegmentation:
                     PaintingCanvas.CanvasScale = ScrollWheelViewer.Scale;
                     if (isOriginalSize)
                     {

@@ -139,7 +139,7 @@ namespace Belsarel.VI.App.Common.Components
                 {
                     switch (TaskType)
                     {
-                        case TaskType.ObjectDetection:
+                        case TaskType.Detection:
                         case TaskType.Segmentation:
                             dataCommandGroup.CommandItems.Add(new CommandItem
                             {
@@ -231,7 +231,7 @@ namespace Belsarel.VI.App.Common.Components
                     break;
 
                 case TaskType.Segmentation:
-                case TaskType.ObjectDetection:
+                case TaskType.Detection:
                     CommandItemGroup paintCommandGroup = new CommandItemGroup
                     {
                         StartAngle = 210.0,
@@ -411,11 +411,8 @@ namespace Belsarel.VI.App.Common.Components
                             }
                             else
                             {
-                                SelectedDetectStatusText = GetStatusName(DetectStatus.DifficultTarget);
+                                SelectedDetectStatusText = GetStatusName(DetectStatus.Detect);
                             }
-                            break;
-                        case DetectStatus.DifficultTarget:
-                            SelectedDetectStatusText = GetStatusName(DetectStatus.Detect);
                             break;
                     }
                     return;

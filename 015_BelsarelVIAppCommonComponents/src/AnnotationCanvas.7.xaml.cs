@@ -408,9 +408,6 @@ namespace Belsarel.VI.App.Common.Components
 
                         case TaskType.Segmentation:
                             break;
-
-                        case TaskType.ObjectCounting:
-                            break;
                     }
 
                     this.roiImageMapping.Add(roi, imageBox);

@@ -164,7 +164,7 @@ namespace Belsarel.VI.App.Common.Components
 
         int selectedBlobIndex;
 
-        DetectStatus segmentationDetectStatus = DetectStatus.Unknown;
+        DetectStatus segmentationDetectStatus = DetectStatus.NotDetect;
 
         Dictionary<ClassData, System.Drawing.Color> addedClasses = new Dictionary<ClassData, System.Drawing.Color>();
 
@@ -385,7 +385,7 @@ namespace Belsarel.VI.App.Common.Components
                 // updates do nothing until an image is set.
                 if (EditImage is null)
                 {
-                    return TaskType.Unknown;
+                    return TaskType.None;
                 }
                 return EditImage.TaskType;
             }
@@ -620,7 +620,7 @@ namespace Belsarel.VI.App.Common.Components
                                     isOk = true;
                                     SelectedDetectStatusText = GetDetectStatusText(DetectStatus.Detect);
                                 }
-                                else if (andt.DetectStatus == DetectStatus.Unknown)
+                                else if (andt.DetectStatus == DetectStatus.NotDetect)
                                 {
                                     DialogServices.ShowMessageDialog(resource.GetValue<string>("LabelingViewModel_Total8_Unknowned"), "", MessageStyle.OK);
                                 }
@@ -634,7 +634,7 @@ namespace Belsarel.VI.App.Common.Components
                                 {
                                     DialogServices.ShowMessageDialog(resource.GetValue<string>("Segmentation_NotDetect_DefectiveCannotChecked"), "", MessageStyle.OK);
                                 }
-                                else if (sgd.DetectStatus == DetectStatus.Unknown)
+                                else if (sgd.DetectStatus == DetectStatus.NotDetect)
                                 {
                                     if (sgd.HasAnnotationImageRegion == false)
                                     {

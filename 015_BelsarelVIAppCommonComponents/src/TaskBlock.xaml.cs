@@ -107,8 +107,8 @@ namespace Belsarel.VI.App.Common.Components
         {
             get
             {
-                // Without TaskData the task type is Unknown.
-                return TaskData?.TaskType ?? TaskType.Unknown;
+                // Without TaskData the task type is None.
+                return TaskData?.TaskType ?? TaskType.None;
             }
         }
 
@@ -144,12 +144,6 @@ namespace Belsarel.VI.App.Common.Components
             {
                 switch (TaskType)
                 {
-                    case TaskType.PrintDetection:
-                    case TaskType.AnnotationTask:
-                    case TaskType.Unevenness:
-                    case TaskType.PrintFindSpots:
-                    case TaskType.AnnotationStart:
-                        return true;
                     default:
                         return false;
                 }
@@ -160,7 +154,7 @@ namespace Belsarel.VI.App.Common.Components
         {
             get
             {
-                return TaskType.GetCategory() == TaskCategory.RuleBaseTask;
+                return TaskType.GetCategory() == TaskCategory.RuleBase;
             }
         }
         public List<ContactData> TopContacts
@@ -316,11 +310,8 @@ namespace Belsarel.VI.App.Common.Components
             var resourceDictionaryReader = new ResourceDictionaryReader();
             iconDic = new Dictionary<TaskCategory, BitmapImage>()
             {
-                { TaskCategory.BuildInAiTask, resourceDictionaryReader.GetValue<BitmapImage>("AITaskThumbnail") },
-                { TaskCategory.AnnotationTask, resourceDictionaryReader.GetValue<BitmapImage>("AnnotationTaskThumbnail") },
-                { TaskCategory.ImageProcessingTask, resourceDictionaryReader.GetValue<BitmapImage>("ImageProcTaskThumbnail") },
-                { TaskCategory.RuleBaseTask, resourceDictionaryReader.GetValue<BitmapImage>("RuleBaseTaskThumbnail") },
-                { TaskCategory.TaskGroup, resourceDictionaryReader.GetValue<BitmapImage>("TaskGroupThumbnail") }
+                { TaskCategory.MachineLearning, resourceDictionaryReader.GetValue<BitmapImage>("AITaskThumbnail") },
+                { TaskCategory.RuleBase, resourceDictionaryReader.GetValue<BitmapImage>("RuleBaseTaskThumbnail") }
             };
 
             // The mouse-up handler is attached only after DoubleClickTime (900 ms), so a button
@@ -338,11 +329,10 @@ namespace Belsarel.VI.App.Common.Components
 
         private void TaskBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // Unknown and TaskGroup blocks never raise Click.
+            // None blocks never raise Click.
             switch (TaskType)
             {
-                case TaskType.Unknown:
-                case TaskType.TaskGroup:
+                case TaskType.None:
                     break;
                 default:
                     Click?.Invoke(this, e);
@@ -393,13 +383,6 @@ namespace Belsarel.VI.App.Common.Components
             {
                 this.BottomAllContactBorder.Visibility = Visibility.Collapsed;
                 return;
-            }
-
-            // An AnnotationStart block hides the bottom strip, but its output ellipses are still
-            // built below.
-            if (TaskType == TaskType.AnnotationStart)
-            {
-                this.BottomAllContactBorder.Visibility = Visibility.Collapsed;
             }
 
             #region TopContact
@@ -489,16 +472,9 @@ namespace Belsarel.VI.App.Common.Components
 
         private void InitAnnotationBrush()
         {
-            // A brush exists only for an AnnotationTask that has at least one class; in every
-            // other case it is null.
-            if (TaskData?.ClassList?.Any() == true && this.TaskData.TaskType == TaskType.AnnotationTask)
-            {
-                AnnotationColorBrush = new SolidColorBrush(ColorConverter.ToMediaColor(TaskData.AnnotationColor));
-            }
-            else
-            {
-                AnnotationColorBrush = null;
-            }
+            // A brush would exist only for an annotation task with at least one class; no
+            // TaskType is one, so it stays null.
+            AnnotationColorBrush = null;
         }
 
         private void Ellipse_MouseLeave(object sender, MouseEventArgs e)

@@ -209,7 +209,7 @@ namespace Belsarel.VI.App.Common.Components
                     ? (TaskCategory?)null
                     : TaskTypeExtend.GetCategory(value.TaskType);
 
-                if (category == TaskCategory.DeepLearning)
+                if (category == TaskCategory.MachineLearning)
                 {
                     RequestedTaskEdit?.Invoke(SelectedTaskBlock?.TaskData, EventArgs.Empty);
                 }
@@ -318,7 +318,7 @@ namespace Belsarel.VI.App.Common.Components
             });
             taskBlocks.Add(new TaskBlock
             {
-                TaskData = new TaskData { TaskType = TaskType.ObjectDetection, Name = objectDetectionName },
+                TaskData = new TaskData { TaskType = TaskType.Detection, Name = objectDetectionName },
                 ToolTip = objectDetectionToolTip
             });
             taskBlocks.Add(new TaskBlock
@@ -397,7 +397,7 @@ namespace Belsarel.VI.App.Common.Components
                 case TaskType.Segmentation:
                     baseName = segmentationName;
                     break;
-                case TaskType.ObjectDetection:
+                case TaskType.Detection:
                     baseName = objectDetectionName;
                     break;
                 case TaskType.AnomalyDetection:
@@ -446,7 +446,7 @@ namespace Belsarel.VI.App.Common.Components
                     taskData.AppendClass(new ClassData(classificationName + SecondClassSuffix, TaskColor.GetClassColorByIndex(1)));
                     break;
                 case TaskType.Segmentation:
-                case TaskType.ObjectDetection:
+                case TaskType.Detection:
                     taskData.AppendClass(new ClassData(ClassData.DefaultClassName));
                     break;
                 case TaskType.AnomalyDetection:
@@ -606,14 +606,14 @@ namespace Belsarel.VI.App.Common.Components
             {
                 switch (e.UpdateType)
                 {
-                    case UpdateTaskEventArgs.UpdateTypes.Added:
-                    case UpdateTaskEventArgs.UpdateTypes.Removed:
-                    case UpdateTaskEventArgs.UpdateTypes.Modified:
+                    case UpdateTaskEventArgs.UpdateTypes.Append:
+                    case UpdateTaskEventArgs.UpdateTypes.Remove:
+                    case UpdateTaskEventArgs.UpdateTypes.Rename:
                         DrawTaskConnection(EditTaskDataSet);
                         break;
                     // A training-status change only refreshes that one task's block, without
                     // rebuilding the graph. Update types not listed are ignored.
-                    case UpdateTaskEventArgs.UpdateTypes.TrainingStatusChanged:
+                    case UpdateTaskEventArgs.UpdateTypes.TrainingStatus:
                         TaskConnectionViewer.UpdateTrainingStatus(e.TaskData);
                         break;
                 }

@@ -908,7 +908,6 @@ namespace Belsarel.VI.App.Common.Components
                         break;
                     }
                 case TaskType.Classification:
-                case TaskType.ClassifyMaxOne:
                     {
                         //入力が画像分類の場合は、以下にして全体学習とする
                         //使用クラスのリストを作る
@@ -947,7 +946,6 @@ namespace Belsarel.VI.App.Common.Components
                         break;
                     }
                 case TaskType.Segmentation:
-                case TaskType.SegmentationAndClassifyImages:
                 case TaskType.ShapeExtraction:
                     {
                         // When no crop is set, the default is NextLayerRect.
@@ -976,7 +974,7 @@ namespace Belsarel.VI.App.Common.Components
                         {
                             targetTaskData.CropProcessor = targetTaskData.CropProcessor as CropNoneProcessor ?? new CropNoneProcessor();
                         }
-                        else if (TaskTypeExtend.GetCategory(targetTaskData.TaskType) != TaskCategory.Classification || targetTaskData.CropProcessor is CropSegmentedRectProcessor)
+                        else if (targetTaskData.TaskType != TaskType.Classification || targetTaskData.CropProcessor is CropSegmentedRectProcessor)
                         {
                             var targetProcessor = targetTaskData.CropProcessor as CropSegmentedRectProcessor;
                             if (targetProcessor == null)
@@ -998,67 +996,6 @@ namespace Belsarel.VI.App.Common.Components
                         {
                             targetTaskData.CropProcessor = targetTaskData.CropProcessor as CropNoneProcessor ?? new CropNoneProcessor();
 
-                        }
-                        break;
-                    }
-                case TaskType.ContourExtraction:
-                    {
-                        // When no crop is set, the default is NextLayerAutoRect.
-                        var cropType = targetTaskData.CropProcessor?.CropType ?? CropType.NextLayerAutoRect;
-                        if (cropType == CropType.NextLayerRect)
-                        {
-                            var targetProcessor = targetTaskData.CropProcessor as CropSegmentedRectProcessor;
-                            if (targetProcessor == null)
-                            {
-                                targetProcessor = new CropSegmentedRectProcessor();
-                                targetProcessor.ClassName = ClassData.DefaultClassName;
-                            }
-                            if (parentTask.ProcessingParameters is SegmentationProcessingParameters segParas)
-                            {
-                                targetProcessor.Threshold = segParas.Threshold;
-                            }
-                            else if (parentTask.ProcessingParameters is ShapeExtractionProcessingParameters)
-                            {
-                                targetProcessor.Threshold = 0.5;
-                            }
-                            targetTaskData.CropProcessor = targetProcessor;
-                        }
-                        else if (cropType == CropType.None)
-                        {
-                            targetTaskData.CropProcessor = targetTaskData.CropProcessor as CropNoneProcessor ?? new CropNoneProcessor();
-                        }
-                        else if (cropType == CropType.CropContourSquareImage)
-                        {
-                            var targetProcessor = targetTaskData.CropProcessor as CropContourFixedRectProcessor;
-                            if (targetProcessor == null)
-                            {
-                                targetProcessor = new CropContourFixedRectProcessor();
-                                targetProcessor.ClassName = ClassData.DefaultClassName;
-                            }
-                            var fixSizeProcessor = targetProcessor;
-                            targetTaskData.CropProcessor = fixSizeProcessor;
-                        }
-                        else if (TaskTypeExtend.GetCategory(targetTaskData.TaskType) != TaskCategory.Classification || targetTaskData.CropProcessor is CropSegmentedAutoRectProcessor)
-                        {
-                            var targetProcessor = targetTaskData.CropProcessor as CropSegmentedAutoRectProcessor;
-                            if (targetProcessor == null)
-                            {
-                                targetProcessor = new CropSegmentedAutoRectProcessor();
-                                targetProcessor.ClassName = ClassData.DefaultClassName;
-                            }
-                            if (parentTask.ProcessingParameters is SegmentationProcessingParameters segParas)
-                            {
-                                targetProcessor.Threshold = segParas.Threshold;
-                            }
-                            else if (parentTask.ProcessingParameters is ShapeExtractionProcessingParameters)
-                            {
-                                targetProcessor.Threshold = 0.5;
-                            }
-                            targetTaskData.CropProcessor = targetProcessor;
-                        }
-                        else
-                        {
-                            targetTaskData.CropProcessor = targetTaskData.CropProcessor as CropNoneProcessor ?? new CropNoneProcessor();
                         }
                         break;
                     }
@@ -1081,7 +1018,6 @@ namespace Belsarel.VI.App.Common.Components
                 // Segmentation-family inputs keep any mask, and all other inputs clear it.
                 case TaskType.InputImage:
                 case TaskType.Classification:
-                case TaskType.ClassifyMaxOne:
                     var maskProcessor = targetTaskData.MaskProcessor;
 
                     if (maskProcessor == null || maskProcessor.MaskType != MaskType.MaskClassifiedRect)
@@ -1090,9 +1026,7 @@ namespace Belsarel.VI.App.Common.Components
                     }
                     break;
                 case TaskType.Segmentation:
-                case TaskType.SegmentationAndClassifyImages:
                 case TaskType.ShapeExtraction:
-                case TaskType.ContourExtraction:
                     break;
                 default:
                     targetTaskData.MaskProcessor = null;

@@ -904,7 +904,7 @@ namespace Belsarel.VI.App.Common.Components
         {
             switch(e.UpdateType)
             {
-                case UpdateTaskEventArgs.UpdateTypes.Prediction:
+                case UpdateTaskEventArgs.UpdateTypes.ProcessingParameters:
                     // Only Prediction updates that carry segmentation parameters are acted on. The
                     // slider is resynced to the stored threshold and the table and histogram are
                     // rebuilt from it.
@@ -1398,9 +1398,6 @@ namespace Belsarel.VI.App.Common.Components
                                 break;
                             case DetectStatus.Detect:
                                 detectList.Add(new DatasetImageRegion(datasetImage, null));
-                                break;
-                            case DetectStatus.Unknown:
-                                unknownList.Add(new DatasetImageRegion(datasetImage, null));
                                 break;
                         }
                     }

@@ -1006,14 +1006,11 @@ namespace Belsarel.VI.App.Common.Components
                 // listed, such as Mask or Mixed, get no ROI tab.
                 switch (this.TaskDataSet?.GetParentOutputTaskData(this.TaskData)?.TaskType)
                 {
-                    case TaskType.Rect:
                     case TaskType.Classification:
                     case TaskType.Segmentation:
-                    case TaskType.InstanceSegmentation:
                     case TaskType.Detection:
-                    case TaskType.PartsPositioning:
+                    case TaskType.Alignment:
                     case TaskType.ShapeExtraction:
-                    case TaskType.Keypoint:
                         return true;
                 }
 
@@ -1034,9 +1031,8 @@ namespace Belsarel.VI.App.Common.Components
                 TaskType.Classification or
                     TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning or
-                    TaskType.ShapeExtraction or
-                    TaskType.Keypoint => this.SelectedCropType?.Type is CropType.Segmentation or
+                    TaskType.Alignment or
+                    TaskType.ShapeExtraction => this.SelectedCropType?.Type is CropType.Segmentation or
                         CropType.ClassifiedRect or
                         CropType.Classification or
                         CropType.Contour,
@@ -1054,7 +1050,7 @@ namespace Belsarel.VI.App.Common.Components
             {
                 TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning or
+                    TaskType.Alignment or
                     TaskType.ShapeExtraction => true,
                 _ => false
             };
@@ -1072,7 +1068,7 @@ namespace Belsarel.VI.App.Common.Components
 
                 TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning => true,
+                    TaskType.Alignment => true,
                 _ => false
             };
         }
@@ -1100,11 +1096,10 @@ namespace Belsarel.VI.App.Common.Components
             // and the crop type is Segmentation or Contour.
             get => this.TaskDataSet?.GetParentOutputTaskData(this.TaskData)?.TaskType switch
             {
-                TaskType.Classification or
-                    TaskType.Keypoint => this.IsSpecifyCropSize,
+                TaskType.Classification => this.IsSpecifyCropSize,
                 TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning or
+                    TaskType.Alignment or
                     TaskType.ShapeExtraction => this.IsSpecifyCropSize && this.SelectedCropType?.Type is CropType.Segmentation or CropType.Contour,
                 _ => false
             };
@@ -1120,7 +1115,7 @@ namespace Belsarel.VI.App.Common.Components
             {
                 TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning or
+                    TaskType.Alignment or
                     TaskType.ShapeExtraction => this.SelectedCropType?.Type == CropType.Classification,
                 _ => false
             };
@@ -1132,13 +1127,11 @@ namespace Belsarel.VI.App.Common.Components
         /// <value><c>true</c> if confirm enable the view fixed crop size; otherwise, <c>false</c>.</value>
         public bool IsEnabledViewFixedCropSize
         {
-            // A Mask parent is looked through to its own parent output. Fixed-crop controls show
-            // for a Rect parent or a Mask over a Rect, and IsEnabledViewCropROI is the exact
+            // Fixed-crop controls were for a Rect parent (or a Mask over one); no TaskType is one,
+            // so they never show, and IsEnabledViewCropROI is the exact
             // opposite for those cases.
             get => this.parentTaskData?.TaskType switch
             {
-                TaskType.Rect => true,
-                TaskType.Mask => this.TaskDataSet.GetParentOutputTaskData(this.parentTaskData).TaskType == TaskType.Rect,
                 _ => false
             };
         }
@@ -1152,8 +1145,6 @@ namespace Belsarel.VI.App.Common.Components
             // True for every other parent, including none at all.
             get => this.parentTaskData?.TaskType switch
             {
-                TaskType.Rect => false,
-                TaskType.Mask when this.TaskDataSet.GetParentOutputTaskData(this.parentTaskData).TaskType == TaskType.Rect => false,
                 _ => true
             };
         }
@@ -1181,8 +1172,7 @@ namespace Belsarel.VI.App.Common.Components
         {
             get => this.TaskDataSet?.GetParentOutputTaskData(this.TaskData)?.TaskType switch
             {
-                TaskType.Classification or
-                    TaskType.Keypoint => true,
+                TaskType.Classification => true,
                 _ => false
             };
         }
@@ -1198,7 +1188,7 @@ namespace Belsarel.VI.App.Common.Components
                 TaskType.ShapeExtraction => this.SelectedCropType?.Type is CropType.Segmentation or CropType.Classification,
                 TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning => true,
+                    TaskType.Alignment => true,
                 _ => false
             };
         }
@@ -1214,7 +1204,7 @@ namespace Belsarel.VI.App.Common.Components
                 TaskType.ShapeExtraction => this.SelectedCropType?.Type is CropType.Segmentation or CropType.Classification,
                 TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning => true,
+                    TaskType.Alignment => true,
                 _ => false
             };
         }
@@ -1233,8 +1223,7 @@ namespace Belsarel.VI.App.Common.Components
                 TaskType.Classification or
                     TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning or
-                    TaskType.Keypoint => true,
+                    TaskType.Alignment => true,
                 _ => false
             } && this.IsSpecifyCropSize;
         }
@@ -1250,7 +1239,7 @@ namespace Belsarel.VI.App.Common.Components
                 TaskType.ShapeExtraction => this.SelectedCropType?.Type is CropType.Segmentation or CropType.Classification,
                 TaskType.Segmentation or
                     TaskType.Detection or
-                    TaskType.PartsPositioning => true,
+                    TaskType.Alignment => true,
                 _ => false
             };
         }
@@ -1525,24 +1514,19 @@ namespace Belsarel.VI.App.Common.Components
         {
             get
             {
-                // A PartsPositioning task never shows the mask tab, whatever its parent.
-                if (this.TaskData?.TaskType == TaskType.PartsPositioning)
+                // An Alignment task never shows the mask tab, whatever its parent.
+                if (this.TaskData?.TaskType == TaskType.Alignment)
                 {
                     return false;
                 }
 
                 switch (this.parentTaskData?.TaskType)
                 {
-                    case TaskType.Rect:
                     case TaskType.Classification:
                     case TaskType.Segmentation:
-                    case TaskType.InstanceSegmentation:
                     case TaskType.Detection:
-                    case TaskType.Mask:
-                    case TaskType.PartsPositioning:
+                    case TaskType.Alignment:
                     case TaskType.ShapeExtraction:
-                    case TaskType.Mixed:
-                    case TaskType.Keypoint:
                         return true;
                 }
 
@@ -1672,7 +1656,7 @@ namespace Belsarel.VI.App.Common.Components
         /// Gets a value indicating whether this instance is mask color view enabled.
         /// </summary>
         /// <value><c>true</c> if this instance is mask color view enabled; otherwise, <c>false</c>.</value>
-        public bool IsEnabledViewMaskColor => this.TaskData?.TaskType is not (TaskType.None or TaskType.Rect or TaskType.PartsPositioning);
+        public bool IsEnabledViewMaskColor => this.TaskData?.TaskType is not (TaskType.None or TaskType.Alignment);
 
         /// <summary>
         /// Gets the mask color list.
@@ -2080,34 +2064,7 @@ namespace Belsarel.VI.App.Common.Components
 
                 switch (parentTaskType)
                 {
-                    case TaskType.Rect:
-                        // A Rect parent without a CropFixedRectProcessor loads as "no fixed ROI".
-                        // A processor with no boxes leaves UseFixedROI and the boxes as they were.
-                        if (this.TaskData.CropProcessor is CropFixedRectProcessor rectParameters)
-                        {
-                            if (rectParameters.BoundingBoxes?.Any() == true)
-                            {
-                                this.UseFixedROI = true;
-                                // The boxes are cloned so that edits in the panel stay off the
-                                // task's processor until saved.
-                                this.CropFixedBoundingBoxes = rectParameters.BoundingBoxes.Select(data => data.Clone()).ToList();
-                            }
-                        }
-                        else
-                        {
-                            this.UseFixedROI = false;
-                            this.CropFixedBoundingBoxes = null;
-                        }
-
-                        // マスク処理セット
-                        this.MaskTypeList = new List<MaskTypeViewModel>
-                        {
-                            new(MaskType.Fixed, rect)
-                        };
-                        break;
-
                     case TaskType.Classification:
-                    case TaskType.Keypoint:
                         // Without a stored ClassifiedRect processor, the defaults are a 256 by 256
                         // crop with size specification on and no offset.
                         if (this.TaskData.CropProcessor?.CropType == CropType.ClassifiedRect)
@@ -2140,7 +2097,7 @@ namespace Belsarel.VI.App.Common.Components
 
                     case TaskType.Segmentation:
                     case TaskType.Detection:
-                    case TaskType.PartsPositioning:
+                    case TaskType.Alignment:
                     case TaskType.ShapeExtraction:
                         this.IsSpecifyCropSize = true;
                         if (this.TaskData.CropProcessor is not null)
@@ -2353,7 +2310,7 @@ namespace Belsarel.VI.App.Common.Components
                 {
                     case TaskType.Segmentation:
                     case TaskType.Detection:
-                    case TaskType.PartsPositioning:
+                    case TaskType.Alignment:
                         // Only segmentation-like tasks show threshold controls; both panels were
                         // collapsed earlier in the load.
                         this.SegmentationProcessingParameterPanel.Visibility = Visibility.Visible;
@@ -2396,10 +2353,6 @@ namespace Belsarel.VI.App.Common.Components
                             this.TextDetectionErrorCorrectionsGrid.DataContext = viewModel;
                         }
 
-                        break;
-
-                    case TaskType.InstanceSegmentation:
-                    case TaskType.Mask:
                         break;
                 }
 
@@ -2448,46 +2401,7 @@ namespace Belsarel.VI.App.Common.Components
             // only the image settings below are written.
             switch (taskDataSetForParent.TaskType)
             {
-                case TaskType.Rect:
-                    // With UseFixedROI on but no boxes yet, the stored CropProcessor is left as it
-                    // was.
-                    if (this.UseFixedROI)
-                    {
-                        if (this.CropFixedBoundingBoxes != null && this.CropFixedBoundingBoxes.Any())
-                        {
-                            // The boxes are cloned so that later edits to CropFixedBoundingBoxes
-                            // do not reach the stored processor, and ChangeParameters can still
-                            // see a difference.
-                            var parameters = new CropFixedRectProcessor
-                            {
-                                BoundingBoxes = this.CropFixedBoundingBoxes.Select(data => data.Clone()).ToList(),
-                            };
-
-                            this.TaskData.CropProcessor = parameters;
-                        }
-                    }
-                    else
-                    {
-                        this.TaskData.CropProcessor = null;
-                    }
-
-                    // mask
-                    if (this.IsUseMask && this.SelectedMaskType.Type == MaskType.Fixed)
-                    {
-                        // A fixed mask reads its template from the path stored on the task and
-                        // always uses the default class name.
-                        var processor = new MaskFixedProcessor(this.TaskData.FixedMaskTemplateImageFilePath) { ClassName = ClassData.DefaultClassName, MaskColor = this.SelectedMaskColor.Color };
-                        this.TaskData.MaskProcessor = processor;
-                    }
-                    else
-                    {
-                        this.TaskData.MaskProcessor = null;
-                    }
-
-                    break;
-
                 case TaskType.Classification:
-                case TaskType.Keypoint:
 
                     var classNames = new List<string>();
 
@@ -2522,7 +2436,7 @@ namespace Belsarel.VI.App.Common.Components
 
                 case TaskType.Segmentation:
                 case TaskType.Detection:
-                case TaskType.PartsPositioning:
+                case TaskType.Alignment:
                 case TaskType.ShapeExtraction:
                     // -1 is the stored form of "no limit". SetTaskInspector maps any negative
                     // MaxSize or MaxArea back to NoLimitText, and ChangeParameters uses the same
@@ -2747,7 +2661,6 @@ namespace Belsarel.VI.App.Common.Components
 
             var specifiedCropSize = new System.Drawing.Size(this.CropWidth, this.CropHeight);
 
-            var parentTask = this.TaskDataSet?.GetParentOutputTaskData(this.TaskData)?.TaskType;
             // This size check runs only once a size has been set, since both size fields start at
             // 0, and only when the processor reports MaxAreaCropSize. FixedRect and Classification
             // crop types are excluded. The Classification type is built from CropRateX and
@@ -2756,40 +2669,6 @@ namespace Belsarel.VI.App.Common.Components
             if (Math.Max(specifiedCropSize.Width, specifiedCropSize.Height) != 0 && this.TaskData.CropProcessor?.MaxAreaCropSize.HasValue == true && !specifiedCropSize.Equals(this.TaskData.CropProcessor.MaxAreaCropSize) && this.TaskData.CropProcessor.CropType != CropType.FixedRect && this.TaskData.CropProcessor.CropType != CropType.Classification)
             {
                 isChanged = true;
-            }
-            else if (parentTask == TaskType.Rect)
-            {
-                // Under a Rect parent only a CropFixedRectProcessor is compared. A null processor
-                // while UseFixedROI is on leaves isChanged false here.
-                var processor = this.TaskData.CropProcessor as CropFixedRectProcessor;
-                if (!this.UseFixedROI && processor is not null)
-                {
-                    isChanged = true;
-                }
-                else if (processor is not null)
-                {
-                    if (processor.BoundingBoxes?.Count != this.CropFixedBoundingBoxes?.Count)
-                    {
-                        isChanged = true;
-                    }
-                    else if (processor.BoundingBoxes != null && this.CropFixedBoundingBoxes != null)
-                    {
-                        if (processor.BoundingBoxes.Count != this.CropFixedBoundingBoxes.Count)
-                        {
-                            isChanged = true;
-                        }
-                        else
-                        {
-                            // Each stored box must find an equal box in the editor's list. With
-                            // the counts already equal, this catches a box that was moved, resized
-                            // or replaced.
-                            if (processor.BoundingBoxes.Select(boundingBox => this.CropFixedBoundingBoxes.FirstOrDefault(data => data.Equal(boundingBox))).Any(findBoundingBox => findBoundingBox is null))
-                            {
-                                isChanged = true;
-                            }
-                        }
-                    }
-                }
             }
             else
             {
@@ -3090,7 +2969,7 @@ namespace Belsarel.VI.App.Common.Components
                     this.TaskNameTextBlock.Text = this.TaskData.Name;
                 }
             }
-            else if (eventArgs.UpdateType == UpdateTaskEventArgs.UpdateTypes.Segmentation)
+            else if (eventArgs.UpdateType == UpdateTaskEventArgs.UpdateTypes.ProcessingParameters)
             {
                 // Thresholds changed elsewhere are copied in through the setters, which re-run the
                 // change check.
@@ -3104,7 +2983,7 @@ namespace Belsarel.VI.App.Common.Components
 
         private void TaskUpdatedForParametersEventHandler(object sender, UpdateTaskEventArgs eventArgs)
         {
-            if (eventArgs.UpdateType == UpdateTaskEventArgs.UpdateTypes.Segmentation)
+            if (eventArgs.UpdateType == UpdateTaskEventArgs.UpdateTypes.ProcessingParameters)
             {
                 // A segmentation update to this task reloads the whole panel, discarding unsaved
                 // panel edits.
@@ -3154,7 +3033,6 @@ namespace Belsarel.VI.App.Common.Components
                 case TaskType.Classification:
                 case TaskType.Segmentation:
                 case TaskType.Detection:
-                case TaskType.Keypoint:
                     // These parents need ROIs on the image before the dialog opens.
                     if (currentImage.ROIs is null || !currentImage.ROIs.Any())
                     {
@@ -3172,14 +3050,6 @@ namespace Belsarel.VI.App.Common.Components
             // later to recognise a box that covers the whole image.
             using (var sourceImage = currentImage.LoadImage())
             {
-                // Rect parents refuse images whose smaller side is under 32 pixels, the same
-                // minimum handed to the dialog.
-                if (parentTaskType == TaskType.Rect && Math.Min(sourceImage.Width, sourceImage.Height) < SmallestRectCropTaskDataSize)
-                {
-                    DialogServices.ShowMessageDialog(string.Format(CultureInfo.CurrentCulture, this.addtionalResourceDictionaryReader.GetValue<string>("TheSmallestImageImportedAllowsReloadROISetting"), SmallestRectCropTaskDataSize));
-                    return;
-                }
-
                 image = BitmapSourceConverter.ToBitmapSource(sourceImage);
                 width = sourceImage.Width;
                 height = sourceImage.Height;
@@ -3193,16 +3063,12 @@ namespace Belsarel.VI.App.Common.Components
             switch (parentTaskType)
             {
                 case TaskType.Classification:
-                case TaskType.Keypoint:
                     parameters.Add("cropType", CropType.ClassifiedRect);
                     break;
                 case TaskType.Segmentation:
                 case TaskType.Detection:
-                case TaskType.PartsPositioning:
+                case TaskType.Alignment:
                     parameters.Add("cropType", CropType.Segmentation);
-                    break;
-                case TaskType.Rect:
-                    parameters.Add("cropType", CropType.FixedRect);
                     break;
                 // Other parent types, ShapeExtraction among them, return without opening the
                 // dialog.
@@ -3279,12 +3145,6 @@ namespace Belsarel.VI.App.Common.Components
 
             // パラメータを作成
             var owner = this.parentTaskData;
-            // A Mask parent is skipped to its own parent output, so the threshold comes from the
-            // task that produced the segmentation.
-            if (owner.TaskType == TaskType.Mask)
-            {
-                owner = this.TaskDataSet.GetParentOutputTaskData(owner);
-            }
 
             var parameters = new DialogParameters();
             // The edited task is passed under the key "parentTaskData", and the dialog reads it by

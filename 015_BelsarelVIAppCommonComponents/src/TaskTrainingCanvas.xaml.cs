@@ -366,9 +366,7 @@ namespace Belsarel.VI.App.Common.Components
 
                     switch (result.TrainingInformation?.TaskData?.TaskType)
                     {
-                        case TaskType.ClassifyByFeature:
                         case TaskType.Classification:
-                        case TaskType.ClassifyByPixel:
                             {
                                 // Classification tasks use tab 0 and segmentation uses tab 1. With
                                 // a target history, the user's tab is changed only when it belongs
@@ -398,9 +396,7 @@ namespace Belsarel.VI.App.Common.Components
                     // task's type.
                     switch (this.SelectedTaskData?.TaskType)
                     {
-                        case TaskType.ClassifyByFeature:
                         case TaskType.Classification:
-                        case TaskType.ClassifyByPixel:
                             {
                                 this.SelectedTrainingInformationTabIndex = 0;
                                 break;
@@ -976,7 +972,7 @@ namespace Belsarel.VI.App.Common.Components
             {
                 // ClassifyByFeature offers small epoch counts, and every other task type offers
                 // large ones. A new list is built on every read and is re-raised on task switch.
-                if (SelectedTaskData?.TaskType == TaskType.ClassifyByFeature)
+                if (SelectedTaskData?.TaskType == TaskType.Classification)
                 {
 
                     return new List<int>()
@@ -1384,7 +1380,7 @@ namespace Belsarel.VI.App.Common.Components
 
         private void StartTrainingProcess()
         {
-            if (this.SelectedTaskData?.TaskType == TaskType.ClassifyByFeature)
+            if (this.SelectedTaskData?.TaskType == TaskType.Classification)
             {
                 // min is the number of images multiplied by epochs, which is the total number of
                 // image passes in a run.
@@ -1449,7 +1445,7 @@ namespace Belsarel.VI.App.Common.Components
 
         private void ForcedStopTrainingProcess()
         {
-            if (this.SelectedTaskData?.TaskType == TaskType.ClassifyByFeature)
+            if (this.SelectedTaskData?.TaskType == TaskType.Classification)
             {
                 // Only ClassifyByFeature tasks ask for confirmation. Any answer other than OK
                 // cancels the stop. Other task types stop without asking.
@@ -1570,15 +1566,13 @@ namespace Belsarel.VI.App.Common.Components
         {
             switch (e.UpdateType)
             {
-                case UpdateTaskEventArgs.UpdateTypes.Name:
+                case UpdateTaskEventArgs.UpdateTypes.Rename:
                     {
                         this.TaskNameTextBlock.Text = e.TaskData.Name;
                         this.TaskNameTextBlock.ToolTip = e.TaskData.Name;
                         break;
                     }
-                case UpdateTaskEventArgs.UpdateTypes.TrainingParametersValue:
-                case UpdateTaskEventArgs.UpdateTypes.ProcessingParametersValue:
-                case UpdateTaskEventArgs.UpdateTypes.Feature:
+                case UpdateTaskEventArgs.UpdateTypes.ProcessingParameters:
                     {
                         // Training-related updates re-apply IsPretrain, so the checkbox reflects
                         // the parameters and the runtime history again.

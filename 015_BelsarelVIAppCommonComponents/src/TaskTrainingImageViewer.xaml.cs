@@ -141,7 +141,7 @@ namespace Belsarel.VI.App.Common.Components
                                             $"    {this.loadedNameData}：{this.TrainingHistory.TrainingInformation.TrainingDataInformations.FirstOrDefault().Value}";
                         break;
 
-                    case TaskType.SemanticSegmentation:
+                    case TaskType.Segmentation:
                         var firstTrainingDataInformation = this.TrainingHistory.TrainingInformation.TrainingDataInformations.FirstOrDefault();
                         trainingImageText = $"{firstTrainingDataInformation.Key}：{firstTrainingDataInformation.Value}";
                         foreach (var information in this.TrainingHistory.TrainingInformation.TrainingDataInformations.Skip(1))

@@ -148,11 +148,11 @@ namespace Belsarel.VI.App.Common.Components
                             switch (trainingHistory?.TrainingInformation?.TaskData.TaskType)
                             {
                                 case TaskType.Classification:
-                                case TaskType.ObjectDetection:
+                                case TaskType.Detection:
                                 // Only these task types keep being watched, and only while
                                 // training is in progress. Any other type, or no history, is drawn
                                 // once and then the loop stops.
-                                case TaskType.SemanticSegmentation:
+                                case TaskType.Segmentation:
                                     continueWatching = this.TrainingHistory?.IsTraining ?? false;
                                     break;
 
@@ -215,7 +215,7 @@ namespace Belsarel.VI.App.Common.Components
             // This limit caps the axis at a multiple of the smallest loss when the spread is wide,
             // so late small losses stay readable.
             double lossRatioMaxLimit = 10.0;
-            if (taskData?.TaskType == TaskType.SemanticSegmentation)
+            if (taskData?.TaskType == TaskType.Segmentation)
             {
                 lossRatioMaxLimit = 20.0;
             }

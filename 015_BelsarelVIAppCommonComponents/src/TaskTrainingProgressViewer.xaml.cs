@@ -177,11 +177,11 @@ namespace Belsarel.VI.App.Common.Components
 
                 switch (this.TrainingProgress?.LastTrainingProgressStatus.ProgressStage)
                 {
-                    case TrainingProgressType.Prepare:
+                    case TrainingProgressType.Embedding:
                         return this.resourceReader.GetValue<string>("学習準備進行中");
-                    case TrainingProgressType.Train:
+                    case TrainingProgressType.CalculateRange:
                         return this.resourceReader.GetValue<string>("学習進行中");
-                    case TrainingProgressType.Validation:
+                    case TrainingProgressType.PredictModel:
                         return this.resourceReader.GetValue<string>("学習評価中");
                     default:
                         return defaultValue;
@@ -209,7 +209,7 @@ namespace Belsarel.VI.App.Common.Components
                 // No status yet counts as preparing, so the preparing state shows before the first
                 // progress arrives.
                 if (this.TrainingProgress?.LastTrainingProgressStatus == null ||
-                    this.TrainingProgress.LastTrainingProgressStatus.ProgressStage == TrainingProgressType.Prepare)
+                    this.TrainingProgress.LastTrainingProgressStatus.ProgressStage == TrainingProgressType.Embedding)
                 {
                     return true;
                 }
@@ -492,7 +492,7 @@ namespace Belsarel.VI.App.Common.Components
                                 }
 
                                 // 対象の学習タイプの場合のみ、画像を表示上回転させて画像更新
-                                if (this.TrainingHistory?.TrainingInformation?.TaskData.TaskType == TaskType.TransferLearning)
+                                if (this.TrainingHistory?.TrainingInformation?.TaskData.TaskType.GetCategory() == TaskCategory.MachineLearning)
                                 {
                                     continueWatching = this.TrainingHistory?.IsTraining == true;
 
@@ -590,7 +590,7 @@ namespace Belsarel.VI.App.Common.Components
                                     // thread. The refreshed reference is what the next pass hands
                                     // to GetTrainingProgress.
                                     trainingHistory = this.TrainingHistory;
-                                    if (trainingHistory?.TrainingInformation?.TaskData.TaskType == TaskType.TransferLearning)
+                                    if (trainingHistory?.TrainingInformation?.TaskData.TaskType.GetCategory() == TaskCategory.MachineLearning)
                                     {
                                         // The loop ends once IsTraining is false. A progress read
                                         // has already run in this pass, so the last state is shown

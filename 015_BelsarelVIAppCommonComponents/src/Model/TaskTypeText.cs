@@ -19,17 +19,6 @@ namespace Belsarel.VI.App.Common.Components.Model
             _TaskTypes = new Dictionary<TaskType, string>
             {
                 { TaskType.None, reader.GetValue<string>("TaskType_None") },
-                { TaskType.PointNewPoint, reader.GetValue<string>("TaskType_PointNewPoint") },
-                { TaskType.PointData, reader.GetValue<string>("TaskType_PointData") },
-                { TaskType.PointApproximationCalculation, reader.GetValue<string>("TaskType_PointApproximationCalculation") },
-                { TaskType.PointSpectralCalculation, reader.GetValue<string>("TaskType_PointSpectralCalculation") },
-                { TaskType.PointColorDifferenceCalculation, reader.GetValue<string>("TaskType_PointColorDifferenceCalculation") },
-                { TaskType.PartialClass, reader.GetValue<string>("TaskType_PartialClass") },
-                { TaskType.SurfaceMatchingClass, reader.GetValue<string>("TaskType_SurfaceMatchingClass") },
-                { TaskType.ImageStatisticsCalculation, reader.GetValue<string>("TaskType_ImageStatisticsCalculation") },
-                { TaskType.BinaryImageStatisticsCalculation, reader.GetValue<string>("TaskType_BinaryImageStatisticsCalculation") },
-                { TaskType.PointNewPointWide, reader.GetValue<string>("TaskType_PointNewPointWide") },
-                { TaskType.PointGapCalculation, reader.GetValue<string>("TaskType_PointGapCalculation") },
             };
         }
 

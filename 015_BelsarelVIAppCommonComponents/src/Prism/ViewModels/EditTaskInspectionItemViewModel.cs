@@ -115,10 +115,10 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             // calls back into the parent.
             IsEnabled = _inspectionItem.IsEnabled;
             MatchedValue = _inspectionItem.MatchedValue;
-            // These flags choose the condition type AppendCondition creates. Tracing counts as
+            // These flags choose the condition type AppendCondition creates. Alignment counts as
             // segmentation here.
-            IsSegmentation = taskData.TaskType == TaskType.SemanticSegmentation || taskData.TaskType == TaskType.AnomalyDetection || taskData.TaskType == TaskType.Tracing;
-            IsClassification = taskData.TaskType == TaskType.ObjectDetection || taskData.TaskType == TaskType.ObjectDetectionV3;
+            IsSegmentation = taskData.TaskType == TaskType.Segmentation || taskData.TaskType == TaskType.AnomalyDetection || taskData.TaskType == TaskType.Alignment;
+            IsClassification = taskData.TaskType == TaskType.Detection;
             IsShapeExtraction = taskData.TaskType == TaskType.ShapeExtraction;
             IsTextDetection = taskData.TaskType == TaskType.TextDetection;
             _notifyUpdateParameters = notifyUpdateParameters;

@@ -154,17 +154,13 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             {
                 case TaskType.Classification:
                 case TaskType.Segmentation:
-                case TaskType.ImageTransformation:
+                case TaskType.ImageProcessing:
                     IsShow = false;
                     break;
-                case TaskType.ObjectDetection:
-                case TaskType.SemanticSegmentation:
-                case TaskType.ObjectCounting:
+                case TaskType.Detection:
                 case TaskType.AnomalyDetection:
-                case TaskType.Tracing:
+                case TaskType.Alignment:
                 case TaskType.ShapeExtraction:
-                case TaskType.ObjectDetectionV2:
-                case TaskType.ObjectDetectionV3:
                 case TaskType.TextDetection:
                     IsShow = true;
                     break;
@@ -213,12 +209,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             // no conditions.
             switch (TaskData.TaskType)
             {
-                case TaskType.SemanticSegmentation:
+                case TaskType.Segmentation:
                 case TaskType.AnomalyDetection:
                     item.AppendCondition(new SegmentationInspectionItemCondition());
                     break;
-                case TaskType.ObjectDetection:
-                case TaskType.ObjectDetectionV3:
+                case TaskType.Detection:
                     // Throws if the task has no class names.
                     item.AppendCondition(new ClassificationInspectionItemCondition { ClassName = TaskData.ClassNames.First() });
                     break;

@@ -90,11 +90,6 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 {
                     continue;
                 }
-
-                if (taskData.TaskType == TaskType.ObjectCounting)
-                {
-                    continue;
-                }
                 viewModels.Add(new TaskViewModel(taskData));
             }
             // The script task is wrapped in a new TaskData of type Script and is listed only when

@@ -117,7 +117,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             if (_taskDataSet != null && _taskDataSet.Tasks?.Any() == true)
             {
                 //すでに登録済みのTask名は上書き可能に設定
-                names.AddRange(_taskDataSet.Tasks.Where(task => task.TaskType != TaskType.Final && task.Name != Name).Select(task => task.Name));
+                names.AddRange(_taskDataSet.Tasks.Where(task => task.TaskType != TaskType.None && task.Name != Name).Select(task => task.Name));
             }
             CandidateNames = names;
         }

@@ -99,8 +99,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Content
             // Assumes the passed list has a non-null selection. For task types other than
             // segmentation and reinforcement learning, the previous SelectedTaskImageViewModel is
             // kept.
-            if (taskImageViewModel.SelectedTaskImageViewModel.Image.TaskType == TaskType.Segmentation
-                || taskImageViewModel.SelectedTaskImageViewModel.Image.TaskType == TaskType.ReinforcementLearning)
+            if (taskImageViewModel.SelectedTaskImageViewModel.Image.TaskType == TaskType.Segmentation)
             {
                 // 選択タスク画像もDataContext更新されるように選択項目を更新する。
                 SelectedTaskImageViewModel = taskImageViewModel.SelectedTaskImageViewModel;

@@ -249,7 +249,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Content
             // Only segmentation and reinforcement learning tasks take part in the overlay and its
             // ordering.
             var segmentationOrRlViewModels = TaskImageViewModels.Values
-                                                                .Where(taskImageViewModel => taskImageViewModel.Image.TaskType == TaskType.ReinforcementLearning || taskImageViewModel.Image.TaskType == TaskType.Segmentation)
+                                                                .Where(taskImageViewModel => taskImageViewModel.Image.TaskType == TaskType.Segmentation)
                                                                 .ToList();
             
             // タスク名ソート

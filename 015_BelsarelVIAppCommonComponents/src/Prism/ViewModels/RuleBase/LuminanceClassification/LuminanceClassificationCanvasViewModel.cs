@@ -237,7 +237,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.LuminanceC
             {
                 switch (updateClassEventArgs.UpdateType)
                 {
-                    case UpdateTaskEventArgs.UpdateTypes.Name:
+                    case UpdateTaskEventArgs.UpdateTypes.Rename:
                         var editClassDataViewModel = EditClassDataListViewModels.FirstOrDefault(classData =>
                             updateClassEventArgs.ClassData.ClassName == classData.ClassName);
                         if (editClassDataViewModel == null) break;
