@@ -250,17 +250,16 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     {
                         switch (image.TaskType)
                         {
-                            case TaskType.SemanticSegmentation:
+                            case TaskType.Segmentation:
                                 // The localized unknown label stands for annotations with no class
                                 // name, so it is passed on as null.
                                 return image.ContainsAnnotationClassName(ClassFilter == _resourceReader.GetValue<string>("UnknownText")
                                     ? null
                                     : ClassFilter);
-                            // Detection and instance segmentation images match on the detect
+                            // Detection images match on the detect
                             // status derived from the display name. Any other task type never
                             // passes a class filter.
                             case TaskType.Detection:
-                            case TaskType.InstanceSegmentation:
                                 return image.DetectStatus ==
                                        new DisplayClassNameProvider(_resourceReader).ToDetectStatus(ClassFilter);
                             default:
