@@ -395,9 +395,8 @@ namespace Belsarel.VI.App.Common.Components
         {
             DetectStatus detectStatus = GetStatusFlag(SelectedDetectStatusText);
             // Only SegmentationAnnotationData is handled. Any other annotation type, or null,
-            // leaves the status untouched. NotTarget and DetectTarget become DetectTarget when the
-            // image has an annotated region, and DifficultTarget when it has none. DifficultTarget
-            // always returns to DetectTarget. Statuses not listed stay as they are.
+            // leaves the status untouched. Normal and Detect become Detect, with or without an
+            // annotated region (DifficultTarget, for none, is joined to Detect). NotDetect stays as it is.
             switch (EditImage?.AnnotationData as SegmentationAnnotationData)
             {
                 case SegmentationAnnotationData data:
