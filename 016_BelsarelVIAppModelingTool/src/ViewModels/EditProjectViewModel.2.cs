@@ -758,7 +758,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		/// </summary>
 		private void DropFileAction(string? subImageFilePath, bool overrideSubImageFile)
 		{
-			Belsarel.VI.Core.Data.Image image = null;
+			Belsarel.VI.Core.Data.IImage image = null;
 			try
 			{
 				ProgressMessageParameter parameter = new ProgressMessageParameter
@@ -771,7 +771,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 						// The decode runs on a worker thread so the progress dialog keeps drawing.
 						// The token can stop the task from starting, but it does not interrupt a
 						// constructor that is already running.
-						image = await Task.Run(() => new Belsarel.VI.Core.Data.Image(subImageFilePath), cancellationToken);
+						image = await Task.Run(() => (Belsarel.VI.Core.Data.IImage)new Belsarel.VI.Core.Data.OpenCv.OpenCvImage(subImageFilePath), cancellationToken);
 					}
 				};
 				DialogParameters dialogParameters = new DialogParameters();

@@ -167,7 +167,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 				var classify = SelectedImage.AnnotationData as SegmentationAnnotationData;
 				defValue = classify.DetectStatus;
 				Dictionary<string, DetectStatus> statusDict = new Dictionary<string, DetectStatus>();
-				statusDict.Add(Lang.ClassDetectionOverlook, DetectStatus.UnDetected);
+				statusDict.Add(Lang.ClassDetectionOverlook, DetectStatus.NotDetect);
 				statusDict.Add(Lang.ClassDetectionCorrect, DetectStatus.Normal);
 				statusDict.Add(Lang.ClassDetectionMisdetection, DetectStatus.NG);
 				// Matches on the enum name stored in DetectStatus. An unknown or empty stored
@@ -239,7 +239,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 											images2[idx].AnnotationData.Infer(context, predictEngine);
 
 											Dictionary<string, DetectStatus> statusDict = new Dictionary<string, DetectStatus>();
-											statusDict.Add(Lang.ClassSegmentationUnDetected, DetectStatus.UnDetected);
+											statusDict.Add(Lang.ClassSegmentationUnDetected, DetectStatus.NotDetect);
 											statusDict.Add(detectStatus.ToString(), detectStatus.GetValueOrDefault());
 											var ann = images2[idx].AnnotationData as SegmentationAnnotationData;
 											ann.DetectStatus = detectStatus.ToString();
@@ -300,7 +300,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 								if (annotationData != null)
 								{
 									Dictionary<string, DetectStatus> statusDict = new Dictionary<string, DetectStatus>();
-									statusDict.Add(Lang.ClassSegmentationUnDetected, DetectStatus.UnDetected);
+									statusDict.Add(Lang.ClassSegmentationUnDetected, DetectStatus.NotDetect);
 									statusDict.Add(detectStatus.ToString(), detectStatus.GetValueOrDefault());
 
 									annotationData.DetectStatus = detectStatus.ToString();

@@ -30,7 +30,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             try
             {
-                if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.DeleteTask)
+                if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.Remove)
                 {
                     // Passes every workspace dataset name so the task is removed across all
                     // datasets, not just the open one.
@@ -41,12 +41,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     Project.RenameTask(renameTaskEventArgs.OrgTaskName, e.TaskData.Name, AppConfig.CurrentWorkspace.Datasets.Select(dataset => dataset.Name).ToList());
                     // The image is reloaded before the list is rebuilt so it shows data under the
                     // new task name.
-                    if (SelectedImage != null)   SelectedImage.Reload(adapt: false);
+                    if (SelectedImage != null)   SelectedImage.Reload(false);
                     UpdateImages();
-                    UpdateCounter();
+                    UpdateCounter(SelectedTaskData?.Name);
                     UpdateTaskDifferenceFilter(null);
                 }
-                else if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.AddClass)
+                else if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.AppendClass)
                 {
                     // AddClass events carry UpdateClassEventArgs, which holds the new class name.
                     var updateClassEventArgs = e as UpdateClassEventArgs;
@@ -57,13 +57,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 {
                     UpdateClassFilter(renameClassEventArgs.TaskData.Name, renameClassEventArgs.OrgClassName, renameClassEventArgs.ClassData.ClassName);
                     UpdateClassFilters();
-                }
-                else if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.ReorderClass)
-                {
-                    // Histories are refreshed only when the new class order changes results. The
-                    // display order is always updated.
-                    if (e.AffectResult)   RefreshTrainingHistories();
-                    UpdateClassOrder();
                 }
 
                 // The steps below only apply to a displayed image. The branch results above are
@@ -268,7 +261,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // GPU trainings check CUDA compatibility before starting.
             if (history.TrainingInformation.TaskData.TrainingParameters.TrainingDeviceType == DeviceType.Gpu)
             {
-                CudaCompatibilityChecker.Check(_res, true);
+                Helpers.CudaCompatibilityChecker.Check(_res, true);
             }
 
             // Uses the task data stored with the runtime history, so the retraining repeats that

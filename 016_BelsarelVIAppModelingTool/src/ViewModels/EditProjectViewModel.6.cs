@@ -258,7 +258,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 });
 
             //MaterialProcessingの場合は、画像の再準備後にPredictorを破棄しておく
-            if (SelectedTaskData?.TaskType == TaskType.MaterialProcessing)
+            if (SelectedTaskData?.TaskType == TaskType.ImageProcessing)
             {
                 _predictor?.Dispose();
                 _predictor = null;
@@ -290,7 +290,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     IsTrainingShow = false;
                     IsRuleBaseShow = !_editProjectModeManager.IsAnnotationOnly;
                     break;
-                case TaskCategory.Annotation:
+                case TaskCategory.MachineLearning:
                     IsAnnotationShow = true;
                     IsTrainingShow = false;
                     IsRuleBaseShow = false;
@@ -427,17 +427,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var ruleBaseType = SelectedTaskData!.TaskType.ToRuleBaseType();
             switch (ruleBaseType)
             {
-                case RuleBaseType.Blob:
-                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "BlobRuleBaseCanvas", navigationParameters);
+                case RuleBaseType.ImageProcessing:
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "ImageProcessingCanvasView", navigationParameters);
                     return;
-                case RuleBaseType.Edge:
-                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "EdgeRuleBaseCanvas", navigationParameters);
+                case RuleBaseType.ScoreMapProcessing:
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "ScoreMapProcessingCanvasView", navigationParameters);
                     return;
-                case RuleBaseType.Pattern:
-                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "PatternRuleBaseCanvas", navigationParameters);
+                case RuleBaseType.ShapeExtraction:
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "ShapeExtractionCanvasView", navigationParameters);
                     return;
-                case RuleBaseType.Color:
-                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "ColorRuleBaseCanvas", navigationParameters);
+                case RuleBaseType.LuminanceClassification:
+                    _regionManager.RequestNavigate(RegionNames.RuleBaseCanvasContent, "LuminanceClassificationCanvasView", navigationParameters);
                     return;
                 default:
                     throw new ArgumentOutOfRangeException(ruleBaseType.ToString());
@@ -457,21 +457,21 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             //表示する情報の定義を作る
             var imageState = aog == 1;
             // The segmentation viewer is always the first entry.
-            List<InformationControlType> list = new List<InformationControlType> { InformationControlType.SegmentationDataViewer };
+            List<InformationControlType> list = new List<InformationControlType> { InformationControlType.SegmentationInformation };
             var isLabelTarget = SelectedImage != null
-                && (SelectedImage.TaskType == TaskType.Classification || SelectedImage.TaskType == TaskType.NgClassification);
+                && (SelectedImage.TaskType == TaskType.Classification || SelectedImage.TaskType == TaskType.Classification);
             // The label viewer is added only for Classification or NgClassification images, and
             // only when aog is 1.
             if (isLabelTarget && imageState)
             {
-                list.Add(InformationControlType.LabelViewer);
+                list.Add(InformationControlType.TaskConnectionThumbnail);
             }
 
             // The previous indexer's position is kept across rebuilds, or 0 on the first build.
             var index = _informationControlIndexer?.Index ?? 0;
             if (SelectedImage != null && SelectedImage.TaskType.GetCategory() == TaskCategory.RuleBase)
             {
-                list.Add(InformationControlType.BlobEditViewer);
+                list.Add(InformationControlType.RuleBaseParameter);
                 // For rule-base images, tab index 4 forces the panel to index 1.
                 if (SelectedTaskEditTabIndex == 4)
                 {
@@ -488,7 +488,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             navigationParameters.Add("RuleBaseBlockList", RuleBaseBlockList);
             navigationParameters.Add("IsEditable", _editProjectModeManager.IsEditable);
 
-            _regionManager.RequestNavigate(RegionNames.InformationControlContent, InformationControlViewModel.NavigationPath, navigationParameters);
+            _regionManager.RequestNavigate(RegionNames.InformationControlContent, "InformationControlView", navigationParameters);
 
         }
 

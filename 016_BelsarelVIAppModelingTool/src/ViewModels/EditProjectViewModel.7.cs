@@ -93,7 +93,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 var value = statusDictionary[key];
 
                 // 学習可能な画像が存在しないかチェック
-                if (!images.ToList().Any(data => data.IsTrainable) && this.SelectedTaskData.TaskType == TaskType.FULL_SEGMENTATION)
+                if (!images.ToList().Any(data => data.IsTrainable) && this.SelectedTaskData.TaskType == TaskType.Segmentation)
                 {
                     // 検査状態を設定する対象の画像を取得
                     var targetImages = images.ToList().Where(data => data.IsLabeled).ToList();
@@ -114,7 +114,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             if(messageResult.Result == ButtonResult.OK)
                             {
                                 // 検査状態を問題なしに設定
-                                SetDetectStatus(targetImages, DetectStatus.NoProblem);
+                                SetDetectStatus(targetImages, DetectStatus.Normal);
                                 return;
                             }
                         });
@@ -134,7 +134,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         Dictionary<string, List<DatasetImageAdapter>> targetImagesDictionary = new Dictionary<string, List<DatasetImageAdapter>>();
 
                         // 抽出元となる画像リストを作成する
-                        if (this.SelectedTaskData.TaskType == TaskType.CLASSIFICATION)
+                        if (this.SelectedTaskData.TaskType == TaskType.Classification)
                         {
                             // クラスごとの画像を取得し、ディクショナリに追加
                             foreach (string name in this.SelectedTaskData.ClassNames)
@@ -150,17 +150,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         else if (this.SelectedTaskData.TaskType == TaskType.ANOMALY_DETECTION)
                         {
                             // 検査状態ごとの画像を取得し、ディクショナリに追加
-                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.NoProblem).ToList();
-                            targetImagesDictionary.Add(DetectStatus.NoProblem.ToString(), datasetList);
+                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Normal).ToList();
+                            targetImagesDictionary.Add(DetectStatus.Normal.ToString(), datasetList);
                             
                             datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Problem).ToList();
                             targetImagesDictionary.Add(DetectStatus.Problem.ToString(), datasetList);
                         }
-                        else if (this.SelectedTaskData.TaskType == TaskType.FULL_SEGMENTATION)
+                        else if (this.SelectedTaskData.TaskType == TaskType.Segmentation)
                         {
                             // 問題なしの画像を抽出
-                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.NoProblem).ToList();
-                            targetImagesDictionary.Add(DetectStatus.NoProblem.ToString(), datasetList);
+                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Normal).ToList();
+                            targetImagesDictionary.Add(DetectStatus.Normal.ToString(), datasetList);
                         }
 
                         // 各リストから指定割合の画像をランダム抽出する
@@ -345,10 +345,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void OnApplyError(IList<DatasetImageAdapter> images)
         {
             // クラスの場合はエラーは付けることができないように制御
-            if (this.SelectedTaskData.TaskType == TaskType.CLASSIFICATION) return;
+            if (this.SelectedTaskData.TaskType == TaskType.Classification) return;
 
             var statusDictionary = GetAnnotationDetectStatusDictionary();
-            var defValue = Common.DetectStatus.NoProblem;
+            var defValue = Common.DetectStatus.Normal;
             var defKey = statusDictionary.Where(data => data.Value == defValue).FirstOrDefault().Key;
 
             Common.DetectStatus? detectStatus = null;
@@ -422,7 +422,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var parameters = new DialogParameters();
 
             // 境界枠の登録ができるプロジェクトかどうかの確認
-            if (this.SelectedTaskData.TaskType != TaskType.FULL_SEGMENTATION)
+            if (this.SelectedTaskData.TaskType != TaskType.Segmentation)
             {
                 // 画像インポートできないダイアログ出力
                 messageParameter = new MessageParameter

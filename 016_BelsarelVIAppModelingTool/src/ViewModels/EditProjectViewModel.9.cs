@@ -69,7 +69,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
 				if (SelectedTaskData!.TrainingParameters!.TrainingDeviceType == DeviceType.Gpu)
 				{
-					CudaCompatibilityChecker.Check(resources, true);
+					Helpers.CudaCompatibilityChecker.Check(resources, true);
 				}
 
 				var datasetProvider = Project.GetTrainingDatasetProvider(SelectedTaskData);
@@ -99,6 +99,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 				if (isStartableTraining is false) return;
 
 				Task? trainingTask = null;
+				TrainingTask? targetTrainingTask = null;
 				var progress2 = new ProgressMessageParameter
 				{
 					Message = resources.GetValue<string>("StartTrainingMessage"),
@@ -108,15 +109,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 					{
 						try
 						{
-							// シャッフルフラグを無効に変更
-							datasetProvider.IsStartedBuild = false;
-
 							// The task is kept so the outer method can await it after the dialog
 							// closes. The worker awaits the whole run, so the progress dialog
 							// stays open until training ends.
-							var task = Project.TrainingManager.StartTraining(targetTaskName, datasetProvider,
-								trainingDirectoryPath => NotifyTrainingDirectoryCreated(datasetProvider.Kind));
+							var task = StartTraining(targetTaskName, datasetProvider,
+								trainingDirectoryPath => NotifyTrainingDirectoryCreated(trainingDirectoryPath));
 							trainingTask = task;
+							targetTrainingTask = Project.TrainingManager.CurrentTasks.FirstOrDefault(current => current.TaskData.Name == targetTaskName);
 							await task.ConfigureAwait(false);
 
 						}
@@ -168,7 +167,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 							// no operation
 						}));
 				}
-				TrainingTask? targetTrainingTask = null;
 				parameters = new DialogParameters
 				{
 					{ "ProgressMessageParameter", progress2 }
@@ -368,8 +366,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			});
 			// Selection and task are reset whether or not the restore succeeded.
 			SelectedTaskData = null;
-			Task?.Dispose();
-			Task = null;
+			trainingTaskPredictor?.Dispose();
+			trainingTaskPredictor = null;
 			UpdateTaskList();
 			RefreshSelectTask();
 

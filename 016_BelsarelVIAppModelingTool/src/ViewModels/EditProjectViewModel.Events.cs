@@ -42,7 +42,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         Message = this.resourceReader.GetValue<string>(RennemexPropertyKeys.TrainingMessage)
                     } }
                 };
-                this.dialogService.ShowDialog(Views.MessageView.Name, parameters, result => { });
+                this.dialogService.ShowDialog(ViewNames.MessageView, parameters, result => { });
             }
             else if (Project.TrainingManager.FindTrainingHistoriesForRuntime(TaskDataSet) == null)
             {
@@ -53,25 +53,25 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         Message = this.resourceReader.GetValue<string>(RennemexPropertyKeys.CantStartPredictionMessage)
                     } }
                 };
-                this.dialogService.ShowDialog(Views.MessageView.Name, parameters, result => { });
+                this.dialogService.ShowDialog(ViewNames.MessageView, parameters, result => { });
             }
             else if (!TaskDataSet.CheckScoreMapProcessingTasks())
             {
                 var parameters = new DialogParameters
                 {
-                    [CommandParameters.MessageQueryKey] = new MessageParameter { Message = this.resourceReader.GetValue<string>(RennemexPropertyKeys.ProcessingScoreMapMessage) }
+                    { CommandParameters.MessageQueryKey, new MessageParameter { Message = this.resourceReader.GetValue<string>(RennemexPropertyKeys.ProcessingScoreMapMessage) } }
                 };
-                this.dialogService.ShowDialog(Views.MessageView.Name, parameters, result => { });
+                this.dialogService.ShowDialog(ViewNames.MessageView, parameters, result => { });
             }
             else
             {
                 var navigationParameters = new DialogParameters
                 {
-                    [CommandParameters.ProjectQueryKey] = this.Project,
-                    [CommandParameters.CanCopyTaskQueryKey] = this.copySourceTaskData != null,
-                    [CommandParameters.IsEditableQueryKey] = EditProjectModeManager.IsEditable
+                    { CommandParameters.ProjectQueryKey, this.Project },
+                    { CommandParameters.CanCopyTaskQueryKey, this.copySourceTaskData != null },
+                    { CommandParameters.IsEditableQueryKey, EditProjectModeManager.IsEditable }
                 };
-                this.dialogService.ShowDialog(Views.EditorPanelView.Name, navigationParameters, result =>
+                this.dialogService.ShowDialog("EditorPanelView", navigationParameters, result =>
                 {
                     // Runs only when the project's current dataset is a different instance from
                     // the one held here. Otherwise TaskDataSet is left as it is.
@@ -140,7 +140,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // The old predictor is disposed before it is replaced. A predictor is only built for
             // PredictByAiTextDetection; any other type, or null taskData, leaves it null.
             this.predictor?.Dispose();
-            this.predictor = taskData == null || taskData.TaskType != TaskType.PredictByAiTextDetection ? null : new Predictor(taskData, Project.GetROIImageProvider(), null, AppConfig.RealPythonPath);
+            this.predictor = taskData == null || taskData.TaskType != TaskType.TextDetection ? null : new Predictor(taskData, Project.GetROIImageProvider(), null, AppConfig.RealPythonPath);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     {
                         // Only text-detection tasks predict. For any other type the worker
                         // completes without work, and the dialog callback still reloads images.
-                        if (this.SelectedTaskData.TaskType == TaskType.PredictByAiTextDetection)
+                        if (this.SelectedTaskData.TaskType == TaskType.TextDetection)
                         {
                             if (this.predictor == null)
                             {
@@ -204,9 +204,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 };
                 var navigationParameters = new DialogParameters
                 {
-                    [CommandParameters.ProgressMessageQueryKey] = progress
+                    { CommandParameters.ProgressMessageQueryKey, progress }
                 };
-                this.dialogService.ShowDialog(Views.ProgressMessageView.Name, navigationParameters, result =>
+                this.dialogService.ShowDialog(ViewNames.ProgressMessageView, navigationParameters, result =>
                 {
                     // Cancel returns without reloading. Abort shows the error message without
                     // reloading. Any other result reloads the images.

@@ -827,7 +827,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     this.UpdateSelectedImageMat(false);
                     // Tab index 4 is the rule-based tab. Its block list and metadata test run only
                     // for measurement-category tasks.
-                    if (this._selectedImage.TaskType.GetCategory() == TaskCategory.Measurement
+                    if (this._selectedImage.TaskType.GetCategory() == TaskCategory.RuleBase
                         && this.SelectedTaskEditTabIndex == 4)
                     {
                         // ルールベース編集中
@@ -933,7 +933,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 // the selected task's changes are saved.
                 if (this.SelectedTaskData != null)
                 {
-                    if (this.SelectedTaskData.TaskType == TaskType.TemplateMatching)
+                    if (this.SelectedTaskData.TaskType == TaskType.Alignment)
                     {
                         // 古いテンプレートマッチングのプロパティ通知を止める。
                         this.SelectedTaskData.ProcessingParametersValueUpdated -= this.SelectedItemSaveProcessingParametersValueChanged;
@@ -948,7 +948,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                 if (this.SelectedTaskData != null)
                 {
-                    if (this.SelectedTaskData.TaskType == TaskType.TemplateMatching)
+                    if (this.SelectedTaskData.TaskType == TaskType.Alignment)
                     {
                         // 新しいテンプレートマッチングのプロパティ通知を開始する。
                         this.SelectedTaskData.ProcessingParametersValueUpdated += this.SelectedItemSaveProcessingParametersValueChanged;
@@ -992,7 +992,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 // Opening tab 4 with a ScoreMap task that lacks the required annotation shows a
                 // message and keeps the old tab. The field is never set to 4 in this case.
-                if (value == 4 && this.SelectedTaskData?.TaskType == TaskType.ScoreMap
+                if (value == 4 && this.SelectedTaskData?.TaskType == TaskType.ScoreMapProcessing
                     && !this.TaskDataSet.CheckHasScoreMapTaskData(this.SelectedTaskData))
                 {
                     var parameters = new DialogParameters();
