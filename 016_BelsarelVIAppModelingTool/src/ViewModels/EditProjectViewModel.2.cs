@@ -815,7 +815,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 					{
 						if (item.Comment != comment)
 						{
-							item.Comment = comment;
+							Dataset.UpdateImageComment(item.DatabaseImage, comment);
 							num++;
 						}
 					}

@@ -397,7 +397,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     }
                 }
                 this.PredictionInformation = new PredictionInformation(
-                    history.TrainingInformation, this.FilteredImages);
+                    history.TrainingInformation, this.FilteredImages.Cast<IDatasetImage>().ToList());
             }
             else // 選択しているタスクに学習履歴が存在しない場合は、学習のタブに移動する
             {
@@ -479,7 +479,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// <param name="e">変更のあった学習履歴の情報</param>
         private void OnChangeHistory(ChangeTrainingHistoryEventArgs e)
         {
-            ash(e.TrainingHistory);
+            ShowTrainingHistory(e.TrainingHistory);
         }
 
         /// <summary>

@@ -109,7 +109,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         private void RunTraining(TaskData taskData, ROIImageProvider roiImageProvider, TrainingHistory trainHistory, bool showDashBoardMessage, bool moveDashBoard = true, IList<DatasetImageAdapter> images = null)
         {
-            IDatasetImagePredictor predictor = null;
+            Predictor predictor = null;
             IList<DatabaseImage> databaseImages = Dataset.Images;
             if (images != null && images.Any())
             {
@@ -128,7 +128,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     Message = string.Format(CultureInfo.CurrentCulture, _res.GetValue<string>("Strings.String.InitializingMessage"), taskData.Name),
                     IsIndeterminate = true,
                     Cancellable = false,
-                    Worker = async (cancellationToken, updateProgress) => { predictor = trainHistory.CreatePredictor(taskData, roiImageProvider); }
+                    Worker = async (cancellationToken, updateProgress) => { predictor = new Predictor(taskData, roiImageProvider, trainHistory, System.IO.Path.GetFullPath(AppConfig.RealPythonPath)); predictor.Load(taskData.DifferenceTemplateImageFilePath, taskData.FixedMaskTemplateImageFilePath, databaseImages[0]); }
                 };
 
                 // The history becomes the runtime model before the predictor is built. The
@@ -163,11 +163,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         {
                             // Each original image is disposed right after its prediction, so only
                             // one is held at a time.
-                            using (var originalImage = await Project.GetOriginalImageAsync(databaseImage, cancellationToken))
                             {
-                                var roiImage = roiImageProvider.ProvideROIImage(databaseImage, originalImage);
-                                predictor.Predict(new DatasetImage(databaseImage, originalImage, roiImage), cancellationToken);
-                                updateProgress(databaseImage.FileName, imageCount);
+                                predictor.Predict(databaseImage, Project.GetTaskPredictionDirectoryPath(Dataset.Name, taskData.Name));
+                                updateProgress(null, databaseImage.FileName, imageCount);
                                 imageCount++;
                             }
                         }

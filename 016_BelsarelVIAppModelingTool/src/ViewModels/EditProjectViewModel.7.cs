@@ -442,7 +442,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             if (this.selectFolder.ShowDialog(Application.Current.MainWindow) == false) { return; };
 
             // ファイルが存在しているかどうかの確認
-            var resultFiles = Directory.GetFiles(this.selectFolder.SelectedPath).Select(data => Path.GetFileName(data)).ToList();
+            var resultFiles = Directory.GetFiles(this.selectFolder.FolderName).Select(data => Path.GetFileName(data)).ToList();
             var imageFilenames = images.Select(data => data.FileName).ToList();
 
             //ファイルが存在する場合反映処理を実行
@@ -462,7 +462,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     // present, both resolve to the first match and the second Add throws on the
                     // duplicate key.
                     var targetImage = images.Where(data => Path.GetFileNameWithoutExtension(data.FileName) == name).FirstOrDefault();
-                    addableFiles.Add(targetImage, this.selectFolder.SelectedPath + "\\" + anotationFilename);
+                    addableFiles.Add(targetImage, this.selectFolder.FolderName + "\\" + anotationFilename);
                 }
             }
 

@@ -40,17 +40,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         private void RestoreTrainingHistoryExecuted(TrainingHistory history) => OnRestoreTrainingHistory(history);
 
-        private void ApplyAllTrainCommandExecuted() => ApplyTrainMode(FilteredImages, true);
+        private void ApplyAllTrainCommandExecuted() => OnApplyChecks(FilteredImages, true);
 
-        private void ApplySelectedImagesTrainEditAsync(IList<DatasetImageAdapter> images, bool useRandom) => ApplyTrainMode(images, useRandom);
+        private void ApplySelectedImagesTrainEditAsync(IList<DatasetImageAdapter> images, bool useRandom) => OnApplyChecks(images, useRandom);
 
         private void ApplyAllClassificationClassCommandExecuted() => ClassificationClassApply();
 
-        private void ApplySelectedImagesClassificationClassCommandExecuted(IList<DatasetImageAdapter> images) => ClassificationClassApply(images);
+        private void ApplySelectedImagesClassificationClassCommandExecuted(IList<DatasetImageAdapter> images) => ApplyClasss(images);
 
         private void ApplyAllSegmentationDetectStatusExecuted() => ApplyDetection();
 
-        private void ApplySelectedImagesSegmentationDetectStatusAsync(IList<DatasetImageAdapter> images, DetectStatus? detectStatus) => ApplyDetectStatus(images, detectStatus);
+        private void ApplySelectedImagesSegmentationDetectStatusAsync(IList<DatasetImageAdapter> images, DetectStatus? detectStatus) => OnApplyError(images);
 
         private void EditProjectViewCommandExecute() => OnNavigateFromOutsideButtonClicked();
 

@@ -9,6 +9,7 @@ using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Logging;
+using Belsarel.VI.App.Common.Components.Prism.Views;
 using Prism.Services.Dialogs;
 
 namespace Belsarel.VI.App.ModelingTool.ViewModels
@@ -118,10 +119,209 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// </summary>
         private void HandleTemporaryObjectCollection() => GC.Collect();
 
-        private void MarkSelectedImageValueEdited(DatasetImageAdapter image)
+        /// <summary>
+        /// Before the task changes, the annotations being edited are written.
+        /// </summary>
+        private void MarkSelectedImageValueEdited(TaskData taskData) => SaveAnnotations();
+
+        /// <summary>
+        /// Before the task changes, the preprocessing preview is built for the new task.
+        /// </summary>
+        private void ApplySelectedTaskData(TaskData taskData) => UpdateTaskDifferenceFilter(taskData);
+
+        /// <summary>
+        /// The grid shows the images of the selected task.
+        /// </summary>
+        private void DatasetImageColumnToGrid() => DoSwitchImage();
+
+        /// <summary>
+        /// The tabs, class filter, histories and counts follow the selected task.
+        /// </summary>
+        private void SubImageMaskMenuParametersUpdate()
         {
-            image?.UpdateAnnotation();
-            image?.Reload();
+            DoUpdateTabVisibility();
+            UpdateClassFilters();
+            UpdateTrainingHistories();
+            UpdateCounter(SelectedTaskData?.Name);
+        }
+
+        private void TaskImageDataGrid_ChangeEditTaskRequested(object sender, EventArgs e) => TaskImageViewModelList_SelectedTaskImageViewModelChanged(sender, e);
+
+        // The training and evaluation tabs.
+        private void StartTrainingTaskMode(string taskName)
+        {
+            UpdateTrainingHistories();
+            UpdateCounter(taskName);
+        }
+
+        private void StartPredictionMode(bool forceUpdate) => UpdateTrainingHistories();
+
+        private void SetPredictedModelPredictionMode(bool forceUpdate, TaskData taskData) => OnSetPredictionInformation(forceUpdate, taskData);
+
+        /// <summary>
+        /// The prediction information of the training history chosen in the list.
+        /// </summary>
+        private void ShowTrainingHistory(TrainingHistory history)
+        {
+            if (history?.TrainingInformation == null || FilteredImages == null)
+            {
+                return;
+            }
+            PredictionInformation = new PredictionInformation(history.TrainingInformation, FilteredImages.Cast<IDatasetImage>().ToList());
+        }
+
+        /// <summary>
+        /// The prediction of the selected task stops: its predictor is released.
+        /// </summary>
+        private void DoCancelPredictionData(TaskData taskData)
+        {
+            _predictor?.Dispose();
+            _predictor = null;
+        }
+
+        private void PredictImages() => SetupAndExecutePredictTask(SelectedTaskData);
+
+        private void LoadModels() => UpdateTrainingHistories();
+
+        private void RefreshCommands()
+        {
+            ExportReportCommand.RaiseCanExecuteChanged();
+            MoveToEditDatasetViewCommand.RaiseCanExecuteChanged();
+        }
+
+        private void UpdateOutputCount() => UpdateCounter(SelectedTaskData?.Name);
+
+        /// <summary>
+        /// The preview follows the task's preprocessing (gamma and the rest).
+        /// </summary>
+        private void UpdateGammaBandColorVisibility(bool visible) => UpdateTaskDifferenceFilter();
+
+        /// <summary>
+        /// A class was added to a task: the images show its class names again.
+        /// </summary>
+        private void UpdateClassFilter(string taskName, string className) => DoEditClassName(taskName);
+
+        /// <summary>
+        /// A class was renamed: the annotations of every dataset follow, and so does the filter.
+        /// </summary>
+        private void UpdateClassFilter(string taskName, string prevClassName, string className)
+        {
+            Project.RenameClass(taskName, prevClassName, className, AppConfig.CurrentWorkspace.Datasets.Select(dataset => dataset.Name).ToList());
+            DoEditClassName(taskName);
+            if (ClassFilter == prevClassName)
+            {
+                ClassFilter = className;
+            }
+        }
+
+        // The repeats of .7's apply handlers in .3 (left out) under the names .3's callers use.
+        private void ClassificationClassApply(IList<DatasetImageAdapter> images) => ApplyClasss(images);
+
+        private void ApplyDetectStatus(IList<DatasetImageAdapter> images) => OnApplyError(images);
+
+        public void ImportAllSegmentationLabel() => ImportSegmentationTrainFrag(FilteredImages);
+
+        // The edit commands of the editor's toolbar.
+        private void AnnotationEditExecute() => MoveToDefaultEditTab();
+
+        private void ShowTextDetectEditViewCommandExecuted() => MoveToDefaultEditTab();
+
+        /// <summary>
+        /// Opens the preprocessing editor (015) on the selected task and image.
+        /// </summary>
+        private void ShowPreprocessEditViewCommandExecuted()
+        {
+            if (SelectedTaskData == null)
+            {
+                return;
+            }
+            var parameters = new DialogParameters
+            {
+                { EditPreprocessViewModel.TaskDataKey, SelectedTaskData },
+                { EditPreprocessViewModel.TargetImageKey, SelectedImage },
+                { EditPreprocessViewModel.ImagesKey, FilteredImages?.Cast<IDatasetImage>().ToList() },
+            };
+            _dialogService.ShowDialog(nameof(EditPreprocessView), parameters, result =>
+            {
+                if (result.Result == ButtonResult.OK)
+                {
+                    SaveTaskProcessingParameters(SelectedTaskData.Name);
+                    UpdateTaskDifferenceFilter();
+                }
+            });
+        }
+
+        /// <summary>
+        /// The folder the segmentation labels are imported from.
+        /// </summary>
+        private readonly Microsoft.Win32.OpenFolderDialog selectFolder = new Microsoft.Win32.OpenFolderDialog();
+
+        // The status texts the apply dialog offers, with the value each stands for.
+        private Dictionary<string, bool> GetCheckStatusDictionary()
+        {
+            return new Dictionary<string, bool> { { Properties.Resources.VALUE_IS_TRAIN, true }, { Properties.Resources.VALUE_IS_EVAL, false } };
+        }
+
+        private Dictionary<string, string> GetAnnotationStatusDictionary()
+        {
+            var dictionary = new Dictionary<string, string> { { Properties.Resources.ClassClassificationNone, string.Empty } };
+            foreach (var classData in SelectedTaskData.ClassList)
+            {
+                dictionary[classData.ClassName] = classData.ClassName;
+            }
+            return dictionary;
+        }
+
+        private Dictionary<string, DetectStatus> GetAnnotationDetectStatusDictionary()
+        {
+            return new Dictionary<string, DetectStatus>
+            {
+                { Properties.Resources.ClassDetectionOverlook, DetectStatus.NotDetect },
+                { Properties.Resources.ClassDetectionCorrect, DetectStatus.Normal },
+                { Properties.Resources.ClassDetectionMisdetection, DetectStatus.Detect },
+            };
+        }
+
+        /// <summary>
+        /// Asks for the status to apply (ApplyAnnotationViewModel); the callback reads the chosen
+        /// text under SelectedAnnotationStatusTextKey.
+        /// </summary>
+        private void ShowAnnotationStatusDialog(AnnotationStatusMode mode, string selectedKey, Action<IDialogResult> callback)
+        {
+            IEnumerable<string> texts;
+            ApplyAnnotationViewModel.ApplyAnnotationType type;
+            switch (mode)
+            {
+                case AnnotationStatusMode.TrainFrag:
+                    texts = GetCheckStatusDictionary().Keys;
+                    type = ApplyAnnotationViewModel.ApplyAnnotationType.Train;
+                    break;
+                case AnnotationStatusMode.ClassName:
+                    texts = GetAnnotationStatusDictionary().Keys;
+                    type = ApplyAnnotationViewModel.ApplyAnnotationType.ClassificationClass;
+                    break;
+                default:
+                    texts = GetAnnotationDetectStatusDictionary().Keys;
+                    type = ApplyAnnotationViewModel.ApplyAnnotationType.SegmentaionDetectStatus;
+                    break;
+            }
+            var parameters = new DialogParameters
+            {
+                { ApplyAnnotationViewModel.ApplyAnnotationTypeKey, type },
+                { ApplyAnnotationViewModel.AnnotationStatusTextListKey, texts },
+                { ApplyAnnotationViewModel.SelectedAnnotationStatusTextKey, selectedKey },
+                { ApplyAnnotationViewModel.UseRandomKey, mode == AnnotationStatusMode.TrainFrag },
+            };
+            _dialogService.ShowDialog(DialogIds.ApplyAnnotationViewModel, parameters, callback);
+        }
+
+        /// <summary>
+        /// Asks for the comment of the images (EditCommentViewModel).
+        /// </summary>
+        private void ShowTrainingImageCommentDialog(CommentMode mode, Action<IDialogResult> callback)
+        {
+            var parameters = new DialogParameters { { EditCommentViewModel.ImageCommentParameter, SelectedImage?.Comment } };
+            _dialogService.ShowDialog(DialogNames.EditCommentDialog, parameters, callback);
         }
 
         // Task and check-state events under the names the main piece subscribes them by.
