@@ -65,7 +65,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 LogManager.Logger.Debug("画像コメント適用保存終了。");
 
                 // データベース更新
-                UpdateCommentList();
+                DoSetFilteredImageCommentFilters();
                 // Refreshed after the dialog so the comment list and images reflect the new
                 // comment.
                 UpdateImageList();
@@ -93,10 +93,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 var value = statusDictionary[key];
 
                 // 学習可能な画像が存在しないかチェック
-                if (!images.ToList().Any(data => data.IsTrainable) && this.SelectedTaskData.TaskType == TaskType.Segmentation)
+                if (!images.ToList().Any(data => data.Trainable) && this.SelectedTaskData.TaskType == TaskType.Segmentation)
                 {
                     // 検査状態を設定する対象の画像を取得
-                    var targetImages = images.ToList().Where(data => data.IsLabeled).ToList();
+                    var targetImages = images.ToList().Where(data => (data.AnnotationData as SegmentationAnnotationData)?.HasAnnotationImageRegion == true).ToList();
                     if (targetImages.Any())
                     {
                         var dialogParam = new DialogParameters();
@@ -129,7 +129,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 {
                     settinImages = new List<string>();
                     int suu = result.Parameters.GetValue<int>("RandomSettingValueKey");
-                    if (images.ToList().Any(data => data.IsTrainable))
+                    if (images.ToList().Any(data => data.Trainable))
                     {
                         Dictionary<string, List<DatasetImageAdapter>> targetImagesDictionary = new Dictionary<string, List<DatasetImageAdapter>>();
 
@@ -147,14 +147,14 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 targetImagesDictionary.Add(name, datasetList);
                             }
                         }
-                        else if (this.SelectedTaskData.TaskType == TaskType.ANOMALY_DETECTION)
+                        else if (this.SelectedTaskData.TaskType == TaskType.AnomalyDetection)
                         {
                             // 検査状態ごとの画像を取得し、ディクショナリに追加
                             var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Normal).ToList();
                             targetImagesDictionary.Add(DetectStatus.Normal.ToString(), datasetList);
                             
-                            datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Problem).ToList();
-                            targetImagesDictionary.Add(DetectStatus.Problem.ToString(), datasetList);
+                            datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Detect).ToList();
+                            targetImagesDictionary.Add(DetectStatus.Detect.ToString(), datasetList);
                         }
                         else if (this.SelectedTaskData.TaskType == TaskType.Segmentation)
                         {
@@ -172,7 +172,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                             // 学習データセットにする枚数分、ランダム抽出し、リストを作成
 
-                            var _settinImages = PickRandomValues(values, picksuu);
+                            var _settinImages = GetRandom(values, picksuu);
                             if (_settinImages != null && _settinImages.Count > 0)
                             {
                                 settinImages.AddRange(_settinImages);

@@ -350,6 +350,27 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             SelectedImage.UpdateSubImage();
         }
 
+        /// <summary>
+        /// The watcher whose changes rebuild the image list: the dataset database's.
+        /// </summary>
+        private FileEditWatcher _imageListWatcher => _datasetEditWatcher;
+
+        /// <summary>
+        /// Sets the detect status of the images and writes their annotations.
+        /// </summary>
+        private void SetDetectStatus(IList<DatasetImageAdapter> images, DetectStatus detectStatus)
+        {
+            using (var dbAccessor = Project.CreateAnnotationDbFastAccessor())
+            {
+                foreach (var image in images)
+                {
+                    image.UpdateSegmentationDetectStatus(detectStatus);
+                    image.SaveAnnotation(dbAccessor);
+                }
+            }
+            EditStateNotifier?.NotifyUpdated(images.Select(image => image.FileName).ToList());
+        }
+
         private void NotifyTrainingDirectoryCreated(string trainingDirectoryPath)
         {
             LogManager.Logger.Information($"Training directory: {trainingDirectoryPath}");
