@@ -9,7 +9,6 @@ using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Logging;
-using Belsarel.VI.App.Common.Components.Prism.Views;
 using Prism.Services.Dialogs;
 
 namespace Belsarel.VI.App.ModelingTool.ViewModels
@@ -107,12 +106,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         }
 
         /// <summary>
-        /// Writes the annotation of the image being left back to its database.
+        /// Writes the annotations of the image being left (and of the information area's image).
         /// </summary>
-        private void UpdateSelectedImageCacheThumbnail()
-        {
-            _selectedImage?.UpdateAnnotation();
-        }
+        private void UpdateSelectedImageCacheThumbnail() => SaveAnnotations();
 
         /// <summary>
         /// The images, previews and predictors dropped on an image or task change are released.
@@ -227,29 +223,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void ShowTextDetectEditViewCommandExecuted() => MoveToDefaultEditTab();
 
         /// <summary>
-        /// Opens the preprocessing editor (015) on the selected task and image.
+        /// The rule-base tab (index 4), where the selected task's blocks are built and its canvas
+        /// is shown on the selected image.
         /// </summary>
-        private void ShowPreprocessEditViewCommandExecuted()
-        {
-            if (SelectedTaskData == null)
-            {
-                return;
-            }
-            var parameters = new DialogParameters
-            {
-                { EditPreprocessViewModel.TaskDataKey, SelectedTaskData },
-                { EditPreprocessViewModel.TargetImageKey, SelectedImage },
-                { EditPreprocessViewModel.ImagesKey, FilteredImages?.Cast<IDatasetImage>().ToList() },
-            };
-            _dialogService.ShowDialog(nameof(EditPreprocessView), parameters, result =>
-            {
-                if (result.Result == ButtonResult.OK)
-                {
-                    SaveTaskProcessingParameters(SelectedTaskData.Name);
-                    UpdateTaskDifferenceFilter();
-                }
-            });
-        }
+        private void ShowPreprocessEditViewCommandExecuted() => SelectedTaskEditTabIndex = 4;
 
         /// <summary>
         /// The folder the segmentation labels are imported from.
