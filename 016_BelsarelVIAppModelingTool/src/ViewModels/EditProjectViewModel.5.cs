@@ -30,7 +30,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             try
             {
-                if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.DeleteTask)
+                if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.Remove)
                 {
                     // Passes every workspace dataset name so the task is removed across all
                     // datasets, not just the open one.
@@ -41,12 +41,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     Project.RenameTask(renameTaskEventArgs.OrgTaskName, e.TaskData.Name, AppConfig.CurrentWorkspace.Datasets.Select(dataset => dataset.Name).ToList());
                     // The image is reloaded before the list is rebuilt so it shows data under the
                     // new task name.
-                    if (SelectedImage != null)   SelectedImage.Reload(adapt: false);
+                    if (SelectedImage != null)   SelectedImage.Reload(false);
                     UpdateImages();
-                    UpdateCounter();
+                    UpdateCounter(SelectedTaskData?.Name);
                     UpdateTaskDifferenceFilter(null);
                 }
-                else if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.AddClass)
+                else if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.AppendClass)
                 {
                     // AddClass events carry UpdateClassEventArgs, which holds the new class name.
                     var updateClassEventArgs = e as UpdateClassEventArgs;
@@ -57,13 +57,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 {
                     UpdateClassFilter(renameClassEventArgs.TaskData.Name, renameClassEventArgs.OrgClassName, renameClassEventArgs.ClassData.ClassName);
                     UpdateClassFilters();
-                }
-                else if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.ReorderClass)
-                {
-                    // Histories are refreshed only when the new class order changes results. The
-                    // display order is always updated.
-                    if (e.AffectResult)   RefreshTrainingHistories();
-                    UpdateClassOrder();
                 }
 
                 // The steps below only apply to a displayed image. The branch results above are
@@ -116,7 +109,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         private void RunTraining(TaskData taskData, ROIImageProvider roiImageProvider, TrainingHistory trainHistory, bool showDashBoardMessage, bool moveDashBoard = true, IList<DatasetImageAdapter> images = null)
         {
-            IDatasetImagePredictor predictor = null;
+            Predictor predictor = null;
             IList<DatabaseImage> databaseImages = Dataset.Images;
             if (images != null && images.Any())
             {
@@ -135,7 +128,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     Message = string.Format(CultureInfo.CurrentCulture, _res.GetValue<string>("Strings.String.InitializingMessage"), taskData.Name),
                     IsIndeterminate = true,
                     Cancellable = false,
-                    Worker = async (cancellationToken, updateProgress) => { predictor = trainHistory.CreatePredictor(taskData, roiImageProvider); }
+                    Worker = async (cancellationToken, updateProgress) => { predictor = new Predictor(taskData, roiImageProvider, trainHistory, System.IO.Path.GetFullPath(AppConfig.RealPythonPath)); predictor.Load(taskData.DifferenceTemplateImageFilePath, taskData.FixedMaskTemplateImageFilePath, databaseImages[0]); }
                 };
 
                 // The history becomes the runtime model before the predictor is built. The
@@ -170,11 +163,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         {
                             // Each original image is disposed right after its prediction, so only
                             // one is held at a time.
-                            using (var originalImage = await Project.GetOriginalImageAsync(databaseImage, cancellationToken))
                             {
-                                var roiImage = roiImageProvider.ProvideROIImage(databaseImage, originalImage);
-                                predictor.Predict(new DatasetImage(databaseImage, originalImage, roiImage), cancellationToken);
-                                updateProgress(databaseImage.FileName, imageCount);
+                                predictor.Predict(databaseImage, Project.GetTaskPredictionDirectoryPath(Dataset.Name, taskData.Name));
+                                updateProgress(null, databaseImage.FileName, imageCount);
                                 imageCount++;
                             }
                         }
@@ -268,7 +259,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // GPU trainings check CUDA compatibility before starting.
             if (history.TrainingInformation.TaskData.TrainingParameters.TrainingDeviceType == DeviceType.Gpu)
             {
-                CudaCompatibilityChecker.Check(_res, true);
+                Helpers.CudaCompatibilityChecker.Check(_res, true);
             }
 
             // Uses the task data stored with the runtime history, so the retraining repeats that

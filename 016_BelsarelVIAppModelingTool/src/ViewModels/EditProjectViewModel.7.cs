@@ -65,7 +65,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 LogManager.Logger.Debug("画像コメント適用保存終了。");
 
                 // データベース更新
-                UpdateCommentList();
+                DoSetFilteredImageCommentFilters();
                 // Refreshed after the dialog so the comment list and images reflect the new
                 // comment.
                 UpdateImageList();
@@ -93,10 +93,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 var value = statusDictionary[key];
 
                 // 学習可能な画像が存在しないかチェック
-                if (!images.ToList().Any(data => data.IsTrainable) && this.SelectedTaskData.TaskType == TaskType.FULL_SEGMENTATION)
+                if (!images.ToList().Any(data => data.Trainable) && this.SelectedTaskData.TaskType == TaskType.Segmentation)
                 {
                     // 検査状態を設定する対象の画像を取得
-                    var targetImages = images.ToList().Where(data => data.IsLabeled).ToList();
+                    var targetImages = images.ToList().Where(data => (data.AnnotationData as SegmentationAnnotationData)?.HasAnnotationImageRegion == true).ToList();
                     if (targetImages.Any())
                     {
                         var dialogParam = new DialogParameters();
@@ -114,7 +114,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             if(messageResult.Result == ButtonResult.OK)
                             {
                                 // 検査状態を問題なしに設定
-                                SetDetectStatus(targetImages, DetectStatus.NoProblem);
+                                SetDetectStatus(targetImages, DetectStatus.Normal);
                                 return;
                             }
                         });
@@ -129,12 +129,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 {
                     settinImages = new List<string>();
                     int suu = result.Parameters.GetValue<int>("RandomSettingValueKey");
-                    if (images.ToList().Any(data => data.IsTrainable))
+                    if (images.ToList().Any(data => data.Trainable))
                     {
                         Dictionary<string, List<DatasetImageAdapter>> targetImagesDictionary = new Dictionary<string, List<DatasetImageAdapter>>();
 
                         // 抽出元となる画像リストを作成する
-                        if (this.SelectedTaskData.TaskType == TaskType.CLASSIFICATION)
+                        if (this.SelectedTaskData.TaskType == TaskType.Classification)
                         {
                             // クラスごとの画像を取得し、ディクショナリに追加
                             foreach (string name in this.SelectedTaskData.ClassNames)
@@ -147,20 +147,20 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 targetImagesDictionary.Add(name, datasetList);
                             }
                         }
-                        else if (this.SelectedTaskData.TaskType == TaskType.ANOMALY_DETECTION)
+                        else if (this.SelectedTaskData.TaskType == TaskType.AnomalyDetection)
                         {
                             // 検査状態ごとの画像を取得し、ディクショナリに追加
-                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.NoProblem).ToList();
-                            targetImagesDictionary.Add(DetectStatus.NoProblem.ToString(), datasetList);
+                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Normal).ToList();
+                            targetImagesDictionary.Add(DetectStatus.Normal.ToString(), datasetList);
                             
-                            datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Problem).ToList();
-                            targetImagesDictionary.Add(DetectStatus.Problem.ToString(), datasetList);
+                            datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Detect).ToList();
+                            targetImagesDictionary.Add(DetectStatus.Detect.ToString(), datasetList);
                         }
-                        else if (this.SelectedTaskData.TaskType == TaskType.FULL_SEGMENTATION)
+                        else if (this.SelectedTaskData.TaskType == TaskType.Segmentation)
                         {
                             // 問題なしの画像を抽出
-                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.NoProblem).ToList();
-                            targetImagesDictionary.Add(DetectStatus.NoProblem.ToString(), datasetList);
+                            var datasetList = images.ToList().Where(data => data.DetectStatus == DetectStatus.Normal).ToList();
+                            targetImagesDictionary.Add(DetectStatus.Normal.ToString(), datasetList);
                         }
 
                         // 各リストから指定割合の画像をランダム抽出する
@@ -172,7 +172,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                             // 学習データセットにする枚数分、ランダム抽出し、リストを作成
 
-                            var _settinImages = PickRandomValues(values, picksuu);
+                            var _settinImages = GetRandom(values, picksuu);
                             if (_settinImages != null && _settinImages.Count > 0)
                             {
                                 settinImages.AddRange(_settinImages);
@@ -345,10 +345,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void OnApplyError(IList<DatasetImageAdapter> images)
         {
             // クラスの場合はエラーは付けることができないように制御
-            if (this.SelectedTaskData.TaskType == TaskType.CLASSIFICATION) return;
+            if (this.SelectedTaskData.TaskType == TaskType.Classification) return;
 
             var statusDictionary = GetAnnotationDetectStatusDictionary();
-            var defValue = Common.DetectStatus.NoProblem;
+            var defValue = Common.DetectStatus.Normal;
             var defKey = statusDictionary.Where(data => data.Value == defValue).FirstOrDefault().Key;
 
             Common.DetectStatus? detectStatus = null;
@@ -422,7 +422,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var parameters = new DialogParameters();
 
             // 境界枠の登録ができるプロジェクトかどうかの確認
-            if (this.SelectedTaskData.TaskType != TaskType.FULL_SEGMENTATION)
+            if (this.SelectedTaskData.TaskType != TaskType.Segmentation)
             {
                 // 画像インポートできないダイアログ出力
                 messageParameter = new MessageParameter
@@ -442,7 +442,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             if (this.selectFolder.ShowDialog(Application.Current.MainWindow) == false) { return; };
 
             // ファイルが存在しているかどうかの確認
-            var resultFiles = Directory.GetFiles(this.selectFolder.SelectedPath).Select(data => Path.GetFileName(data)).ToList();
+            var resultFiles = Directory.GetFiles(this.selectFolder.FolderName).Select(data => Path.GetFileName(data)).ToList();
             var imageFilenames = images.Select(data => data.FileName).ToList();
 
             //ファイルが存在する場合反映処理を実行
@@ -462,7 +462,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     // present, both resolve to the first match and the second Add throws on the
                     // duplicate key.
                     var targetImage = images.Where(data => Path.GetFileNameWithoutExtension(data.FileName) == name).FirstOrDefault();
-                    addableFiles.Add(targetImage, this.selectFolder.SelectedPath + "\\" + anotationFilename);
+                    addableFiles.Add(targetImage, this.selectFolder.FolderName + "\\" + anotationFilename);
                 }
             }
 
