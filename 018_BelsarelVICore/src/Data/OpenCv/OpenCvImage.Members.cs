@@ -566,15 +566,21 @@ namespace Belsarel.VI.Core.Data.OpenCv
         /// <summary>Binary at <paramref name="threshold"/>, without the regions smaller than <paramref name="minAreaThreshold"/> pixels.</summary>
         public void ThresholdBlob(double threshold, int minAreaThreshold = 0)
         {
-            var blobs = GetConnectedComponetBlobs(threshold);
             using var binary = Binarize(Mat, threshold, false);
             using var labels = new Cv.Mat();
-            Cv.Cv2.ConnectedComponents(binary, labels, Cv.PixelConnectivity.Connectivity8, Cv.MatType.CV_32S);
-            foreach (var blob in blobs.Where(blob => blob.Area < minAreaThreshold))
+            using var stats = new Cv.Mat();
+            using var centroids = new Cv.Mat();
+            int count = Cv.Cv2.ConnectedComponentsWithStats(binary, labels, stats, centroids, Cv.PixelConnectivity.Connectivity8, Cv.MatType.CV_32S);
+            for (int label = 1; label < count; label++)
             {
+                if (stats.At<int>(label, 4) >= minAreaThreshold) continue;
+                // Only the region's own rectangle can hold its label.
+                var rect = new Cv.Rect(stats.At<int>(label, 0), stats.At<int>(label, 1), stats.At<int>(label, 2), stats.At<int>(label, 3));
+                using var labelsRoi = new Cv.Mat(labels, rect);
+                using var binaryRoi = new Cv.Mat(binary, rect);
                 using var small = new Cv.Mat();
-                Cv.Cv2.Compare(labels, Cv.Scalar.All(blob.Label), small, Cv.CmpTypes.EQ);
-                binary.SetTo(Cv.Scalar.All(0), small);
+                Cv.Cv2.Compare(labelsRoi, Cv.Scalar.All(label), small, Cv.CmpTypes.EQ);
+                binaryRoi.SetTo(Cv.Scalar.All(0), small);
             }
             Replace(binary.Clone());
         }
