@@ -37,26 +37,10 @@ namespace Belsarel.VI.Core.Data
         protected void Add(HistogramColorType colorType, IImage image, int channel, int bins, IImage mask)
         {
             var src = OpenCvImage.Of(image).Mat;
-            Cv.Mat maskMat = null;
-            try
-            {
-                if (mask != null)
-                {
-                    maskMat = new Cv.Mat();
-                    var m = OpenCvImage.Of(mask).Mat;
-                    if (m.Channels() > 1) Cv.Cv2.CvtColor(m, maskMat, m.Channels() == 4 ? Cv.ColorConversionCodes.BGRA2GRAY : Cv.ColorConversionCodes.BGR2GRAY);
-                    else m.CopyTo(maskMat);
-                    if (maskMat.Size() != src.Size()) Cv.Cv2.Resize(maskMat, maskMat, src.Size(), 0, 0, Cv.InterpolationFlags.Nearest);
-                    if (maskMat.Type() != Cv.MatType.CV_8UC1) maskMat.ConvertTo(maskMat, Cv.MatType.CV_8UC1);
-                }
-                var hist = new Cv.Mat();
-                Cv.Cv2.CalcHist(new[] { src }, new[] { channel }, maskMat, hist, 1, new[] { bins }, new[] { new Cv.Rangef(0, bins) });
-                HistogramDictionary[colorType] = new OpenCvImage(hist);
-            }
-            finally
-            {
-                maskMat?.Dispose();
-            }
+            using var maskMat = mask == null ? null : OpenCvImage.ToMask(mask, src.Size());
+            var hist = new Cv.Mat();
+            Cv.Cv2.CalcHist(new[] { src }, new[] { channel }, maskMat, hist, 1, new[] { bins }, new[] { new Cv.Rangef(0, bins) });
+            HistogramDictionary[colorType] = new OpenCvImage(hist);
         }
 
         public IImage CreateHistogramImage(HistogramColorType colorType, Color color, Color backgroundColor)
