@@ -8,8 +8,8 @@ namespace Belsarel.VI.App.Common.Components.Common
     {
         public const string Parameter = "AppVersionParameter";
 
-        public const string MessageParameterKey = "MessageParameter";
+        public const string MessageParameterKey = Prism.ViewModels.MessageParameter.Key;
 
-        public const string ProgressMessageParameterKey = "ProgressMessageParameter";
+        public const string ProgressMessageParameterKey = Prism.ViewModels.ProgressMessageParameter.Key;
     }
 }

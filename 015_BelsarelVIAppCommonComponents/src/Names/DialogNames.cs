@@ -59,7 +59,7 @@ namespace Belsarel.VI.App.Common.Components
     /// </summary>
     public static class ViewModelConstant
     {
-        public const string MessageDialogParameterKey = "MessageParameter";
+        public const string MessageDialogParameterKey = Prism.ViewModels.MessageParameter.Key;
     }
 
     /// <summary>
