@@ -29,6 +29,8 @@ namespace Belsarel.VI.App.Common.Components.Prism
             RegisterDialog<EditROIWindowView, EditROIWindowViewModel>(containerRegistry, nameof(EditROIWindowView));
             RegisterDialog<EditTemplateImageView, EditTemplateImageViewModel>(containerRegistry, nameof(EditTemplateImageView));
             RegisterDialog<ExplanationMaskView, ExplanationMaskViewModel>(containerRegistry, nameof(ExplanationMaskView));
+            RegisterDialog<EditCompositeImageParameterView, EditCompositeImageParameterViewModel>(containerRegistry,
+                nameof(EditCompositeImageParameterView), DialogNames.CompositeImageParameterEditViewModel);
         }
     }
 }

@@ -41,22 +41,15 @@ namespace Belsarel.VI.App.Common.Components.Prism
             RegisterForNavigation<P08View, P08ViewModel>(containerRegistry, nameof(P08ViewModel));
 
             RegisterEditDialogs(containerRegistry);
-            RegisterImagingDialogs(containerRegistry);
-            RegisterInputContourView(containerRegistry);
             RegisterNavigationViews(containerRegistry);
             RegisterRuleBaseSettingsViews(containerRegistry);
         }
 
         // Parts of the registration that sit beside this file: edit dialogs (PrismModule.Dialogs.cs),
-        // navigation views (PrismModule.Navigation.cs), rule-base settings views (PrismModule.RuleBase.cs),
-        // dialogs over the imaging devices (PrismModule.Imaging.cs), the input contour settings view (PrismModule.InputContour.cs).
+        // navigation views (PrismModule.Navigation.cs), rule-base settings views (PrismModule.RuleBase.cs).
         static partial void RegisterEditDialogs(IContainerRegistry containerRegistry);
 
         static partial void RegisterNavigationViews(IContainerRegistry containerRegistry);
-
-        static partial void RegisterImagingDialogs(IContainerRegistry containerRegistry);
-
-        static partial void RegisterInputContourView(IContainerRegistry containerRegistry);
 
         static partial void RegisterRuleBaseSettingsViews(IContainerRegistry containerRegistry);
 
