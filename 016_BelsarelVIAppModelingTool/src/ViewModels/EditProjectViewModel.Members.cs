@@ -80,8 +80,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         private void RefreshTrainingHistories() => UpdateTrainingHistories();
 
-        private void UpdateClassOrder() => UpdateClassFilters();
-
         private void SaveImageList() => SaveAnnotations();
 
         // Other pieces' names for the main piece's state.
@@ -95,10 +93,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private DatasetImageAdapter _currentDatasetImageAdapter;
         private bool _isUpdatingProjectSettings;
         private bool _highlightKeywords;
-        private readonly object _lock = new object();
-        private readonly object _itemsLock = new object();
-        private readonly TimeSpan _updateInterval = TimeSpan.FromMilliseconds(100);
-        private DateTimeOffset _lastProgressUpdatedTime;
         private DispatcherTimer timer;
         private TaskData copySourceTaskData;
         private string categorizeFilterValue => aqa;
@@ -110,11 +104,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private IDisposable noImage;
         private IDisposable dbLock;
         private IDisposable ovekillTask;
-
-        /// <summary>
-        /// The list that shows the images, when a view hands one over (read to keep its order).
-        /// </summary>
-        private System.Windows.Controls.ItemsControl ImageView { get; set; }
 
         public bool HighlightKeywords => _highlightKeywords;
 

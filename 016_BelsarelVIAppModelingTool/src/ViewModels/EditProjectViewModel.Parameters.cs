@@ -28,7 +28,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string UseRandom = ApplyAnnotationViewModel.UseRandomKey;
         public const string SelectedStatus = ApplyAnnotationViewModel.SelectedAnnotationStatusTextKey;
         public const string MessageParameter = DialogParameterNames.MessageParameter;
-        public const string ButtonResult = nameof(ButtonResult);
     }
 }
 

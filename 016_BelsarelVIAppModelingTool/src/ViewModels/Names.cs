@@ -38,7 +38,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string EditProject = nameof(EditProject);
         public const string CloneProject = nameof(CloneProject);
         public const string WorkspaceViewModel = nameof(WorkspaceViewModel);
-        public const string EditTaskInspectionItemsContentView = nameof(EditTaskInspectionItemsContentView);
     }
 
     /// <summary>
@@ -74,7 +73,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     public static class DialogIds
     {
         public const string MessageViewModel = Components.DialogNames.MessageViewModel;
-        public const string ProgressMessageViewModel = Components.DialogNames.ProgressMessageViewModel;
         public const string ApplyAnnotationViewModel = nameof(ApplyAnnotationViewModel);
     }
 
