@@ -259,7 +259,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // GPU trainings check CUDA compatibility before starting.
             if (history.TrainingInformation.TaskData.TrainingParameters.TrainingDeviceType == DeviceType.Gpu)
             {
-                Helpers.CudaCompatibilityChecker.Check(_res, true);
+                CudaCompatibilityChecker.Check(_res, true);
             }
 
             // Uses the task data stored with the runtime history, so the retraining repeats that
