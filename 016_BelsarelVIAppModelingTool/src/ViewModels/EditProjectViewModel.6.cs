@@ -459,8 +459,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // The segmentation viewer is always the first entry.
             List<InformationControlType> list = new List<InformationControlType> { InformationControlType.SegmentationInformation };
             var isLabelTarget = SelectedImage != null
-                && (SelectedImage.TaskType == TaskType.Classification || SelectedImage.TaskType == TaskType.Classification);
-            // The label viewer is added only for Classification or NgClassification images, and
+                && SelectedImage.TaskType == TaskType.Classification;
+            // The label viewer is added only for Classification images, and
             // only when aog is 1.
             if (isLabelTarget && imageState)
             {
