@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Media.Imaging;
 using Belsarel.VI.App.Common;
@@ -78,12 +77,6 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
         [IgnoreDataMember]
         public string Location { get; set; }
-
-        /// <summary>
-        /// The type of the project's first task after the input image: the task it was created with.
-        /// </summary>
-        [IgnoreDataMember]
-        public TaskType TaskType => TaskDataSet?.Tasks.FirstOrDefault(task => task.TaskType != TaskType.InputImage)?.TaskType ?? TaskType.None;
 
         [DataMember(Name = "taskDataset")]
         public TaskDataSet TaskDataSet { get; set; }

@@ -49,22 +49,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         public string OriginalFilePath => DatabaseImage.ImageFilePath;
 
-        /// <summary>
-        /// The path of the annotation image file, whether or not it exists yet.
-        /// </summary>
-        public string AnnotationFilePath => DatabaseAnnotation.GetAnnotationFilePath();
-
-        private DateTimeOffset _lastModified;
-
-        /// <summary>
-        /// When the image's annotation was last changed here; views refresh on it.
-        /// </summary>
-        public DateTimeOffset LastModified
-        {
-            get => _lastModified;
-            set => SetProperty(ref _lastModified, value);
-        }
-
         public string ThumbnailImageFilePath => DatabaseImage.ThumbnailImageFilePath;
 
         public BitmapSource ThumbnailImage => DatabaseImage.ThumbnailImage;
