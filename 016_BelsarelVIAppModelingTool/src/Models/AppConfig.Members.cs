@@ -18,13 +18,10 @@ namespace Belsarel.VI.App.ModelingTool.Models
         public EditProjectMode EditProjectMode { get; set; } = EditProjectMode.All;
 
         /// <summary>
-        /// True for the modes in which only annotations are worked on (as EditProjectModeManager sets it).
+        /// True for the modes in which only annotations are worked on (EditProjectModeManager's flag).
         /// </summary>
         [IgnoreDataMember]
-        public bool IsAnnotationOnly =>
-            EditProjectMode == EditProjectMode.Annotation ||
-            EditProjectMode == EditProjectMode.ReadOnlyAndAnnotation ||
-            EditProjectMode == EditProjectMode.AnnotationAndTaskConnection;
+        public bool IsAnnotationOnly => new EditProjectModeManager(EditProjectMode).IsAnnotationOnly;
 
         private const uint LOAD_LIBRARY_SEARCH_DEFAULT_DIRS = 0x00001000;
 
