@@ -13,6 +13,7 @@ using System.Drawing;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
+using Belsarel.VI.App.ModelingTool.Services;
 using Belsarel.VI.App.ModelingTool.Views;
 using Belsarel.VI.Core.Imaging;
 using Belsarel.VI.Core.Logging;

@@ -20,7 +20,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private IResourceReader _res => _resourceReader;
         private IResourceReader resourceReader => _resourceReader;
         private IResourceReader ResourceReader => _resourceReader;
-        private IResourceReader DialogMessageService => _resourceReader;
         private IDialogService dialogService => _dialogService;
         private IDialogService DialogService => _dialogService;
         private IDialogService commonPopup => _dialogService;
