@@ -116,7 +116,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			// The key is the literal "EditType", not a constant, so callers must use that string.
 			// Any value other than NewGroup is handled as a rename.
 			this.EditType = parameters.GetValue<ImageGroupEditType>(nameof(this.EditType));
-			if (this.EditType == ImageGroupEditType.New)
+			if (this.EditType == ImageGroupEditType.NewGroup)
 			{
 				this.Title = this.resourceReader.GetValue<string>("Strings.Title.AddingNewImageGroup");
 				// Setting Name also fills the full history list through the setter. The empty
