@@ -2,11 +2,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 {
     public partial class EditProjectViewModel
     {
-        /// <summary>
-        /// パラメーター：データセットのロックファイルのパスを表します。
-        /// </summary>
-        public const string DatasetLockFileParameter = "DatasetLockFileParameter";
-
         // Keys the project list hands the project, its lock and the edit mode under (read in
         // OnNavigatedTo under ParameterKeys; the dataset lock under DatasetLockFileParameter).
         public const string ProjectParameter = ParameterKeys.Project;

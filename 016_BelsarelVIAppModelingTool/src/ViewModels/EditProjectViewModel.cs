@@ -33,6 +33,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     /// </summary>
     public partial class EditProjectViewModel : BindableBase, IDropTarget, IConfirmNavigationRequest, INavigationAware, IDisposable
     {
+        /// <summary>
+        /// パラメーター：データセットのロックファイルのパスを表します。
+        /// </summary>
+        public const string DatasetLockFileParameter = "DatasetLockFileParameter";
+
         #region Private Fields
 
         private bool _showTitleEx;
