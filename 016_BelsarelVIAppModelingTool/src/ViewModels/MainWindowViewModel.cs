@@ -517,7 +517,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             dialogParam.Add(nameof(AppVersionParameter), param);
             // The dialog starts from the current user level and update-check setting.
             dialogParam.Add(nameof(UserLevel), this.AppConfig.UserLevel);
-            dialogParam.Add(AppVersionViewModel.IsCheckPackageUpdatedKey, this.AppConfig.IsCheckPackageUpdated);
+            dialogParam.Add(nameof(Common.Components.Model.AppConfigKeys.IsCheckPackageUpdated), this.AppConfig.IsCheckPackageUpdated);
 
             this.dialogService.ShowDialog(Common.Components.ViewNames.AppVersionDialogView, dialogParam, (result) =>
             {
@@ -543,7 +543,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 }
 
                 // Applied whatever button closed the dialog, not only OK.
-                this.AppConfig.IsCheckPackageUpdated = result.Parameters.GetValue<bool>(AppVersionViewModel.IsCheckPackageUpdatedKey);
+                this.AppConfig.IsCheckPackageUpdated = result.Parameters.GetValue<bool>(nameof(Common.Components.Model.AppConfigKeys.IsCheckPackageUpdated));
 
                 // isInitializing suppresses the notice and navigation; the only caller shown
                 // passes false.
