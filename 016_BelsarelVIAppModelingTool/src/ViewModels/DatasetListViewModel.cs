@@ -383,7 +383,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         // ShowDialog returns and isCancel is set before it is checked below.
                         _dialogService.ShowDialog(Literals.ViewNames.MessageView, parameters, result =>
                         {
-                            if (result.Result != ButtonResult.Yes) isCancel = true;
+                            if (result.Result != ButtonResult.OK) isCancel = true;
                         });
 
                         if (isCancel) return;
@@ -483,7 +483,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     };
                     _dialogService.ShowDialog(Literals.ViewNames.MessageView, parameters, result =>
                     {
-                        if (result.Result == ButtonResult.Yes)
+                        if (result.Result == ButtonResult.OK)
                         {
                             try
                             {

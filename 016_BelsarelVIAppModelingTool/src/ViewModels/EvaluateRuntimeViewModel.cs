@@ -149,7 +149,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 // is read below.
                 dialogService.ShowDialog(nameof(MessageDialogWindow), dialogParameters, (result) =>
                 {
-                    if (result.Result == ButtonResult.Yes)
+                    if (result.Result == ButtonResult.OK)
                     {
                         this.project.TaskDataSet = this.taskDataSet;
                         isUpdated = true;

@@ -18,7 +18,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
         /// </summary>
         YesNo,
         /// <summary>
-        /// 警告 (OK)
+        /// 警告 (はい / いいえ)
         /// </summary>
         Warning = 4,
         /// <summary>
@@ -26,7 +26,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
         /// </summary>
         Error = 8,
         /// <summary>
-        /// 質問 (OK / キャンセル)
+        /// 質問 (はい / いいえ)
         /// </summary>
         Question = 16,
         /// <summary>
