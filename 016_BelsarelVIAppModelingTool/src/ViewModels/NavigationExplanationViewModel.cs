@@ -21,7 +21,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// <summary>
         ///     作業支持の種類
         /// </summary>
-        public const string NavigationTypeKey = "NavigationTypeKey";
+        public const string NavigationTypeKey = "NavigationType";
 
         private string _selectedNavigationTitle;
         private string _selectedNavigationOperationMessage;

@@ -140,14 +140,14 @@ namespace Belsarel.VI.App.ModelingTool.Views
 
 			NavigationType navigation = GetNavigationType(element);
 
-			// The clicked step reaches the WorkspaceView dialog under the key "NavigationType".
+			// The clicked step reaches the guide dialog under the key "NavigationType".
 			DialogParameters dialogParameters = new DialogParameters()
 			{
 				{ "NavigationType", navigation }
 			};
 
 			// Modal, and its result is ignored.
-			dialogService?.ShowDialog("WorkspaceView", dialogParameters, result =>
+			dialogService?.ShowDialog(ViewModels.DialogNames.NavigationViewModel, dialogParameters, result =>
 			{
 
 			});
