@@ -516,7 +516,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             DialogParameters dialogParam = new DialogParameters();
             dialogParam.Add(nameof(AppVersionParameter), param);
             // The dialog starts from the current user level and update-check setting.
-            dialogParam.Add(nameof(UserLevel), this.AppConfig.UserLevel);
+            dialogParam.Add("UserLevelKey", this.AppConfig.UserLevel);
             dialogParam.Add(nameof(Common.Components.Model.AppConfigKeys.IsCheckPackageUpdated), this.AppConfig.IsCheckPackageUpdated);
 
             this.dialogService.ShowDialog(Common.Components.ViewNames.AppVersionDialogView, dialogParam, (result) =>
