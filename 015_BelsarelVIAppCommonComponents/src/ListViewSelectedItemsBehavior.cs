@@ -89,9 +89,13 @@ namespace Belsarel.VI.App.Common.Components
                     behavior.AssociatedObject.UnselectAll();
             }
         }
+        /// <summary>
+        /// A new list each time: the ListView keeps one SelectedItems collection, and setting the
+        /// property to the same instance again would not reach the bound source.
+        /// </summary>
         private void SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            SelectedItems = AssociatedObject.SelectedItems;
+            SelectedItems = new ArrayList(AssociatedObject.SelectedItems);
         }
     }
 }

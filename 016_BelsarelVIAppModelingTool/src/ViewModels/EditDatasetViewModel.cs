@@ -778,7 +778,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 var parameters = new DialogParameters
                 {
-                    { "ImageNameParameter", Path.GetFileNameWithoutExtension(tagetImage.ImageFilePath) }
+                    { EditFileNameViewModel.FileNameParameter, Path.GetFileNameWithoutExtension(tagetImage.ImageFilePath) }
                 };
 
                 this.dialogService.ShowDialog("RenameImageView", parameters, result =>
@@ -1797,7 +1797,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                     {
                                         return;
                                     }
-                                    if (messageResult.Selected == OverwriteMessageResult.SelectedType.None
+                                    if (messageResult.Selected == OverwriteMessageResult.SelectedType.Skip
                                         || messageResult.Selected == OverwriteMessageResult.SelectedType.Overwrite)
                                     {
                                         break;
@@ -1806,7 +1806,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 // Skip counts the file as done, and the next file follows. With
                                 // "apply to all", the remaining files of this folder are skipped,
                                 // while later folders are still processed.
-                                if (messageResult != null && messageResult.Selected == OverwriteMessageResult.SelectedType.None)
+                                if (messageResult != null && messageResult.Selected == OverwriteMessageResult.SelectedType.Skip)
                                 {
                                     if (isApplySameProcess)
                                     {
@@ -2058,7 +2058,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         private void backExecute()
         {
-            // Without a back action from the caller, the right pane shows the not-selected view.
+            // Without a back action from the caller, the right pane shows the dataset list.
             if (this.backAction != null)
             {
                 this.backAction();
@@ -2067,7 +2067,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 this.regionManager.RequestNavigate(
                     RegionNames.WorkspaceViewRightContent,
-                    "NotSelectedDatasetView"
+                    ViewNames.DatasetListView
                 );
             }
         }
@@ -2344,7 +2344,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
             var parameters = new DialogParameters
             {
-                { "ImageNameParameter", Path.GetFileNameWithoutExtension(selectedImage.ImageFilePath) }
+                { EditFileNameViewModel.FileNameParameter, Path.GetFileNameWithoutExtension(selectedImage.ImageFilePath) }
             };
 
             this.dialogService.ShowDialog("RenameImageView", parameters, result =>
