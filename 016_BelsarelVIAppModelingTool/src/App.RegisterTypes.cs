@@ -41,7 +41,7 @@ namespace Belsarel.VI.App.ModelingTool
             Navigation<CloneDatasetView, CloneDatasetViewModel>(containerRegistry, Literals.ViewNames.CloneModelDatasetView);
             Navigation<CreateProjectView, CreateProjectViewModel>(containerRegistry, nameof(CreateProjectView));
             Navigation<ProjectListView, ProjectListViewModel>(containerRegistry, ViewNames.ProjectListView);
-            Navigation<CreateProjectFromTaskView, CreateProjectFromTaskViewModel>(containerRegistry, ViewNames.CreateProjectFromTaskView);
+            Navigation<CreateProjectFromTaskView, CreateProjectFromTaskViewModel>(containerRegistry, nameof(CreateProjectFromTaskView));
 
             // Parameters of a new project, and the copy of a project.
             Navigation<CreateClassificationProjectView, CreateProjectFromTaskViewModel>(containerRegistry, nameof(CreateClassificationProjectView));

@@ -325,13 +325,23 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels {
 				this.AppConfig.ProjectNameHistory.Register(project.Name);
 
 				// プロジェクト編集ビューへ遷移する
+				// The editor takes the project and its locks, as the project list's Open hands them;
+				// the dataset lock is left out when another editor holds it.
+				var projectLockFile = new LockFile(this.AppConfig.CurrentWorkspace.ProjectRootDirectoryPath, project.Name);
+				projectLockFile.Lock(true);
+				var datasetLockFile = new LockFile(this.AppConfig.CurrentWorkspace.DatasetRootDirectoryPath, project.DatasetName);
+				if(!datasetLockFile.Lock(false)) {
+					datasetLockFile.Dispose();
+					datasetLockFile = null;
+				}
 				var parameter = new NavigationParameters {
 					{ NavigationParameterNames.Mode, NavigationParameterConstant.CreateProjectFromTask_Mode },
-					{ NavigationParameterNames.ProjectName, project.Name }
+					{ NavigationParameterNames.ProjectName, project.Name },
+					{ EditProjectViewModel.ProjectParameter, project },
+					{ EditProjectViewModel.LockFileParameter, projectLockFile },
+					{ EditProjectViewModel.DatasetLockFileParameter, datasetLockFile }
 				};
 
-				// The editor receives only the project name and the creation mode, not the project
-				// object.
 				this.regionManager.RequestNavigate(RegionNames.MainContent, ViewNames.ProjectEditorView, parameter);
 			}
 			catch(Exception ex) {

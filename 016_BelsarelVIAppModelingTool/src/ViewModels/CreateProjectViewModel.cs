@@ -322,7 +322,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // Only Updated events rebuild the list. The list is re-read from memory and not
             // reloaded from disk.
-            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.TrainingStatus)
+            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.Rename)
             {
                 Projects = AppConfig.CurrentWorkspace.Projects.ToList();
             }

@@ -21,10 +21,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         // Main content.
         public const string WorkspaceView = Common.ViewNames.WorkspaceView;
         public const string ProjectEditorView = NavigationNames.EditProject;
-        public const string ProjectView = NavigationNames.EditProject;
 
-        // Right-hand side of the workspace.
-        public const string CreateProjectFromTaskView = nameof(CreateProjectFromTaskView);
+        // Right-hand side of the workspace. The parameters of a new project and the copy of a
+        // project go back to the project creation view that hosts them.
+        public const string CreateProjectFromTaskView = nameof(Views.CreateProjectView);
+        public const string ProjectView = nameof(Views.CreateProjectView);
         public const string DatasetListView = nameof(DatasetListView);
         public const string DatasetView = nameof(Views.EditDatasetView);
         public const string ProjectListView = nameof(ProjectListView);

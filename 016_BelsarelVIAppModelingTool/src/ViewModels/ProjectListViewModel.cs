@@ -963,7 +963,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // Only Update events rebuild the list. Reassigning Projects gives the bindings a new
             // list and rewires the TasksUpdated handlers.
-            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.TrainingStatus)
+            if (e.UpdateType == UpdateTaskEventArgs.UpdateTypes.Rename)
             {
                 // プロジェクトリストのプロパティを更新する。
                 Projects = GetFilteredProjects();

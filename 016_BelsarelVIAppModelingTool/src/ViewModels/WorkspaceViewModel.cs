@@ -518,7 +518,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
             var nvigationParameters = new NavigationParameters();
             // The selected name is passed as given, and it may be null.
-            nvigationParameters.Add("selectProjectNameParameter", selectProjectName);
+            nvigationParameters.Add(ProjectListViewModel.SelectProjectNameParameter, selectProjectName);
             this.regionManager.RequestNavigate(
                 RegionNames.WorkspaceViewRightContent,
                 nameof(ProjectListView),
