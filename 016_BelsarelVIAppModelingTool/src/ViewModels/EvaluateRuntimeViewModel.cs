@@ -111,12 +111,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 throw new InvalidOperationException();
 
             var navigationParameters = new NavigationParameters();
-            navigationParameters.Add("RegionManagerParameter", this.RegionManager);
-            navigationParameters.Add(Project.RuntimeProjectParameter, this.project);
+            navigationParameters.Add("RegionManager", this.RegionManager);
+            navigationParameters.Add("SelectedProject", this.project);
             navigationParameters.Add(TaskDataSet.TaskDataSetParameter, this.taskDataSet);
             // The content view closes the dialog by invoking this action, not by closing the
             // window itself.
-            navigationParameters.Add("CloseAllCommandActionParameter", this.closeAllCommandAction);
+            navigationParameters.Add(EvaluateRuntimeContentViewModel.CloseActionParameter, this.closeAllCommandAction);
             navigationParameters.Add(IsLockedDatasetParameter, parameters.GetValue<bool>(IsLockedDatasetParameter));
             navigationParameters.Add(IsEditableParameter, parameters.GetValue<bool>(IsEditableParameter));
 
