@@ -545,7 +545,15 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public string UseRuntimeDeviceConfigName
         {
             get => _useRuntimeDeviceConfigName;
-            set => SetProperty(ref _useRuntimeDeviceConfigName, value);
+            // The view's combo box over RuntimeDeviceConfigNames hands back null when a rebuilt
+            // list no longer holds the shown name; the name is kept then.
+            set
+            {
+                if (value != null)
+                {
+                    SetProperty(ref _useRuntimeDeviceConfigName, value);
+                }
+            }
         }
 
         /// <summary>
@@ -557,6 +565,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             get => _selectedRuntimeDeviceConfigName;
             set
             {
+                // As with UseRuntimeDeviceConfigName: the null from a rebuilt list would otherwise
+                // add a config without a name. SetRuntimeDeviceConfig selects again right after.
+                if (value == null)
+                {
+                    return;
+                }
+
                 SetProperty(ref _selectedRuntimeDeviceConfigName, value);
                 ChangeSelectedRuntimeDeviceConfig();
             }
@@ -1454,9 +1469,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             }
 
             var parameters = new NavigationParameters();
-            parameters.Add("InspectorParameter", SelectedTask.Entity.TaskInspector);
-            parameters.Add("TaskDataParameter", SelectedTask.Entity);
-            parameters.Add("SizeType", EditTaskInspectionItemsContentSizeType.Default);
+            parameters.Add("TaskInspector", SelectedTask.Entity.TaskInspector);
+            parameters.Add("TaskData", SelectedTask.Entity);
+            parameters.Add("ContentSize", EditTaskInspectionItemsContentSizeType.Default);
 
             _regionManager.RequestNavigate(RegionNames.EditTaskInspectionsContent, "EditTaskInspectionItemsContentView", parameters);
         }
@@ -1702,6 +1717,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 });
                 _dialogService.ShowDialog("MessageViewModel", dialogParameters, _ => { });
             });
+            // The live camera viewer predicts with the runtime just loaded.
+            RaisePropertyChanged(nameof(LoadedPredictRuntime));
         }
 
         private void AppendRuntimeDeviceConfig()
