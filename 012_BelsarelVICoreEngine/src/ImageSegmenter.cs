@@ -221,7 +221,9 @@ namespace Belsarel.VI.Core.Engine
                             new Size(segmentActiveWidth, segmentActiveHeight));
 
                     dstSegmentImages.Add(CreateSplitCropImage(image, dstImageRectangle), dstImageRectangle);
+                    if (imageY + segmentActiveHeight >= image.Height) break;
                 }
+                if (imageX + segmentActiveWidth >= image.Width) break;
             }
 
             return dstSegmentImages;

@@ -63,18 +63,23 @@ namespace Belsarel.VI.Core.Engine.Tests
             outputs.ForEach(output => output.Dispose());
         }
 
-        [Fact]
-        public void LibTorchSegmenterTilesALargeImageIntoAScoreMapOfItsSize()
+        [Theory]
+        [InlineData(400, 330)]
+        [InlineData(300, 200)]
+        [InlineData(301, 199)]
+        public void LibTorchSegmenterTilesALargeImageIntoAScoreMapOfItsSize(int width, int height)
         {
-            // UsableMemory 1000 gives 192-pixel tiles, so a 400 x 330 image is predicted in tiles.
+            // UsableMemory 1000 gives 192-pixel tiles (step 144), so these images are predicted in
+            // tiles: 400 x 330 has an interior column, 300 x 200 and 301 x 199 end with a tile that
+            // already covers the edge.
             using var segmenter = new LibTorchImageSegmenter { ModelFilePath = CreateModelFile(), OutputClassNames = new[] { "Defect", "Background" }, UsableMemory = 1000 };
             segmenter.Load(_runtimeDirectory, "cpu");
-            using var image = CreateImage(400, 330, (x, y) => (x + y) % 256);
+            using var image = CreateImage(width, height, (x, y) => (x + y) % 256);
 
             var output = (IImageSegmenterOutput)segmenter.Predict(new[] { image }).Single();
 
             var defect = output.ScoreMaps["Defect"];
-            Assert.Equal((400, 330, 1), (defect.Width, defect.Height, defect.ChannelNum));
+            Assert.Equal((width, height, 1), (defect.Width, defect.Height, defect.ChannelNum));
             // The stand-in scores each pixel by its grey level, so the stitched map equals the input
             // across tile seams and on the last row and column.
             using var difference = defect.Clone();
