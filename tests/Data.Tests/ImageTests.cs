@@ -103,11 +103,13 @@ namespace Data.Tests
 
             list.CalculateArea();
             list.CalculateCircularity();
+            list.CalculateRoundness();
 
             var circle = Assert.Single(list.Contours);
             Assert.InRange(circle.Area, Math.PI * 30 * 30 * 0.95, Math.PI * 30 * 30 * 1.05);
             Assert.InRange(circle.Circularity.Value, 0.85, 1.0);
             list.CheckCircularity(0.8, 1.0, false);
+            list.CheckRoundness(0.8, 1.0, false);
             Assert.Equal(1, list.GetEnableCount());
             list.CheckCircularity(0.8, 1.0, true);
             Assert.Equal(0, list.GetEnableCount());

@@ -236,7 +236,7 @@ namespace Belsarel.VI.Core.Data
         {
             InscribedCircle = inscribedCircle;
             CircumscribedCircle = circumscribedCircle;
-            Rate = circumscribedCircle.Radius > 0 ? inscribedCircle.Radius / circumscribedCircle.Radius : 0;
+            Rate = circumscribedCircle.Radius > 0 ? Math.Min(inscribedCircle.Radius / circumscribedCircle.Radius, 1.0) : 0;
         }
 
         public Roundness Clone() { return new Roundness { InscribedCircle = InscribedCircle.Clone(), CircumscribedCircle = CircumscribedCircle.Clone(), Rate = Rate }; }
