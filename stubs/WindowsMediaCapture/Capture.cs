@@ -1,7 +1,7 @@
 // Stand-in for Windows.Media.Capture and Windows.Media.Capture.Frames (WinRT): a plain stand-in
 // with one camera whose colour source offers a few formats; a started frame reader raises
-// FrameArrived at the format's frame rate with NV12 frames of the format's size and a pattern
-// that moves every frame.
+// FrameArrived at the format's frame rate, once per new frame and one at a time, with NV12 frames
+// of the format's size and a pattern that moves every frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -185,7 +185,8 @@ namespace Windows.Media.Capture.Frames
         {
             var format = _source.CurrentFormat;
             var period = (int)(1000 * format.FrameRate.Denominator / format.FrameRate.Numerator);
-            _timer = new Timer(_ => OnFrame(format), null, period, period);
+            // One-shot timer, re-armed after each frame, so frames never overlap.
+            _timer = new Timer(_ => OnFrame(format, period), null, period, Timeout.Infinite);
             return Task.FromResult(MediaFrameReaderStartStatus.Success);
         }
 
@@ -200,7 +201,7 @@ namespace Windows.Media.Capture.Frames
         public MediaFrameReference TryAcquireLatestFrame() => Interlocked.Exchange(ref _latest, null);
 
         /// <summary>An NV12 frame: a luma plane, then interleaved half-size chroma.</summary>
-        private void OnFrame(MediaFrameFormat format)
+        private void OnFrame(MediaFrameFormat format, int period)
         {
             int width = (int)format.VideoFormat.Width, height = (int)format.VideoFormat.Height, f = Interlocked.Increment(ref _frame);
             var data = new byte[width * height * 3 / 2];
@@ -210,7 +211,15 @@ namespace Windows.Media.Capture.Frames
             for (var i = width * height; i < data.Length; i++)
                 data[i] = (byte)(128 + (i % 2 == 0 ? 40 : -40));
             _latest = new MediaFrameReference { VideoMediaFrame = new VideoMediaFrame { SoftwareBitmap = new SoftwareBitmap(width, height, data) } };
-            FrameArrived?.Invoke(this, new MediaFrameArrivedEventArgs());
+            try
+            {
+                FrameArrived?.Invoke(this, new MediaFrameArrivedEventArgs());
+            }
+            catch (Exception)
+            {
+                // A failing handler does not stop the source: the next frame still arrives.
+            }
+            _timer?.Change(period, Timeout.Infinite);
         }
 
         public void Dispose() => StopAsync();

@@ -74,7 +74,9 @@ namespace Imaging.Tests
             manager.Initialize();
             var device = (IImagingDevice)Assert.Single(manager.Devices);
             device.UpdateConfig(new WindowsDeviceConfig { Name = device.Name, FrameWidth = 320, FrameHeight = 240, FrameRate = 30, PixelFormat = PixelFormat.YUY2 });
-            StartCaptureStop(device, 320, 240, 3);
+            // Repeated captures each get a frame.
+            for (var i = 0; i < 10; i++)
+                StartCaptureStop(device, 320, 240, 3);
         }
 
         [Fact]
