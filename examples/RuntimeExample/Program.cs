@@ -1,6 +1,7 @@
 using Belsarel.Rennemex.Runtime;
 using Belsarel.VI.Core.Prediction.Image;
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace RuntimeExample
@@ -54,7 +55,7 @@ namespace RuntimeExample
             var location = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(location);
             var runtimeFilePath = Path.Combine(Path.GetTempPath(), "Example" + PredictRuntime.Extension);
-            new PredictRuntime { Version = PredictRuntime.MinimumVersion }.Save(location, runtimeFilePath);
+            new PredictRuntime { Version = PredictRuntime.MinimumVersion, Tasks = new List<ImageProcessingTask>() }.Save(location, runtimeFilePath);
             Directory.Delete(location, true);
             return runtimeFilePath;
         }
