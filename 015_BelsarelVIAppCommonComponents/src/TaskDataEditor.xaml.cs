@@ -1328,7 +1328,17 @@ namespace Belsarel.VI.App.Common.Components
         /// <summary>
         /// データを縦横任意のサイズのリサイズするリスト。
         /// </summary>
-        public List<string> ResizeList { get; } = new()
+        public List<string> ResizeList { get; } = ResizeTexts;
+
+        /// <summary>
+        /// The resize and local-histogram choices with the values they stand for, as the
+        /// preprocessing dialog (EditPreprocessViewModel) reads them; the project editor opens it too.
+        /// </summary>
+        public static Dictionary<string, int?> ResizeTable => ResizeTexts.ToDictionary(resize => resize, Resize);
+
+        public static Dictionary<string, int?> ApplyHistTable => ApplyHistTexts.ToDictionary(applyHist => applyHist, ApplyHist);
+
+        private static List<string> ResizeTexts => new()
         {
             ResizeNoneText,
             ResizeTextPrefix + "2",
@@ -1429,7 +1439,9 @@ namespace Belsarel.VI.App.Common.Components
         /// Gets the local histogram list.
         /// </summary>
         /// <value>The local histogram list.</value>
-        public List<string> ApplyHistList { get; } = new()
+        public List<string> ApplyHistList { get; } = ApplyHistTexts;
+
+        private static List<string> ApplyHistTexts => new()
         {
             ApplyHistNoneText, ApplyHistTileSize16Text, ApplyHistTileSize32Text, ApplyHistTileSize64Text
         };
@@ -3003,15 +3015,15 @@ namespace Belsarel.VI.App.Common.Components
         {
             var dialogParameters = new DialogParameters
             {
-                { "name", this.TaskData.Name },
-                { "taskDataSet", this.TaskDataSet }
+                { RenameTaskViewModel.TaskNameParameter, this.TaskData.Name },
+                { RenameTaskViewModel.TaskDatasetParameter, this.TaskDataSet }
             };
             var result = DialogServices.ShowDialog("PartsPositioningNameEditorDialog", dialogParameters);
             if (result?.Result == ButtonResult.OK)
             {
                 // Renamed through the task list by the old name. The text is refreshed from
                 // TaskData.Name afterwards.
-                this.TaskDataSet.RenameTask(this.TaskData.Name, result.Parameters.GetValue<string>("name"));
+                this.TaskDataSet.RenameTask(this.TaskData.Name, result.Parameters.GetValue<string>(RenameTaskViewModel.TaskNameParameter));
                 this.TaskNameTextBlock.Text = this.TaskData.Name;
             }
         }
@@ -3057,18 +3069,18 @@ namespace Belsarel.VI.App.Common.Components
 
             // パラメータを作成
             var parameters = new DialogParameters();
-            parameters.Add("image", image);
-            parameters.Add("boundingBoxes", currentImage.ROIs);
-            parameters.Add("smallestSize", SmallestRectCropTaskDataSize);
+            parameters.Add(EditROIWindowViewModel.ViewImageKey, image);
+            parameters.Add(EditROIWindowViewModel.BoundingBoxesKey, currentImage.ROIs);
+            parameters.Add(EditROIWindowViewModel.MinBoundingBoxSizeKey, SmallestRectCropTaskDataSize);
             switch (parentTaskType)
             {
                 case TaskType.Classification:
-                    parameters.Add("cropType", CropType.ClassifiedRect);
+                    parameters.Add(EditROIWindowViewModel.CropTypeKey, CropType.ClassifiedRect);
                     break;
                 case TaskType.Segmentation:
                 case TaskType.Detection:
                 case TaskType.Alignment:
-                    parameters.Add("cropType", CropType.Segmentation);
+                    parameters.Add(EditROIWindowViewModel.CropTypeKey, CropType.Segmentation);
                     break;
                 // Other parent types, ShapeExtraction among them, return without opening the
                 // dialog.
@@ -3082,7 +3094,7 @@ namespace Belsarel.VI.App.Common.Components
             // ROI設定を更新する。
             if (result.Result == ButtonResult.OK)
             {
-                var boundingBoxes = result.Parameters.GetValue<IList<IBoundingBox>>("boundingBoxes");
+                var boundingBoxes = result.Parameters.GetValue<IList<IBoundingBox>>(EditROIWindowViewModel.BoundingBoxesKey);
                 if (boundingBoxes is not null && boundingBoxes.Any())
                 {
                     var firstBoundingBox = boundingBoxes[0];
@@ -3147,20 +3159,18 @@ namespace Belsarel.VI.App.Common.Components
             var owner = this.parentTaskData;
 
             var parameters = new DialogParameters();
-            // The edited task is passed under the key "parentTaskData", and the dialog reads it by
-            // that key.
-            parameters.Add("parentTaskData", this.TaskData);
-            parameters.Add("image", this.SelectedImage);
-            parameters.Add("dataset", this.Images);
-            parameters.Add("maskColor", this.MaskColorList);
-            parameters.Add("maskType", this.MaskTypeList);
-            parameters.Add("maskMorphologySize", this.MaskMorphologySizeList);
-            parameters.Add("segmentationScoreThreshold", (owner.ProcessingParameters as SegmentationProcessingParameters)?.Threshold);
-            parameters.Add("fillMinArea", this.CropMinArea);
-            parameters.Add("fillMaxArea", this.CropMaxArea != NoLimitText ? int.Parse(this.CropMaxArea) : -1);
-            parameters.Add("resize", resizeTable);
-            parameters.Add("applyHist", applyHistTable);
-            parameters.Add("userCustom", this.UserCustom);
+            parameters.Add(EditMaskViewModel.TaskDataKey, this.TaskData);
+            parameters.Add(EditMaskViewModel.TargetImageKey, this.SelectedImage);
+            parameters.Add(EditMaskViewModel.ImagesKey, this.Images);
+            parameters.Add(EditMaskViewModel.MaskColorListKey, this.MaskColorList);
+            parameters.Add(EditMaskViewModel.MaskTypeListKey, this.MaskTypeList);
+            parameters.Add(EditMaskViewModel.MaskMorphologySizeListKey, this.MaskMorphologySizeList);
+            parameters.Add(EditMaskViewModel.ThresholdKey, (owner.ProcessingParameters as SegmentationProcessingParameters)?.Threshold);
+            parameters.Add(EditMaskViewModel.FillMinAreaKey, this.CropMinArea);
+            parameters.Add(EditMaskViewModel.FillMaxAreaKey, this.CropMaxArea != NoLimitText ? int.Parse(this.CropMaxArea) : -1);
+            parameters.Add(EditMaskViewModel.ResizeDictionaryKey, resizeTable);
+            parameters.Add(EditMaskViewModel.ApplyHistDictionaryKey, applyHistTable);
+            parameters.Add(EditMaskViewModel.UserCustomKey, this.UserCustom);
 
             // ダイアログを表示して返り値を処理する。
             var result = DialogServices.ShowDialog("TaskDataProcessingSettingEditDialog", parameters);
@@ -3190,11 +3200,11 @@ namespace Belsarel.VI.App.Common.Components
 
             // パラメータを作成
             var parameters = new DialogParameters();
-            parameters.Add("task", this.TaskData);
-            parameters.Add("image", this.SelectedImage);
-            parameters.Add("dataset", this.Images);
-            parameters.Add("resize", resizeTable);
-            parameters.Add("applyHist", applyHistTable);
+            parameters.Add(EditPreprocessViewModel.TaskDataKey, this.TaskData);
+            parameters.Add(EditPreprocessViewModel.TargetImageKey, this.SelectedImage);
+            parameters.Add(EditPreprocessViewModel.ImagesKey, this.Images);
+            parameters.Add(EditPreprocessViewModel.ResizeDictionaryKey, resizeTable);
+            parameters.Add(EditPreprocessViewModel.ApplyHistDictionaryKey, applyHistTable);
 
             // ダイアログを表示して返り値を処理する。
             var result = DialogServices.ShowDialog("TaskDataSettingDialog", parameters);
@@ -3252,19 +3262,19 @@ namespace Belsarel.VI.App.Common.Components
                 }
 
                 var parameters = new DialogParameters();
-                parameters.Add("sourceImage", diffImage);
-                parameters.Add("constituteDifferenceImageNames", this.TaskData.ConstituteDifferenceImages);
-                parameters.Add("selectedImage", this.SelectedImage);
-                parameters.Add("dataset", this.Images);
+                parameters.Add(EditTemplateImageViewModel.TemplateImageKey, diffImage);
+                parameters.Add(EditTemplateImageViewModel.ConstituteImagesKey, this.TaskData.ConstituteDifferenceImages);
+                parameters.Add(EditTemplateImageViewModel.PreviewImageKey, this.SelectedImage);
+                parameters.Add(EditTemplateImageViewModel.ImagesKey, this.Images);
                 // True for any crop processor, CropNoneProcessor included.
-                parameters.Add("isCropped", this.TaskData.CropProcessor is not null);
+                parameters.Add(EditTemplateImageViewModel.IsUseROIKey, this.TaskData.CropProcessor is not null);
 
                 var result = DialogServices.ShowDialog("DifferenceTaskInspectionEditDialog", parameters);
                 if (result.Result == ButtonResult.OK)
                 {
-                    this.TaskData.ConstituteDifferenceImages = result.Parameters.GetValue<List<string>>("constituteDifferenceImageNames");
+                    this.TaskData.ConstituteDifferenceImages = result.Parameters.GetValue<List<string>>(EditTemplateImageViewModel.ConstituteImagesKey);
 
-                    updatedDiffImage = result.Parameters.GetValue<IImage>("sourceImage");
+                    updatedDiffImage = result.Parameters.GetValue<IImage>(EditTemplateImageViewModel.TemplateImageKey);
                     if (updatedDiffImage is not null)
                     {
                         var folder = Path.GetDirectoryName(this.TaskData.DifferenceTemplateImageFilePath);

@@ -41,6 +41,13 @@ namespace Belsarel.VI.App.Common.Components
         public const string EditFixedMaskWindow = nameof(EditFixedMaskWindow);
         public const string CompositeImageParameterEditViewModel = nameof(CompositeImageParameterEditViewModel);
         public const string CreateConfigFileNameDialogView = nameof(CreateConfigFileNameDialogView);
+
+        // The task editor's settings dialogs (TaskDataEditor).
+        public const string PartsPositioningNameEditorDialog = nameof(PartsPositioningNameEditorDialog);
+        public const string SelectROISettingInspectBeforeDialog = nameof(SelectROISettingInspectBeforeDialog);
+        public const string TaskDataProcessingSettingEditDialog = nameof(TaskDataProcessingSettingEditDialog);
+        public const string TaskDataSettingDialog = nameof(TaskDataSettingDialog);
+        public const string DifferenceTaskInspectionEditDialog = nameof(DifferenceTaskInspectionEditDialog);
     }
 
     /// <summary>

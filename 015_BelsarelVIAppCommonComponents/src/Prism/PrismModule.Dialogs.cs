@@ -17,17 +17,17 @@ namespace Belsarel.VI.App.Common.Components.Prism
             RegisterDialog<RenameClassView, RenameClassViewModel>(containerRegistry,
                 nameof(RenameClassView), DialogNames.CreateNewClass, DialogNames.EditClassNameDialogView);
             RegisterDialog<RenameTaskView, RenameTaskViewModel>(containerRegistry,
-                nameof(RenameTaskView), DialogNames.RenameTaskViewModel, DialogNames.TaskNameDialog);
+                nameof(RenameTaskView), DialogNames.RenameTaskViewModel, DialogNames.TaskNameDialog, DialogNames.PartsPositioningNameEditorDialog);
             RegisterDialog<AppInstallerView, AppInstallerViewModel>(containerRegistry, nameof(AppInstallerView));
             RegisterDialog<CreateAppConfigView, CreateAppConfigViewModel>(containerRegistry,
                 nameof(CreateAppConfigView), DialogNames.CreateConfigFileNameDialogView);
             RegisterDialog<EditAppConfigView, EditAppConfigViewModel>(containerRegistry, nameof(EditAppConfigView));
             RegisterDialog<EditFixedMaskView, EditFixedMaskViewModel>(containerRegistry,
                 nameof(EditFixedMaskView), DialogNames.EditFixedMaskWindow);
-            RegisterDialog<EditMaskView, EditMaskViewModel>(containerRegistry, nameof(EditMaskView));
-            RegisterDialog<EditPreprocessView, EditPreprocessViewModel>(containerRegistry, nameof(EditPreprocessView));
-            RegisterDialog<EditROIWindowView, EditROIWindowViewModel>(containerRegistry, nameof(EditROIWindowView));
-            RegisterDialog<EditTemplateImageView, EditTemplateImageViewModel>(containerRegistry, nameof(EditTemplateImageView));
+            RegisterDialog<EditMaskView, EditMaskViewModel>(containerRegistry, nameof(EditMaskView), DialogNames.TaskDataProcessingSettingEditDialog);
+            RegisterDialog<EditPreprocessView, EditPreprocessViewModel>(containerRegistry, nameof(EditPreprocessView), DialogNames.TaskDataSettingDialog);
+            RegisterDialog<EditROIWindowView, EditROIWindowViewModel>(containerRegistry, nameof(EditROIWindowView), DialogNames.SelectROISettingInspectBeforeDialog);
+            RegisterDialog<EditTemplateImageView, EditTemplateImageViewModel>(containerRegistry, nameof(EditTemplateImageView), DialogNames.DifferenceTaskInspectionEditDialog);
             RegisterDialog<ExplanationMaskView, ExplanationMaskViewModel>(containerRegistry, nameof(ExplanationMaskView));
             RegisterDialog<EditCompositeImageParameterView, EditCompositeImageParameterViewModel>(containerRegistry,
                 nameof(EditCompositeImageParameterView), DialogNames.CompositeImageParameterEditViewModel);
