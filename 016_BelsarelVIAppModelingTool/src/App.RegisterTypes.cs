@@ -37,7 +37,7 @@ namespace Belsarel.VI.App.ModelingTool
             // Right-hand side of the workspace.
             Navigation<CreateDatasetView, CreateDatasetViewModel>(containerRegistry, nameof(CreateDatasetView));
             Navigation<DatasetListView, DatasetListViewModel>(containerRegistry, ViewNames.DatasetListView);
-            Navigation<EditDatasetView, EditDatasetViewModel>(containerRegistry, ViewNames.DatasetView);
+            Navigation<EditDatasetView, EditDatasetViewModel>(containerRegistry, ViewNames.DatasetView, ViewNames.DataSetManagerView);
             Navigation<CloneDatasetView, CloneDatasetViewModel>(containerRegistry, Literals.ViewNames.CloneModelDatasetView);
             Navigation<CreateProjectView, CreateProjectViewModel>(containerRegistry, nameof(CreateProjectView));
             Navigation<ProjectListView, ProjectListViewModel>(containerRegistry, ViewNames.ProjectListView);
@@ -68,7 +68,8 @@ namespace Belsarel.VI.App.ModelingTool
 
             // 015 dialogs under the other names this program opens them by.
             Dialog<ComponentViews.AppInstallerView, ComponentViewModels.AppInstallerViewModel>(containerRegistry, DialogNames.InstallPackagesDialog);
-            Dialog<ComponentViews.MessageView, ComponentViewModels.MessageViewModel>(containerRegistry, DialogNames.ConfirmDialogView);
+            Dialog<ComponentViews.MessageView, ComponentViewModels.MessageViewModel>(containerRegistry, DialogNames.ConfirmDialogView,
+                DialogNames.WarningDialogView, DialogNames.OkInputMessageDialog, DialogNames.SelectProjectMessageDialog);
             Dialog<ComponentViews.ProgressMessageView, ComponentViewModels.ProgressMessageViewModel>(containerRegistry, DialogNames.ProgressDialog);
             Dialog<ComponentViews.MessageView, ComponentViewModels.MessageViewModel>(containerRegistry, DialogNames.MessageDialogWindow);
         }

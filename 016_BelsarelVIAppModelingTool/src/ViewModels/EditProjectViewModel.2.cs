@@ -635,7 +635,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			});
 			EditCommentCommand = new DelegateCommand(delegate
 			{
-				EditCommentExecute(SelectedImages.Cast<DatasetImageAdapter>().ToList());
+				OnApplyComment(SelectedImages.Cast<DatasetImageAdapter>().ToList());
 			}, () => IsEditableDataset).ObservesProperty(() => IsEditableDataset);
 			CopyFilenamesToClipBoardCommand = new DelegateCommand(delegate
 			{
@@ -736,7 +736,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 					MessageStyle = MessageStyle.WarningBack
 				};
 				DialogParameters dialogParameters = new DialogParameters();
-				dialogParameters.Add("Message", parameter);
+				dialogParameters.Add(MessageParameter.Key, parameter);
 				_dialogService.ShowDialog("MessageDialog", dialogParameters, delegate(IDialogResult result)
 				{
 					if (result.Result == ButtonResult.OK)
@@ -775,7 +775,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 					}
 				};
 				DialogParameters dialogParameters = new DialogParameters();
-				dialogParameters.Add("Message", parameter);
+				dialogParameters.Add(ProgressMessageParameter.Key, parameter);
 				_dialogService.ShowDialog("ProgressMessageDialog", dialogParameters, delegate(IDialogResult result)
 				{
 					// The image is still null if the load threw or the dialog was left without OK,

@@ -332,6 +332,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			// The fixed script directory is created if it does not exist yet.
 			if (!Directory.Exists(TaskDataSet.FixedScriptDirectory))
 				Directory.CreateDirectory(TaskDataSet.FixedScriptDirectory);
+
+			// The first task is selected, which loads and shows its images.
+			RefreshSelectTask();
 		}
 
 		private void LoadImageFilter()

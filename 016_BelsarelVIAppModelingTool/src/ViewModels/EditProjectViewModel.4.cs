@@ -37,7 +37,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 MessageParameter parameter = new MessageParameter();
 
                 parameter.Message = _resourceReader.GetValue<string>("ConfirmDataUpdate");
-                parameters.Add("Message", parameter);
+                parameters.Add(MessageParameter.Key, parameter);
 
                 this._dialogService.ShowDialog(
                     "WarningDialogView", parameters, result => { });
@@ -56,6 +56,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 new NavigationParameters();
 
             navParameters.Add(DataName.DatasetSelected.ToString(), "EditProject");
+            // The dataset editor takes the dataset and its lock over, and Back returns to the project list.
+            navParameters.Add(NavigationParameterNames.Dataset, Dataset);
+            navParameters.Add(NavigationParameterNames.LockFile, _datasetLockFile);
+            navParameters.Add(EvaluateRuntimeContentViewModel.CloseActionParameter, new Action(ShowProjectListView));
+            lockFile = null;
             _regionManager.RequestNavigate(RegionNames.MainContent, "DataSetManagerView", navParameters);
         }
 
@@ -71,7 +76,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 MessageParameter parameter = new MessageParameter();
 
                 parameter.Message = _resourceReader.GetValue<string>("ConfirmOpenFolder");
-                parameters.Add("Message", parameter);
+                parameters.Add(MessageParameter.Key, parameter);
 
                 this._dialogService.ShowDialog(
                     "ConfirmDialogView", parameters, _result => { });
@@ -138,7 +143,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 {
                     Message = _resourceReader.GetValue<string>("Save_Annotation_and_Project_failed")
                 };
-                parameters.Add("Message", messageParameter);
+                parameters.Add(MessageParameter.Key, messageParameter);
                 _dialogService.ShowDialog("ConfirmDialogView", parameters, result => { });
             }
             finally
@@ -405,7 +410,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 MessageParameter parameter = new MessageParameter();
 
                 parameter.Message = _resourceReader.GetValue<string>("ApplyRuntime00");
-                parameters.Add("Message", parameter);
+                parameters.Add(MessageParameter.Key, parameter);
 
                 this._dialogService.ShowDialog(
                     "WarningDialogView", parameters, result => { });
@@ -448,7 +453,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 MessageParameter parameter = new MessageParameter();
 
                 parameter.Message = _resourceReader.GetValue<string>("Datasaving_Datasetimages_Training");
-                parameters.Add("Message", parameter);
+                parameters.Add(MessageParameter.Key, parameter);
 
                 this._dialogService.ShowDialog(
                     "WarningDialogView", parameters, result => { });
@@ -656,7 +661,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 {
                     Message = _resourceReader.GetValue<string>("Save_Annotation_failed")
                 };
-                parameters.Add("Message", messageParameter);
+                parameters.Add(MessageParameter.Key, messageParameter);
                 _dialogService.ShowDialog("ConfirmDialogView", parameters, result => { });
             }
         }

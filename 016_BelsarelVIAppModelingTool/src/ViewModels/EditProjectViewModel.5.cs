@@ -81,7 +81,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     Message = _res.GetValue<string>("Strings.ModelingTool.Message.Error.UpdateError"),
                     MessageDetail = exception.ToString()
                 };
-                parameters.Add("mpvm", message);
+                parameters.Add(MessageParameter.Key, message);
                 _dialogService.ShowDialog("MessageDialog", parameters, result => { });
             }
             finally
@@ -137,7 +137,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                 bool isContinue = true;
                 var parameters = new DialogParameters();
-                parameters.Add("pmpvm", progressMessageParameter);
+                parameters.Add(ProgressMessageParameter.Key, progressMessageParameter);
                 // Prism's ShowDialog is modal, so this callback has set isContinue before the next
                 // line reads it.
                 _dialogService.ShowDialog("ProgressMessageDialog", parameters, result => { isContinue = result.Result == ButtonResult.OK; });
@@ -159,12 +159,19 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         // Starts at 1 so the reported value counts finished images and reaches
                         // MaxValue on the last one. For 3 images it reports 1, 2, 3.
                         var imageCount = 1;
+                        using var accessor = Project.CreatePredictionDbFastAccessor();
                         foreach (var databaseImage in databaseImages)
                         {
                             // Each original image is disposed right after its prediction, so only
-                            // one is held at a time.
+                            // one is held at a time. The prediction is saved as the image's.
                             {
-                                predictor.Predict(databaseImage, Project.GetTaskPredictionDirectoryPath(Dataset.Name, taskData.Name));
+                                var predictionData = predictor.Predict(databaseImage, Project.GetTaskPredictionDirectoryPath(Dataset.Name, taskData.Name));
+                                if (predictionData != null)
+                                {
+                                    var prediction = accessor.FindPrediction(taskData, databaseImage.FileName);
+                                    prediction.PredictionData = predictionData;
+                                    accessor.SavePrediction(prediction);
+                                }
                                 updateProgress(null, databaseImage.FileName, imageCount);
                                 imageCount++;
                             }
@@ -172,7 +179,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     }
                 };
                 parameters = new DialogParameters();
-                parameters.Add("pmpvm", progressMessageParameter);
+                parameters.Add(ProgressMessageParameter.Key, progressMessageParameter);
                 _dialogService.ShowDialog("ProgressMessageDialog", parameters, result => { });
             }
             finally
@@ -205,7 +212,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 }
             };
             var parameters = new DialogParameters();
-            parameters.Add("pmpvm", progressMessageParameter);
+            parameters.Add(ProgressMessageParameter.Key, progressMessageParameter);
             _dialogService.ShowDialog("ProgressMessageDialog", parameters, result => { });
         }
 
@@ -251,7 +258,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 var parameters = new DialogParameters();
                 var message = new MessageParameter { MessageStyle = MessageStyle.Error };
                 message.Message = _res.GetValue<string>("Strings.ModelingTool.Message.Error.RetrainError");
-                parameters.Add("mpvm", message);
+                parameters.Add(MessageParameter.Key, message);
                 _dialogService.ShowDialog("MessageDialog", parameters, result => { });
                 return;
             }
@@ -284,7 +291,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var parameters = new DialogParameters();
             var message = new MessageParameter { MessageStyle = MessageStyle.Error };
             message.Message = _res.GetValue<string>("Strings.ModelingTool.Message.Error.TrainingNotFinished");
-            parameters.Add("mpvm", message);
+            parameters.Add(MessageParameter.Key, message);
             _dialogService.ShowDialog("MessageDialog", parameters, result => { });
         }
 
@@ -315,7 +322,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     Message = _res.GetValue<string>("Strings.ModelingTool.Message.Error.DeleteTrainingHistoryError"),
                     MessageDetail = exception.ToString()
                 };
-                parameters.Add("mpvm", message);
+                parameters.Add(MessageParameter.Key, message);
                 _dialogService.ShowDialog("MessageDialog", parameters, result => { });
             }
         }

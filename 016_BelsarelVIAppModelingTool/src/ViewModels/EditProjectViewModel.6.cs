@@ -39,7 +39,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // Created outside the try so that the catch can dispose adapters already built when a
             // later one fails.
-            var images = new List<DatasetImageAdapter>();
+            var images = new System.Collections.ObjectModel.ObservableCollection<DatasetImageAdapter>();
             // Captured before the selection is reset, so the same database image can be selected
             // again in the new list.
             var selectedImageId = SelectedImage?.DatabaseImage.Id;
@@ -58,14 +58,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         Message = _resourceReader.GetValue<string>("SwitchImageMessage"),
                         IsIndeterminate = true,
                         Cancellable = false,
-                        Worker = (token, update) =>
-                        {
-                            foreach (var image in databaseImages)
-                            {
-                                images.Add(new DatasetImageAdapter(image, SelectedTaskData!, Project!.GetROIImageProvider()));
-                            }
-                            return Task.CompletedTask;
-                        }
+                        // The adapters with their annotations, their lazy loading and their watcher.
+                        Worker = (token, update) => PrepareDatasetImages(databaseImages, images, token, update)
                     };
                     var parameters = new DialogParameters();
                     parameters.Add("ProgressMessageParameter", message);
@@ -278,8 +272,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 return;
             }
 
-            // RuleBase tasks show only the rule-base tab, and Annotation tasks show only the
-            // annotation tab. All other tasks show annotation and training. The annotation-only
+            // RuleBase tasks show only the rule-base tab, and text-detection tasks (annotated, not
+            // trained) only the annotation tab. All other tasks show annotation and training. The annotation-only
             // mode hides the rule-base and training tabs. With no task selected, the tabs keep
             // their current state.
             var taskCategory = SelectedTaskData.TaskType.GetCategory();
@@ -290,7 +284,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     IsTrainingShow = false;
                     IsRuleBaseShow = !_editProjectModeManager.IsAnnotationOnly;
                     break;
-                case TaskCategory.MachineLearning:
+                case TaskCategory.TextDetection:
                     IsAnnotationShow = true;
                     IsTrainingShow = false;
                     IsRuleBaseShow = false;
@@ -417,11 +411,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             //画面遷移の情報を作る
             var navigationParameters = new NavigationParameters();
-            navigationParameters.Add("SelectedImage", SelectedImage);
+            navigationParameters.Add("DatasetImage", SelectedImage);
             navigationParameters.Add("RuleBaseBlockList", RuleBaseBlockList);
             navigationParameters.Add("UserCustom", AppConfig.UserCustom);
             navigationParameters.Add("ImageSwitcher", _imageSwitcher);
-            navigationParameters.Add("IsEditable", _editProjectModeManager.IsEditable);
+            navigationParameters.Add("IsEditableParameter", _editProjectModeManager.IsEditable);
 
             // Each rule-base type opens its own canvas. Any other type throws.
             var ruleBaseType = SelectedTaskData!.TaskType.ToRuleBaseType();
@@ -484,9 +478,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var navigationParameters = new NavigationParameters();
             navigationParameters.Add("InformationControlIndexer", _informationControlIndexer);
             navigationParameters.Add("TaskConnectionThumbnail", _taskConnectionThumbnail);
-            navigationParameters.Add("TaskImageViewModelList", TaskImageViewModelList);
+            navigationParameters.Add(nameof(InformationControlViewModel.TaskImageViewModels), TaskImageViewModelList);
             navigationParameters.Add("RuleBaseBlockList", RuleBaseBlockList);
-            navigationParameters.Add("IsEditable", _editProjectModeManager.IsEditable);
+            navigationParameters.Add(InformationControlViewModel.IsEditableParameter, _editProjectModeManager.IsEditable);
 
             _regionManager.RequestNavigate(RegionNames.InformationControlContent, "InformationControlView", navigationParameters);
 

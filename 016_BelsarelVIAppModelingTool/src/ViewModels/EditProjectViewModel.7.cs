@@ -270,7 +270,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
                     _dialogService.ShowDialog(nameof(MessageViewModel), dialogParam, (_) => { });
                 }
-            });
+            }, useRandom);
         }
         
         private void ApplyClasss(IList<DatasetImageAdapter> images)

@@ -63,17 +63,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void OnAppClosing(object sender, CancelEventArgs e) => OnClosedProject(sender, e);
 
         /// <summary>
-        /// Predicts the given images again, or with none given the whole selected task.
+        /// Predicts the given images again, or all the dataset's, with the selected task's runtime
+        /// model (RetrainSelectedTask -> RunTraining), then shows the images with their predictions
+        /// (and the evaluation, on its tab).
         /// </summary>
         private void ImagePredictAsync(IList<DatasetImageAdapter> images, bool all)
         {
-            if (all || images == null)
+            RetrainSelectedTask(all ? null : images, true);
+            LoadImages();
+            if (NavigationType == NavigationType.Evaluation)
             {
-                SetupAndExecutePredictTask(SelectedTaskData);
-            }
-            else
-            {
-                ExecuteOnCommandPredictImage();
+                OnSetPredictionInformation(true, SelectedTaskData);
             }
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components;
 using Belsarel.VI.App.Common.Components.Prism.ViewModels;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.Core.Data;
@@ -30,9 +31,19 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         private void SaveTaskProcessingParameters(string taskName) => Project.Save();
 
+        /// <summary>
+        /// The dataset, chosen or changed on disk (its watcher calls this off the UI thread), is read
+        /// again: its images, and the group and comment filter choices that follow them.
+        /// </summary>
         private void SetDatasetParameters()
         {
-            ImageCount = Dataset.ImageCount;
+            _uiDispatcher.Invoke(() =>
+            {
+                ImageCount = Dataset.ImageCount;
+                LoadImages();
+                DoSetFilteredImageGroupNameFilters();
+                DoSetFilteredImageCommentFilters();
+            });
         }
 
         /// <summary>
@@ -40,18 +51,23 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// </summary>
         private Task UpdateDataset(CancellationToken cancellationToken, ProgressMessageParameter.UpdateProgress updateProgress)
         {
-            _uiDispatcher.Invoke(DoSwitchImage);
+            _uiDispatcher.Invoke(LoadImages);
             return Task.CompletedTask;
         }
 
-        // Image loading and refreshing under the names the pieces call them by.
-        private void LoadImages() => DoSwitchImage();
+        // Image loading and refreshing under the names the pieces call them by: the selected task's
+        // images are built again and filtered, so the list keeps none of the disposed ones.
+        private void LoadImages()
+        {
+            DoSwitchImage();
+            ApplyFilter();
+        }
 
-        private void LoadImageViewModels() => DoSwitchImage();
+        private void LoadImageViewModels() => LoadImages();
 
-        private void UpdateImages() => DoSwitchImage();
+        private void UpdateImages() => LoadImages();
 
-        private void RefreshImages() => DoSwitchImage();
+        private void RefreshImages() => LoadImages();
 
         private void RefreshImages(IList<DatasetImageAdapter> images)
         {
@@ -175,7 +191,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             _predictor = null;
         }
 
-        private void PredictImages() => SetupAndExecutePredictTask(SelectedTaskData);
+        private void PredictImages() => ImagePredictAsync(null, true);
 
         private void LoadModels() => UpdateTrainingHistories();
 
@@ -220,13 +236,40 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         // The edit commands of the editor's toolbar.
         private void AnnotationEditExecute() => MoveToDefaultEditTab();
 
+        /// <summary>
+        /// No dialog holds the text-detection settings: they are the task editor's (TaskDataEditor)
+        /// text-detection panel, beside the editing tab (1), the one tab a text-detection task shows.
+        /// </summary>
         private void ShowTextDetectEditViewCommandExecuted() => MoveToDefaultEditTab();
 
         /// <summary>
-        /// The rule-base tab (index 4), where the selected task's blocks are built and its canvas
-        /// is shown on the selected image.
+        /// The preprocessing editor (015 EditPreprocessView) of the selected task on the selected
+        /// image; what it applies to the task is saved and shown on the image.
         /// </summary>
-        private void ShowPreprocessEditViewCommandExecuted() => SelectedTaskEditTabIndex = 4;
+        private void ShowPreprocessEditViewCommandExecuted()
+        {
+            if (SelectedTaskData == null || SelectedImage == null)
+            {
+                return;
+            }
+            var parameters = new DialogParameters
+            {
+                { EditPreprocessViewModel.TaskDataKey, SelectedTaskData },
+                { EditPreprocessViewModel.TargetImageKey, SelectedImage },
+                { EditPreprocessViewModel.ImagesKey, FilteredImages.Cast<IDatasetImage>().ToList() },
+                { EditPreprocessViewModel.ResizeDictionaryKey, TaskDataEditor.ResizeTable },
+                { EditPreprocessViewModel.ApplyHistDictionaryKey, TaskDataEditor.ApplyHistTable },
+            };
+            _dialogService.ShowDialog(nameof(Common.Components.Prism.Views.EditPreprocessView), parameters, result =>
+            {
+                if (result.Result == ButtonResult.OK)
+                {
+                    SaveTaskProcessingParameters(SelectedTaskData.Name);
+                    UpdateTaskDifferenceFilter();
+                    UpdateSelectedImageMat(true);
+                }
+            });
+        }
 
         /// <summary>
         /// The folder the segmentation labels are imported from.
@@ -261,9 +304,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         /// <summary>
         /// Asks for the status to apply (ApplyAnnotationViewModel); the callback reads the chosen
-        /// text under SelectedAnnotationStatusTextKey.
+        /// text under SelectedAnnotationStatusTextKey. useRandom offers the random share of images.
         /// </summary>
-        private void ShowAnnotationStatusDialog(AnnotationStatusMode mode, string selectedKey, Action<IDialogResult> callback)
+        private void ShowAnnotationStatusDialog(AnnotationStatusMode mode, string selectedKey, Action<IDialogResult> callback, bool useRandom = false)
         {
             IEnumerable<string> texts;
             ApplyAnnotationViewModel.ApplyAnnotationType type;
@@ -287,7 +330,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 { ApplyAnnotationViewModel.ApplyAnnotationTypeKey, type },
                 { ApplyAnnotationViewModel.AnnotationStatusTextListKey, texts },
                 { ApplyAnnotationViewModel.SelectedAnnotationStatusTextKey, selectedKey },
-                { ApplyAnnotationViewModel.UseRandomKey, mode == AnnotationStatusMode.TrainFrag },
+                { ApplyAnnotationViewModel.UseRandomKey, useRandom },
             };
             _dialogService.ShowDialog(DialogIds.ApplyAnnotationViewModel, parameters, callback);
         }

@@ -36,12 +36,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private FileEditWatcher DatasetWatcher { get => _datasetEditWatcher; set => _datasetEditWatcher = value; }
         private FileEditWatcher ImageFilesWatcher { get => _trainingImageEditWatcher; set => _trainingImageEditWatcher = value; }
         private LockFile datasetLock { get => _datasetLockFile; set => _datasetLockFile = value; }
+        // The project list's lock of the project's dataset (DatasetLockFileParameter): the dataset lock.
+        private LockFile _saveProjectLock { get => lockFile; set => lockFile = value; }
 
         // Fields the pieces use that no piece declares.
         private LockFile _datasetLockFile;
         private FileEditWatcher _projectFileWatcher;
         private LockFile _userInputLock;
-        private LockFile _saveProjectLock;
 
         // Backing fields of the properties in the pieces.
         private int aog;

@@ -494,7 +494,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             if (lockFile.Lock(false))
                             {
                                 this._datasetLockFile?.Dispose();
-                                this._datasetLockFile = lockFile;
+                                this.lockFile = lockFile;
                                 // Ownership has moved to the field. Clearing the local keeps the
                                 // finally block from disposing the lock just taken.
                                 lockFile = null;
@@ -505,7 +505,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 // dataset, so no lock file is kept for a dataset no longer being
                                 // edited.
                                 this._datasetLockFile?.Dispose();
-                                this._datasetLockFile = null;
+                                this.lockFile = null;
                             }
                         }
                         finally
@@ -964,8 +964,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 // SelectedTaskData.
                 this.MakeProjectConnectionImage();
                 this.MakeTaskConnectionThumbnail();
-                this.FilterImages();
                 this.DatasetImageColumnToGrid();
+                this.FilterImages();
                 this.SubImageMaskMenuParametersUpdate();
 
                 // The image-dependent updates need a selected image.

@@ -28,6 +28,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string DatasetListView = nameof(DatasetListView);
         public const string DatasetView = nameof(Views.EditDatasetView);
         public const string ProjectListView = nameof(ProjectListView);
+        public const string DataSetManagerView = nameof(DataSetManagerView); // the dataset editor, as the project editor opens it
     }
 
     /// <summary>
@@ -65,6 +66,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string ProgressDialog = nameof(ProgressDialog);
         public const string MessageDialogWindow = nameof(ViewModels.MessageDialogWindow);
         public const string EvaluateRuntimeView = nameof(Views.EvaluateRuntimeView);
+
+        // The message dialog as the project editor opens it.
+        public const string WarningDialogView = nameof(WarningDialogView);
+        public const string OkInputMessageDialog = nameof(OkInputMessageDialog);
+        public const string SelectProjectMessageDialog = nameof(SelectProjectMessageDialog);
     }
 
     /// <summary>
@@ -186,7 +192,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public const string ExistsProjectNameMessageKey = nameof(ExistsProjectNameMessageKey);
         public const string ProgressDatasetCloneMessageKey = nameof(ProgressDatasetCloneMessageKey);
         public const string ProgressProjectCloneMessageKey = nameof(ProgressProjectCloneMessageKey);
-        public const string TrainAnnotationTextKey = nameof(TrainAnnotationTextKey);
+        public const string TrainAnnotationTextKey = nameof(Properties.Resources.VALUE_IS_TRAIN); // the train text the status dialog offers
     }
 
     /// <summary>
