@@ -238,9 +238,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         /// <summary>
         /// No dialog holds the text-detection settings: they are the task editor's (TaskDataEditor)
-        /// text-detection panel, beside the editing tab (1), the one tab a text-detection task shows.
+        /// text-detection panel, on the task tab (0).
         /// </summary>
-        private void ShowTextDetectEditViewCommandExecuted() => MoveToDefaultEditTab();
+        private void ShowTextDetectEditViewCommandExecuted() => SelectedTaskEditTabIndex = 0;
 
         /// <summary>
         /// The preprocessing editor (015 EditPreprocessView) of the selected task on the selected
