@@ -340,14 +340,14 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 Directory.CreateDirectory(_packagesDirectoryPath);
             }
 
-            // For each installed package whose folder Packages\<Name>.<Version> exists, point the
-            // matching config path at it. The config is saved only when that path changed, and
-            // packages with other names are ignored.
+            // For each installed package whose folder Packages\<Name>_<Version> (PackageDirName, where
+            // 017 installs it) exists, point the matching config path at it. The config is saved
+            // only when that path changed, and packages with other names are ignored.
             foreach (var package in appConfig.CurrentPackages.Packages)
             {
                 if (appConfig.CurrentPackages.IsInstalled(package))
                 {
-                    var downloadedFilePath = Path.Combine(appConfig.CurrentPackages.PackageDirPath, package.Name + "." + package.Version);
+                    var downloadedFilePath = Path.Combine(appConfig.CurrentPackages.PackageDirPath, package.PackageDirName);
                     if (Directory.Exists(downloadedFilePath))
                     {
                         if (package.Name == winappPackEngine)
