@@ -96,7 +96,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             var dialogParam = new DialogParameters
             {
                 { "ClassNameParameter", _ClassName },
-                { "ClassNamesParameter", TaskData.ClassList }
+                { RenameClassViewModel.ClassDatasParameter, TaskData.ClassList }
             };
             var result = DialogServices.ShowDialog("EditClassNameDialogView", dialogParam);
             // A missing result or anything other than OK leaves the name unchanged.
