@@ -27,9 +27,9 @@ namespace Belsarel.VI.App.Common.Components
         private const string NameIndexSeparator = "_";
         private const string FirstClassSuffix = "_OK";
         private const string SecondClassSuffix = "_NG";
-        private const string TaskNameParameterKey = "TaskName";
-        private const string TaskDataSetParameterKey = "TaskDataSet";
-        private const string IsNewTaskParameterKey = "IsNewTask";
+        private const string TaskNameParameterKey = RenameTaskViewModel.TaskNameParameter;
+        private const string TaskDataSetParameterKey = RenameTaskViewModel.TaskDatasetParameter;
+        private const string IsNewTaskParameterKey = RenameTaskViewModel.AddNewTaskModeKey;
         private const string MessageParameterKey = "MessageParameter";
         private const string TaskNameDialogName = "TaskNameDialog";
         private const string MessageDialogName = "MessageDialog";

@@ -2925,12 +2925,12 @@ namespace Belsarel.VI.App.Common.Components
             // with it.
             var regionManager = ServiceLocator.Current.GetInstance<IRegionManager>();
             var parameters = new NavigationParameters();
-            parameters.Add("taskInspector", this.taskInspector);
-            parameters.Add("taskData", this.TaskData);
-            parameters.Add("sizeType", EditTaskInspectionItemsContentSizeType.Small);
+            parameters.Add("TaskInspector", this.taskInspector);
+            parameters.Add("TaskData", this.TaskData);
+            parameters.Add("ContentSize", EditTaskInspectionItemsContentSizeType.Small);
             // Reports edits to the inspection items back here so the apply bar can show; see
             // ChangeParameters.
-            parameters.Add("changedAction", new Action<bool>(isUpdated => this.ChangeParameters(isUpdated)));
+            parameters.Add("NotifyUpdateParameters", new Action<bool>(isUpdated => this.ChangeParameters(isUpdated)));
             regionManager.RequestNavigate(RegionNames.EditTaskInspectionItems, "EditTaskInspectionItemsView", parameters);
         }
 
@@ -3228,6 +3228,7 @@ namespace Belsarel.VI.App.Common.Components
             }
 
             var parameters = new DialogParameters();
+            parameters.Add("TaskDataSet", this.TaskDataSet);
             DialogServices.ShowDialog("TaskInspectionSettingDialog", parameters);
         }
 

@@ -48,6 +48,7 @@ namespace Belsarel.VI.App.Common.Components
         public const string TaskDataProcessingSettingEditDialog = nameof(TaskDataProcessingSettingEditDialog);
         public const string TaskDataSettingDialog = nameof(TaskDataSettingDialog);
         public const string DifferenceTaskInspectionEditDialog = nameof(DifferenceTaskInspectionEditDialog);
+        public const string TaskInspectionSettingDialog = nameof(TaskInspectionSettingDialog);
     }
 
     /// <summary>

@@ -29,6 +29,7 @@ namespace Belsarel.VI.App.Common.Components.Prism
             RegisterDialog<EditROIWindowView, EditROIWindowViewModel>(containerRegistry, nameof(EditROIWindowView), DialogNames.SelectROISettingInspectBeforeDialog);
             RegisterDialog<EditTemplateImageView, EditTemplateImageViewModel>(containerRegistry, nameof(EditTemplateImageView), DialogNames.DifferenceTaskInspectionEditDialog);
             RegisterDialog<ExplanationMaskView, ExplanationMaskViewModel>(containerRegistry, nameof(ExplanationMaskView));
+            RegisterDialog<EditTaskInspectionsView, EditTaskInspectionsViewModel>(containerRegistry, DialogNames.TaskInspectionSettingDialog);
             RegisterDialog<EditCompositeImageParameterView, EditCompositeImageParameterViewModel>(containerRegistry,
                 nameof(EditCompositeImageParameterView), DialogNames.CompositeImageParameterEditViewModel);
         }

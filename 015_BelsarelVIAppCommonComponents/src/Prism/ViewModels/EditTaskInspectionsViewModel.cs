@@ -5,14 +5,15 @@ using CommonServiceLocator;
 using Belsarel.VI.Core.Prediction.Image;
 using Prism.Mvvm;
 using Prism.Regions;
+using Prism.Services.Dialogs;
 
 namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 {
     /// <summary>
     /// Lists the tasks whose inspectors can be edited. Selecting one shows its rules in the
-    /// EditTaskInspections region.
+    /// EditTaskInspections region. Opened as the task editor's inspection settings dialog too.
     /// </summary>
-    public class EditTaskInspectionsViewModel : BindableBase, INavigationAware
+    public class EditTaskInspectionsViewModel : DialogWindowViewModel, INavigationAware
     {
         private TaskDataSet _taskDataSet;
 
@@ -61,6 +62,16 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 _regionManager = ServiceLocator.Current.GetInstance<IRegionManager>();
             }
             this.TaskDataSet = navigationContext.Parameters.GetValue<TaskDataSet>("TaskDataSet");
+            UpdateTasks();
+        }
+
+        public override void OnDialogOpened(IDialogParameters parameters)
+        {
+            if (parameters is null) throw new ArgumentNullException(nameof(parameters));
+
+            // As a dialog, the rules show in the region of the dialog window's own region manager.
+            _regionManager = RegionManager ?? ServiceLocator.Current.GetInstance<IRegionManager>();
+            this.TaskDataSet = parameters.GetValue<TaskDataSet>("TaskDataSet");
             UpdateTasks();
         }
 
