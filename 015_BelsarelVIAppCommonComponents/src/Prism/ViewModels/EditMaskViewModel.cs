@@ -878,7 +878,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             }
 
             var parameters = new DialogParameters();
-            parameters.Add("FixedMaskEditor", fixedMaskEditor);
+            parameters.Add("EDIT_FIXED_MASK_EDITOR", fixedMaskEditor);
 
             // The dialog name must match the registered dialog, and the parameter key must match
             // the one that dialog reads. The mask is reprocessed only when the edit is confirmed
