@@ -160,8 +160,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
 		/// <summary>
 		/// Backing fields are written directly and each change is raised by hand, so
-		/// ApplyImageFilter runs once at the end instead of once per property. When nimForceChange
-		/// is false, the name filter survives the clear.
+		/// ApplyImageFilter runs once at the end instead of once per property; the group filter goes
+		/// through its property, which also unticks the group boxes. When nimForceChange is false,
+		/// the name filter survives the clear.
 		/// </summary>
 		private void ImageFilterClear(bool nimForceChange)
 		{
@@ -169,17 +170,16 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			RaisePropertyChanged("ClassFilter");
 			if (nimForceChange)
 			{
-				_imageNameFilter = "";
-				RaisePropertyChanged("ImageNameFilter");
+				_imageFileNameFilter = "";
+				RaisePropertyChanged("ImageFileNameFilter");
 			}
 			aop = null;
 			RaisePropertyChanged("DetectStatusTypeFilter");
-			aon = "";
-			RaisePropertyChanged("ImageGroupNameFilters");
+			ImageGroupNameFilter = "";
 			_imageCommentFilter = "";
 			RaisePropertyChanged("ImageCommentFilter");
 			aoz = false;
-			RaisePropertyChanged("ImageFilterClear");
+			RaisePropertyChanged("IsInversionFilter");
 			ApplyImageFilter();
 		}
 
@@ -635,7 +635,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			});
 			EditCommentCommand = new DelegateCommand(delegate
 			{
-				OnApplyComment(SelectedImages.Cast<DatasetImageAdapter>().ToList());
+				EditCommentExecute(SelectedImages.Cast<DatasetImageAdapter>().ToList());
 			}, () => IsEditableDataset).ObservesProperty(() => IsEditableDataset);
 			CopyFilenamesToClipBoardCommand = new DelegateCommand(delegate
 			{
@@ -671,8 +671,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			// initialised before any training or prediction runs.
 			TaskInspector.Initialize(resourceReader.GetValue<string>("InspectorClassName"), resourceReader.GetValue<string>("NetCoreAppVersion"));
 			ScriptTaskInspector.Initialize(resourceReader.GetValue<string>("InspectorClassName"), resourceReader.GetValue<string>("NetCoreAppVersion"));
-			// Every session starts in EditProjectMode.All.
+			// Every session starts in EditProjectMode.All, until OnNavigatedTo hands on the mode the
+			// project list opened it in.
 			_editProjectModeManager = new EditProjectModeManager(EditProjectMode.All);
+			SelectedImages = new List<DatasetImageAdapter>();
 		}
 
 		public void DragOver(IDropInfo? dropInfo)
@@ -802,12 +804,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			// The dialog is prefilled with the first non-empty comment among the selection, or
 			// null when none has one. Mixed comments therefore show only one of them.
 			string text = images.FirstOrDefault((DatasetImageAdapter image) => !string.IsNullOrEmpty(image.Comment))?.Comment;
-			dialogParameters.Add("Comment", text);
+			dialogParameters.Add(EditCommentViewModel.ImageCommentParameter, text);
 			_dialogService.ShowDialog("EditCommentDialog", dialogParameters, delegate(IDialogResult result)
 			{
-				if (result.Result == ButtonResult.OK && result.Parameters != null && result.Parameters.ContainsKey("Comment"))
+				if (result.Result == ButtonResult.OK && result.Parameters != null && result.Parameters.ContainsKey(EditCommentViewModel.ImageCommentParameter))
 				{
-					string comment = result.Parameters.GetValue<string>("Comment");
+					string comment = result.Parameters.GetValue<string>(EditCommentViewModel.ImageCommentParameter);
 					// Counts only images whose comment actually changed. For example, with 5
 					// images selected and 2 already holding the new text, the status reports 3.
 					int num = 0;

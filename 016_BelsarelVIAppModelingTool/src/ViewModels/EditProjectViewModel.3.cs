@@ -202,6 +202,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			}
 
 			_appConfig.EditProjectMode = navigationContext.Parameters.GetValue<EditProjectMode>(ParameterKeys.EditProjectMode);
+			_editProjectModeManager.EditProjectMode = _appConfig.EditProjectMode;
 
 			// 編集 -> 前処理モード or アノテーションプレビューへは更新対象ディレクトリをクリアする
 			// ※作業中のプロジェクト以外から前処理モードへの切り替えも含む

@@ -501,7 +501,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             this.SelectedImage = selectFile;
 
             // The current tab must be read before MoveToDefaultEditTab sets it to 1. Arriving from
-            // tab 3, the training tab, shows a control for returning to the dashboard.
+            // tab 3, the evaluation tab, shows a control for returning to the dashboard.
             var intTab = this.SelectedTaskEditTabIndex;
             MoveToDefaultEditTab();
 
@@ -517,10 +517,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// </summary>
         private void OnBackToDashboard()
         {
-            // The field is set directly, so the change notification for SelectedTabIndex is raised
-            // by hand.
-            aog = 3;
-            RaisePropertyChanged("SelectedTabIndex");
+            // Back to the evaluation tab, whose change also clears this command and hides its button.
+            SelectedTaskEditTabIndex = 3;
         }
 
         /// <summary>

@@ -190,7 +190,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 var parameter = new ProgressMessageParameter
                 {
                     Message = string.Format(CultureInfo.CurrentCulture, DialogMessageService.GetValue<string>("ApplyAllMessage"), ""),
-                    MessageDetail = images[0].FileName,
+                    MessageDetail = images.FirstOrDefault()?.FileName,
                     IsIndeterminate = false,
                     MaxValue = images.Count,
                     Cancellable = false,
@@ -298,7 +298,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 var parameter = new ProgressMessageParameter
                 {
                     Message = string.Format(CultureInfo.CurrentCulture, DialogMessageService.GetValue<string>("ApplyAllMessage"), ""),
-                    MessageDetail = images[0].FileName,
+                    MessageDetail = images.FirstOrDefault()?.FileName,
                     IsIndeterminate = false,
                     MaxValue = images.Count,
                     Cancellable = false,
@@ -374,7 +374,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var parameter = new ProgressMessageParameter
             {
                 Message = string.Format(CultureInfo.CurrentCulture, DialogMessageService.GetValue<string>("ApplyAllMessage"), ""),
-                MessageDetail = images[0].FileName,
+                MessageDetail = images.FirstOrDefault()?.FileName,
                 IsIndeterminate = false,
                 MaxValue = images.Count,
                 Cancellable = false,

@@ -345,7 +345,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         }
 
         // Task and check-state events under the names the main piece subscribes them by.
-        private void TaskDataSet_TasksUpdated(object sender, UpdateTaskEventArgs e) => CurrentTaskChanged(sender, e);
+        // The task list binds the plain TaskDataSet.Tasks, so its view is refreshed to show added,
+        // removed and renamed tasks.
+        private void TaskDataSet_TasksUpdated(object sender, UpdateTaskEventArgs e)
+        {
+            CurrentTaskChanged(sender, e);
+            _uiDispatcher.Invoke(() => System.Windows.Data.CollectionViewSource.GetDefaultView(TaskDataSet?.Tasks)?.Refresh());
+        }
 
         private void ImageGroupFilterCheckStates_CheckStateChanged(object sender, EventArgs e) => ExecuteUpdateImageGroupFilter(sender, e);
 
