@@ -246,6 +246,9 @@ namespace Belsarel.VI.App.Common.Components
             {
                 if (s is TaskDashboardCanvas dashboard)
                 {
+                    // The images shown start as all of the prediction's, for every task type; the
+                    // summaries (segmentation, detection, classification) narrow them when they page.
+                    dashboard.DashboardDatasetImages = (e.NewValue as PredictionInformation)?.DatasetImages;
                     // Dashboardを読込
                     dashboard.TaskDashboardPreset();
 

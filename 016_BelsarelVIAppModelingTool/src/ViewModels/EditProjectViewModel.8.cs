@@ -28,7 +28,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private async void ExportReport()
         {
             // 登録画像枚数と学習タスク情報がとれていれば、処理を続ける
-            if (this.SelectedTaskData != null && this.DashboardDatasetImages.Count != 0)
+            // The dashboard hands on its prediction's images, narrowed by its summary where it has
+            // one; before it has shown a prediction there is nothing to report.
+            if (this.SelectedTaskData != null && this.PredictionInformation != null && this.DashboardDatasetImages?.Count > 0)
             {
                 try
                 {

@@ -116,7 +116,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 								trainingDirectoryPath => NotifyTrainingDirectoryCreated(trainingDirectoryPath));
 							trainingTask = task;
 							targetTrainingTask = Project.TrainingManager.CurrentTasks.FirstOrDefault(current => current.TaskData.Name == targetTaskName);
-							await task.ConfigureAwait(false);
+							// The dialog's Cancel stops this task's training; the worker then waits for it to end.
+							var trainingManager = Project.TrainingManager;
+							using (token.Register(() => _ = trainingManager.StopTrainingAsync(targetTaskName)))
+							{
+								await task.ConfigureAwait(false);
+							}
 
 						}
 						catch (OperationCanceledException ex)

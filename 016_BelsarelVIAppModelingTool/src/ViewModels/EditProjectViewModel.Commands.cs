@@ -78,10 +78,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         }
 
         /// <summary>
-        /// Back to the workspace, which shows the project list with this project selected.
+        /// Back to the workspace, which shows the project list with this project selected. The
+        /// project is saved first, as leaving for the dataset editor does: leaving clears it.
         /// </summary>
         private void ShowProjectListView()
         {
+            OnPreConfirmation();
             var parameters = new NavigationParameters
             {
                 { WorkspaceViewModel.NavigateViewModelParameter, nameof(ProjectListViewModel) },

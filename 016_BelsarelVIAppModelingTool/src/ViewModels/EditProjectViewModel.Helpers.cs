@@ -27,9 +27,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             set => _activeImageOriginalFilePath = value;
         }
 
-        private void SaveProjectToDisk() => Project.Save();
+        // Saved through OnPreConfirmation, which stops the project-file watcher during the save, so
+        // the editor's own save is not taken for a change from outside (reload, first task).
+        private void SaveProjectToDisk() => OnPreConfirmation();
 
-        private void SaveTaskProcessingParameters(string taskName) => Project.Save();
+        private void SaveTaskProcessingParameters(string taskName) => OnPreConfirmation();
 
         /// <summary>
         /// The dataset, chosen or changed on disk (its watcher calls this off the UI thread), is read
