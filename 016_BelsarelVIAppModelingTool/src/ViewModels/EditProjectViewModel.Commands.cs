@@ -100,10 +100,24 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var parameters = new DialogParameters
             {
                 { Project.RuntimeProjectParameter, Project },
-                { EvaluateRuntimeViewModel.IsLockedDatasetParameter, !IsEditableDataset },
+                // The evaluation reads it as "the caller holds the dataset lock", which the editor does
+                // exactly while its dataset is editable.
+                { EvaluateRuntimeViewModel.IsLockedDatasetParameter, IsEditableDataset },
                 { EvaluateRuntimeViewModel.IsEditableParameter, EditProjectModeManager.IsEditable },
             };
-            _dialogService.ShowDialog(DialogNames.EvaluateRuntimeView, parameters, result => { });
+            _dialogService.ShowDialog(DialogNames.EvaluateRuntimeView, parameters, result =>
+            {
+                // OK: the evaluation kept its edits as the project's new task set. The editor takes
+                // it up, with the same task selected, and saves it.
+                if (result.Result == ButtonResult.OK)
+                {
+                    var taskName = SelectedTaskData?.Name;
+                    TaskDataSet = null;
+                    TaskDataSet = Project.TaskDataSet;
+                    SelectedTaskData = TaskDataSet.Tasks.FirstOrDefault(task => task.Name == taskName);
+                    OnPreConfirmation();
+                }
+            });
         }
 
         private void CopyFilenamesToClipboard(IList<DatasetImageAdapter> images)
