@@ -78,10 +78,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         }
 
         /// <summary>
-        /// Back to the workspace, which shows the project list with this project selected.
+        /// Back to the workspace, which shows the project list with this project selected. The
+        /// project is saved first, as leaving for the dataset editor does: leaving clears it.
         /// </summary>
         private void ShowProjectListView()
         {
+            OnPreConfirmation();
             var parameters = new NavigationParameters
             {
                 { WorkspaceViewModel.NavigateViewModelParameter, nameof(ProjectListViewModel) },
@@ -98,10 +100,24 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var parameters = new DialogParameters
             {
                 { Project.RuntimeProjectParameter, Project },
-                { EvaluateRuntimeViewModel.IsLockedDatasetParameter, !IsEditableDataset },
+                // The evaluation reads it as "the caller holds the dataset lock", which the editor does
+                // exactly while its dataset is editable.
+                { EvaluateRuntimeViewModel.IsLockedDatasetParameter, IsEditableDataset },
                 { EvaluateRuntimeViewModel.IsEditableParameter, EditProjectModeManager.IsEditable },
             };
-            _dialogService.ShowDialog(DialogNames.EvaluateRuntimeView, parameters, result => { });
+            _dialogService.ShowDialog(DialogNames.EvaluateRuntimeView, parameters, result =>
+            {
+                // OK: the evaluation kept its edits as the project's new task set. The editor takes
+                // it up, with the same task selected, and saves it.
+                if (result.Result == ButtonResult.OK)
+                {
+                    var taskName = SelectedTaskData?.Name;
+                    TaskDataSet = null;
+                    TaskDataSet = Project.TaskDataSet;
+                    SelectedTaskData = TaskDataSet.Tasks.FirstOrDefault(task => task.Name == taskName);
+                    OnPreConfirmation();
+                }
+            });
         }
 
         private void CopyFilenamesToClipboard(IList<DatasetImageAdapter> images)
