@@ -46,6 +46,21 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         }
 
         [Fact]
+        public void RenamedDatasetAndRemovedProjectLeaveNoDatabaseFileOpen()
+        {
+            using var folder = new TestFolder();
+            var (workspace, dataset, project, task) = CreateClassificationProject(folder);
+            Annotate(project, task, dataset.Images.First(), "OK");
+
+            // On Windows an open file can neither be moved nor deleted: the databases must be closed.
+            workspace.RemoveProject(project);
+            dataset.Rename("renamed");
+
+            var openFiles = new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Select(fd => fd.LinkTarget ?? "");
+            Assert.DoesNotContain(openFiles, target => target.StartsWith(folder.Path));
+        }
+
+        [Fact]
         public void AnnotationsAreSavedReadBackAndAClassRenamedInAnnotationsAndPredictions()
         {
             using var folder = new TestFolder();

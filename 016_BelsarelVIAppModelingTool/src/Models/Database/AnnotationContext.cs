@@ -125,7 +125,7 @@ namespace Belsarel.VI.App.ModelingTool.Models.Database
             // Lazy-loading proxies need navigation properties to be virtual, as they are in these
             // entities.
             optionsBuilder.UseLazyLoadingProxies()
-                          .UseSqlite("Data Source=" + DatabaseFilePath);
+                          .UseSqlite("Data Source=" + DatabaseFilePath + ";Pooling=False");
         }
 
         #endregion Protected Methods

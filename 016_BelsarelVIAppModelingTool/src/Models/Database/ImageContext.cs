@@ -100,7 +100,7 @@ namespace Belsarel.VI.App.ModelingTool.Models.Database
             base.OnConfiguring(optionsBuilder);
             // Lazy-loading proxies need the virtual navigations on ImageGroupRelationEntity.
             optionsBuilder.UseLazyLoadingProxies()
-                          .UseSqlite("Data Source=" + DatabaseFilePath);
+                          .UseSqlite("Data Source=" + DatabaseFilePath + ";Pooling=False");
         }
     }
 }

@@ -116,7 +116,7 @@ namespace Belsarel.VI.App.ModelingTool.Models.Database
 
             // Lazy-loading proxies load navigations on first access, which requires them to be
             // virtual.
-            optionsBuilder.UseLazyLoadingProxies().UseSqlite($"Data Source={DatabaseFilePath}");
+            optionsBuilder.UseLazyLoadingProxies().UseSqlite($"Data Source={DatabaseFilePath};Pooling=False");
         }
     }
 }
