@@ -125,10 +125,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 this.SetProperty(ref this.selectedImageDirectoryPath, value);
                 // A null or empty path is ignored. A directory is imported as a single dropped
-                // entry.
+                // entry. The path is cleared once handled, so picking the same folder again (this
+                // view model serves every dataset) imports it again.
                 if (!string.IsNullOrEmpty(value))
                 {
                     this.ImportImages(new List<string> { value });
+                    this.SelectedImageDirectoryPath = null;
                 }
             }
         }
@@ -704,7 +706,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             this.UpdateThumbnailImageCommand = new DelegateCommand<DatabaseImage>(this.updateThumbnailImageExecute);
             this.ClearFilterCommand = new DelegateCommand(this.clearFilterExecute);
 
-            this.ImageCaptureCommand = new DelegateCommand(this.imageCaptureExecute);
+            // Capture needs the device manager that a running capture loop comes with.
+            this.ImageCaptureCommand = new DelegateCommand(this.imageCaptureExecute, () => this.ImagingDeviceManager != null).ObservesProperty(() => this.ImagingDeviceManager);
             this.ImportSelectedCaptureImageCommand = new DelegateCommand(this.importSelectedCaptureImageExecute);
             this.OpenSelectedCaptureImageCommand = new DelegateCommand(this.openSelectedCaptureImageExecute);
             this.RemoveSelectedCaptureImageCommand = new DelegateCommand(this.removeSelectedCaptureImageExecute);
@@ -865,16 +868,16 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 {
                     // Handshake with the capture loop. Setting IsRequestedCaptureImage makes the
                     // loop clone its next frame into captureImage, but only while that field is
-                    // null. This polls every 100 ms until that happens and has no other exit, so
-                    // the wait lasts as long as no frame arrives.
-                    while (this.captureImage == null)
+                    // null. This polls every 100 ms until that happens or the loop has ended
+                    // (capture stopped or failed); then nothing is saved.
+                    while (this.captureImage == null && this.captureTask?.IsCompleted == false)
                     {
                         Thread.Sleep(100);
                     }
 
                     try
                     {
-                        if (Directory.Exists(this.imageTempDirectoryPath))
+                        if (this.captureImage != null && Directory.Exists(this.imageTempDirectoryPath))
                         {
                             LogManager.Logger.Debug("一時画像保存開始。");
 
