@@ -154,8 +154,8 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
         {
             var dialogParams = new DialogParameters
             {
-                { "CreateConfigFileNameParameter", ResourceReader.GetValue<string>("EditAppConfigCreateDialogDefaultText") },
-                { "CreateConfigExplanationParameter", isCopy ?
+                { CreateAppConfigViewModel.TitleParameter, ResourceReader.GetValue<string>("EditAppConfigCreateDialogDefaultText") },
+                { CreateAppConfigViewModel.ShowMessageParameter, isCopy ?
                     ResourceReader.GetValue<string>("EditAppConfigCreateDialogCopyExplanation") : ResourceReader.GetValue<string>("EditAppConfigCreateDialogCreateExplanation") }
             };
 
