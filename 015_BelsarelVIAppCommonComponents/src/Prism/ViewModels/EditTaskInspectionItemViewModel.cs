@@ -115,10 +115,10 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             // calls back into the parent.
             IsEnabled = _inspectionItem.IsEnabled;
             MatchedValue = _inspectionItem.MatchedValue;
-            // These flags choose the condition type AppendCondition creates. Alignment counts as
-            // segmentation here.
-            IsSegmentation = taskData.TaskType == TaskType.Segmentation || taskData.TaskType == TaskType.AnomalyDetection || taskData.TaskType == TaskType.Alignment;
-            IsClassification = taskData.TaskType == TaskType.Detection;
+            // These flags choose the condition type AppendCondition creates, the kinds TaskData's
+            // default inspector gives each task type; with none set the view offers no append.
+            IsSegmentation = taskData.TaskType == TaskType.Segmentation || taskData.TaskType == TaskType.AnomalyDetection || taskData.TaskType == TaskType.ScoreMapProcessing;
+            IsClassification = taskData.TaskType == TaskType.Classification || taskData.TaskType == TaskType.LuminanceClassification;
             IsShapeExtraction = taskData.TaskType == TaskType.ShapeExtraction;
             IsTextDetection = taskData.TaskType == TaskType.TextDetection;
             _notifyUpdateParameters = notifyUpdateParameters;
@@ -182,7 +182,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             }
             else
             {
-                // Other task types have no condition type, so appending to them throws.
+                // Other task types have no condition type; the view does not offer appending.
                 throw new NotImplementedException();
             }
             _inspectionItem.AppendCondition(condition);

@@ -211,9 +211,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             {
                 case TaskType.Segmentation:
                 case TaskType.AnomalyDetection:
+                case TaskType.ScoreMapProcessing:
                     item.AppendCondition(new SegmentationInspectionItemCondition());
                     break;
-                case TaskType.Detection:
+                case TaskType.Classification:
+                case TaskType.LuminanceClassification:
                     // Throws if the task has no class names.
                     item.AppendCondition(new ClassificationInspectionItemCondition { ClassName = TaskData.ClassNames.First() });
                     break;
