@@ -134,6 +134,12 @@ namespace Belsarel.VI.App.ModelingTool.Views {
                             sender.CaptureImageSource = null;
                             sender.RealTimeViewSource = null;
                             sender.CaptureImageSourceForRegion = null;
+
+                            // The capture loop holds the runtime it started with, which a reload
+                            // disposes, so a new runtime restarts capture while in standby.
+                            if (sender.IsImagingStandBy) {
+                                sender.StartCaptureAsync();
+                            }
                         }));
 
         /// <summary>
