@@ -1128,6 +1128,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             UpdateScriptCommand = new DelegateCommand<CodeTextEditor>(UpdateScript);
             PrevItemChangedCommand = new DelegateCommand(PrevItemChanged);
             NextItemChangedCommand = new DelegateCommand(NextItemChanged);
+            CopyFilenameToClipBoardCommand = new DelegateCommand(CopyFilenameToClipBoard);
             LoadedEditorCommand = new DelegateCommand<RoslynCodeEditor>(LoadedEditor);
             SaveScriptCommand = new DelegateCommand<CodeTextEditor>(SaveScript);
             RevertFixedScriptParameterCommand = new DelegateCommand(RevertFixedScriptParameter);
@@ -1762,15 +1763,19 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     TaskDataSet.RuntimeDeviceConfigs.Remove(targetConfig);
                 }
 
-                // Removing the config in use makes the next reload fall back to the default
-                // config.
-                if (TaskDataSet.UseRuntimeDeviceConfigName == SelectedRuntimeDeviceConfigName)
+                // Removing the config in use, stored or chosen, makes the next reload fall back
+                // to the default config.
+                var removedName = SelectedRuntimeDeviceConfigName;
+                if (TaskDataSet.UseRuntimeDeviceConfigName == removedName)
                 {
                     TaskDataSet.UseRuntimeDeviceConfigName = null;
-                    UseRuntimeDeviceConfigName = _deviceDefaultConfigName;
                 }
 
                 SetRuntimeDeviceConfig();
+                if (UseRuntimeDeviceConfigName == removedName)
+                {
+                    UseRuntimeDeviceConfigName = _deviceDefaultConfigName;
+                }
             });
         }
 
@@ -1787,8 +1792,20 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 }
 
                 var targetConfig = TaskDataSet.RuntimeDeviceConfigs.First(target => target.Name == SelectedRuntimeDeviceConfigName);
+                var oldName = targetConfig.Name;
                 targetConfig.Name = result.Parameters.GetValue<string>("NameParameter");
+                // The in-use name, stored or chosen, follows the renamed config.
+                if (TaskDataSet.UseRuntimeDeviceConfigName == oldName)
+                {
+                    TaskDataSet.UseRuntimeDeviceConfigName = targetConfig.Name;
+                }
+
                 SetRuntimeDeviceConfig();
+                if (UseRuntimeDeviceConfigName == oldName)
+                {
+                    UseRuntimeDeviceConfigName = targetConfig.Name;
+                }
+
                 // Reselected by the new name after the list rebuild resets the selection.
                 SelectedRuntimeDeviceConfigName = targetConfig.Name;
             });
@@ -2125,6 +2142,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             var index = (nextIndex >= FilteredImages.Count) ? 0 : nextIndex;
 
             SelectedImage = FilteredImages[index];
+        }
+
+        private void CopyFilenameToClipBoard()
+        {
+            if (SelectedImage == null)
+            {
+                return;
+            }
+
+            // The selected image's file name, as the project editor's copy command writes it.
+            System.Windows.Clipboard.SetText(SelectedImage.FileName);
         }
 
         private void LoadedEditor(RoslynCodeEditor editor)
