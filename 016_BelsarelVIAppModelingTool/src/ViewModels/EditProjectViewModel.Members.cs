@@ -46,7 +46,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         // Backing fields of the properties in the pieces.
         private int aog;
-        private string aon;
         private DetectStatus? aop;
         private bool aoq;
         private string aor;
