@@ -48,6 +48,13 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.ImageProcessing
                 { ImageProcessingMethod.Dithering, dictionary.GetValue<string>("ImageProcessingMethodText_Dithering") },
                 { ImageProcessingMethod.GammaCorrection, dictionary.GetValue<string>("ImageProcessingMethodText_GammaCorrection") },
                 { ImageProcessingMethod.HistogramEqualization, dictionary.GetValue<string>("ImageProcessingMethodText_HistogramEqualization") },
+                { ImageProcessingMethod.Input, dictionary.GetValue<string>("ImageProcessingMethodText_Input") },
+                { ImageProcessingMethod.ContrastSmoothing, dictionary.GetValue<string>("ImageProcessingMethodText_ContrastSmoothing") },
+                { ImageProcessingMethod.BinarizationAdaptive, dictionary.GetValue<string>("ImageProcessingMethodText_BinarizationAdaptive") },
+                { ImageProcessingMethod.Grayscale, dictionary.GetValue<string>("ImageProcessingMethodText_Grayscale") },
+                { ImageProcessingMethod.Blob, dictionary.GetValue<string>("ImageProcessingMethodText_Blob") },
+                { ImageProcessingMethod.Fill, dictionary.GetValue<string>("ImageProcessingMethodText_Fill") },
+                { ImageProcessingMethod.BrightnessAndContrast, dictionary.GetValue<string>("ImageProcessingMethodText_BrightnessAndContrast") },
             };
         }
 

@@ -92,6 +92,54 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.ScoreMapProcessing
 				{
 					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.K_Means,
 					resourceDictionaryReader.GetValue<string>(ebh(53225))
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Input,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Input")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Gaussian,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Gaussian")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Median,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Median")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Mean,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Mean")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Bilateral,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Bilateral")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Prewitt,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Prewitt")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Opening,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Opening")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Closing,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Closing")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.BinarizationAdaptive,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_BinarizationAdaptive")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Blob,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Blob")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Fill,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Fill")
+				},
+				{
+					Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod.Resize,
+					resourceDictionaryReader.GetValue<string>("ScoreMapProcessingMethodText_Resize")
 				}
 			};
 		}

@@ -41,6 +41,18 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.ShapeExtraction
                 { ShapeExtractionMethod.ParticleShape, reader.GetValue<string>("ShapeExtraction_ParticleShape") },
                 { ShapeExtractionMethod.ReducedLengthShape, reader.GetValue<string>("ShapeExtraction_ReducedLengthShape") },
                 { ShapeExtractionMethod.ReinforcedShape, reader.GetValue<string>("ShapeExtraction_ReinforcedShape") },
+                { ShapeExtractionMethod.InputContour, reader.GetValue<string>("ShapeExtraction_InputContour") },
+                { ShapeExtractionMethod.Area, reader.GetValue<string>("ShapeExtraction_Area") },
+                { ShapeExtractionMethod.ContourLength, reader.GetValue<string>("ShapeExtraction_ContourLength") },
+                { ShapeExtractionMethod.Holes, reader.GetValue<string>("ShapeExtraction_Holes") },
+                { ShapeExtractionMethod.Roundness, reader.GetValue<string>("ShapeExtraction_Roundness") },
+                { ShapeExtractionMethod.Circularity, reader.GetValue<string>("ShapeExtraction_Circularity") },
+                { ShapeExtractionMethod.Linearity, reader.GetValue<string>("ShapeExtraction_Linearity") },
+                { ShapeExtractionMethod.ConvexHull, reader.GetValue<string>("ShapeExtraction_ConvexHull") },
+                { ShapeExtractionMethod.LineLength, reader.GetValue<string>("ShapeExtraction_LineLength") },
+                { ShapeExtractionMethod.PolygonApproximation, reader.GetValue<string>("ShapeExtraction_PolygonApproximation") },
+                { ShapeExtractionMethod.FarthestDistance, reader.GetValue<string>("ShapeExtraction_FarthestDistance") },
+                { ShapeExtractionMethod.LineSlope, reader.GetValue<string>("ShapeExtraction_LineSlope") },
             };
         }
 
