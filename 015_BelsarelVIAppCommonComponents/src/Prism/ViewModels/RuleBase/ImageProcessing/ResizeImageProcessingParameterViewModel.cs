@@ -77,8 +77,8 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ImageProce
         }
 
         /// <summary>
-        /// Maps "2" to 2, "1/2" to -2, "1/4" to -4 and "1/8" to -8. An empty string gives null, and
-        /// any text not listed gives 1.
+        /// Maps "2" to -2 and each "1/n" to n, so "1/4" gives 4, as ResizeImageProcessing reads
+        /// them and SetText shows them. An empty string gives null, and any text not listed gives 1.
         /// </summary>
         private static int? ToResizeSize(string s)
         {
@@ -87,25 +87,21 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ImageProce
                 case "":
                     return null;
                 case "2":
-                    return 2;
-                case "4":
-                    return 4;
-                case "8":
-                    return 8;
-                case "16":
-                    return 16;
-                case "32":
-                    return 32;
-                case "64":
-                    return 64;
-                case "128":
-                    return 128;
-                case "1/2":
                     return -2;
+                case "1/2":
+                    return 2;
                 case "1/4":
-                    return -4;
+                    return 4;
                 case "1/8":
-                    return -8;
+                    return 8;
+                case "1/16":
+                    return 16;
+                case "1/32":
+                    return 32;
+                case "1/64":
+                    return 64;
+                case "1/128":
+                    return 128;
             }
 
             return 1;

@@ -45,7 +45,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
         private const string Magnify = "-";
 
         /// <summary>
-        /// Converts the display text to the stored size. 1 means unchanged, "1/16" to "1/128" give
+        /// Converts the display text to the stored size. 1 means unchanged, "⅛" to "1/128" give
         /// their denominators, and "×2", "×4" and "×8" give negative values. Any text not listed
         /// gives 1.
         /// </summary>
@@ -54,9 +54,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
             int? size;
             switch (magnificationText)
             {
-                case "⅛": size = 2; break;
+                case "⅛": size = 8; break;
                 case "¼": size = 4; break;
-                case "½": size = 8; break;
+                case "½": size = 2; break;
                 case "1/16": size = 16; break;
                 case "1/32": size = 32; break;
                 case "1/64": size = 64; break;
@@ -85,28 +85,12 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
         }
 
         /// <summary>
-        /// Turns a stored size back into display text. Null and 1 both give "Same", a positive size
-        /// such as 32 gives "1/32", and a negative size gives its magnitude only, e.g. -4 gives
-        /// "4".
+        /// Turns a stored size back into the ResizeList entry that gives it, e.g. 32 gives "1/32"
+        /// and -4 gives "×4". Null, and a size no entry gives, show "Same".
         /// </summary>
         private void SetResizeText(int? sizeParameter)
         {
-            switch (sizeParameter)
-            {
-                case null:
-                case 1:
-                    ResizeText = "Same";
-                    return;
-                default:
-                    if (sizeParameter.Value > 0)
-                    {
-                        ResizeText = "1/" + sizeParameter.ToString();
-                        return;
-                    }
-                    var magnification = -sizeParameter.Value;
-                    ResizeText = magnification.ToString();
-                    break;
-            }
+            ResizeText = ResizeList.FirstOrDefault(text => CountSizeFromText(text) == sizeParameter) ?? "Same";
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
             }
         }
 
-        public List<int> MinLengthList { get; } = new() { 0, 10, 50, 100, 500, 1000, 5000 };
+        public List<double> MinLengthList { get; } = new() { 0, 10, 50, 100, 500, 1000, 5000 };
 
         public List<string> MaxLengthList { get; } = new()
         {
