@@ -246,9 +246,10 @@ namespace Belsarel.VI.App.Common.Components
             {
                 if (s is TaskDashboardCanvas dashboard)
                 {
-                    // The images shown start as all of the prediction's, for every task type; the
-                    // summaries (segmentation, detection, classification) narrow them when they page.
-                    dashboard.DashboardDatasetImages = (e.NewValue as PredictionInformation)?.DatasetImages;
+                    // The images shown start as those of the prediction's that have a prediction, for
+                    // every task type; the summaries (segmentation, detection, classification) narrow
+                    // them when they page.
+                    dashboard.DashboardDatasetImages = (e.NewValue as PredictionInformation)?.DatasetImages.Where(i => i.PredictionData is not null).ToList();
                     // Dashboardを読込
                     dashboard.TaskDashboardPreset();
 

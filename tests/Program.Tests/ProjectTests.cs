@@ -4,6 +4,8 @@ using System.Linq;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.App.ModelingTool.ViewModels;
+using Belsarel.VI.Core.Data.OpenCv;
+using Belsarel.VI.Core.Prediction.Image.Preprocessing;
 
 namespace Belsarel.VI.App.ModelingTool.Tests
 {
@@ -86,6 +88,20 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             var prediction = (ClassificationPredictionData)reread.PredictionData;
             Assert.Equal("Bad", prediction.Regions.Single().BestClassName);
             Assert.Equal(0.9, prediction.Regions.Single().ClassScores["Bad"]);
+        }
+
+        [Fact]
+        public void AFixedMaskSavedUnderTheTasksPathWithoutExtensionIsReadBackByTheMaskProcessor()
+        {
+            using var folder = new TestFolder();
+            var (_, _, project, task) = CreateClassificationProject(folder);
+            var path = project.GetTaskFixedMaskTemplateImageFilePath(task.Name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+
+            using (var mask = OpenCvImage.CreateGrayRectangle(32, 24, 255)) mask.SaveImage(path);
+
+            using var processor = new MaskFixedProcessor(path);
+            Assert.Equal((32, 24), (processor.MaskFixedImage.Width, processor.MaskFixedImage.Height));
         }
     }
 }

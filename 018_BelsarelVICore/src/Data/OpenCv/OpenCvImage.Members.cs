@@ -843,11 +843,12 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Cv.Cv2.FillPoly(Mat, polygons.Where(p => p.Length > 0).ToArray(), ToScalar(color, Mat));
         }
 
-        /// <summary>Writes the image in the format of the file's extension.</summary>
+        /// <summary>Writes the image in the format of the file's extension, PNG for a path without one.</summary>
         public void SaveImage(string filePath)
         {
             if (filePath == null) throw new ArgumentNullException(nameof(filePath));
-            File.WriteAllBytes(filePath, ToBytes(Path.GetExtension(filePath)));
+            var extension = Path.GetExtension(filePath);
+            File.WriteAllBytes(filePath, ToBytes(extension.Length == 0 ? ".png" : extension));
         }
 
         #endregion
