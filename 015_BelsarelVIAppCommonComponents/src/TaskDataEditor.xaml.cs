@@ -3230,6 +3230,11 @@ namespace Belsarel.VI.App.Common.Components
             var parameters = new DialogParameters();
             parameters.Add("TaskDataSet", this.TaskDataSet);
             DialogServices.ShowDialog("TaskInspectionSettingDialog", parameters);
+
+            // The dialog edits the tasks' own inspectors, so the clone and the items view are
+            // taken up again as in UpdateClassEventHandler.
+            this.CloneTaskInspector();
+            this.NavigateTaskInspectionItems();
         }
 
         private void OnApplyParentMinAreaButtonClick(object sender, RoutedEventArgs e)

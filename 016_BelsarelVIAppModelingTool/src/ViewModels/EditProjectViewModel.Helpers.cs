@@ -266,6 +266,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 if (result.Result == ButtonResult.OK)
                 {
+                    // The task editor panel (TaskDataEditor) listens to this and reloads the
+                    // task's values, so its next Apply keeps them.
+                    SelectedTaskData.CallProcessingParametersValueUpdatedEvent(false);
                     SaveTaskProcessingParameters(SelectedTaskData.Name);
                     UpdateTaskDifferenceFilter();
                     UpdateSelectedImageMat(true);

@@ -48,7 +48,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private int aog;
         private DetectStatus? aop;
         private bool aoq;
-        private string aor;
+        private string aor = "";
         private IEnumerable<string> aos;
         private IEnumerable<string> aow;
         private IEnumerable<string> aox;
