@@ -289,6 +289,7 @@ namespace Belsarel.VI.App.Common.Components
                         rb.ClassedBoundingBoxes = classBoundingBoxes;
 
                         UpdateStatusView();
+                        SyncSelectClassValues();
                         SetCursorColor(EditImage.TaskData.GetClassColors(), rt);
 
                         rb.CanvasScale = ScrollWheelViewer.Scale;

@@ -791,6 +791,8 @@ namespace Belsarel.VI.App.Common.Components
 				// Capturing the mouse keeps move and release events arriving when a fast drag
 				// leaves the box.
 				uIElement.CaptureMouse();
+				// Handled, or the editor's AddBoxCanvas would start a new box and take the capture.
+				e.Handled = true;
 				IsSelected = true;
 				// Selection is reported on press, while BoundingBoxValueChanged fires only on
 				// release. Listeners therefore see one change per drag, not one per move.
@@ -852,6 +854,7 @@ namespace Belsarel.VI.App.Common.Components
 			{
 				IsBoxEditSize = true;
 				uIElement.CaptureMouse();
+				e.Handled = true;
 			}
 		}
 

@@ -514,6 +514,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             // A clone again, so the kept default survives this and later reverts and is disposed
             // only at close.
             this.TemplateImage = this.defaultTemplateImage?.Clone();
+            this.previewConstituteImages = this.defaultConstituteImages;
             // The items are rebuilt from the same dataset images, restoring the checks the dialog
             // opened with.
             this.Images = CreateViewDatasetImages(this.Images.Select(data => data.DatasetImage).ToList(), this.defaultConstituteImages);
@@ -537,7 +538,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             // The caller receives ownership of this template instance.
             result.Parameters.Add(TemplateImageKey, this.TemplateImage);
             // These are the files of the last generated template, or the opening list if none was
-            // generated.
+            // generated since opening or the last Revert.
             result.Parameters.Add(ConstituteImagesKey, this.previewConstituteImages);
             Close(result);
         }
