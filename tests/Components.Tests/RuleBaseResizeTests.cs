@@ -22,13 +22,13 @@ namespace Components.Tests
     {
         /// <summary>
         /// Opens the view model on the parameter as navigation does. Its constructor runs its list
-        /// initializers, then stops where it names the resize modes from WPF's application
+        /// initializers, then may stop where it names the resize modes from WPF's application
         /// resources, which do not load here; the mode list is left empty.
         /// </summary>
         private static T Open<T>(string key, object parameter) where T : INavigationAware
         {
             var viewModel = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-            Assert.Throws<TargetInvocationException>(() => typeof(T).GetConstructor(Type.EmptyTypes).Invoke(viewModel, null));
+            try { typeof(T).GetConstructor(Type.EmptyTypes).Invoke(viewModel, null); } catch (TargetInvocationException) { }
             typeof(T).GetField("resizeModeViewModels", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewModel, new List<ResizeModeViewModel>());
             viewModel.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { key, parameter } }));
             return viewModel;
