@@ -144,6 +144,12 @@ namespace Belsarel.VI.App.Common.Components
             {
                 switch (TaskType)
                 {
+                    case TaskType.Classification:
+                    case TaskType.Segmentation:
+                    case TaskType.Detection:
+                    case TaskType.AnomalyDetection:
+                    case TaskType.TextDetection:
+                        return true;
                     default:
                         return false;
                 }
@@ -311,7 +317,10 @@ namespace Belsarel.VI.App.Common.Components
             iconDic = new Dictionary<TaskCategory, BitmapImage>()
             {
                 { TaskCategory.MachineLearning, resourceDictionaryReader.GetValue<BitmapImage>("AITaskThumbnail") },
-                { TaskCategory.RuleBase, resourceDictionaryReader.GetValue<BitmapImage>("RuleBaseTaskThumbnail") }
+                { TaskCategory.TextDetection, resourceDictionaryReader.GetValue<BitmapImage>("AnnotationTaskThumbnail") },
+                { TaskCategory.Input, resourceDictionaryReader.GetValue<BitmapImage>("ImageProcTaskThumbnail") },
+                { TaskCategory.RuleBase, resourceDictionaryReader.GetValue<BitmapImage>("RuleBaseTaskThumbnail") },
+                { TaskCategory.None, resourceDictionaryReader.GetValue<BitmapImage>("TaskGroupThumbnail") }
             };
 
             // The mouse-up handler is attached only after DoubleClickTime (900 ms), so a button

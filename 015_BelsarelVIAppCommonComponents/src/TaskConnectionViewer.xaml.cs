@@ -210,10 +210,11 @@ namespace Belsarel.VI.App.Common.Components
                 // 親子関係リストを作成。親：子子子
                 // key:上時Task名 value = 下側のtask名のList
                 var childrenDictionary = units.SelectMany(taskDataList => taskDataList).ToDictionary(taskData => taskData.Name, taskData => new List<string>());
-                foreach (var taskData in units.SelectMany(tasks => tasks).Where(data => data.HasParent()))
+                foreach (var taskData in units.SelectMany(tasks => tasks).Where(data => data.HasParent() && data.ParentTaskName != null))
                 {
-                    // Every ParentTaskName must be the name of a task in the dataset. Otherwise
-                    // the indexer throws KeyNotFoundException.
+                    // A task without a ParentTaskName is a root and is no one's child. Every other
+                    // ParentTaskName must be the name of a task in the dataset. Otherwise the
+                    // indexer throws KeyNotFoundException.
                     childrenDictionary[taskData.ParentTaskName].Add(taskData.Name);
                 }
                 #endregion
@@ -541,7 +542,8 @@ namespace Belsarel.VI.App.Common.Components
         {
             ConnectedPathCanvas.Children.Clear();
 
-            foreach (var taskData in _taskViewDictinary.Keys.Where(taskData => taskData.HasParent()))
+            // A root (no ParentTaskName) has no connector.
+            foreach (var taskData in _taskViewDictinary.Keys.Where(taskData => taskData.HasParent() && taskData.ParentTaskName != null))
             {
                 // The class filter is trimmed to classes the parent still has. It becomes null
                 // when it lists all of them or none are left. For example, parent A, B, C with
@@ -594,14 +596,14 @@ namespace Belsarel.VI.App.Common.Components
             var parentTaskPoint = GetTaskBlockLocationPoint(parentTask);
             var connectClassNames = taskData.ParentTaskUseClassNames?.ToList();
             // A null filter draws one line per parent class. When the parent has no parent itself,
-            // it draws a single line from the contact named by the RootClassName resource.
+            // it draws a single line from its first output.
             if (connectClassNames == null)
             {
                 connectClassNames = new List<string>();
 
                 if (!parentTask.TaskData.HasParent())
                 {
-                    connectClassNames.Add((string)FindResource("RootClassName"));
+                    connectClassNames.AddRange(parentTask.TaskData.ClassList.Select(c => c.ClassName).Take(1));
                 }
                 else
                 {
@@ -720,13 +722,13 @@ namespace Belsarel.VI.App.Common.Components
                 _connectionContactDatas = new List<ContactData> { cData };
                 //編集モード状態にする。
                 IsEditingConnection = true;
-                // For an input contact, its existing lines are hidden while editing. This contact
-                // must already be in _connectionDictionary, or the indexer throws. All top
+                // For an input contact, its existing lines are hidden while editing (an input with
+                // no line, such as an ImageProcessing task's, has none to hide). All top
                 // contacts are hidden, as are the bottom contacts of the tasks GetChildTasks
                 // returns for this task.
                 if (cData.ContactType == ContactType.Input)
                 {
-                    _connectPath = _connectionDictionary[cData].Values.ToList();
+                    _connectPath = _connectionDictionary.TryGetValue(cData, out var paths) ? paths.Values.ToList() : null;
                     SetDashedPathVisibility(_connectPath, Visibility.Collapsed);
                     var parents = TaskDataSet.GetChildTasks(cData.ParentTask, _taskViewDictinary.Keys.ToList());
                     foreach (var unitVM in _taskViewDictinary)
