@@ -641,8 +641,7 @@ namespace Belsarel.VI.App.Common.Components
                         v.SelectAnnotationImageRequested += DatasetImageRegions_SelectAnnotationImageRequested;
                     }
                 }
-                // Notifies "AllDatasetImageRegions", not this property's own name.
-                NotifyPropertyChanged("AllDatasetImageRegions");
+                NotifyPropertyChanged("DatasetImageRegions");
             }
         }
 
@@ -2386,7 +2385,7 @@ namespace Belsarel.VI.App.Common.Components
                 // Writes the field, not the property. The property setter would call this method
                 // again and loop without end. UpdatePages is called directly instead.
                 this.filterSortDatasetImageRegions = regions;
-                this.NotifyPropertyChanged("AllDatasetImageRegions");
+                this.NotifyPropertyChanged("DatasetImageRegions");
                 UpdatePages();
             }
         }
