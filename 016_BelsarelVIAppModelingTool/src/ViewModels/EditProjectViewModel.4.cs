@@ -255,16 +255,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     {
                         switch (image.TaskType)
                         {
-                            case TaskType.Segmentation:
-                                // The localized unknown label stands for annotations with no class
+                            case TaskType.Classification:
+                                // The provider's none label stands for annotations with no class
                                 // name, so it is passed on as null.
-                                return image.ContainsAnnotationClassName(ClassFilter == _resourceReader.GetValue<string>("UnknownText")
+                                return image.ContainsAnnotationClassName(ClassFilter == _resourceReader.GetValue<string>("GlobalSettings_JudgeStatus_None")
                                     ? null
                                     : ClassFilter);
-                            // Detection images match on the detect
+                            // Detection and segmentation images match on the detect
                             // status derived from the display name. Any other task type never
                             // passes a class filter.
                             case TaskType.Detection:
+                            case TaskType.Segmentation:
                                 return image.DetectStatus ==
                                        new DisplayClassNameProvider(_resourceReader).ToDetectStatus(ClassFilter);
                             default:

@@ -102,10 +102,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// <param name="dstClassName">置換後に使用する部品名</param>
         private void DoEditClassName(string taskName, string srcClassName, string? dstClassName = null)
         {
-            var message = new ProgressMessageParameter() { Message = _resourceReader.GetValue<string>("EditClassNameMessage"), IsIndeterminate = true, Cancellable = false, Worker = (token, update) => Task.CompletedTask };
+            var message = new ProgressMessageParameter() { Message = _resourceReader.GetValue<string>("EditClassNameMessage"), IsIndeterminate = true, Cancellable = false, Worker = (token, update) => UpdateClass(taskName, srcClassName, dstClassName, token, update) };
             var parameters = new DialogParameters();
             parameters.Add("ProgressMessageParameter", message);
-            _dialogService.ShowDialog(DialogNames.ProgressMessageDialog, parameters, result => { });
+            _dialogService.ShowDialog(DialogNames.ProgressMessageDialog, parameters, ShowUpdateDatabaseError);
         }
 
         /// <summary>

@@ -216,12 +216,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void UpdateClassFilter(string taskName, string className) => DoEditClassName(taskName);
 
         /// <summary>
-        /// A class was renamed: the annotations of every dataset follow, and so does the filter.
+        /// A class was renamed: the annotations of every dataset follow (UpdateClass, behind the
+        /// progress dialog), and so does the filter.
         /// </summary>
         private void UpdateClassFilter(string taskName, string prevClassName, string className)
         {
-            Project.RenameClass(taskName, prevClassName, className, AppConfig.CurrentWorkspace.Datasets.Select(dataset => dataset.Name).ToList());
-            DoEditClassName(taskName);
+            DoEditClassName(taskName, prevClassName, className);
             if (ClassFilter == prevClassName)
             {
                 ClassFilter = className;
@@ -289,7 +289,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         private Dictionary<string, string> GetAnnotationStatusDictionary()
         {
-            var dictionary = new Dictionary<string, string> { { Properties.Resources.ClassClassificationNone, string.Empty } };
+            var dictionary = new Dictionary<string, string> { { Properties.Resources.ClassClassificationNone, null } };
             foreach (var classData in SelectedTaskData.ClassList)
             {
                 dictionary[classData.ClassName] = classData.ClassName;
@@ -365,8 +365,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void TaskConnectionThumbnail_Clicked(object sender, EventArgs e) => OnMovedInformation();
 
         /// <summary>
-        /// Replaces the selected image's sub image by the one read from a dropped file (the edit of
-        /// the current one only tells the views to show it again).
+        /// Places the sub image read from a dropped file (or the current one) on the selected image
+        /// in the sub-image dialog; on OK the dropped file replaces the sub image, and the position
+        /// is saved and shown.
         /// </summary>
         private void ReplaceSubImage(IImage image, string subImageFilePath, bool overrideSubImageFile)
         {
@@ -374,11 +375,24 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 return;
             }
-            if (overrideSubImageFile)
+            var parameters = new DialogParameters
             {
-                SelectedImage.DatabaseImage.ImportSubImageFile(image);
-            }
-            SelectedImage.UpdateSubImage();
+                { EditSubImageViewModel.TargetImageKey, SelectedImage },
+                { EditSubImageViewModel.SubImageKey, image },
+            };
+            _dialogService.ShowDialog(nameof(Views.EditSubImageView), parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+                if (overrideSubImageFile)
+                {
+                    SelectedImage.DatabaseImage.ImportSubImageFile(image);
+                }
+                SelectedImage.SaveSubImagePosition();
+                SelectedImage.UpdateSubImage();
+            });
         }
 
         /// <summary>
