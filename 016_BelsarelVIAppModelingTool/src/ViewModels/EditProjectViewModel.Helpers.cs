@@ -367,7 +367,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// <summary>
         /// Places the sub image read from a dropped file (or the current one) on the selected image
         /// in the sub-image dialog; on OK the dropped file replaces the sub image, and the position
-        /// is saved and shown.
+        /// is saved and shown; a confirmed delete removes the sub image.
         /// </summary>
         private void ReplaceSubImage(IImage image, string subImageFilePath, bool overrideSubImageFile)
         {
@@ -382,6 +382,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             };
             _dialogService.ShowDialog(nameof(Views.EditSubImageView), parameters, result =>
             {
+                if (result.Result == ButtonResult.Abort)
+                {
+                    // A confirmed delete removes the sub image.
+                    SelectedImage.DatabaseImage.DeleteSubImage();
+                    SelectedImage.UpdateSubImage();
+                    return;
+                }
                 if (result.Result != ButtonResult.OK)
                 {
                     return;
