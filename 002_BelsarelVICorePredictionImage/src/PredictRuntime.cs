@@ -178,8 +178,8 @@ namespace Belsarel.VI.Core.Prediction.Image
                 if (ScriptTask.IsCreatable())
                 {
                     ScriptTask.Create();
+                    ScriptTask.Warmup();
                 }
-                ScriptTask.Warmup();
             }
 
             if (FixedScriptTasks != null)

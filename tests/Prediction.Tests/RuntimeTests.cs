@@ -96,6 +96,19 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             }
         }
 
+        [Fact]
+        public void Initialize_WithTheScriptNotInUse_Predicts()
+        {
+            using (var runtime = MakeRuntime())
+            using (var image = TestImages.Make(32, 32, 3, background: 230))
+            {
+                runtime.ScriptTask.UseScript = false;
+                runtime.Initialize(Path.Combine(_location, "PredictRuntime.json"), scriptParameterType: typeof(TestScriptParameter));
+
+                Assert.Equal(new[] { "classify", "gray" }, runtime.Predict(image).TaskOutputs.Select(task => task.Name).OrderBy(name => name));
+            }
+        }
+
         [Theory]
         [InlineData(false, 230, "NG")]
         [InlineData(true, 20, "OK")]
