@@ -3,8 +3,8 @@ namespace Belsarel.VI.App.Common
     public class AnomalyDetectionAnnotationData : SegmentationAnnotationData
     {
         /// <summary>
-        /// Images with a Normal or Detect status are excluded from training. Every other status is
-        /// trainable.
+        /// Normal images are trainable, Detect ones only with a marked region, NotDetect ones not:
+        /// the rule bulk apply and training take (DatasetImageAdapter.Trainable).
         /// </summary>
         public override bool IsTrainable
         {
@@ -13,13 +13,13 @@ namespace Belsarel.VI.App.Common
                 switch (this.DetectStatus)
                 {
                     case DetectStatus.Normal:
-                        return false;
+                        return true;
 
                     case DetectStatus.Detect:
-                        return false;
+                        return HasAnnotationImageRegion;
 
                     default:
-                        return true;
+                        return false;
                 }
             }
         }

@@ -101,6 +101,7 @@ namespace Belsarel.VI.App.Common.Components
                     return;
 
                 case TaskType.Segmentation:
+                case TaskType.AnomalyDetection:
                 case TaskType.TextDetection:
                     qy.ForceFocus();
                     if (BackgroundImage != null) return;
@@ -309,6 +310,7 @@ namespace Belsarel.VI.App.Common.Components
                     }
 
                     case TaskType.Segmentation:
+                    case TaskType.AnomalyDetection:
                     case TaskType.TextDetection:
                     {
                         var data = (SegmentationAnnotationData) EditImage.AnnotationData;
@@ -467,6 +469,7 @@ namespace Belsarel.VI.App.Common.Components
                     break;
 
                 case TaskType.Segmentation:
+                case TaskType.AnomalyDetection:
                 case TaskType.TextDetection:
                     qy.ImageSize = rc.ImageSize;
                     break;

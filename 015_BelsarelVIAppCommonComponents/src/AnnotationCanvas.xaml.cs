@@ -499,6 +499,7 @@ namespace Belsarel.VI.App.Common.Components
                     return;
 
                 case TaskType.Segmentation:
+                case TaskType.AnomalyDetection:
                 case TaskType.TextDetection:
                     {
                         SegmentationAnnotationData annotationData = (SegmentationAnnotationData)this.EditImage.AnnotationData;
