@@ -35,6 +35,24 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             }
         }
 
+        [Theory]
+        [InlineData(GrayscaleType.Avg, 110)]
+        [InlineData(GrayscaleType.Max, 200)]
+        [InlineData(GrayscaleType.Min, 40)]
+        [InlineData(GrayscaleType.Val, 200)]
+        [InlineData(GrayscaleType.ToLightness, 120)]
+        public void ImageProcessing_GrayscaleCombinesTheChannels(GrayscaleType grayscaleType, double grey)
+        {
+            // Blue 40, green 200, red 90.
+            using (var image = TestImages.Make(8, 8, 3, mat => mat.SetTo(new Scalar(40, 200, 90))))
+            {
+                new GrayscaleImageProcessing(grayscaleType).Process(image);
+
+                Assert.Equal(1, image.ChannelNum);
+                Assert.Equal(grey, image.Max());
+            }
+        }
+
         [Fact]
         public void ScoreMapProcessing_WaterShedGrowsThePartAndBlobDropsTheSpeck()
         {

@@ -32,6 +32,8 @@ namespace Belsarel.VI.Core.Data
         IImage CreateColorImage(int r, int g, int b, bool isAlpha = false);
         IImage CreateSplitImage(ColorType colorType);
         IImage CreateHSVImage();
+        IImage CreateHLSImage();
+        IImage CreateChannelMeanImage();
         IImage CreateThresholdedImage(double value, bool inverse = false);
         IImage CreateThresholdedImage(int value, bool inverse = false);
         IImage CreateResizedImage(int width, int height, ResizeMode resizeMode = ResizeMode.Linear);

@@ -112,6 +112,54 @@ namespace Belsarel.VI.Core.Prediction.Image.RuleBase.ImageProcessing
                             image.PasteImage(redImage, 0, 0, null);
                         }
                         break;
+                    case GrayscaleType.Avg:
+                        using (var avgImage = image.CreateChannelMeanImage())
+                        {
+                            // モノクロ化を行う
+                            image.GrayscaledImage();
+                            // モノクロ化した画像にチャンネルの平均の画像を貼り込む
+                            image.PasteImage(avgImage, 0, 0, null);
+                        }
+                        break;
+                    case GrayscaleType.Max:
+                    case GrayscaleType.Val:
+                        // The HSV value is the channels' maximum. It is the third channel of the
+                        // HSV image, which CreateSplitImage takes out under Red.
+                        using (var hsvImage = image.CreateHSVImage())
+                        using (var valImage = hsvImage.CreateSplitImage(ColorType.Red))
+                        {
+                            // モノクロ化を行う
+                            image.GrayscaledImage();
+                            // モノクロ化した画像に明度の画像を貼り込む
+                            image.PasteImage(valImage, 0, 0, null);
+                        }
+                        break;
+                    case GrayscaleType.Min:
+                        // The channels' minimum is the inverse of the inverted image's maximum,
+                        // its HSV value.
+                        using (var invertedImage = image.CreateBitwiseNotImage())
+                        using (var hsvImage = invertedImage.CreateHSVImage())
+                        using (var minImage = hsvImage.CreateSplitImage(ColorType.Red))
+                        {
+                            minImage.BitwiseNot();
+                            // モノクロ化を行う
+                            image.GrayscaledImage();
+                            // モノクロ化した画像にチャンネルの最小値の画像を貼り込む
+                            image.PasteImage(minImage, 0, 0, null);
+                        }
+                        break;
+                    case GrayscaleType.ToLightness:
+                        // The lightness is the second channel of the HLS image, which
+                        // CreateSplitImage takes out under Green.
+                        using (var hlsImage = image.CreateHLSImage())
+                        using (var lightnessImage = hlsImage.CreateSplitImage(ColorType.Green))
+                        {
+                            // モノクロ化を行う
+                            image.GrayscaledImage();
+                            // モノクロ化した画像に輝度の画像を貼り込む
+                            image.PasteImage(lightnessImage, 0, 0, null);
+                        }
+                        break;
                     default:
                         // An enum value with no case here, such as a number read from saved
                         // settings, throws and is logged below.

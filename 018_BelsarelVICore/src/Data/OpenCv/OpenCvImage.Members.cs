@@ -111,6 +111,25 @@ namespace Belsarel.VI.Core.Data.OpenCv
             return new OpenCvImage(hsv);
         }
 
+        /// <summary>The HLS form of a colour image (OpenCV ranges: hue 0-179, lightness and saturation 0-255).</summary>
+        public IImage CreateHLSImage()
+        {
+            using var bgr = ToChannels(Mat, 3);
+            var hls = new Cv.Mat();
+            Cv.Cv2.CvtColor(bgr, hls, Cv.ColorConversionCodes.BGR2HLS);
+            return new OpenCvImage(hls);
+        }
+
+        /// <summary>The grey image of the mean of a colour image's blue, green and red at each pixel.</summary>
+        public IImage CreateChannelMeanImage()
+        {
+            using var bgr = ToChannels(Mat, 3);
+            using var weights = new Cv.Mat(1, 3, Cv.MatType.CV_64FC1, Cv.Scalar.All(1.0 / 3));
+            var mean = new Cv.Mat();
+            Cv.Cv2.Transform(bgr, mean, weights);
+            return new OpenCvImage(mean);
+        }
+
         /// <summary>Binary (0/255) of the grey value above <paramref name="value"/> of full scale.</summary>
         public IImage CreateThresholdedImage(double value, bool inverse = false) { return new OpenCvImage(Binarize(Mat, value, inverse)); }
 

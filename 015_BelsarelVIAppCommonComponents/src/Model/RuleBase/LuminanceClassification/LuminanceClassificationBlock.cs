@@ -398,7 +398,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
                                 if (rgbLuminanceClassificationParameter != null)
                                 {
                                     // 子に定義されたルールベース情報を生成する。
-                                    return new LuminanceClassificationData(ruleBaseMethodParameter.LuminanceClassificationMethod, new RGBLuminanceClassification(rgbLuminanceClassificationParameter.RedHistogramRangeParameter.ToHistogramRange(), rgbLuminanceClassificationParameter.BlueHistogramRangeParameter.ToHistogramRange(), rgbLuminanceClassificationParameter.GreenHistogramRangeParameter.ToHistogramRange(), rgbLuminanceClassificationParameter.ClassName), this.Number);
+                                    return new LuminanceClassificationData(ruleBaseMethodParameter.LuminanceClassificationMethod, new RGBLuminanceClassification(rgbLuminanceClassificationParameter.RedHistogramRangeParameter.ToHistogramRange(), rgbLuminanceClassificationParameter.GreenHistogramRangeParameter.ToHistogramRange(), rgbLuminanceClassificationParameter.BlueHistogramRangeParameter.ToHistogramRange(), rgbLuminanceClassificationParameter.ClassName), this.Number);
                                 }
                                 else
                                 {

@@ -489,9 +489,9 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.ScoreMapProcessing
 
 
                 case ScoreMapProcessingMethod.Fill:
-                    if (data.ScoreMapProcessing is FillScoreMapProcessing)
+                    if (data.ScoreMapProcessing is FillScoreMapProcessing fill)
                     {
-                        _parameter = new FillScoreMapProcessingParameter();
+                        _parameter = new FillScoreMapProcessingParameter(fill);
                         return;
                     }
                     break;

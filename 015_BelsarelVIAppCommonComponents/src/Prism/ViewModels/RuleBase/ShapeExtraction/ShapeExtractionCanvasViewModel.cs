@@ -619,6 +619,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
             switch (method)
             {
                 case ShapeExtractionMethod.Original:
+                case ShapeExtractionMethod.InputContour:
                 case ShapeExtractionMethod.Linearity:
                     return false;
                 case ShapeExtractionMethod.Area:
@@ -653,6 +654,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
             switch (method)
             {
                 case ShapeExtractionMethod.Original:
+                case ShapeExtractionMethod.InputContour:
                     value = 0;
                     break;
                 case ShapeExtractionMethod.Area:
@@ -721,7 +723,6 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
                         value = contour.LineSlope.Slope;
                     }
                     break;
-                case ShapeExtractionMethod.InputContour:
                 default:
                     throw new ArgumentOutOfRangeException(method.ToString());
             }
@@ -922,12 +923,13 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
         private bool IsNeedUpdateContourViewModel()
         {
             // Returns false without throwing when the selected block has no shape-extraction
-            // parameter. InputContour and unknown methods throw.
+            // parameter. Unknown methods throw.
             if (!(RuleBaseBlockList.SelectedRuleBaseBlock.RuleBaseParameter is ShapeExtractionParameter parameter)) return false;
 
             switch (parameter.ShapeExtractionMethod)
             {
                 case ShapeExtractionMethod.Original:
+                case ShapeExtractionMethod.InputContour:
                 case ShapeExtractionMethod.Area:
                 case ShapeExtractionMethod.ContourLength:
                 case ShapeExtractionMethod.Holes:
@@ -941,7 +943,6 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
                 case ShapeExtractionMethod.Linearity:
                 case ShapeExtractionMethod.Polygon:
                     return true;
-                case ShapeExtractionMethod.InputContour:
                 default:
                     throw new ArgumentOutOfRangeException(parameter.ShapeExtractionMethod.ToString());
             }
