@@ -361,6 +361,7 @@ namespace Belsarel.VI.App.Common.Components
                     ClassificationCanvas.CanvasScale = ScrollWheelViewer.Scale;
                     break;
                 case TaskType.Segmentation:
+                case TaskType.AnomalyDetection:
                     PaintingCanvas.CanvasScale = ScrollWheelViewer.Scale;
                     if (isOriginalSize)
                     {

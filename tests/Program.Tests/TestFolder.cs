@@ -1,6 +1,11 @@
 using System;
 using System.IO;
 using Belsarel.VI.Core.Data.OpenCv;
+using Xunit;
+
+// 016's database contexts keep static lists of the datasets they have set up, which are not
+// thread-safe: the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Belsarel.VI.App.ModelingTool.Tests
 {
