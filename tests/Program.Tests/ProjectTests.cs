@@ -13,9 +13,9 @@ namespace Belsarel.VI.App.ModelingTool.Tests
     {
         /// <summary>
         /// A workspace with a dataset of two made images and a classification project (task "AI",
-        /// classes OK and NG) on it, made the way the create-project dialog makes it.
+        /// classes OK and NG; or a task of the given kind) on it, made the way the create-project dialog makes it.
         /// </summary>
-        internal static (Workspace, Dataset, Project, TaskData) CreateClassificationProject(TestFolder folder)
+        internal static (Workspace, Dataset, Project, TaskData) CreateClassificationProject(TestFolder folder, TaskType taskType = TaskType.Classification)
         {
             var workspace = new Workspace("ws", Path.Combine(folder.Path, "ws"));
             workspace.Setup();
@@ -25,7 +25,7 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             dataset.ImportImageFile(folder.MakeImage("in/bright.png", 32, 24, (x, y) => 230), null);
 
             var project = new Project { Name = "inspect", DatasetName = dataset.Name, TaskDataSet = new TaskDataSet() };
-            var task = new TaskData { TaskType = TaskType.Classification, Name = "AI" };
+            var task = new TaskData { TaskType = taskType, Name = "AI" };
             task.AppendClass(new ClassData("OK", TaskColor.GetClassColorByIndex(0)));
             task.AppendClass(new ClassData("NG", TaskColor.GetClassColorByIndex(1)));
             project.TaskDataSet.AppendTask(task);
@@ -42,6 +42,7 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         {
             var adapter = new DatasetImageAdapter(image, task, project.GetROIImageProvider());
             adapter.UpdateAnnotationClassName(className);
+            adapter.UpdateSegmentationDetectStatus(DetectStatus.Normal); // segmentation, anomaly detection
             adapter.UpdateTrainFlag(true);
             adapter.SaveAnnotation(project.GetAnnotationDbAccessor());
             return adapter;

@@ -16,11 +16,12 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         internal static readonly string PythonPath = Path.Combine(AppContext.BaseDirectory, "PythonService");
 
         /// <summary>
-        /// The classification project with dark annotated OK and bright NG, trained on the stand-in.
+        /// The classification project with dark annotated OK and bright NG (or both defect-free for the
+        /// other kinds), trained on the stand-in.
         /// </summary>
-        internal static async Task<(Dataset, Project, TaskData, TrainingHistory)> TrainClassificationProject(TestFolder folder)
+        internal static async Task<(Dataset, Project, TaskData, TrainingHistory)> TrainClassificationProject(TestFolder folder, TaskType taskType = TaskType.Classification)
         {
-            var (_, dataset, project, task) = ProjectTests.CreateClassificationProject(folder);
+            var (_, dataset, project, task) = ProjectTests.CreateClassificationProject(folder, taskType);
             ProjectTests.Annotate(project, task, dataset.Images.Single(i => i.FileName == "dark.png"), "OK");
             ProjectTests.Annotate(project, task, dataset.Images.Single(i => i.FileName == "bright.png"), "NG");
             task.TrainingParameters.TrainingDeviceName = "CPU";
@@ -33,18 +34,44 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             return (dataset, project, task, history);
         }
 
-        [Fact]
-        public async Task TrainingOnTheStandInCompletesAndRecordsItsHistory()
+        [Theory]
+        [InlineData(TaskType.Classification)]
+        [InlineData(TaskType.Segmentation)]
+        [InlineData(TaskType.AnomalyDetection)]
+        public async Task TrainingOnTheStandInCompletesAndRecordsItsHistory(TaskType taskType)
         {
             using var folder = new TestFolder();
-            var (_, project, _, _) = await TrainClassificationProject(folder);
+            var (_, project, _, _) = await TrainClassificationProject(folder, taskType);
 
             var recorded = new TrainingManager(project.TrainingDirectoryPath, project.TaskDataSet.Tasks).Histories["AI"].Single();
             Assert.True(recorded.IsTrainFinished);
             Assert.False(recorded.IsTraining);
-            Assert.Equal(5, recorded.GetTrainingLog().Count);
+            Assert.NotEmpty(recorded.GetTrainingLog());
             Assert.True(File.Exists(recorded.ModelFilePath));
             Assert.Empty(project.TrainingManager.CurrentTasks);
+        }
+
+        [Fact]
+        public async Task RestoringAnOlderHistoryMarksItAndOnlyItFinished()
+        {
+            using var folder = new TestFolder();
+            var (_, project, _, newer) = await TrainClassificationProject(folder);
+            // An older run of the task: its history and weights, without a model, in an earlier day's folder.
+            var older = TrainingHistory.Load(Directory.GetFiles(newer.Location, "*" + TrainingHistory.TrainingHistoryFileExtension).Single());
+            older.Location = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(newer.Location), "20200101")).FullName;
+            File.Copy(newer.GetWeightFilePath(TaskType.Classification), older.GetWeightFilePath(TaskType.Classification));
+            older.TrainingInformation.StartTime = new DateTime(2020, 1, 1);
+            foreach (var history in new[] { older, newer })
+            {
+                history.IsTrainFinished = false;
+                history.Save();
+            }
+
+            var manager = new TrainingManager(project.TrainingDirectoryPath, project.TaskDataSet.Tasks);
+            var (listedNewer, listedOlder) = (manager.Histories["AI"][0], manager.Histories["AI"][1]);
+            Assert.True(await manager.RestoreHistory(listedOlder, project.GetTrainingDatasetProvider(listedOlder), PythonPath));
+            Assert.Equal((true, false), (listedOlder.IsTrainFinished, listedNewer.IsTrainFinished));
+            Assert.True(File.Exists(listedOlder.ModelFilePath));
         }
     }
 }

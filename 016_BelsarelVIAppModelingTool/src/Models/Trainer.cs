@@ -236,6 +236,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     param = $@"""{pythonExeFilePath_Eval}""";
                     break;
                 case TaskType.Segmentation:
+                case TaskType.AnomalyDetection:
                     param = $@"""{pythonExeFilePath_Train}""";
                     break;
                 case TaskType.Classification:
@@ -314,6 +315,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             {
                 case TaskType.Detection:
                 case TaskType.Segmentation:
+                case TaskType.AnomalyDetection:
                     LogManager.Logger.Information("TorchScript 出力。");
                     break;
                 case TaskType.Classification:

@@ -197,17 +197,17 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 {
                     case TaskType.Detection:
                     case TaskType.Classification:
-                    case TaskType.AnomalyDetection:
+                    case TaskType.Segmentation:
                         await task.ExportModelFileAsync(true, true).ConfigureAwait(false);
                         history.IsTrainFinished = true;
                         break;
 
-                    case TaskType.Segmentation:
+                    case TaskType.AnomalyDetection:
                         var progress = history.GetTrainingProgress();
 
-                        // A segmentation model is exported and marked finished only when the last
-                        // progress status reports completion. A stopped run leaves IsTrainFinished
-                        // unchanged.
+                        // An anomaly-detection model is exported and marked finished only when the
+                        // last progress status reports completion. A stopped run leaves
+                        // IsTrainFinished unchanged.
                         if (progress?.LastTrainingProgressStatus?.IsCompleted == true)
                         {
                             await task.ExportModelFileAsync(true, true).ConfigureAwait(false);
@@ -440,9 +440,9 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
             foreach (var history in histories)
             {
-                // The first history in list order with this task name and TrainingInformation is
-                // the one exported. The method returns false when no such history exists.
-                if (history.TaskName == targetHistory.TaskName && history.TrainingInformation != null)
+                // The target history itself is the one exported. The method returns false when this
+                // manager does not hold it.
+                if (history == targetHistory)
                 {
                     // トレーニング履歴と対象情報が一致したらモデルファイルを本体に移し戻す
                     var task = new TrainingTask(dataSetProvider, history, pythonPath);
@@ -826,7 +826,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                                 return batchSize;
                             }
 
-                        case TaskType.Segmentation:
+                        case TaskType.AnomalyDetection:
                             {
                                 const int maxBatchSize = 5;
 
