@@ -423,9 +423,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             EditStateNotifier?.NotifyUpdated(images.Select(image => image.FileName).ToList());
         }
 
+        /// <summary>
+        /// The run's history exists: the training tab shows it while the run goes on.
+        /// </summary>
         private void NotifyTrainingDirectoryCreated(string trainingDirectoryPath)
         {
             LogManager.Logger.Information($"Training directory: {trainingDirectoryPath}");
+            UpdateTrainingState();
         }
 
         /// <summary>
