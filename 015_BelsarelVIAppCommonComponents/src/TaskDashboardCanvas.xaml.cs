@@ -1396,11 +1396,15 @@ namespace Belsarel.VI.App.Common.Components
                     {
                         switch (data.DetectStatus)
                         {
-                            case DetectStatus.NotDetect:
+                            // Normal (no defect) is the not-detected row; NotDetect (not judged yet) the unknown one.
+                            case DetectStatus.Normal:
                                 notDetectList.Add(new DatasetImageRegion(datasetImage, null));
                                 break;
                             case DetectStatus.Detect:
                                 detectList.Add(new DatasetImageRegion(datasetImage, null));
+                                break;
+                            case DetectStatus.NotDetect:
+                                unknownList.Add(new DatasetImageRegion(datasetImage, null));
                                 break;
                         }
                     }
