@@ -1006,6 +1006,7 @@ namespace Belsarel.VI.App.Common.Components
                 // listed, such as Mask or Mixed, get no ROI tab.
                 switch (this.TaskDataSet?.GetParentOutputTaskData(this.TaskData)?.TaskType)
                 {
+                    case TaskType.InputImage:
                     case TaskType.Classification:
                     case TaskType.Segmentation:
                     case TaskType.Detection:
@@ -1127,11 +1128,11 @@ namespace Belsarel.VI.App.Common.Components
         /// <value><c>true</c> if confirm enable the view fixed crop size; otherwise, <c>false</c>.</value>
         public bool IsEnabledViewFixedCropSize
         {
-            // Fixed-crop controls were for a Rect parent (or a Mask over one); no TaskType is one,
-            // so they never show, and IsEnabledViewCropROI is the exact
-            // opposite for those cases.
+            // Fixed-crop controls show for an InputImage parent, and IsEnabledViewCropROI is the
+            // exact opposite for that case.
             get => this.parentTaskData?.TaskType switch
             {
+                TaskType.InputImage => true,
                 _ => false
             };
         }
@@ -1145,6 +1146,7 @@ namespace Belsarel.VI.App.Common.Components
             // True for every other parent, including none at all.
             get => this.parentTaskData?.TaskType switch
             {
+                TaskType.InputImage => false,
                 _ => true
             };
         }
@@ -1534,6 +1536,7 @@ namespace Belsarel.VI.App.Common.Components
 
                 switch (this.parentTaskData?.TaskType)
                 {
+                    case TaskType.InputImage:
                     case TaskType.Classification:
                     case TaskType.Segmentation:
                     case TaskType.Detection:
@@ -1668,7 +1671,7 @@ namespace Belsarel.VI.App.Common.Components
         /// Gets a value indicating whether this instance is mask color view enabled.
         /// </summary>
         /// <value><c>true</c> if this instance is mask color view enabled; otherwise, <c>false</c>.</value>
-        public bool IsEnabledViewMaskColor => this.TaskData?.TaskType is not (TaskType.None or TaskType.Alignment);
+        public bool IsEnabledViewMaskColor => this.TaskData?.TaskType is not (TaskType.None or TaskType.InputImage or TaskType.Alignment);
 
         /// <summary>
         /// Gets the mask color list.
@@ -2076,6 +2079,33 @@ namespace Belsarel.VI.App.Common.Components
 
                 switch (parentTaskType)
                 {
+                    case TaskType.InputImage:
+                        // An InputImage parent without a CropFixedRectProcessor loads as "no fixed
+                        // ROI". A processor with no boxes leaves UseFixedROI and the boxes as they
+                        // were.
+                        if (this.TaskData.CropProcessor is CropFixedRectProcessor rectParameters)
+                        {
+                            if (rectParameters.BoundingBoxes?.Any() == true)
+                            {
+                                this.UseFixedROI = true;
+                                // The boxes are cloned so that edits in the panel stay off the
+                                // task's processor until saved.
+                                this.CropFixedBoundingBoxes = rectParameters.BoundingBoxes.Select(data => data.Clone()).ToList();
+                            }
+                        }
+                        else
+                        {
+                            this.UseFixedROI = false;
+                            this.CropFixedBoundingBoxes = null;
+                        }
+
+                        // マスク処理セット
+                        this.MaskTypeList = new List<MaskTypeViewModel>
+                        {
+                            new(MaskType.Fixed, rect)
+                        };
+                        break;
+
                     case TaskType.Classification:
                         // Without a stored ClassifiedRect processor, the defaults are a 256 by 256
                         // crop with size specification on and no offset.
@@ -2413,6 +2443,44 @@ namespace Belsarel.VI.App.Common.Components
             // only the image settings below are written.
             switch (taskDataSetForParent.TaskType)
             {
+                case TaskType.InputImage:
+                    // With UseFixedROI on but no boxes yet, the stored CropProcessor is left as it
+                    // was.
+                    if (this.UseFixedROI)
+                    {
+                        if (this.CropFixedBoundingBoxes != null && this.CropFixedBoundingBoxes.Any())
+                        {
+                            // The boxes are cloned so that later edits to CropFixedBoundingBoxes
+                            // do not reach the stored processor, and ChangeParameters can still
+                            // see a difference.
+                            var parameters = new CropFixedRectProcessor
+                            {
+                                BoundingBoxes = this.CropFixedBoundingBoxes.Select(data => data.Clone()).ToList(),
+                            };
+
+                            this.TaskData.CropProcessor = parameters;
+                        }
+                    }
+                    else
+                    {
+                        this.TaskData.CropProcessor = null;
+                    }
+
+                    // mask
+                    if (this.IsUseMask && this.SelectedMaskType.Type == MaskType.Fixed)
+                    {
+                        // A fixed mask reads its template from the path stored on the task and
+                        // always uses the default class name.
+                        var processor = new MaskFixedProcessor(this.TaskData.FixedMaskTemplateImageFilePath) { ClassName = ClassData.DefaultClassName, MaskColor = this.SelectedMaskColor.Color };
+                        this.TaskData.MaskProcessor = processor;
+                    }
+                    else
+                    {
+                        this.TaskData.MaskProcessor = null;
+                    }
+
+                    break;
+
                 case TaskType.Classification:
 
                     var classNames = new List<string>();
@@ -2673,6 +2741,7 @@ namespace Belsarel.VI.App.Common.Components
 
             var specifiedCropSize = new System.Drawing.Size(this.CropWidth, this.CropHeight);
 
+            var parentTask = this.TaskDataSet?.GetParentOutputTaskData(this.TaskData)?.TaskType;
             // This size check runs only once a size has been set, since both size fields start at
             // 0, and only when the processor reports MaxAreaCropSize. FixedRect and Classification
             // crop types are excluded. The Classification type is built from CropRateX and
@@ -2681,6 +2750,40 @@ namespace Belsarel.VI.App.Common.Components
             if (Math.Max(specifiedCropSize.Width, specifiedCropSize.Height) != 0 && this.TaskData.CropProcessor?.MaxAreaCropSize.HasValue == true && !specifiedCropSize.Equals(this.TaskData.CropProcessor.MaxAreaCropSize) && this.TaskData.CropProcessor.CropType != CropType.FixedRect && this.TaskData.CropProcessor.CropType != CropType.Classification)
             {
                 isChanged = true;
+            }
+            else if (parentTask == TaskType.InputImage)
+            {
+                // Under an InputImage parent only a CropFixedRectProcessor is compared. A null
+                // processor while UseFixedROI is on leaves isChanged false here.
+                var processor = this.TaskData.CropProcessor as CropFixedRectProcessor;
+                if (!this.UseFixedROI && processor is not null)
+                {
+                    isChanged = true;
+                }
+                else if (processor is not null)
+                {
+                    if (processor.BoundingBoxes?.Count != this.CropFixedBoundingBoxes?.Count)
+                    {
+                        isChanged = true;
+                    }
+                    else if (processor.BoundingBoxes != null && this.CropFixedBoundingBoxes != null)
+                    {
+                        if (processor.BoundingBoxes.Count != this.CropFixedBoundingBoxes.Count)
+                        {
+                            isChanged = true;
+                        }
+                        else
+                        {
+                            // Each stored box must find an equal box in the editor's list. With
+                            // the counts already equal, this catches a box that was moved, resized
+                            // or replaced.
+                            if (processor.BoundingBoxes.Select(boundingBox => this.CropFixedBoundingBoxes.FirstOrDefault(data => data.Equal(boundingBox))).Any(findBoundingBox => findBoundingBox is null))
+                            {
+                                isChanged = true;
+                            }
+                        }
+                    }
+                }
             }
             else
             {
@@ -3062,6 +3165,14 @@ namespace Belsarel.VI.App.Common.Components
             // later to recognise a box that covers the whole image.
             using (var sourceImage = currentImage.LoadImage())
             {
+                // InputImage parents refuse images whose smaller side is under 32 pixels, the same
+                // minimum handed to the dialog.
+                if (parentTaskType == TaskType.InputImage && Math.Min(sourceImage.Width, sourceImage.Height) < SmallestRectCropTaskDataSize)
+                {
+                    DialogServices.ShowMessageDialog(string.Format(CultureInfo.CurrentCulture, this.addtionalResourceDictionaryReader.GetValue<string>("TheSmallestImageImportedAllowsReloadROISetting"), SmallestRectCropTaskDataSize));
+                    return;
+                }
+
                 image = BitmapSourceConverter.ToBitmapSource(sourceImage);
                 width = sourceImage.Width;
                 height = sourceImage.Height;
@@ -3081,6 +3192,9 @@ namespace Belsarel.VI.App.Common.Components
                 case TaskType.Detection:
                 case TaskType.Alignment:
                     parameters.Add(EditROIWindowViewModel.CropTypeKey, CropType.Segmentation);
+                    break;
+                case TaskType.InputImage:
+                    parameters.Add(EditROIWindowViewModel.CropTypeKey, CropType.FixedRect);
                     break;
                 // Other parent types, ShapeExtraction among them, return without opening the
                 // dialog.
