@@ -91,6 +91,9 @@ namespace Belsarel.VI.Core.Engine.Tests
         [Fact]
         public void PythonAnomalyDetectorGetsScoreMapsFromTheServiceAndStopsItOnDispose()
         {
+            // What training learned: mean grey level 30, training images up to 10 levels from it.
+            File.WriteAllText(Path.Combine(_runtimeDirectory, "training_features.pkl"), "{\"mean\": 0.11764705882352941}");
+            File.WriteAllText(Path.Combine(_runtimeDirectory, "training_scores.npy"), "[0.0392156862745098]");
             var detector = new ServiceNamedAnomalyDetector(PythonPath, new Size(64, 48)) { OutputClassNames = new[] { "Defect" } };
             detector.Load(_runtimeDirectory);
             string serviceName = detector.ServiceName;

@@ -1,39 +1,28 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.Models;
-using Belsarel.VI.App.ModelingTool.ViewModels;
 using Belsarel.VI.Core.Data.OpenCv;
+using Output = Belsarel.VI.Core.Prediction.Image.Output;
 
 namespace Belsarel.VI.App.ModelingTool.Tests
 {
     public class CpuEvaluationTests
     {
         /// <summary>
-        /// On the CPU the runtime runs the OpenVINO model that the converter (mo.exe) makes from the
-        /// ONNX export of a segmentation task.
+        /// On the CPU the runtime runs the OpenVINO model beside the trained model (written by the
+        /// classification training, or by the converter from a segmentation task's ONNX export), and
+        /// the anomaly detector on the feature and score files its training wrote.
         /// </summary>
-        [Fact]
-        public async Task ASegmentationProjectTrainedOnTheStandInPredictsWithTheCpuDeviceConfig()
+        [Theory]
+        [InlineData(TaskType.Classification, typeof(Output.ClassificationTaskOutput))]
+        [InlineData(TaskType.Segmentation, typeof(Output.SegmentationTaskOutput))]
+        [InlineData(TaskType.AnomalyDetection, typeof(Output.SegmentationTaskOutput))]
+        public async Task AProjectTrainedOnTheStandInPredictsWithTheCpuDeviceConfig(TaskType taskType, Type outputType)
         {
             using var folder = new TestFolder();
-            var (_, dataset, project, task) = ProjectTests.CreateClassificationProject(folder);
-            task.TaskType = TaskType.Segmentation;
-            task.TrainingParameters.TrainingDeviceName = "CPU";
-            task.TrainingParameters.Epoch = 5;
-            var label = folder.MakeImage("label.png", 32, 24, (x, y) => x < 8 ? 255 : 0);
-            var provider = project.GetTrainingDatasetProvider(task);
-            var images = dataset.Images.Select(i => new DatasetImageAdapter(i, task, provider.ROIImageProvider)).ToList();
-            foreach (var image in images)
-            {
-                image.ImportSegmentationLabel(label);
-                image.UpdateTrainFlag(true);
-                image.SaveAnnotation(project.GetAnnotationDbAccessor());
-            }
-            var history = project.TrainingManager.PrepareTraining(images, provider);
-            await project.TrainingManager.StartTrainingAsync(provider, history, TrainingTests.PythonPath);
-            // Restoring the history exports its model (ONNX, then the converter) and marks it finished.
-            await project.TrainingManager.RestoreHistory(history, provider, TrainingTests.PythonPath);
+            var (dataset, project, _, history) = await TrainingTests.TrainClassificationProject(folder, taskType);
             history.UseRuntime = true;
 
             var cpu = RuntimeDeviceConfig.CreateDefaultConfig(project.TaskDataSet, "CPU");
@@ -42,7 +31,7 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             using var runtime = new PredictRuntimeCreator(project, project.TaskDataSet, histories, 1, TrainingTests.PythonPath).Create(cpu);
             runtime.Initialize(project.RuntimeDirectoryPath + "/");
             using var input = new OpenCvImage(dataset.Images.First().ImageFilePath);
-            Assert.IsType<Belsarel.VI.Core.Prediction.Image.Output.SegmentationTaskOutput>(runtime.Predict(input).TaskOutputs.Single(output => output.Name == "AI"));
+            Assert.IsType(outputType, runtime.Predict(input).TaskOutputs.Single(output => output.Name == "AI"));
         }
     }
 }
