@@ -277,9 +277,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // フラグ用のディクショナリを作成し、デフォルトキーを取得
             var statusDictionary = GetAnnotationStatusDictionary();
-            var defValue = string.Empty;
-            // Same pattern as the train flag: with no entry whose value is string.Empty, the
-            // preselected key is null.
+            // The "none" entry, whose value null clears the class, is preselected.
+            string defValue = null;
             var defKey = statusDictionary.Where(data => data.Value == defValue).FirstOrDefault().Key;
 
             ShowAnnotationStatusDialog(AnnotationStatusMode.ClassName, defKey, result =>

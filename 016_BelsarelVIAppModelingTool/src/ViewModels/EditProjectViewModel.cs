@@ -965,8 +965,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 this.MakeProjectConnectionImage();
                 this.MakeTaskConnectionThumbnail();
                 this.DatasetImageColumnToGrid();
-                this.FilterImages();
                 this.SubImageMaskMenuParametersUpdate();
+                // The images are filtered after the class filter follows the new task.
+                this.FilterImages();
 
                 // The image-dependent updates need a selected image.
                 if (this.SelectedImage != null)
