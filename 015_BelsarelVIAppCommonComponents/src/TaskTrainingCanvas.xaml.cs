@@ -1613,11 +1613,12 @@ namespace Belsarel.VI.App.Common.Components
 
         private void MouseEnter_Parameter(object sender, MouseEventArgs e)
         {
-            // StartTrainable depends on SelectedTaskData.IsTraining, which this class does not
-            // observe. Entering or leaving the canvas, or hovering the buttons, makes the bindings
-            // re-read both values.
+            // StartTrainable and StopTrainable depend on SelectedTaskData.IsTraining, which this
+            // class does not observe. Entering or leaving the canvas, or hovering the buttons,
+            // makes the bindings re-read these values.
             RaisePropertyChanged(nameof(IsStoppedTraining));
             RaisePropertyChanged(nameof(StartTrainable));
+            RaisePropertyChanged(nameof(StopTrainable));
         }
 
         public int HistoryTrainingImageCount
