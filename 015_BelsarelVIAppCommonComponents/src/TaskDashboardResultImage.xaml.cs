@@ -100,6 +100,7 @@ namespace Belsarel.VI.App.Common.Components
             switch (DatasetImageRegion?.PredictionData.PredictionType)
             {
                 // Detection results are shown in the classification layout.
+                case TaskType.Classification:
                 case TaskType.Detection:
                     UpdateClassificationResult();
                     break;

@@ -1,9 +1,15 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.App.ModelingTool.ViewModels;
+using Belsarel.VI.Core.Data.OpenCv;
+using Belsarel.VI.Core.Prediction.Image;
+using Belsarel.VI.Core.Prediction.Image.Preprocessing;
+using Belsarel.VI.Core.Prediction.Image.RuleBase.ImageProcessing;
+using Belsarel.VI.Core.Serialization;
 using Ionic.Zip;
 
 namespace Belsarel.VI.App.ModelingTool.Tests
@@ -58,6 +64,32 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             using var zip = ZipFile.Read(runtimeFilePath);
             Assert.Contains(zip.Entries, entry => entry.FileName == "PredictRuntime.json");
             Assert.Contains(zip.Entries, entry => entry.FileName.EndsWith(".ts", System.StringComparison.Ordinal));
+        }
+
+        [Fact]
+        public void ARuleBaseTasksFixedMaskTravelsWithTheRuntimeAndMasksItsPrediction()
+        {
+            using var folder = new TestFolder();
+            var (_, _, project, task) = ProjectTests.CreateClassificationProject(folder, TaskType.ImageProcessing);
+            var steps = new ImageProcessingDataList();
+            steps.Add(new ImageProcessingData(ImageProcessingMethod.Input, null, 0));
+            (task.RuleBaseDataList, task.CropProcessor) = (steps, new CropNoneProcessor());
+            task.FixedMaskTemplateImageFilePath = folder.MakeImage("ws/mask.png", 32, 24, (x, y) => 0);
+            task.MaskProcessor = new MaskFixedProcessor(task.FixedMaskTemplateImageFilePath) { MaskColor = MaskColor.Black };
+            var runtimeFilePath = Path.Combine(folder.Path, "inspect.mtrun");
+            using (var runtime = new PredictRuntimeCreator(project, project.TaskDataSet, new Dictionary<TaskData, TrainingHistory>(), 1, TrainingTests.PythonPath).Create(null))
+                runtime.Save(project.RuntimeDirectoryPath, runtimeFilePath);
+
+            // The project is gone; the runtime is extracted elsewhere, as PredictRuntime.Load does after its licence check.
+            Directory.Delete(Path.Combine(folder.Path, "ws"), true);
+            var jsonPath = Path.Combine(folder.Path, "elsewhere", "PredictRuntime.json");
+            using (var zip = ZipFile.Read(runtimeFilePath)) { zip.Password = "RUNTIME_FILE_PASSWORD"; zip.ExtractAll(Path.GetDirectoryName(jsonPath)); }
+            using var loaded = JsonSerializer.Deserialize<PredictRuntime>(jsonPath);
+            loaded.Initialize(jsonPath);
+            using var bright = OpenCvImage.CreateGrayRectangle(32, 24, 230);
+            var preprocessed = new Dictionary<string, List<ProcessingImageBuffer>>();
+            loaded.Predict(bright, preprocessed);
+            Assert.Equal(0, preprocessed[task.Name].Single().Image.Max());
         }
     }
 }

@@ -133,7 +133,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                                     RuleBaseTask ruleBaseTask = null;
                                     try
                                     {
-                                        ruleBaseTask = new RuleBaseTask(task.RuleBaseDataList, task.MaskProcessor, task.CropProcessor, task.FixedMaskTemplateImageFilePath, task.Name, task.TaskInspector);
+                                        ruleBaseTask = new RuleBaseTask(task.RuleBaseDataList, task.MaskProcessor, task.CropProcessor, maskTemplateImageFile, task.Name, task.TaskInspector);
 
                                         var parentTask = FindParentTask(task.ParentTaskName, predictTasks.ToList());
                                         if (parentTask != null)
