@@ -890,7 +890,7 @@ namespace Belsarel.VI.App.Common.Components
             {
                 {SortOrderKind.Name, labels.GetValue<string>("NameOrderText") },
                 {SortOrderKind.Score, labels.GetValue<string>("ScoreOrderText")},
-                {SortOrderKind.TotalArea, labels.GetValue<string>("RegionCountOrderText")},
+                {SortOrderKind.TotalArea, labels.GetValue<string>("TotalAreaOrderText")},
                 {SortOrderKind.MaxArea, labels.GetValue<string>("MaxAreaOrderText")},
                 {SortOrderKind.MinArea, labels.GetValue<string>("MinAreaOrderText")},
                 {SortOrderKind.RegionCount, labels.GetValue<string>("RegionCountOrderText")},
