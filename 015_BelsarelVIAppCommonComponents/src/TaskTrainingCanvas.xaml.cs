@@ -620,6 +620,21 @@ namespace Belsarel.VI.App.Common.Components
             }
         }
 
+        /// <summary>
+        /// In time mode, stops the running training once, through the Stop button's command,
+        /// when its elapsed time reaches TrainTimeHour and TrainTimeMiniute.
+        /// </summary>
+        private void StopTrainingAfterTime()
+        {
+            var data = TrainingHistories?.FirstOrDefault(x => x.IsTraining);
+            if (UseTrainTime && data != null && data != m_TimeStoppedHistory
+                && DateTime.Now - data.TrainingInformation.StartTime >= new TimeSpan(TrainTimeHour, TrainTimeMiniute, 0))
+            {
+                m_TimeStoppedHistory = data;
+                this.StopTrainingCommand?.Execute();
+            }
+        }
+
         private static string ToText(TimeSpan time)
         {
             // Hours come from TotalHours, so spans longer than a day keep counting up (26 h shows
@@ -685,6 +700,7 @@ namespace Belsarel.VI.App.Common.Components
                 {
                     RaisePropertyChanged(nameof(CurrentEpoch));
                     RaisePropertyChanged(nameof(TrainingElapsedTime));
+                    StopTrainingAfterTime();
                     // TrainingFinishRemainingTime is raised only when the counter exceeds 5. The
                     // first time is on the 7th throttled pass, and then every 6th pass, because
                     // the counter restarts at 0 and is incremented straight after.
@@ -1322,6 +1338,7 @@ namespace Belsarel.VI.App.Common.Components
         private int m_PreviousEpoch = -1;
         private int m_TrainTimeHour = 2;
         private int m_TrainTimeMiniute = 0;
+        private TrainingHistory m_TimeStoppedHistory;
         private int m_DetectCropSizeWidth = 0;
         private int m_DetectCropSizeHeight = 0;
         private double m_Rotation = 0;

@@ -270,8 +270,6 @@ namespace Belsarel.VI.App.Common.Components
                     }
                 }
 
-                this.RaisePropertyChanged();
-
                 return list;
             }
         }

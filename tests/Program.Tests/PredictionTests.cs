@@ -67,6 +67,27 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         }
 
         [Fact]
+        public async Task AModelTasksFixedMaskAndDifferenceTemplateTravelAsTwoFilesEachNamedByItsProcessor()
+        {
+            using var folder = new TestFolder();
+            var (_, project, task, history) = await TrainingTests.TrainClassificationProject(folder);
+            history.UseRuntime = true;
+            task.FixedMaskTemplateImageFilePath = folder.MakeImage("ws/mask.png", 32, 24, (x, y) => 0);
+            task.MaskProcessor = new MaskFixedProcessor(task.FixedMaskTemplateImageFilePath) { MaskColor = MaskColor.Black };
+            (task.UseDifference, task.DifferenceTemplateImageFilePath) = (true, folder.MakeImage("ws/diff.png", 32, 24, (x, y) => 200));
+            var runtimeFilePath = Path.Combine(folder.Path, "inspect.mtrun");
+            using (var runtime = new PredictRuntimeCreator(project, project.TaskDataSet, project.TrainingManager.FindTrainingHistoriesForRuntime(project.TaskDataSet), 1, TrainingTests.PythonPath).Create(null))
+                runtime.Save(project.RuntimeDirectoryPath, runtimeFilePath);
+
+            var extracted = Path.Combine(folder.Path, "elsewhere");
+            using (var zip = ZipFile.Read(runtimeFilePath)) { zip.Password = "RUNTIME_FILE_PASSWORD"; zip.ExtractAll(extracted); }
+            using var loaded = JsonSerializer.Deserialize<PredictRuntime>(Path.Combine(extracted, "PredictRuntime.json"));
+            var saved = (PredictTask)loaded.Tasks.Single();
+            Assert.Equal(File.ReadAllBytes(task.FixedMaskTemplateImageFilePath), File.ReadAllBytes(Path.Combine(extracted, saved.FixedMaskImageFileName)));
+            Assert.Equal(File.ReadAllBytes(task.DifferenceTemplateImageFilePath), File.ReadAllBytes(Path.Combine(extracted, saved.DifferenceTemplateImageFileName)));
+        }
+
+        [Fact]
         public void ARuleBaseTasksFixedMaskTravelsWithTheRuntimeAndMasksItsPrediction()
         {
             using var folder = new TestFolder();

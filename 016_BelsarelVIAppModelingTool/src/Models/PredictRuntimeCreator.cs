@@ -79,7 +79,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                         {
                             // Copies overwrite any existing file of the same name in the runtime
                             // directory.
-                            maskTemplateImageFile = FileUtils.ToValidFileName(task.Name) + ".png";
+                            maskTemplateImageFile = FileUtils.ToValidFileName(task.Name) + ImageProcessingTask.FixedMaskImageFileNameSuffix;
                             File.Copy(task.FixedMaskTemplateImageFilePath, Path.Combine(_projectPath.RuntimeDirectoryPath, maskTemplateImageFile), true);
                         }
 
@@ -99,7 +99,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                                         string templateImageFile = null;
                                         if (task.UseDifference)
                                         {
-                                            templateImageFile = FileUtils.ToValidFileName(task.Name) + ".png";
+                                            templateImageFile = FileUtils.ToValidFileName(task.Name) + PredictTask.DifferenceTemplateImageFileNameSuffix;
                                             File.Copy(task.DifferenceTemplateImageFilePath, Path.Combine(_projectPath.RuntimeDirectoryPath, templateImageFile), true);
                                         }
 
