@@ -30,6 +30,20 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             }
         }
 
+        /// <summary>
+        /// Saves the project's runtime and extracts it elsewhere, as PredictRuntime.Load does after its licence check;
+        /// returns the extracted PredictRuntime.json's path.
+        /// </summary>
+        private static string SaveAndExtract(TestFolder folder, Project project, Dictionary<TaskData, TrainingHistory> histories)
+        {
+            var runtimeFilePath = Path.Combine(folder.Path, "inspect.mtrun");
+            using (var runtime = new PredictRuntimeCreator(project, project.TaskDataSet, histories, 1, TrainingTests.PythonPath).Create(null))
+                runtime.Save(project.RuntimeDirectoryPath, runtimeFilePath);
+            var extracted = Path.Combine(folder.Path, "elsewhere");
+            using (var zip = ZipFile.Read(runtimeFilePath)) { zip.Password = "RUNTIME_FILE_PASSWORD"; zip.ExtractAll(extracted); }
+            return Path.Combine(extracted, "PredictRuntime.json");
+        }
+
         [Fact]
         public async Task ImagesArePredictedWithTheTrainedModelAndTheirPredictionsStored()
         {
@@ -75,14 +89,10 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             task.FixedMaskTemplateImageFilePath = folder.MakeImage("ws/mask.png", 32, 24, (x, y) => 0);
             task.MaskProcessor = new MaskFixedProcessor(task.FixedMaskTemplateImageFilePath) { MaskColor = MaskColor.Black };
             (task.UseDifference, task.DifferenceTemplateImageFilePath) = (true, folder.MakeImage("ws/diff.png", 32, 24, (x, y) => 200));
-            var runtimeFilePath = Path.Combine(folder.Path, "inspect.mtrun");
-            using (var runtime = new PredictRuntimeCreator(project, project.TaskDataSet, project.TrainingManager.FindTrainingHistoriesForRuntime(project.TaskDataSet), 1, TrainingTests.PythonPath).Create(null))
-                runtime.Save(project.RuntimeDirectoryPath, runtimeFilePath);
-
-            var extracted = Path.Combine(folder.Path, "elsewhere");
-            using (var zip = ZipFile.Read(runtimeFilePath)) { zip.Password = "RUNTIME_FILE_PASSWORD"; zip.ExtractAll(extracted); }
-            using var loaded = JsonSerializer.Deserialize<PredictRuntime>(Path.Combine(extracted, "PredictRuntime.json"));
+            var jsonPath = SaveAndExtract(folder, project, project.TrainingManager.FindTrainingHistoriesForRuntime(project.TaskDataSet));
+            using var loaded = JsonSerializer.Deserialize<PredictRuntime>(jsonPath);
             var saved = (PredictTask)loaded.Tasks.Single();
+            var extracted = Path.GetDirectoryName(jsonPath);
             Assert.Equal(File.ReadAllBytes(task.FixedMaskTemplateImageFilePath), File.ReadAllBytes(Path.Combine(extracted, saved.FixedMaskImageFileName)));
             Assert.Equal(File.ReadAllBytes(task.DifferenceTemplateImageFilePath), File.ReadAllBytes(Path.Combine(extracted, saved.DifferenceTemplateImageFileName)));
         }
@@ -97,14 +107,10 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             (task.RuleBaseDataList, task.CropProcessor) = (steps, new CropNoneProcessor());
             task.FixedMaskTemplateImageFilePath = folder.MakeImage("ws/mask.png", 32, 24, (x, y) => 0);
             task.MaskProcessor = new MaskFixedProcessor(task.FixedMaskTemplateImageFilePath) { MaskColor = MaskColor.Black };
-            var runtimeFilePath = Path.Combine(folder.Path, "inspect.mtrun");
-            using (var runtime = new PredictRuntimeCreator(project, project.TaskDataSet, new Dictionary<TaskData, TrainingHistory>(), 1, TrainingTests.PythonPath).Create(null))
-                runtime.Save(project.RuntimeDirectoryPath, runtimeFilePath);
+            var jsonPath = SaveAndExtract(folder, project, new Dictionary<TaskData, TrainingHistory>());
 
-            // The project is gone; the runtime is extracted elsewhere, as PredictRuntime.Load does after its licence check.
+            // The project is gone; the runtime extracted elsewhere is all that is left.
             Directory.Delete(Path.Combine(folder.Path, "ws"), true);
-            var jsonPath = Path.Combine(folder.Path, "elsewhere", "PredictRuntime.json");
-            using (var zip = ZipFile.Read(runtimeFilePath)) { zip.Password = "RUNTIME_FILE_PASSWORD"; zip.ExtractAll(Path.GetDirectoryName(jsonPath)); }
             using var loaded = JsonSerializer.Deserialize<PredictRuntime>(jsonPath);
             loaded.Initialize(jsonPath);
             using var bright = OpenCvImage.CreateGrayRectangle(32, 24, 230);
