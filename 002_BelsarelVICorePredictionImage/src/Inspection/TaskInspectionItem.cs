@@ -75,6 +75,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Inspection
             };
 
             bool totalExpression = false;
+            bool hasExpression = false;
 
             List<ITaskInspectionItemConditionOutput> conditionOutputs = new List<ITaskInspectionItemConditionOutput>();
             foreach (var condition in Conditions)
@@ -88,7 +89,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Inspection
             // output.
             if (conditionOutputs.Any() && conditionOutputs.First() is SegmentationInspectionItemConditionOutput)
             {
-                var segmentationConditionOutputs = conditionOutputs.Select((ITaskInspectionItemConditionOutput data) => data as SegmentationInspectionItemConditionOutput).ToList();
+                var segmentationConditionOutputs = conditionOutputs.OfType<SegmentationInspectionItemConditionOutput>().ToList();
 
                 // Consecutive conditions joined by And form one group. Any other operator ends the
                 // group after that condition, and so does a condition that cannot be found by Id.
@@ -123,7 +124,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Inspection
 
             // Results collect until a condition whose operator is not None. Their conjunction is
             // then folded into totalExpression with that operator, and any results left at the end
-            // are folded in with And. totalExpression starts false.
+            // are folded in with And. The first conjunction seeds totalExpression.
             List<bool> expressions = new List<bool>();
 
             foreach (var conditionOutput in conditionOutputs)
@@ -141,7 +142,9 @@ namespace Belsarel.VI.Core.Prediction.Image.Inspection
 
                 if (condition.LogicalOperator != LogicalOperator.None)
                 {
-                    totalExpression = condition.LogicalOperator.Evaluate(totalExpression, !expressions.Any(expresson => !expresson));
+                    bool groupExpression = !expressions.Any(expresson => !expresson);
+                    totalExpression = hasExpression ? condition.LogicalOperator.Evaluate(totalExpression, groupExpression) : groupExpression;
+                    hasExpression = true;
 
                     expressions.Clear();
                 }
@@ -149,7 +152,8 @@ namespace Belsarel.VI.Core.Prediction.Image.Inspection
 
             if(expressions.Any())
             {
-                totalExpression = LogicalOperator.And.Evaluate(totalExpression, !expressions.Any(expression => !expression));
+                bool groupExpression = !expressions.Any(expression => !expression);
+                totalExpression = hasExpression ? LogicalOperator.And.Evaluate(totalExpression, groupExpression) : groupExpression;
             }
             
 
