@@ -58,9 +58,9 @@ namespace Belsarel.VI.Core.Prediction.Image.Options
         public IThresholdLabel ThresholdLabel { get; set; }
 
         /// <summary>
-        /// 領域合計面積の最小面積閾値を取得します。
+        /// 領域合計面積の最小面積閾値を取得または設定します。
         /// </summary>
-        public int? MinimumTotalArea { get; }
+        public int? MinimumTotalArea { get; set; }
 
         /// <summary>
         /// BLOBサイズの最小面積閾値を取得または設定します。
@@ -68,13 +68,13 @@ namespace Belsarel.VI.Core.Prediction.Image.Options
         public int? MinimumSize { get; set; }
 
         /// <summary>
-        /// 連結線間の最大距離を取得します。
+        /// 連結線間の最大距離を取得または設定します。
         /// </summary>
-        public int? ConnectLineRange { get; }
+        public int? ConnectLineRange { get; set; }
 
         /// <summary>
-        /// 連結線間の最大角度差を取得します。
+        /// 連結線間の最大角度差を取得または設定します。
         /// </summary>
-        public int? ConnectLineAngle { get; }
+        public int? ConnectLineAngle { get; set; }
     }
 }
