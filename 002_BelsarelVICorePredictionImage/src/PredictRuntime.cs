@@ -279,7 +279,7 @@ namespace Belsarel.VI.Core.Prediction.Image
                                 // ParentTaskNameをセットする
                                 lock (childTaskOutputsLock)
                                 {
-                                    childTaskOutputs.ForEach(data => data.ParentTaskName = task.Name);
+                                    childTaskOutputs.Where(data => string.IsNullOrEmpty(data.ParentTaskName)).ToList().ForEach(data => data.ParentTaskName = task.Name);
                                     taskOutputs.AddRange(childTaskOutputs);
                                 }
                             });
