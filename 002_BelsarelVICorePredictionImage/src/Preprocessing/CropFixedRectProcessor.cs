@@ -146,8 +146,9 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
                                         angle: imageBuffer.BoundingBox.Angle);
                                     if (imageBuffer.IsMasked && imageBuffer.MaskImage != null)
                                     {
+                                        using (IImage zeroedImage = originalImage.CreateZeroedImage())
                                         using (IImage largeMask =
-                                            originalImage.CreateZeroedImage().CreateGrayscaledImage())
+                                            zeroedImage.CreateGrayscaledImage())
                                         {
                                             largeMask.PasteRotatedImage(source: imageBuffer.MaskImage,
                                                 x: imageBuffer.BoundingBox.Rect.X,
