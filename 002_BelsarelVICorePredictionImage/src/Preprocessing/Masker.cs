@@ -174,7 +174,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
                     {
                         paddedImage.PasteImage(image, morphologySize, morphologySize);
                         paddedImage.Morphology(MorphologyType.Dilate, morphologySizeAsSurplus, KernelShape.Ellipse, true);
-                        using (var croppedImage = paddedImage.Crop(morphologySize, morphologySize, paddedRectWidth, paddedRectHeight))
+                        using (var croppedImage = paddedImage.Crop(morphologySize, morphologySize, image.Width, image.Height))
                         {
                             image.PasteImage(croppedImage, 0, 0);
                         }
@@ -213,7 +213,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
                             {
                                 padded2Image.PasteImage(image, morphologySizeResized, morphologySizeResized);
                                 padded2Image.Morphology(MorphologyType.Dilate, morphologySizeResizedAsSurplus, KernelShape.Ellipse, true);
-                                using (var cropped2Image = padded2Image.Crop(morphologySizeResized, morphologySizeResized, originalWidth, originalHeight))
+                                using (var cropped2Image = padded2Image.Crop(morphologySizeResized, morphologySizeResized, image.Width, image.Height))
                                 {
                                     image.PasteImage(cropped2Image, 0, 0);
                                 }
