@@ -87,7 +87,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
                         // dispose intermediate resut
                         if (processedBuffer != null) { foreach (var processed in processedBuffer) { processed?.Dispose(); } }
                         if (croppedBuffer != null) { foreach (var cropped in croppedBuffer) { cropped?.Dispose(); } }
-                        if (finalBuffer != null) { foreach (var final in finalBuffer) { final?.Dispose(); } }
+                        if (finalBuffer != null) { foreach (var final in finalBuffer) { if (!ReferenceEquals(final, imageBuffer)) { final?.Dispose(); } } }
                         throw;
                     }
                 }
