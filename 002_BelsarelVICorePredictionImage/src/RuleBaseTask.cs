@@ -272,8 +272,8 @@ namespace Belsarel.VI.Core.Prediction.Image
                                         {
                                             var pasteX = region.ROI.X < 0 ? -region.ROI.X : 0;
                                             var pasteY = region.ROI.Y < 0 ? -region.ROI.Y : 0;
-                                            var cropWidth = Math.Max((region.ROI.Width + region.ROI.X) > originalImage.Width ? originalImage.Width - region.ROI.X : region.ROI.Width, originalImage.Width);
-                                            var cropHeight = Math.Max((region.ROI.Height + region.ROI.Y) > originalImage.Height ? originalImage.Height - region.ROI.Y : region.ROI.Height, originalImage.Height);
+                                            var cropWidth = Math.Min((region.ROI.Width + region.ROI.X) > originalImage.Width ? originalImage.Width - region.ROI.X : region.ROI.Width, originalImage.Width);
+                                            var cropHeight = Math.Min((region.ROI.Height + region.ROI.Y) > originalImage.Height ? originalImage.Height - region.ROI.Y : region.ROI.Height, originalImage.Height);
 
                                             IImage pastedImage = default;
                                             try
@@ -339,6 +339,10 @@ namespace Belsarel.VI.Core.Prediction.Image
 
                                     region.Classes.Add(classOutput);
                                     dictionaryScoreMap.Add(name2ScoreMapKVP.Key, scoreMap.Clone());
+                                    if (!ReferenceEquals(scoreMap, name2ScoreMapKVP.Value))
+                                    {
+                                        scoreMap.Dispose();
+                                    }
                                 }
 
                                 segmentationTaskOutput.Regions.Add(region);
