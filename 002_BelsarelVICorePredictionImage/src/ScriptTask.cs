@@ -250,14 +250,12 @@ namespace Belsarel.VI.Core.Prediction.Image
                 // sides keep ratio 1.0. It reads image and writes parameter.Result, so the globals
                 // type must provide both.
                 streamWriter.Write(@"
-T result = null;
-
 double ratio = 1.0;
 
 if (image.ImageSize.Width > 1080 || image.ImageSize.Height > 1080)
     ratio = 1080.0 / (double)Math.Max(image.ImageSize.Width, image.ImageSize.Height);
 
-result = image.Resize(ratio);
+var result = image.Resize(ratio);
 
 parameter.Result = result;
 ");
