@@ -158,8 +158,8 @@ namespace Belsarel.VI.Core.Imaging.Omron
         }
 
         /// <summary>
-        /// Blocks until the callback has stored a frame, then converts it and clears the field, so
-        /// each frame is returned at most once.
+        /// Blocks until the callback has stored a frame or Config.Timeout elapses, then converts it
+        /// and clears the field, so each frame is returned at most once.
         /// </summary>
         public override IImage Capture()
         {
@@ -167,8 +167,13 @@ namespace Belsarel.VI.Core.Imaging.Omron
             try
             {
                 // Polls without the lock; Thread.Sleep(0) gives up the time slice on each pass.
+                var waitStart = DateTime.Now;
                 while (_capturedImageData == null)
                 {
+                    if ((DateTime.Now - waitStart).TotalMilliseconds > Config.Timeout)
+                    {
+                        throw new TimeoutException("No frame was received within " + Config.Timeout.ToString() + " ms.");
+                    }
                     Thread.Sleep(0);
                 }
 
