@@ -158,6 +158,11 @@ namespace Belsarel.VI.App.Common
 
                             var results = AggregateClassificationResult.GetAggregateAggregateClassificationResults(annotationData, predictionData);
 
+                            if (results == null)
+                            {
+                                continue;
+                            }
+
                             foreach (AggregateClassificationResult result in results)
                             {
                                 writer
