@@ -153,7 +153,7 @@ namespace Belsarel.VI.App.Common
 
             // 파일명에 포함된 번호를 찾습니다.
             // Example) "Test(3)" -> 3
-            Regex regex = new Regex(@"(?<Prefix>\w+)\((?<Number>\d+)\)$");
+            Regex regex = new Regex(@"^(?<Prefix>.+)\((?<Number>\d+)\)$");
             string newFileName = name;
             // Without a trailing "(N)", numbering starts at 1: "Test.txt" gives "Test(1).txt" if
             // that name is free.
