@@ -47,7 +47,7 @@ namespace Belsarel.VI.App.Common
             {
                 try
                 {
-                using (ManagementClass mc = new ManagementClass("Win32_DisplayConfiguration"))
+                using (ManagementClass mc = new ManagementClass("Win32_VideoController"))
                 using (ManagementObjectCollection moc = mc.GetInstances())
                 {
                     List<string> availableDevices = new List<string>();
