@@ -543,8 +543,8 @@ namespace Belsarel.VI.App.Common
         {
             if (_ClassColors != null)
             {
-                // The cache is reused whenever the class count matches, so replacing a class
-                // without changing the count keeps the old dictionary. UpdateClassColor keeps the
+                // The cache is reused whenever the class count matches. RemoveClass clears it, so
+                // replacing a class does not keep the old dictionary. UpdateClassColor keeps the
                 // colours in step.
                 if (ClassList.Count == _ClassColors.Count)
                 {
@@ -655,6 +655,7 @@ namespace Belsarel.VI.App.Common
             }
 
             _ClassList.Remove(classData);
+            _ClassColors = null;
 
             //クラスリストから削除されたクラスと紐づいている検査SSの更新を行う
             foreach (var item in TaskInspector.Items)
