@@ -142,7 +142,7 @@ namespace Belsarel.VI.App.Common
 
             // Each pass places only tasks whose parent was placed in the previous pass, starting
             // from tasks with a null parent. Every parent chain must end at such a task, or later
-            // passes place nothing and the loop never ends.
+            // passes place nothing and the remaining tasks are left out.
             for (int layer = 0; targetTasks.Any(); layer++)
             {
                 var layerTasks = new List<TaskData>();
@@ -179,6 +179,11 @@ namespace Belsarel.VI.App.Common
                             }
                         }
                     }
+                }
+
+                if (!layerTasks.Any())
+                {
+                    break;
                 }
 
                 // The next layer's parent order is taken before the name sort, so grouping follows
@@ -291,6 +296,7 @@ namespace Belsarel.VI.App.Common
             // These subscriptions forward task edits as TasksUpdated. RemoveTask detaches them.
             taskData.ClassUpdated += this.Update;
             taskData.ProcessingParametersValueUpdated += this.Update;
+            taskData.TrainingStatusUpdated += this.TaskDataTrainingStatusUpdated;
 
             // ランタイム設定で 入力画像タスク は対象外
             if (taskData.TaskType != TaskType.None && taskData.TaskType != TaskType.InputImage)
@@ -316,6 +322,7 @@ namespace Belsarel.VI.App.Common
 
             taskData.ClassUpdated += this.Update;
             taskData.ProcessingParametersValueUpdated += this.Update;
+            taskData.TrainingStatusUpdated += this.TaskDataTrainingStatusUpdated;
 
             // ランタイム設定で 入力画像タスク は対象外
             if (taskData.TaskType != TaskType.None && taskData.TaskType != TaskType.InputImage)
@@ -323,8 +330,9 @@ namespace Belsarel.VI.App.Common
                 foreach (var runtimeDeviceConfig in this.RuntimeDeviceConfigs)
                 {
                     var newConfig = new RuntimeDeviceTaskConfig {TaskName = taskData.Name};
-                    // The entry goes in at the same index the task took in the task list.
-                    runtimeDeviceConfig.TaskConfigs.Insert(index, newConfig);
+                    // The entry goes in after the entries of the runtime tasks that precede it in the task list.
+                    var configIndex = this._Tasks.Take(index).Count(task => task.TaskType != TaskType.None && task.TaskType != TaskType.InputImage);
+                    runtimeDeviceConfig.TaskConfigs.Insert(Math.Min(configIndex, runtimeDeviceConfig.TaskConfigs.Count), newConfig);
                 }
             }
 
@@ -344,6 +352,7 @@ namespace Belsarel.VI.App.Common
 
             taskData.ClassUpdated -= this.Update;
             taskData.ProcessingParametersValueUpdated -= this.Update;
+            taskData.TrainingStatusUpdated -= this.TaskDataTrainingStatusUpdated;
 
             // ランタイム設定からタスクを削除
             foreach (var runtimeDeviceConfig in this.RuntimeDeviceConfigs)
@@ -505,7 +514,7 @@ namespace Belsarel.VI.App.Common
             {
                 // Exceptions from subscribers are logged and then rethrown to the task that raised
                 // the event.
-                this.TasksUpdated.Invoke(this, args);
+                this.TasksUpdated?.Invoke(this, args);
             }
             catch (Exception e)
             {
