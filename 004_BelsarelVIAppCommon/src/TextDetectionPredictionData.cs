@@ -182,6 +182,11 @@ namespace Belsarel.VI.App.Common
                 return true;
             }
 
+            if (this._TargetROIs.Count() != targetROIs.Count)
+            {
+                return true;
+            }
+
             // 同じ ROI だったら再計算しない
             foreach (var targetROI in targetROIs)
             {
