@@ -218,7 +218,7 @@ namespace Belsarel.VI.App.Common
                         // second column does not parse are dropped.
                         for (int i = 1; i < list.Count; i++)
                         {
-                            if (double.TryParse(list[i][1], out var val))
+                            if (list[i].Count > 1 && double.TryParse(list[i][1], out var val))
                                 lossData.Add(val);
                         }
                     }
