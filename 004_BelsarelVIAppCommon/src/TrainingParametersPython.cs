@@ -227,9 +227,9 @@ namespace Belsarel.VI.App.Common
             ImageChannel = taskData.TrainingParameters.ImageChannel;
             LearningRate = taskData.TrainingParameters.LearningRate;
             Epoch = taskData.TrainingParameters.Epoch;
-            // The device name is lower-cased, so "GPU:0" is written as "gpu:0". TrainingDeviceName
-            // must not be null, since ToLower is called on it.
-            DeviceID = taskData.TrainingParameters.TrainingDeviceName.ToLower();
+            // The device name is lower-cased, so "GPU:0" is written as "gpu:0". A null
+            // TrainingDeviceName is written as "cpu".
+            DeviceID = (taskData.TrainingParameters.TrainingDeviceName ?? "cpu").ToLower();
             WeightFileSavePath = weightFileSavePath;
             CurrentWeightFileSavePath = currentWeightFileSavePath;
             LossFileSavePath = lossFileSavePath;
