@@ -74,10 +74,10 @@ namespace Belsarel.VI.App.Common
                         return trainingProgress;
                     }
                 }
-                catch (FileLoadException e)
+                catch (IOException e)
                 {
-                    // Only FileLoadException is retried. Other I/O errors and parse exceptions
-                    // from CreateTrainingProgressStatus propagate to the caller.
+                    // Only I/O errors are retried. Parse exceptions from
+                    // CreateTrainingProgressStatus propagate to the caller.
                     LogManager.Logger.Error("学習進捗ファイルの読み込み中にエラーが発生しました", e);
 
                     // ファイル読み込みに失敗したため、しばらく待ってリトライ
