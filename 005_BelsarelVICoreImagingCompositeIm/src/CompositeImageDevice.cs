@@ -143,6 +143,10 @@ namespace Belsarel.VI.Core.Imaging.CompositeImage
 					if (images.Values.Contains(null))
 					{
 						LogManager.Logger.Debug("キャプチャ漏れが発生しました");
+						foreach (var captured in images.Values)
+						{
+							captured?.Dispose();
+						}
 						return null;
 					}
 
