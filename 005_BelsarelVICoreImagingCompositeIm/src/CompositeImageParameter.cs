@@ -190,7 +190,11 @@ namespace Belsarel.VI.Core.Imaging.CompositeImage
         {
             CompositeImageItems = device.MultiCaptureImageTypes.Select(data => new CompositeImageItem() { ImageType = data }).ToList();
             // The first image type starts as the only one in use.
-            CompositeImageItems.FirstOrDefault().UseImageType = true;
+            var firstItem = CompositeImageItems.FirstOrDefault();
+            if (firstItem != null)
+            {
+                firstItem.UseImageType = true;
+            }
         }
 
         public void ApplyParameter(CompositeImageParameter compositeImageParameter)
