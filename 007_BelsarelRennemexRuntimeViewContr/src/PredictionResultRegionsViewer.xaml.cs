@@ -73,6 +73,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                     {
                         if (s is PredictionResultRegionsViewer sender)
                         {
+                            sender.predictionTaskResults = null;
                             sender.ReloadAsync();
                         }
                     }));
@@ -146,6 +147,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
         /// </summary>
         private void PredictionTaskResult_Revaluated(object sender, EventArgs e)
         {
+            predictionTaskResults = null;
             ReloadAsync();
         }
 
@@ -637,6 +639,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                     {
                         if (s is PredictionResultRegionsViewer sender)
                         {
+                            sender.predictionTaskResults = null;
                             sender.ReloadAsync();
                         }
                     }));
