@@ -122,6 +122,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
 
         private void PredictionTaskResult_OnRevaluated(object s, EventArgs e)
         {
+            oldPredictionResult = null;
             UpdateCanvas();
         }
 
@@ -130,6 +131,8 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
             {
                 if (!(s is PredictionResultViewer control))
                     return;
+
+                control.oldPredictionResult = null;
 
                 control.SetIsExistsSegmentationResultVisibility();
                 control.SetIsExistsOtherTaskResultGroupVisibility();
@@ -143,6 +146,8 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                 if (!(s is PredictionResultViewer control))
                     return;
 
+                control.oldPredictionResult = null;
+
                 control.SetIsExistsSegmentationResultVisibility();
                 control.SetIsExistsOtherTaskResultGroupVisibility();
                 control.SetIsExistsTaskResultGroupVisibility();
@@ -154,6 +159,8 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
             {
                 if (!(s is PredictionResultViewer control))
                     return;
+
+                control.oldPredictionResult = null;
 
                 control.SetIsExistsSegmentationResultVisibility();
                 control.SetIsExistsOtherTaskResultGroupVisibility();
@@ -167,6 +174,8 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                 if (!(s is PredictionResultViewer control))
                     return;
 
+                control.oldPredictionResult = null;
+
                 control.SetIsExistsSegmentationResultVisibility();
                 control.SetIsExistsOtherTaskResultGroupVisibility();
                 control.SetIsExistsTaskResultGroupVisibility();
@@ -178,6 +187,8 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
             {
                 if (!(s is PredictionResultViewer control))
                     return;
+
+                control.oldPredictionResult = null;
 
                 control.SetIsExistsSegmentationResultVisibility();
                 control.SetIsExistsOtherTaskResultGroupVisibility();
@@ -202,6 +213,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                 }
 
                 control.ClassDataColors = dictionary;
+                control.oldPredictionResult = null;
                 control.UpdateCanvas();
             }));
 
@@ -699,9 +711,9 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                 {
                     if (OriginalImage != null)
                     {
-                        // BitmapSource Width and Height are in device-independent units and are
-                        // truncated to int here. If OriginalImage is null the size stays (0,0).
-                        imageSize = new Size((int)OriginalImage.Width, (int)OriginalImage.Height);
+                        // The pixel size of the BitmapSource is used here. If OriginalImage is
+                        // null the size stays (0,0).
+                        imageSize = new Size(OriginalImage.PixelWidth, OriginalImage.PixelHeight);
                     }
                 }));
 
@@ -974,7 +986,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
                     result.heatmap?.Dispose();
                     result.shapeImage?.Dispose();
                 }
-            }, localToken);
+            });
 
             // Exceptions thrown by the task surface here. Because the method is async void, they
             // are raised on the dispatcher.
