@@ -42,16 +42,22 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
 
         /// <summary>
         /// Each item, taken in sorted order, is moved to its final index, so earlier positions are
-        /// already settled. For example, [c,a,b] becomes [a,c,b], then [a,b,c]. The IndexOf lookups
+        /// already settled. For example, [c,a,b] becomes [a,c,b], then [a,b,c]. The index lookups
         /// make this quadratic in the item count.
         /// </summary>
         private void ApplySort(IEnumerable<T> sortedItems)
         {
             var sortedItemsList = sortedItems.ToList();
 
-            foreach (var item in sortedItemsList)
+            for (var i = 0; i < sortedItemsList.Count; i++)
             {
-                Move(IndexOf(item), sortedItemsList.IndexOf(item));
+                var oldIndex = i;
+                while (!EqualityComparer<T>.Default.Equals(this[oldIndex], sortedItemsList[i]))
+                {
+                    oldIndex++;
+                }
+
+                Move(oldIndex, i);
             }
         }
     }
