@@ -500,11 +500,13 @@ namespace Belsarel.VI.Core.Imaging.VideoCapture.Windows
 
                 try
                 {
-                    var mediaFrameReference = sender.TryAcquireLatestFrame();
-
+                    using (var mediaFrameReference = sender.TryAcquireLatestFrame())
                     using (var softwareBitmap = mediaFrameReference?.VideoMediaFrame?.SoftwareBitmap)
                     {
-                        this._Image = ToImage(softwareBitmap);
+                        if (softwareBitmap != null)
+                        {
+                            this._Image = ToImage(softwareBitmap);
+                        }
                     }
                 }
                 finally
