@@ -183,7 +183,7 @@ namespace Belsarel.VI.Core.Engine
             // kept.
             if (rectangle.X + splitScoreMap.Width >= scoreMap.Width)
             {
-                srcWidth = splitScoreMap.Width - half;
+                srcWidth = splitScoreMap.Width - srcX;
             }
 
             // Same rule vertically for tiles at the top edge.
@@ -196,7 +196,7 @@ namespace Belsarel.VI.Core.Engine
 
             if (rectangle.Y + splitScoreMap.Height >= scoreMap.Height)
             {
-                srcHeight = splitScoreMap.Height - half;
+                srcHeight = splitScoreMap.Height - srcY;
             }
 
             var rect = new Rectangle(srcX, srcY, srcWidth, srcHeight);
@@ -337,18 +337,22 @@ namespace Belsarel.VI.Core.Engine
 
                         if (expandX < 0)
                         {
+                            expandWidth += expandX;
                             expandX = 0;
                         }
-                        else if (expandX + expandWidth > scoremap.Width)
+
+                        if (expandX + expandWidth > scoremap.Width)
                         {
                             expandWidth = scoremap.Width - expandX;
                         }
 
                         if (expandY < 0)
                         {
+                            expandHeight += expandY;
                             expandY = 0;
                         }
-                        else if (expandY + expandHeight > scoremap.Height)
+
+                        if (expandY + expandHeight > scoremap.Height)
                         {
                             expandHeight = scoremap.Height - expandY;
                         }
