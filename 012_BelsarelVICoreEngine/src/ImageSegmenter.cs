@@ -157,6 +157,8 @@ namespace Belsarel.VI.Core.Engine
                                 // the returned output holds only the combined maps.
                                 foreach (var key in outputs)
                                     key.Key.Dispose();
+                                foreach (var splitImage in splitImages)
+                                    splitImage.Key.Dispose();
                             }
 
                             LogManager.Logger.Debug("Complete Split Image Process");
