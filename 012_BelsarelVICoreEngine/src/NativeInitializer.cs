@@ -47,7 +47,7 @@ internal static class NativeInitializer
 
             var dependentPaths =
                 new string[] { dependDirectory, "Ocr.OpenCvSharp", "x64", "Contribs", "opencv_world341.dll" };
-            pathString = Path.Combine(dependentPaths);
+            pathString = Path.GetDirectoryName(Path.Combine(dependentPaths));
 
             // Registration is skipped when PATH already contains the path, so PATH does not grow
             // on repeated runs.
