@@ -293,11 +293,11 @@ namespace Belsarel.VI.Core.Engine
             }
             // Tiles are listed column by column, with x outer and y inner. ParseOutputs rebuilds
             // this list and reads the service outputs in this order, so both must keep it.
-            for (int wc = 0; wc <= maxWidth; wc += width)
+            for (int wc = 0; wc < maxWidth + width; wc += width)
             {
-                for (int hc = 0; hc <= maxHeight; hc += height)
+                for (int hc = 0; hc < maxHeight + height; hc += height)
                 {
-                    rects.Add(new Rectangle(wc, hc, splitSize.Width, splitSize.Height));
+                    rects.Add(new Rectangle(Math.Min(wc, maxWidth), Math.Min(hc, maxHeight), splitSize.Width, splitSize.Height));
                 }
             }
             return rects;
