@@ -48,7 +48,7 @@ namespace Belsarel.Rennemex.Runtime.Core
 
             // The script's dictionaries are taken from the first condition of the first item. If
             // that condition is another type, all three dictionaries stay null.
-            var scriptInspectionItemConditionOutput = scriptTaskOutput.InspectionOutput.ItemOutputs[0].ConditionOutputs[0]
+            var scriptInspectionItemConditionOutput = scriptTaskOutput.InspectionOutput?.ItemOutputs?.FirstOrDefault()?.ConditionOutputs?.FirstOrDefault()
                 as ScriptInspectionItemConditionOutput;
 
                 if (scriptInspectionItemConditionOutput != null)
