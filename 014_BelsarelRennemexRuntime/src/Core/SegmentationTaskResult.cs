@@ -56,9 +56,13 @@ namespace Belsarel.Rennemex.Runtime.Core
                             if (taskInspectionItemResult.TaskInspectionItemConditionResults?.Any() == true)
                             {
                                 var taskInspectionItem = TaskOutput.InspectionOutput.TaskInspector.Items.FirstOrDefault(data => data.Id == taskInspectionItemResult.Id);
+                                if (taskInspectionItem == null)
+                                {
+                                    continue;
+                                }
                                 // Only the first condition result of each item supplies blobs.
-                                var blobs = (taskInspectionItemResult.TaskInspectionItemConditionResults.FirstOrDefault() as SegmentationInspectionItemConditionResult).Blobs;
-                                if (blobs.Any())
+                                var blobs = (taskInspectionItemResult.TaskInspectionItemConditionResults.FirstOrDefault() as SegmentationInspectionItemConditionResult)?.Blobs;
+                                if (blobs?.Any() == true)
                                 {
                                     foreach (var blob in blobs)
                                     {
