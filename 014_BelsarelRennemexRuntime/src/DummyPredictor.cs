@@ -307,7 +307,7 @@ namespace Belsarel.Rennemex.Runtime
                 foreach (var taskName in this.TaskNames)
                 {
                     taskOutputs.Add(
-                        this.GetTestSegmentationTaskOutput(taskName, buffers[index]));
+                        this.GetTestSegmentationTaskOutput(taskName, buffers[System.Math.Min(index++, buffers.Count - 1)]));
                 }
 
                 return new PredictionResult(
