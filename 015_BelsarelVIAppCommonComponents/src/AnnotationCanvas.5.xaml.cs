@@ -476,7 +476,7 @@ namespace Belsarel.VI.App.Common.Components
 
         private void ClassPredictionToAnnotation(object sender, RoutedEventArgs e)
         {
-            var predictionData = (ClassificationPredictionData)EditImage.PredictionData;
+            var predictionData = (ClassificationPredictionData)EditImage?.PredictionData;
             Dictionary<IBoundingBox, ClassData> classBoundingBoxBuf = new Dictionary<IBoundingBox, ClassData>();
             if (EditImage?.ROIs == null) { return; }
 
