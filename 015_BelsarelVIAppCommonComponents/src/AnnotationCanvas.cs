@@ -618,7 +618,7 @@ namespace Belsarel.VI.App.Common.Components
                                 if (andt.DetectStatus == DetectStatus.NotDetect)
                                 {
                                     isOk = true;
-                                    SelectedDetectStatusText = GetDetectStatusText(DetectStatus.Detect);
+                                    SelectedDetectStatusText = GetDetectStatusText(DetectStatus.NotDetect);
                                 }
                                 else if (andt.DetectStatus == DetectStatus.NotDetect)
                                 {
