@@ -445,9 +445,9 @@ namespace Belsarel.VI.App.Common.Components
                 });
             }
 
-            // Finishes the outer arc when endAngle has a fraction. For 10 to 13.2, the loop stops
+            // Finishes the outer arc when the sweep has a fraction. For 10 to 13.2, the loop stops
             // at 13 and this adds 13 to 13.2.
-            if (Math.Floor(endAngle) < endAngle)
+            if (Math.Floor(endAngle - startAngle) < endAngle - startAngle)
             {
                 geo.Segments.Add(new ArcSegment()
                 {
