@@ -444,12 +444,13 @@ namespace Belsarel.VI.App.Common.Components {
         private async void RenderBoundingBoxRectangleAysnc() {
             // 前回処置をキャンセルレンダリング実施中の可能性があるため
             cts_?.Cancel();
-            if (renderBoundingBoxRectangleTask != null) {
+            while (renderBoundingBoxRectangleTask != null) {
+                var task = renderBoundingBoxRectangleTask;
                 try {
-                    await renderBoundingBoxRectangleTask.ConfigureAwait(true);
+                    await task.ConfigureAwait(true);
                     // Task.Dispose throws InvalidOperationException when the task is not in a
                     // completed state. That case is logged rather than thrown.
-                    renderBoundingBoxRectangleTask?.Dispose();
+                    task?.Dispose();
                 }
                 catch (TaskCanceledException) {
                 }
@@ -457,8 +458,13 @@ namespace Belsarel.VI.App.Common.Components {
                     LogManager.Logger.Error("矩形描画タスクDispose異常。", e);
                 }
 
-                cts_ = null;
-                renderBoundingBoxRectangleTask = null;
+                if (renderBoundingBoxRectangleTask == task) {
+                    cts_ = null;
+                    renderBoundingBoxRectangleTask = null;
+                }
+                else {
+                    cts_?.Cancel();
+                }
             }
 
             // キャンパスの矩形情報のクリア
@@ -536,9 +542,9 @@ namespace Belsarel.VI.App.Common.Components {
         private void LoadRectangle(IBoundingBox box, ClassData classData) {
             var color = System.Windows.Media.Colors.Blue;
             // Colors are matched by ClassName, not by ClassData identity.
-            var data = ClassColors?.FirstOrDefault(data => data.Key?.ClassName == classData?.ClassName);
+            var data = ClassColors?.Where(data => data.Key?.ClassName == classData?.ClassName).Select(data => (System.Windows.Media.Color?)data.Value).FirstOrDefault();
             if (data.HasValue) {
-                color = data.Value.Value;
+                color = data.Value;
             }
 
             // A box is skipped when either side is below MinBoundingBoxSize. Example: with the
@@ -591,7 +597,7 @@ namespace Belsarel.VI.App.Common.Components {
                     if (IsSameSize) {
                         isSameSize = true;
                         foreach (var classBoundingBoxes in ClassBoundingBoxes) {
-                            if (!classBoundingBoxes.Value.Any()) {
+                            if (classBoundingBoxes.Value?.Any() != true) {
                                 continue;
                             }
                             foreach (var boundingBox in classBoundingBoxes.Value) {
@@ -683,11 +689,14 @@ namespace Belsarel.VI.App.Common.Components {
         /// <param name="e"> MouseEventArgs </param>
         private void _addBoxCanvas_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
             if (isRressed_) {
-                if (SelectedClassData == null) {
-                    return;
-                }
                 if (sender is UIElement elm) {
                     elm.ReleaseMouseCapture();
+                }
+                if (SelectedClassData == null) {
+                    RemoveBrigngTopCanvas(selectedBoundingBox_);
+                    selectedBoundingBox_ = null;
+                    isRressed_ = false;
+                    return;
                 }
 
                 // The preview is removed before committing. A clone is stored, not the preview
@@ -894,6 +903,7 @@ namespace Belsarel.VI.App.Common.Components {
                     RemoveBrigngTopCanvas(selectedBoundingBox_);
                     selectedBoundingBox_ = null;
                     isRressed_ = false;
+                    Mouse.Capture(null);
                 }
                 BringTop(null);
             }
