@@ -317,6 +317,8 @@ namespace Belsarel.VI.App.Common.Components
         {
             // Removes the previous series first, so each refresh draws only the current list.
             this.Plot.plt.Clear();
+            // Clear keeps custom X ticks, so they are reset here; a series with tick labels sets them again.
+            this.Plot.plt.XTicks(null, null);
             // A null or empty list hides the plot but keeps its space in the layout.
             this.Plot.Opacity = this.ChartSeriesList?.Any() == true ? 1 : 0;
 
@@ -382,9 +384,10 @@ namespace Belsarel.VI.App.Common.Components
                 seriesName = series.Name;
 
             this.Plot.plt.PlotScatter(itemsXPoint, itemsYPoint, ColorConverter.ToDrawingColor(series.Color), series.LineWidth, series.MarkerSize, seriesName, null, null, series.LineWidth, series.MarkerSize, series.MarkerShape.Normalize(), series.LineStyle.GetCastedScottPlotLineStyle());
-            // Called for every plotted series, with null arrays when this series has no tick
-            // labels. A series that returns early makes no call.
-            this.Plot.plt.XTicks(customTickPositions, customTickLabels);
+            // Called only when this series has tick labels, so earlier labels are kept otherwise.
+            // A series that returns early makes no call.
+            if (customTickPositions is not null && customTickLabels is not null)
+                this.Plot.plt.XTicks(customTickPositions, customTickLabels);
         }
 
 
@@ -409,7 +412,8 @@ namespace Belsarel.VI.App.Common.Components
                 seriesName = series.Name;
 
             this.Plot.plt.PlotBar(itemsXPoint, itemsYPoint, null, seriesName, series.BarWidth, 0, series.Fill, ColorConverter.ToDrawingColor(series.Color), series.BarOutLineWidth, ColorConverter.ToDrawingColor(series.BarOutLineColor), 1, 0.38, null, series.Horizontal, series.ShowValues, ColorConverter.ToDrawingColor(series.ValueColor), series.AutoAxis);
-            this.Plot.plt.XTicks(customTickPositions, customTickLabels);
+            if (customTickPositions is not null && customTickLabels is not null)
+                this.Plot.plt.XTicks(customTickPositions, customTickLabels);
         }
 
 
@@ -463,7 +467,8 @@ namespace Belsarel.VI.App.Common.Components
                 var itemsYPoint = itemsYPointsList[i];
                 this.Plot.plt.PlotBar(itemsXPoint, itemsYPoint, null, seriesNames[i], series.BarWidth, 0, series.Fill, ColorConverter.ToDrawingColor(seriesColors[i]), series.BarOutLineWidth, ColorConverter.ToDrawingColor(series.BarOutLineColor), 1, 0.38, null, series.Horizontal, series.ShowValues, ColorConverter.ToDrawingColor(series.ValueColor), series.AutoAxis);
             }
-            this.Plot.plt.XTicks(customTickPositions, customTickLabels);
+            if (customTickPositions is not null && customTickLabels is not null)
+                this.Plot.plt.XTicks(customTickPositions, customTickLabels);
         }
 
 
