@@ -366,7 +366,8 @@ namespace Belsarel.VI.App.Common.Components
         protected override void OnKeyUp(KeyEventArgs e)
         {
             _flgCommandKeyDown = false;
-            IsSetableClass = _flgValueBackup;
+            if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
+                IsSetableClass = _flgValueBackup;
         }
 
     }
