@@ -260,8 +260,11 @@ namespace Belsarel.VI.App.Common.Components
             if (canvasRectImage.Value.Y - rectY > 0.5) rectY++;
 
             // PaintingMode is a dependency property and must be read on the UI thread, so it is
-            // captured before Task.Run.
-            var paintingMode = PaintingMode;
+            // captured before Task.Run. During a mode change the kept strokes belong to the
+            // previous mode, so oldPaintingMode is used for them.
+            var paintingMode = PaintingMode != PaintingModes.None && PaintingMode != oldPaintingMode
+                ? oldPaintingMode
+                : PaintingMode;
 
             await Task.Run(() =>
             {
@@ -279,11 +282,15 @@ namespace Belsarel.VI.App.Common.Components
                             // OR only inside the stroke rectangle, then paste into a full clone,
                             // so the image handed to the setter is a new instance and the old one
                             // can be disposed there.
-                            using var cropped = BinaryPaintedImage.Crop(rectX, rectY, canvasRectImage.Key.Width,
-                                canvasRectImage.Key.Height);
-                            using var orCropped = cropped.CreateBitwiseORImage(canvasRectImage.Key);
-                            var orImage = BinaryPaintedImage.Clone();
-                            orImage.PasteImage(orCropped, rectX, rectY, null);
+                            IImage orImage;
+                            lock (m_imgLock)
+                            {
+                                using var cropped = BinaryPaintedImage.Crop(rectX, rectY, canvasRectImage.Key.Width,
+                                    canvasRectImage.Key.Height);
+                                using var orCropped = cropped.CreateBitwiseORImage(canvasRectImage.Key);
+                                orImage = BinaryPaintedImage.Clone();
+                                orImage.PasteImage(orCropped, rectX, rectY, null);
+                            }
                             Dispatcher.Invoke(() => SetBinaryPaintedImage(orImage));
                             return;
                         }
@@ -305,11 +312,15 @@ namespace Belsarel.VI.App.Common.Components
                         // Erasing with no image has nothing to subtract from, so nothing is set.
                         if (BinaryPaintedImage != null)
                         {
-                            using var cropped = BinaryPaintedImage.Crop(rectX, rectY, canvasRectImage.Key.Width,
-                                canvasRectImage.Key.Height);
-                            using var subCropped = cropped.CreateSubtractImage(canvasRectImage.Key);
-                            var subImage = BinaryPaintedImage.Clone();
-                            subImage.PasteImage(subCropped, rectX, rectY, null);
+                            IImage subImage;
+                            lock (m_imgLock)
+                            {
+                                using var cropped = BinaryPaintedImage.Crop(rectX, rectY, canvasRectImage.Key.Width,
+                                    canvasRectImage.Key.Height);
+                                using var subCropped = cropped.CreateSubtractImage(canvasRectImage.Key);
+                                subImage = BinaryPaintedImage.Clone();
+                                subImage.PasteImage(subCropped, rectX, rectY, null);
+                            }
                             Dispatcher.Invoke(() => SetBinaryPaintedImage(subImage));
                         }
                     }
@@ -415,17 +426,20 @@ namespace Belsarel.VI.App.Common.Components
         {
             // The flood fill runs off the UI thread, and the result is set back on the dispatcher
             // so that history and events stay on the UI thread.
+            var emptySize = new Size((int) ActualWidth, (int) ActualHeight);
             Task.Run(() =>
             {
                 IImage fillImage = null;
-                if (BinaryPaintedImage != null)
+                lock (m_imgLock)
                 {
-                    fillImage = BinaryPaintedImage.CreateGrayFloodFill(seedPoint);
+                    if (BinaryPaintedImage != null)
+                        fillImage = BinaryPaintedImage.CreateGrayFloodFill(seedPoint);
                 }
-                else
+
+                if (fillImage == null)
                 {
                     using var empty =
-                        OpenCvImage.CreateZeroedImage(new Size((int) ActualWidth, (int) ActualHeight), 1);
+                        OpenCvImage.CreateZeroedImage(emptySize, 1);
                     fillImage = empty.CreateGrayFloodFill(seedPoint);
                 }
 
@@ -478,6 +492,7 @@ namespace Belsarel.VI.App.Common.Components
                 var image = m_operationHistory.FirstOrDefault()?.Clone();
                 if (image != null)
                     SetBinaryPaintedImage(image);
+                Strokes.Clear();
             }
 
             fillOperating = false;
