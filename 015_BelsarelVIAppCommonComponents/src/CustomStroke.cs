@@ -48,9 +48,9 @@ public class CustomStroke : Stroke
 
         // Freezing the pen and brush makes them unmodifiable, so WPF need not track changes to
         // them while rendering.
-        var pen = CreatePen();
+        var pen = CreatePen(drawingAttributes);
         pen.Freeze();
-        var brush = new SolidColorBrush(DrawingAttributes.Color);
+        var brush = new SolidColorBrush(drawingAttributes.Color);
         brush.Freeze();
 
         if (CurrentStrokeMode == StrokeMode.Fill)
@@ -85,18 +85,18 @@ public class CustomStroke : Stroke
 
         if (CurrentStrokeMode == StrokeMode.Normal)
         {
-            base.DrawCore(drawingContext, DrawingAttributes);
+            base.DrawCore(drawingContext, drawingAttributes);
         }
     }
 
-    private Pen CreatePen()
+    private Pen CreatePen(DrawingAttributes drawingAttributes)
     {
         // Thickness follows the tip height, and caps are round only when the tip is rectangular.
-        var flag = base.DrawingAttributes.StylusTip == StylusTip.Rectangle;
+        var flag = drawingAttributes.StylusTip == StylusTip.Rectangle;
         return new Pen
         {
-            Brush = new SolidColorBrush(base.DrawingAttributes.Color),
-            Thickness = base.DrawingAttributes.Height,
+            Brush = new SolidColorBrush(drawingAttributes.Color),
+            Thickness = drawingAttributes.Height,
             StartLineCap = (flag ? PenLineCap.Round : PenLineCap.Flat),
             EndLineCap = (flag ? PenLineCap.Round : PenLineCap.Flat)
         };
