@@ -263,9 +263,12 @@ namespace Belsarel.VI.App.Common.Components
         private void UpdateImage()
         {
             searchImageCanvas.SetImage(Image);
-            // Image must be set here; a null Image fails on Width below.
+            // Image may be null here; the image size is only updated when Image is set.
             paintingCanvas.TargetImage = Image;
-            paintingCanvas.ImageSize = new System.Drawing.Size(Image.Width, Image.Height);
+            if (Image != null)
+            {
+                paintingCanvas.ImageSize = new System.Drawing.Size(Image.Width, Image.Height);
+            }
         }
         /// <summary>
         /// 前処理の画像を設定する。
@@ -289,7 +292,8 @@ namespace Belsarel.VI.App.Common.Components
             paintingCanvas.PaintedImageChanged -= PaintingCanvas_PaintedImageChanged;
             // The canvas gets a clone rather than the bound instance, because PaintedImageChanged
             // disposes the previous DrawingImage.
-            paintingCanvas.SetBinaryPaintedImage(DrawingImage.Clone());
+            // A null image clears the canvas to an empty mask.
+            paintingCanvas.SetBinaryPaintedImage(DrawingImage?.Clone());
             paintingCanvas.PaintedImageChanged += PaintingCanvas_PaintedImageChanged;
         }
         /// <summary>
@@ -458,6 +462,7 @@ namespace Belsarel.VI.App.Common.Components
 
             IImage image = null;
             var token = cancellationTokenSource.Token;
+            var tokenSource = cancellationTokenSource;
             try
             {
                 // The background work runs on a clone, so a later change of Image does not touch
@@ -518,8 +523,11 @@ namespace Belsarel.VI.App.Common.Components
             }
             finally
             {
-                cancellationTokenSource?.Dispose();
-                cancellationTokenSource = null;
+                if (cancellationTokenSource == tokenSource)
+                {
+                    cancellationTokenSource = null;
+                }
+                tokenSource.Dispose();
                 image?.Dispose();
             }
         }
