@@ -39,7 +39,7 @@ namespace Belsarel.VI.App.Common.Components {
         /// <summary>
         /// 存在確認を表す DependencyProperty です。
         /// </summary>
-        public static readonly DependencyProperty CheckFileExistsProperty = DependencyProperty.Register("CheckFileExists", typeof(bool), typeof(FileSaveButton), new PropertyMetadata(true));
+        public static readonly DependencyProperty CheckFileExistsProperty = DependencyProperty.Register("CheckFileExists", typeof(bool), typeof(FileSaveButton), new PropertyMetadata(false));
 
         // Using a DependencyProperty as the backing store for ButtonContent.This enables animation, styling, binding, etc...
         /// <summary>
@@ -126,8 +126,8 @@ namespace Belsarel.VI.App.Common.Components {
                 dialog.InitialDirectory = this.DefaultFolderPath;
                 dialog.Filter = this.Filter;
                 dialog.FileName = this.DefaultFileName;
-                // CheckFileExists defaults to true here, unlike a plain SaveFileDialog. So unless
-                // a binding sets it to false, the dialog only accepts names of files that already
+                // CheckFileExists defaults to false here, like a plain SaveFileDialog. Only when
+                // a binding sets it to true does the dialog accept just names of files that already
                 // exist.
                 dialog.CheckFileExists = this.CheckFileExists;
 
