@@ -272,6 +272,16 @@ namespace Belsarel.VI.App.Common.Components
             return new Point(point.X, point.Y);
         }
 
+        /// <summary>
+        /// Work area of the monitor under the pointer, in device-independent units.
+        /// </summary>
+        private static Rect GetPointerWorkArea(Matrix transform)
+        {
+            var area = System.Windows.Forms.Screen.FromPoint(System.Windows.Forms.Control.MousePosition).WorkingArea;
+            return new Rect(transform.Transform(new Point(area.Left, area.Top)),
+                transform.Transform(new Point(area.Right, area.Bottom)));
+        }
+
         private static void Self_Loaded(object sender, RoutedEventArgs e)
         {
             try
@@ -280,30 +290,32 @@ namespace Belsarel.VI.App.Common.Components
                 // needs the window's presentation source, which exists once Loaded fires.
                 var transform = PresentationSource.FromVisual(sender as Window).CompositionTarget.TransformFromDevice;
                 var mouse = transform.Transform(GetMousePosition());
+                var workArea = GetPointerWorkArea(transform);
                 // The window is centred vertically on the pointer with its left edge at it. With
                 // the pointer at Y 500 and a height of 300, top is 350.
                 double top = mouse.Y - (sender as Window).ActualHeight / 2;
                 double left = mouse.X;
-                // A window that would pass the work-area bottom is pulled up. The clamp to 0 that
-                // follows keeps the top edge visible when the window is taller than the work area.
-                if (top + (sender as Window).ActualHeight > SystemParameters.WorkArea.Height)
+                // A window that would pass the work-area bottom is pulled up. The clamp to the
+                // work-area top that follows keeps the top edge visible when the window is taller
+                // than the work area.
+                if (top + (sender as Window).ActualHeight > workArea.Bottom)
                 {
-                    top = SystemParameters.WorkArea.Height - (sender as Window).ActualHeight;
+                    top = workArea.Bottom - (sender as Window).ActualHeight;
                 }
-                if (top < 0)
+                if (top < workArea.Top)
                 {
-                    top = 0;
+                    top = workArea.Top;
                 }
 
                 // A window that would pass the right edge is flipped to the left of the pointer,
-                // then clamped at 0.
-                if (left + (sender as Window).ActualWidth > SystemParameters.WorkArea.Width)
+                // then clamped at the work-area left edge.
+                if (left + (sender as Window).ActualWidth > workArea.Right)
                 {
                     left = mouse.X - (sender as Window).ActualWidth;
                 }
-                if (left < 0)
+                if (left < workArea.Left)
                 {
-                    left = 0;
+                    left = workArea.Left;
                 }
 
                 (sender as Window).Top = top;
@@ -350,16 +362,19 @@ namespace Belsarel.VI.App.Common.Components
                     // 800, left becomes the current X minus 400.
                     double xp = _previousPoint.Value.X / ActualWidth;
                     double yp = _previousPoint.Value.Y / ActualHeight;
-                    double left = currentPoint.X - (RestoreBounds.Width * xp);
-                    if (left < 0)
+                    var transform = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
+                    Point screenPoint = transform.Transform(PointToScreen(currentPoint));
+                    Rect workArea = GetPointerWorkArea(transform);
+                    double left = screenPoint.X - (RestoreBounds.Width * xp);
+                    if (left < workArea.Left)
                     {
-                        left = 0;
+                        left = workArea.Left;
                     }
 
-                    double top = currentPoint.Y - (RestoreBounds.Height * yp);
-                    if (top < 0)
+                    double top = screenPoint.Y - (RestoreBounds.Height * yp);
+                    if (top < workArea.Top)
                     {
-                        top = 0;
+                        top = workArea.Top;
                     }
 
                     // Set before leaving Maximized so the normal-state window appears at the
