@@ -68,7 +68,10 @@ namespace Belsarel.VI.App.Common.Components
             {
                 if (ShowContent)
                 {
-                    TitleContent.DataContext = this.AssociatedObject.DataContext;
+                    if (TitleContent != null)
+                    {
+                        TitleContent.DataContext = this.AssociatedObject.DataContext;
+                    }
                     window.TitleEx = TitleContent;
 
                 }
