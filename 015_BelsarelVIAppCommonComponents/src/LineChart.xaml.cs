@@ -205,7 +205,7 @@ namespace Belsarel.VI.App.Common.Components
                         {
                             var otherMax = otherSeries.Values.Max();
                             var standardMax = standardSeries.Values.Max();
-                            if (otherMax > standardMax)
+                            if (otherMax > standardMax || (standardMax is null && otherMax is not null))
                             {
                                 standardSeries = otherSeries;
                             }
@@ -340,9 +340,8 @@ namespace Belsarel.VI.App.Common.Components
                             var drawX = (int) Math.Floor(xRatio * (i - this.XOffset));
                             // The y axis is flipped so MinAxisY sits at the bottom. Example:
                             // height 200, yRatio 20, MinAxisY 0, value 2.5 gives 200 - 50 = 150.
-                            // Math.Abs maps a value below MinAxisY to the same height as one
-                            // equally far above it.
-                            var drawY = (int) Math.Floor(drawAreaHeight - Math.Abs(yRatio * (sensorValue.Value - MinAxisY)));
+                            // A value below MinAxisY lands below the bottom edge.
+                            var drawY = (int) Math.Floor(drawAreaHeight - yRatio * (sensorValue.Value - MinAxisY));
                             // Values above MaxAxisY are pinned to the top edge. Dots are clipped
                             // instead of pinned.
                             if (drawY < 0)
@@ -484,7 +483,7 @@ namespace Belsarel.VI.App.Common.Components
                 }
             }
 
-            if (seriesList.Count - this.XOffset == 0)
+            if (seriesList.All(s => s.Values.Count <= this.XOffset))
             {
                 return buffer;
             }
@@ -525,7 +524,7 @@ namespace Belsarel.VI.App.Common.Components
                             var drawX = (int) Math.Floor(xRatio * (i - this.XOffset));
                             // Same mapping as the line path, without the clamp. Pixels off the
                             // bitmap are dropped below.
-                            var drawY = (int) Math.Floor(frameHeight - Math.Abs(yRatio * (sensorValue.Value - MinAxisY)));
+                            var drawY = (int) Math.Floor(frameHeight - yRatio * (sensorValue.Value - MinAxisY));
 
                             //プロットの描画
                             var drawablePoints = DrawDot(drawX, drawY, lineSeries.DotSize, lineSeries.DotType);
