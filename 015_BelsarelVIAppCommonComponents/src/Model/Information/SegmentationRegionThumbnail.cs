@@ -140,7 +140,8 @@ namespace Belsarel.VI.App.Common.Components.Model.Information
             _updateSegmentationRegionThumbnailTaskImagesAsyncToken?.Cancel();
             _updateSegmentationRegionThumbnailTaskImagesAsyncToken?.Dispose();
             _updateSegmentationRegionThumbnailTaskImagesAsyncToken = new CancellationTokenSource();
-            var token = _updateSegmentationRegionThumbnailTaskImagesAsyncToken.Token;
+            var tokenSource = _updateSegmentationRegionThumbnailTaskImagesAsyncToken;
+            var token = tokenSource.Token;
             var croppedTaskImages = new Dictionary<string, IList<IImage>>();
 
             try
@@ -240,6 +241,11 @@ namespace Belsarel.VI.App.Common.Components.Model.Information
                     }
                 }, token).ConfigureAwait(true);
 
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 // The existing list is updated in place, and entries are added for tasks seen for
                 // the first time.
                 var taskImageRegionThumbnails = TaskImageRegionThumbnails;
@@ -279,10 +285,17 @@ namespace Belsarel.VI.App.Common.Components.Model.Information
                 TaskImageRegionThumbnails = null;
                 TaskImageRegionThumbnails = taskImageRegionThumbnails;
             }
+            catch (OperationCanceledException)
+            {
+            }
             finally
             {
-                _updateSegmentationRegionThumbnailTaskImagesAsyncToken?.Dispose();
-                _updateSegmentationRegionThumbnailTaskImagesAsyncToken = null;
+                // A newer run's token source is left to that run.
+                if (_updateSegmentationRegionThumbnailTaskImagesAsyncToken == tokenSource)
+                {
+                    _updateSegmentationRegionThumbnailTaskImagesAsyncToken.Dispose();
+                    _updateSegmentationRegionThumbnailTaskImagesAsyncToken = null;
+                }
 
                 // The crop images are disposed on every exit path, including early return and
                 // cancellation.
