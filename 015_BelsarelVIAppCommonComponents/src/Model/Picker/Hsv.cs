@@ -172,7 +172,7 @@ namespace Belsarel.VI.App.Common.Components.Model.Picker
                 }
 
                 outval.Brightness = max;
-                outval.Saturation = Byte.MaxValue;
+                outval.Saturation = 0;
 
                 return outval;
             }
