@@ -44,7 +44,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.Alignment
         /// <param name="alignmentMethod">位置合わせ手法</param>
         public AlignmentMethodSelector(AlignmentMethod alignmentMethod)
         {
-            _ruleBaseType = RuleBaseType.ImageProcessing;
+            _ruleBaseType = RuleBaseType.Alignment;
             _alignmentMethod = alignmentMethod;
             // Each selector reads the resources through a new AlignmentMethodText. A method not in
             // that table throws KeyNotFoundException.
