@@ -38,7 +38,9 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
             set
             {
                 // Every assignment raises the change event, even of the same object.
+                if (this.redHistogramRangeParameter != null) { this.redHistogramRangeParameter.Updated -= this.UpdateHistogramRangeParameter; }
                 this.SetProperty(ref this.redHistogramRangeParameter, value);
+                if (value != null) { value.Updated += this.UpdateHistogramRangeParameter; }
                 this.UpdateRuleBaseParameterEventArgs?.Invoke(this, new UpdateRuleBaseParameterEventArgs(this.RuleBaseType, this));
             }
         }
@@ -51,7 +53,9 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
             get => this.greenHistogramRangeParameter;
             set
             {
+                if (this.greenHistogramRangeParameter != null) { this.greenHistogramRangeParameter.Updated -= this.UpdateHistogramRangeParameter; }
                 this.SetProperty(ref this.greenHistogramRangeParameter, value);
+                if (value != null) { value.Updated += this.UpdateHistogramRangeParameter; }
                 this.UpdateRuleBaseParameterEventArgs?.Invoke(this, new UpdateRuleBaseParameterEventArgs(this.RuleBaseType, this));
             }
         }
@@ -64,7 +68,9 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
             get => this.blueHistogramRangeParameter;
             set
             {
+                if (this.blueHistogramRangeParameter != null) { this.blueHistogramRangeParameter.Updated -= this.UpdateHistogramRangeParameter; }
                 this.SetProperty(ref this.blueHistogramRangeParameter, value);
+                if (value != null) { value.Updated += this.UpdateHistogramRangeParameter; }
                 this.UpdateRuleBaseParameterEventArgs?.Invoke(this, new UpdateRuleBaseParameterEventArgs(this.RuleBaseType, this));
             }
         }
