@@ -234,7 +234,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase {
             }
 
             //先頭のルールベースブロックを選択
-            this._selectedRuleBaseBlock = this.RuleBaseBlocks.Last();
+            this._selectedRuleBaseBlock = this.RuleBaseBlocks.LastOrDefault();
 
             this.CreateView();
         }
