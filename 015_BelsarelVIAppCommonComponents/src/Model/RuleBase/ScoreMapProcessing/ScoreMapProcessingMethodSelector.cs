@@ -14,7 +14,7 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.ScoreMapProcessing
 	{
 		public ScoreMapProcessingMethodSelector(Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing.ScoreMapProcessingMethod scoreMapProcessingMethod)
 		{
-			this._ruleBaseType = Belsarel.VI.Core.Prediction.Image.RuleBase.RuleBaseType.LuminanceClassification;
+			this._ruleBaseType = Belsarel.VI.Core.Prediction.Image.RuleBase.RuleBaseType.ScoreMapProcessing;
 			this.ScoreMapProcessingMethod = scoreMapProcessingMethod;
 			// A new name table is built for every selector, so the display name is fixed at
 			// construction; a method without an entry in the table throws KeyNotFoundException
