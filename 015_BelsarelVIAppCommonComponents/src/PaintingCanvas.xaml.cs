@@ -457,11 +457,12 @@ namespace Belsarel.VI.App.Common.Components
                     return;
 
                 var paintedImage = BinaryPaintedImage;
+                using var sourceImage = BinaryPaintedImage;
                 foreach (var blob in paintedImage.GetConnectedComponetBlobs())
                 {
                     // Blob images come from the mask as it was before this loop, since the ink
                     // canvas is updated only after it.
-                    using var blobImage = blob.GetBlobImage(BinaryPaintedImage);
+                    using var blobImage = blob.GetBlobImage(sourceImage);
                     if (!FindIntersection(blobImage, fillImage))
                         continue;
 
@@ -669,7 +670,7 @@ namespace Belsarel.VI.App.Common.Components
                     // This size ignores PenSize: it is 1/70 of the shorter image side, scaled to
                     // the screen for the default attributes.
                     var newPenSize = GetOptimalPenSize();
-                    var newDefaultPenSize = newPenSize * InternallyPenSize / PenSize;
+                    var newDefaultPenSize = newPenSize * (CanvasScale == 0 ? 0.0001 : CanvasScale);
 
                     var strokeDrawingAttributes = new DrawingAttributes
                     {
@@ -738,7 +739,7 @@ namespace Belsarel.VI.App.Common.Components
                     UseCustomCursor = false;
                     // The size comes from the image size, not PenSize, and is used for both stroke
                     // and default attributes.
-                    var blobSize = GetOptimalPenSize() * InternallyPenSize / PenSize;
+                    var blobSize = GetOptimalPenSize() * (CanvasScale == 0 ? 0.0001 : CanvasScale);
                     var blobStrokeDrawingAttributes = new DrawingAttributes
                     {
                         Width = blobSize,
