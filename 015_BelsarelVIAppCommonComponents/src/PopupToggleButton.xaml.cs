@@ -143,7 +143,7 @@ namespace Belsarel.VI.App.Common.Components
             // off both the popup and the target. Only ClosePopup stops it.
             _closeDeplayTimer.Tick += (obj, ea) =>
             {
-                if (!IsMouseOver && !TargetContent.IsMouseOver)
+                if (!IsMouseOver && (TargetContent == null || !TargetContent.IsMouseOver))
                 {
                     ClosePopup();
                 }
