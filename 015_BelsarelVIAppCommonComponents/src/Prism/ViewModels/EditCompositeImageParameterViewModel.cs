@@ -878,7 +878,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                             }
                         );
                         this.CanClose = true;
+                        // The device is given back capturing, without this dialog's live loop.
+                        this.CompositeImageDevice.ChangeDevice(this.ImagingDeviceManager.Reconnect(this.CompositeImageDevice.Device));
+                        this.CompositeImageDevice.StartCapturing();
                         this.Close(new DialogResult(ButtonResult.Cancel));
+                        return Task.CompletedTask;
                     }
                     // Reconnect yields the device that capture continues with. It is swapped into
                     // the composite device before capture and the live loop restart. Raising
@@ -1000,6 +1004,8 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
             var token = this._CancellationSourceUpdateParameter.Token;
 
             // バックグラウンド合成
+            try
+            {
             await Task.Run(() =>
                 {
                     try
@@ -1035,6 +1041,10 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                     }
                 }, token
                 ).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+            }
         }
 
         /// <summary>
