@@ -601,7 +601,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
         private void               InitializeFixedMaskEditor()
         {
             // With no ROIs the editor is cleared, and the setter disposes the previous one.
-            if (!datasetImage.ROIs.Any()) {
+            if (datasetImage.ROIs == null || !datasetImage.ROIs.Any()) {
                 FixedMaskEditor = null;
                 return;
             }
@@ -725,6 +725,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                         pair.Key?.Dispose();
                         pair.Value?.Dispose();
                     }
+                    results = null;
                 }
 
                 throw;
@@ -740,6 +741,15 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 // was built, and the intermediate image is disposed once it has been converted.
                 PreprocessingImageSource = (image != null)? BitmapSourceConverter.ToBitmapSource(image): null;
                 image?.Dispose();
+
+                if (results != null) {
+                    foreach (var pair in results) {
+                        if (!ReferenceEquals(pair.Key, image)) {
+                            pair.Key?.Dispose();
+                        }
+                        pair.Value?.Dispose();
+                    }
+                }
             }
         }
 
