@@ -506,6 +506,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                         {
                             img.PasteRotatedImage(data.Key, data.Value.BoundingBox.X, data.Value.BoundingBox.Y, data.Value.BoundingBox.Angle);
                         }
+                        foreach (var data in dictionary)
+                        {
+                            data.Key?.Dispose();
+                            data.Value?.Dispose();
+                        }
                     }
                     else
                     {
@@ -535,6 +540,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                             {
                                 img.PasteRotatedImage(data.Key, data.Value.BoundingBox.X * -scale, data.Value.BoundingBox.Y * -scale, data.Value.BoundingBox.Angle);
                             }
+                        }
+                        foreach (var data in dictionary)
+                        {
+                            data.Key?.Dispose();
+                            data.Value?.Dispose();
                         }
                     }
                 }
