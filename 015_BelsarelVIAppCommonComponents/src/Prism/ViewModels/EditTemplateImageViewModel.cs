@@ -103,6 +103,10 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
         /// </summary>
         private IImage previewImage;
         /// <summary>
+        /// 前処理画像の要求番号
+        /// </summary>
+        private int preprocessRequestId;
+        /// <summary>
         /// プレビュー画像
         /// </summary>
         public IImage PreviewImage
@@ -385,6 +389,10 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 // The preview file is loaded once and cached until PreviewDatasetImage changes.
                 if (this.PreviewImage == null) this.PreviewImage = new OpenCvImage(this.PreviewDatasetImage.ImageFilePath);
 
+                int requestId = ++this.preprocessRequestId;
+                ViewDatasetImage previewItem = this.PreviewDatasetImage;
+                IImage previewSource = this.PreviewImage.Clone();
+                IImage templateSource = this.TemplateImage.Clone();
                 IImage processedImage = null;
                 try
                 {
@@ -397,23 +405,23 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 
                             // Without ROIs one buffer covers the whole image at angle 0; for a
                             // 640x480 image the rectangle is (0, 0, 640, 480).
-                            if (this.PreviewDatasetImage.ROIs?.Any() != true)
-                                list.Add(new ProcessingImageBuffer(this.PreviewImage.Clone(), true)
+                            if (previewItem.ROIs?.Any() != true)
+                                list.Add(new ProcessingImageBuffer(previewSource.Clone(), true)
                                 {
                                     BoundingBox = new BoundingBox()
                                     {
-                                        Rect = new System.Drawing.Rectangle(0, 0, this.PreviewImage.Width, this.PreviewImage.Height),
+                                        Rect = new System.Drawing.Rectangle(0, 0, previewSource.Width, previewSource.Height),
                                         Angle = 0,
                                     }
                                 });
                             else
                             {
-                                foreach (var bbox in this.PreviewDatasetImage.ROIs)
+                                foreach (var bbox in previewItem.ROIs)
                                 {
                                     // Each ROI is cropped as a rotated rectangle, and its position
                                     // and angle are kept so the result can be pasted back in
                                     // place.
-                                    list.Add(new ProcessingImageBuffer(this.PreviewImage.CropRotatedRect(bbox), true)
+                                    list.Add(new ProcessingImageBuffer(previewSource.CropRotatedRect(bbox), true)
                                     {
                                         BoundingBox = new BoundingBox()
                                         {
@@ -425,14 +433,14 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                             }
                             // The preprocessing gets its own copy of the template, so the property
                             // can be replaced or disposed meanwhile.
-                            using (var preprocess = new TemporaryPreprocessing(this.TemplateImage.Clone()))
+                            using (var preprocess = new TemporaryPreprocessing(templateSource))
                             {
                                 dict = preprocess.PreprocessImageTemp(list);
                                 if (dict != null && dict.Any())
                                 {
                                     // Results are pasted onto a copy, so the cached PreviewImage
                                     // stays unprocessed for later refreshes.
-                                    processedImage = this.PreviewImage.Clone();
+                                    processedImage = previewSource.Clone();
                                     foreach (var item in dict)
                                     {
                                         processedImage.PasteRotatedImage(item.Key, item.Value.BoundingBox.X, item.Value.BoundingBox.Y, item.Value.BoundingBox.Angle);
@@ -463,7 +471,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
                 {
                     // The bitmap is taken before disposing, and a null result clears the shown
                     // preview.
-                    this.PreprocessImageSource = processedImage?.ToBitmapSource();
+                    previewSource.Dispose();
+                    if (requestId == this.preprocessRequestId)
+                        this.PreprocessImageSource = processedImage?.ToBitmapSource();
                     processedImage?.Dispose();
                 }
             }
