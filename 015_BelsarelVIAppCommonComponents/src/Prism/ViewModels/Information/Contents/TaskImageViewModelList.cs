@@ -320,13 +320,14 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Content
         /// </summary>
         private async void UpdateMultiSegmentationImageAsync()
         {
+            CancellationTokenSource cts = null;
             try
             {
                 // Cancels any earlier run and starts a fresh token, so a result that has been
                 // superseded is not published.
                 _Cts?.Cancel();
                 _Cts?.Dispose();
-                _Cts = new CancellationTokenSource();
+                _Cts = cts = new CancellationTokenSource();
                 var token = _Cts.Token;
 
                 void UpdateMultiSegmentationImage()
@@ -353,6 +354,9 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Content
                 // there.
                 await Task.Run(UpdateMultiSegmentationImage, token).ConfigureAwait(true);
             }
+            catch (OperationCanceledException)
+            {
+            }
             catch (Exception e)
             {
                 LogManager.Logger.Error("マルチセグメンテーション処理異常。", e);
@@ -360,8 +364,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Information.Content
             }
             finally
             {
-                _Cts?.Dispose();
-                _Cts = null;
+                if (_Cts == cts)
+                {
+                    _Cts?.Dispose();
+                    _Cts = null;
+                }
             }
         }
 
