@@ -393,7 +393,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.Licensing
         {
             if (!string.IsNullOrEmpty(propertyName)
                 && dictErrors.ContainsKey(propertyName))
-                return dictErrors[propertyName];
+                return new[] { dictErrors[propertyName] };
             return null;
         }
 
