@@ -132,7 +132,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 
         void OK()
         {
-            bool hasClassDatas = _classDatas.Any();
+            bool hasClassDatas = _classDatas != null && _classDatas.Any();
             // Any name already in the class list is refused. So is a name whose file-name form
             // matches an existing one ignoring case, e.g. "Crack" against "crack", since the OS
             // cannot tell those apart.
