@@ -124,7 +124,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels
 
         void OK()
         {
-            bool hasTasks = _taskDataSet.Tasks.Any();
+            bool hasTasks = _taskDataSet?.Tasks?.Any() == true;
             if (hasTasks && _taskDataSet.Tasks.Select(task => task.Name).Contains(Name))
             {
                 //already exist task name
