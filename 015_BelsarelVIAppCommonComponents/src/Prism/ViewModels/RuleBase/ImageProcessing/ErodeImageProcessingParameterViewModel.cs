@@ -92,7 +92,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ImageProce
     public void OnNavigatedTo(NavigationContext navigationContext)
     {
       this.ErodeImageProcessingParameter = navigationContext?.Parameters.GetValue<ErodeImageProcessingParameter>(pf.ebh(63491));
-      if (this.kernelShapeViewModels == null)
+      if (this.kernelShapeViewModels == null || this.erodeImageProcessingParameter == null)
         return;
       // Selects the entry matching the parameter's stored shape. With no match the previous
       // selection stays. Setting the property also writes the same shape back to the parameter.
