@@ -237,11 +237,11 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ImageProce
             BackgroundPainter?.Dispose();
             BackgroundPainter = null;
 
-            foreach (var processingImageBuffer in ProcessingImageBuffers)
+            foreach (var processingImageBuffer in ProcessingImageBuffers ?? new List<ProcessingImageBuffer>())
             {
                 processingImageBuffer?.Dispose();
             }
-            foreach (var processingImageBuffer in PreviousProcessingImageBuffers)
+            foreach (var processingImageBuffer in PreviousProcessingImageBuffers ?? new List<ProcessingImageBuffer>())
             {
                 processingImageBuffer?.Dispose();
             }
