@@ -37,9 +37,10 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.LuminanceC
       set
       {
         this.SetProperty<string>(ref this.selectedClassName, value, pf.ebh(65413));
-        // The selection is copied into the parameter on every set, so the parameter must be
-        // assigned before any class is selected.
-        this.rgbLuminanceClassificationParameter.ClassName = this.selectedClassName;
+        // The selection is copied into the parameter on every set while a parameter is
+        // assigned.
+        if (this.rgbLuminanceClassificationParameter != null)
+          this.rgbLuminanceClassificationParameter.ClassName = this.selectedClassName;
       }
     }
 
