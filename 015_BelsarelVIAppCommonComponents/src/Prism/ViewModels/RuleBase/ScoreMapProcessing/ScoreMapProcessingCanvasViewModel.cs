@@ -422,12 +422,12 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ScoreMapPr
             ScoreMapImage?.Dispose();
             ScoreMapImage = null;
 
-            foreach (var processingImageBuffer in ProcessingImageBuffers)
+            foreach (var processingImageBuffer in ProcessingImageBuffers ?? Enumerable.Empty<ProcessingImageBuffer>())
             {
                 processingImageBuffer?.Dispose();
             }
 
-            foreach (var processingImageBuffer in PreviousProcessingImageBuffers)
+            foreach (var processingImageBuffer in PreviousProcessingImageBuffers ?? Enumerable.Empty<ProcessingImageBuffer>())
             {
                 processingImageBuffer?.Dispose();
             }
