@@ -40,7 +40,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
             set
             {
                 SetProperty(ref _maxLengthText, value);
-                PolygonApproximationShapeExtractionParameter.MaxLength = double.TryParse(_maxLengthText, out var length) && !double.IsInfinity(length) ? length : int.MinValue;
+                PolygonApproximationShapeExtractionParameter.MaxLength = (double.TryParse(_maxLengthText, NumberStyles.Float, CultureInfo.InvariantCulture, out var length) || double.TryParse(_maxLengthText, out length)) && !double.IsInfinity(length) ? length : int.MinValue;
             }
         }
 
