@@ -1177,7 +1177,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
             {
                 CreateInputContourList();
                 CreateContourViewModels();
-                _HaveHoles = !_HaveHoles;
+                _HaveHoles = nextHaveHoles;
             }
 
             ProcessPreviousBlock();
@@ -1243,7 +1243,6 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
             {
                 LogManager.Logger.Error(
                     "ShapeExtractionCanvasViewModel.ProcessPreviousBlock(): Shape extraction canvas view model failed process previous blocks.", e);
-                inputData?.ContourList.Dispose();
                 DialogServices.ShowMessageDialog(ResourceReader.GetValue<string>(ResourceKey.SelectedProcessFailed));
             }
         }
@@ -1344,7 +1343,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.ShapeExtra
             _PreviousContourList?.Dispose();
             _PreviousContourList = null;
 
-            foreach (var processingImageBuffer in ProcessingImageBuffers)
+            foreach (var processingImageBuffer in ProcessingImageBuffers ?? new List<ProcessingImageBuffer>())
             {
                 processingImageBuffer?.Dispose();
             }
