@@ -24,7 +24,7 @@ namespace Belsarel.VI.App.Common.Components
 
             // For culture "ja-JP" this matches any source containing "culture=ja-JP.xaml".
             var requestedCulture = $@"culture={System.Globalization.CultureInfo.CurrentCulture.Name}.xaml";
-            var shouldReloadDictionaries = mergedDictionaries.Where(d => d.Source.OriginalString.Contains(requestedCulture));
+            var shouldReloadDictionaries = mergedDictionaries.Where(d => d.Source != null && d.Source.OriginalString.Contains(requestedCulture));
             foreach (var currentCultureDictionary in shouldReloadDictionaries)
             {
                 // Removing and re-adding moves the dictionary to the end; WPF searches later
