@@ -37,7 +37,19 @@ namespace Belsarel.VI.App.Common.Components
                 ownerType: typeof(ScriptHiddenNameEditor),
                 typeMetadata: new FrameworkPropertyMetadata(null,
                     FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                    propertyChangedCallback: (s, e) => { }));
+                    propertyChangedCallback: (s, e) => ((ScriptHiddenNameEditor)s).loadHiddenNames((IReadOnlyCollection<string>)e.NewValue)));
+
+        private void loadHiddenNames(IReadOnlyCollection<string> names)
+        {
+            if (names is null) { ScriptHiddenNameViewModels = new List<HiddenNameViewModel>(); return; }
+            if (scriptHiddenNameViewModels != null && names.SequenceEqual(scriptHiddenNameViewModels.Select(nameViewModel => nameViewModel.Name))) { return; }
+            ScriptHiddenNameViewModels = names.Select(name =>
+            {
+                var viewModel = new HiddenNameViewModel(name);
+                viewModel.Deleted += onHiddenNameDelete;
+                return viewModel;
+            }).ToList();
+        }
 
         private List<HiddenNameViewModel> scriptHiddenNameViewModels;
         /// <summary>
