@@ -119,7 +119,10 @@ public partial class ScrollWheelViewer : UserControl
                 }
 
                 viewer.ClearContents();
-                var _ = viewer.ContentCanvas.Children.Add(viewer.ContentElement);
+                if (viewer.ContentElement is not null)
+                {
+                    var _ = viewer.ContentCanvas.Children.Add(viewer.ContentElement);
+                }
 
                 if (e.NewValue is FrameworkElement element)
                 {
@@ -230,7 +233,7 @@ public partial class ScrollWheelViewer : UserControl
             var mouseCenter = new Point(roi.Rect.Left + (roi.Rect.Width / 2), roi.Rect.Top + (roi.Rect.Height / 2));
 
             this.ScaleAndCenterAt(
-                Math.Abs(this.Scale - scaleX),
+                scaleX / this.Scale,
                 mouseCenter);
         }));
     }
@@ -467,6 +470,9 @@ public partial class ScrollWheelViewer : UserControl
 
         this.ZoomPanCanvas.Width = size.Width;
         this.ZoomPanCanvas.Height = size.Height;
+
+        Canvas.SetLeft(this.ContentCanvas, 0);
+        Canvas.SetTop(this.ContentCanvas, 0);
 
         var scaleX = Math.Min(this.ScrollViewer.ActualWidth / size.Width, this.ScrollViewer.ActualHeight / size.Height);
         this.NaturalSizeTransform.Children.Add(new ScaleTransform
