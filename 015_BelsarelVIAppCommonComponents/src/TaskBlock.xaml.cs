@@ -331,6 +331,7 @@ namespace Belsarel.VI.App.Common.Components
                 Thread.Sleep(DoubleClickTime);
                 Dispatcher.Invoke(() =>
                 {
+                    this.MouseLeftButtonUp -= TaskBlock_MouseLeftButtonUp;
                     this.MouseLeftButtonUp += TaskBlock_MouseLeftButtonUp;
                 });
             });
@@ -387,6 +388,9 @@ namespace Belsarel.VI.App.Common.Components
             // stay empty and the bottom strip is hidden.
             TopContactGrid.Children.Clear();
             BottomContactGrid.Children.Clear();
+            ContactDictionary.Clear();
+            this.BottomAllContactBorder.MouseDown -= BlackAreaMouseDown;
+            this.BottomAllContactBorder.Visibility = BottomContactsVisibility;
 
             if (!HasConntact || TaskData == null)
             {
@@ -533,6 +537,7 @@ namespace Belsarel.VI.App.Common.Components
                 Thread.Sleep(DoubleClickTime);
                 Dispatcher.Invoke(() =>
                 {
+                    this.MouseLeftButtonUp -= TaskBlock_MouseLeftButtonUp;
                     this.MouseLeftButtonUp += TaskBlock_MouseLeftButtonUp;
                 });
             });
@@ -561,6 +566,7 @@ namespace Belsarel.VI.App.Common.Components
                 Thread.Sleep(DoubleClickTime);
                 Dispatcher.Invoke(() =>
                 {
+                    this.MouseLeftButtonUp -= TaskBlock_MouseLeftButtonUp;
                     this.MouseLeftButtonUp += TaskBlock_MouseLeftButtonUp;
                 });
             });
