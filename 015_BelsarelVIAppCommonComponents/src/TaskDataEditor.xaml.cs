@@ -2046,12 +2046,19 @@ namespace Belsarel.VI.App.Common.Components
             {
                 // Training status can change while the panel is open. The lock is recomputed on
                 // the UI thread through the Dispatcher.
+                var subscribedTask = this.TaskData;
                 this.TaskData.TrainingStatusUpdated += (sender, eventArgs) =>
                 {
                     if (eventArgs.UpdateType == UpdateTaskEventArgs.UpdateTypes.TrainingStatus)
                     {
                         this.Dispatcher.Invoke(() =>
                         {
+                            // Only the task on display may set the lock of this panel.
+                            if (this.TaskData != subscribedTask)
+                            {
+                                return;
+                            }
+
                             // The task is locked while training or when the control is not
                             // editable. IsEditableAndUnlock follows this value.
                             this.IsLockTask = eventArgs.TaskData.IsTraining || !this.IsEditable;
