@@ -191,9 +191,9 @@ namespace Belsarel.VI.App.Common.Components
         /// <summary>
         /// トレーニングのストップボタンクリックを通知するプロパティ
         /// </summary>
-        public UserLevel IsPauseTraining
+        public bool IsPauseTraining
         {
-            get { return (UserLevel)GetValue(IsPauseTrainingProperty); }
+            get { return (bool)GetValue(IsPauseTrainingProperty); }
             set { SetValue(IsPauseTrainingProperty, value); }
         }
         public static readonly DependencyProperty IsPauseTrainingProperty = DependencyProperty.Register(
@@ -1535,8 +1535,9 @@ namespace Belsarel.VI.App.Common.Components
                 this.LearningRate = param.LearningRate;
 
                 this.Epoch = param.Epoch;
-                // This runs after Epoch is loaded. Its setter can replace the loaded epoch with
-                // one saved the last time time mode was chosen.
+                m_PreviousEpoch = -1;
+                // This runs after Epoch is loaded. The saved epoch is cleared first, so its setter
+                // keeps the loaded epoch.
                 this.UseEpoch = true;
                 // The time-mode fields are reset to 2 h 0 min on every task switch rather than
                 // read from the parameters.
