@@ -174,7 +174,7 @@ namespace Belsarel.VI.App.Common.Components
         private void ToAnnotationMenuItem_Click(object sender, RoutedEventArgs e)
         {
             // With nothing selected, the event carries a null file name.
-            this.SelectAnnotationImageRequested.Invoke(this, new SelectImageEventArgs(this.SelectedImage?.FileName));
+            this.SelectAnnotationImageRequested?.Invoke(this, new SelectImageEventArgs(this.SelectedImage?.FileName));
         }
 
         private void CopyPathMenuItem_Click(object sender, RoutedEventArgs e)
