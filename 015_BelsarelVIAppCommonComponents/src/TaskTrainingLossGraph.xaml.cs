@@ -272,7 +272,7 @@ namespace Belsarel.VI.App.Common.Components
                 var avg = movingAverageList.Average();
 
                 trainAvgLine.Values.Add(avg);
-                trainLine.Values.Add(avg);
+                trainLine.Values.Add(lossRatio);
 
                 // Values stays aligned with epochs. A point is added only when the loss is
                 // strictly below every earlier minimum, and null otherwise. For losses 0.9, 0.7,
