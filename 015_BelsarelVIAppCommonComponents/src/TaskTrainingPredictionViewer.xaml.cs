@@ -331,7 +331,10 @@ namespace Belsarel.VI.App.Common.Components
                                             // The rectangle colour comes from the class whose name
                                             // matches the region's best class name.
                                             var bestClassData = taskData.ClassList.FirstOrDefault(data => data.ClassName == region.BestClassName);
-                                            resultImage.DrawRect(region.ROI.X, region.ROI.Y, region.ROI.Width, region.ROI.Height, bestClassData.ClassColor, classRectBorderSize, 0, false);
+                                            if (bestClassData != null)
+                                            {
+                                                resultImage.DrawRect(region.ROI.X, region.ROI.Y, region.ROI.Width, region.ROI.Height, bestClassData.ClassColor, classRectBorderSize, 0, false);
+                                            }
 
                                             // The cropped images stay alive until they are
                                             // converted on the UI thread, and are disposed in the
