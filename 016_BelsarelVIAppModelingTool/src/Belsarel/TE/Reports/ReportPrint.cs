@@ -804,8 +804,7 @@ namespace Belsarel.TE.Reports
 
         /// <summary>
         /// Collects each distinct InspectionValue in first-seen order and joins them with "-".
-        /// Example: OK, NG, OK gives "OK-NG". Text detection results have no case here and add
-        /// nothing to the string.
+        /// Example: OK, NG, OK gives "OK-NG".
         /// </summary>
         private static string JudgeFinalInspectResult(List<IPredictionTaskResult> taskResults)
         {
@@ -829,6 +828,10 @@ namespace Belsarel.TE.Reports
                     case IScriptTaskResult scriptTask:
                         if (judge.Contains(scriptTask.InspectionValue)) continue;
                         judge.Add(scriptTask.InspectionValue);
+                        continue;
+                    case ITextDetectionTaskResult textDetectionTask:
+                        if (judge.Contains(textDetectionTask.InspectionValue)) continue;
+                        judge.Add(textDetectionTask.InspectionValue);
                         continue;
                 }
             }
