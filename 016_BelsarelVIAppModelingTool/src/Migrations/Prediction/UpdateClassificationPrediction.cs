@@ -93,10 +93,6 @@ namespace Belsarel.VI.App.ModelingTool.Migrations.Prediction
                 table: "ClassificationPredictionEntity");
 
             migrationBuilder.DropColumn(
-                name: "BestClassName",
-                table: "ClassificationPredictionEntity");
-
-            migrationBuilder.DropColumn(
                 name: "BestScore",
                 table: "ClassificationPredictionEntity");
 
@@ -104,11 +100,10 @@ namespace Belsarel.VI.App.ModelingTool.Migrations.Prediction
                 name: "ClassScoresJson",
                 table: "ClassificationPredictionEntity");
 
-            migrationBuilder.AddColumn<string>(
-                name: "ClassName",
+            migrationBuilder.RenameColumn(
+                name: "BestClassName",
                 table: "ClassificationPredictionEntity",
-                type: "TEXT",
-                nullable: true);
+                newName: "ClassName");
 
             migrationBuilder.CreateIndex(
                 name: "IX_ClassificationPredictionEntity_ClassName",
