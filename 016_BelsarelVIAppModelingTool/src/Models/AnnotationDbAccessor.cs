@@ -429,9 +429,10 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     context.SaveChanges();
                 }
 
-                // Directory.Move fails when the target exists, so any mask folder already under
-                // the new task name is deleted first, and its files are lost.
-                if (Directory.Exists(ProjectPath.GetTaskAnnotationDirectoryPath(datasetName, newTaskName)) == true)
+                // Directory.Move fails when the target exists, so any other mask folder already
+                // under the new task name is deleted first, and its files are lost.
+                if (Directory.Exists(ProjectPath.GetTaskAnnotationDirectoryPath(datasetName, newTaskName)) == true
+                    && !string.Equals(ProjectPath.GetTaskAnnotationDirectoryPath(datasetName, newTaskName), ProjectPath.GetTaskAnnotationDirectoryPath(datasetName, prevTaskName), StringComparison.OrdinalIgnoreCase))
                 {
                     Directory.Delete(ProjectPath.GetTaskAnnotationDirectoryPath(datasetName, newTaskName), true);
                 }
@@ -538,12 +539,12 @@ namespace Belsarel.VI.App.ModelingTool.Models
                         // The mask file is moved only if it exists on disk.
                         if (File.Exists(currentFilePath) == true)
                         {
-                            string newFilePath = Path.Combine(Path.GetDirectoryName(currentFilePath), newFileName);
+                            string newFilePath = Path.Combine(Path.GetDirectoryName(currentFilePath), $"{Path.GetFileNameWithoutExtension(newFileName)}.png");
                             File.Move(currentFilePath, newFilePath);
                         }
 
                         // The row is renamed even when the mask file was missing.
-                        anno.Segmentation.ImageFileName = newFileName;
+                        anno.Segmentation.ImageFileName = $"{Path.GetFileNameWithoutExtension(newFileName)}.png";
                     }
 
                     anno.ImageFileName = newFileName;
