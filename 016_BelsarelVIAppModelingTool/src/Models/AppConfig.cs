@@ -399,7 +399,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             using (var process = new System.Diagnostics.Process())
             {
                 var startInfo = process.StartInfo;
-                string args = @"/c C:\▀▀▀▀▀\Github\cvapplication_vs\99_Scripts" +
+                string args = @"/c " +
                     AppData.GetRealAppDataDirectoryPath(this.PythonScriptsPath) +
                     "\\install_requirements.bat " +
                     libraryPath + @" &exit";
