@@ -113,10 +113,10 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 // Items must not be null.
                 string str = item.ToString();
                 // A value containing NewLine, a comma or a quote is wrapped in quotes, and its
-                // quotes get a backslash. Example: a,"b is written as "a,\"b".
+                // quotes are doubled. Example: a,"b is written as "a,""b".
                 if (str.Contains(NewLine, System.StringComparison.Ordinal) || str.Contains(",", System.StringComparison.Ordinal) || str.Contains("\"", System.StringComparison.Ordinal))
                 {
-                    str = str.Replace("\"", "\\\"", System.StringComparison.Ordinal);
+                    str = str.Replace("\"", "\"\"", System.StringComparison.Ordinal);
                     builder.Append("\"");
                     builder.Append(str);
                     builder.Append("\"");
