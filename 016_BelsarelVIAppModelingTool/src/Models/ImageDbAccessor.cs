@@ -159,8 +159,16 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     // Rows are matched by stem with any extension. Adding "cat.png" when "cat.jpg"
                     // exists overwrites that row's name, times and thumbnail instead of adding a
                     // second row.
-                    string filter = Path.GetFileNameWithoutExtension(imageFileName) + ".%";
-                    var image = context.Images.Where(i => EF.Functions.Like(i.FileName, filter)).FirstOrDefault();
+                    string stem = Path.GetFileNameWithoutExtension(imageFileName);
+                    string filter = stem + ".%";
+                    var image = context.Images.Where(i => EF.Functions.Like(i.FileName, filter)).ToList()
+                        .FirstOrDefault(
+                            i =>
+                            string.Compare(
+                                Path.GetFileNameWithoutExtension(i.FileName),
+                                stem,
+                                ignoreCase: true,
+                                culture: CultureInfo.CurrentCulture) == 0);
                     if (image == null)
                     {
                         // RegistrationTime is the local time of this call, while UpdateTime is the
