@@ -72,7 +72,9 @@ namespace Belsarel.VI.App.ModelingTool.Models
             {
                 // Must be assigned before Predict, which throws InvalidOperationException while
                 // PredictTask is null.
-                this.PredictTask = this.Create(this.TrainingHistory.ModelFilePath, differenceTemplateImageFilePath, fiexdMaskImageFilePath);
+                var predictTask = this.Create(this.TrainingHistory.ModelFilePath, differenceTemplateImageFilePath, fiexdMaskImageFilePath);
+                this.PredictTask?.Dispose();
+                this.PredictTask = predictTask;
 
                 // A null useMemory is assigned as is rather than skipped.
                 this.PredictTask.Predictor.UsableMemory = useMemory;
@@ -386,9 +388,9 @@ namespace Belsarel.VI.App.ModelingTool.Models
             try
             {
                 // デバイスを変換
-                var device = this.TaskData.TrainingParameters?.TrainingDeviceName.Replace("GPU : ", "GPU:", StringComparison.OrdinalIgnoreCase);
-                // With no TrainingParameters the device stays null and goes to the predictor as
-                // is; "GPU : 0" has become "GPU:0".
+                var device = this.TaskData.TrainingParameters?.TrainingDeviceName?.Replace("GPU : ", "GPU:", StringComparison.OrdinalIgnoreCase);
+                // With no TrainingParameters or device name the device stays null and goes to
+                // the predictor as is; "GPU : 0" has become "GPU:0".
                 if (!string.IsNullOrEmpty(device))
                 {
                     // A case-insensitive replace with the same text normalises the case, e.g.
