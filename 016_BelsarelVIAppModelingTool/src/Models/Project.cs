@@ -429,10 +429,12 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
             // Directory.Move fails when the target exists, so any folder already holding the new
             // name is removed first. Its contents are lost.
-            if (Directory.Exists(this.GetDatasetAnnotationDirectoryPath(newDatasetName)))
+            if (Directory.Exists(this.GetDatasetAnnotationDirectoryPath(newDatasetName))
+                && !string.Equals(this.GetDatasetAnnotationDirectoryPath(newDatasetName), this.GetDatasetAnnotationDirectoryPath(prevDatasetName), StringComparison.OrdinalIgnoreCase))
                 Directory.Delete(this.GetDatasetAnnotationDirectoryPath(newDatasetName), true);
 
-            if (Directory.Exists(this.GetDatasetAnnotationDirectoryPath(prevDatasetName)))
+            if (Directory.Exists(this.GetDatasetAnnotationDirectoryPath(prevDatasetName))
+                && this.GetDatasetAnnotationDirectoryPath(prevDatasetName) != this.GetDatasetAnnotationDirectoryPath(newDatasetName))
                 Directory.Move(this.GetDatasetAnnotationDirectoryPath(prevDatasetName),
                     this.GetDatasetAnnotationDirectoryPath(newDatasetName));
 
@@ -441,10 +443,12 @@ namespace Belsarel.VI.App.ModelingTool.Models
             // matter to them.
             this.DatasetName = newDatasetName;
 
-            if (Directory.Exists(this.GetDatasetPredictionDirectoryPath(newDatasetName)))
+            if (Directory.Exists(this.GetDatasetPredictionDirectoryPath(newDatasetName))
+                && !string.Equals(this.GetDatasetPredictionDirectoryPath(newDatasetName), this.GetDatasetPredictionDirectoryPath(prevDatasetName), StringComparison.OrdinalIgnoreCase))
                 Directory.Delete(this.GetDatasetPredictionDirectoryPath(newDatasetName), true);
 
-            if (Directory.Exists(this.GetDatasetPredictionDirectoryPath(prevDatasetName)))
+            if (Directory.Exists(this.GetDatasetPredictionDirectoryPath(prevDatasetName))
+                && this.GetDatasetPredictionDirectoryPath(prevDatasetName) != this.GetDatasetPredictionDirectoryPath(newDatasetName))
                 Directory.Move(this.GetDatasetPredictionDirectoryPath(prevDatasetName),
                     this.GetDatasetPredictionDirectoryPath(newDatasetName));
         }
@@ -465,11 +469,11 @@ namespace Belsarel.VI.App.ModelingTool.Models
             this.TrainingManager.RenameTaskHistory(prevTaskName, taskName);
             var path = this.GetTaskItemDirectoryPath(taskName);
             var prevPath = this.GetTaskItemDirectoryPath(prevTaskName);
-            if (Directory.Exists(prevPath))
+            if (Directory.Exists(prevPath) && prevPath != path)
             {
                 // As with datasets, the target folder is removed so the move can succeed. This
                 // happens only when the old folder exists.
-                if (Directory.Exists(path))
+                if (Directory.Exists(path) && !string.Equals(path, prevPath, StringComparison.OrdinalIgnoreCase))
                     Directory.Delete(path, true);
                 Directory.Move(prevPath, path);
             }
