@@ -505,7 +505,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             DatabaseAnnotation annotationData = this.AnnotationDbAccessor.FindAnnotation(this.DatasetName, targetTask, targetImage.FileName);
             try
             {
-                if (annotationData.AnnotationData == null)
+                if (annotationData.AnnotationData == null || annotationData.AnnotationData is SegmentationAnnotationData { AnnotationImage: null })
                 {
                     return false;
                 }
@@ -728,6 +728,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                         // Output becomes the extracted contours, paired with the buffer's own
                         // image.
+                        inputImageBuffer.Output?.Dispose();
                         inputImageBuffer.Output = new ShapeExtractionOutputData(inputImageBuffer.Image, shapeExtractionOutputData.ContourList);
                     }
                 }
@@ -834,7 +835,8 @@ namespace Belsarel.VI.App.ModelingTool.Models
                         && processedImageAndBoundingBox.Value.BoundingBox.X == 0
                         && processedImageAndBoundingBox.Value.BoundingBox.Y == 0)
                     {
-                        return processedImageAndBoundingBox.Key;
+                        resultImage = processedImageAndBoundingBox.Key;
+                        return resultImage;
                     }
                 }
 
@@ -904,10 +906,14 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 //この段階ではリサイズされていない元画像の切り出し画像を返している（リサイズは次段階で行って返している）
                 if (processedImageDic != null && processedImageDic.Any())
                 {
-                    // Only the buffers are disposed here; a key may be the image returned above.
+                    // The buffers and every key except the image returned above are disposed here.
                     foreach (var image_ in processedImageDic)
                     {
                         image_.Value?.Dispose();
+                        if (!ReferenceEquals(image_.Key, resultImage))
+                        {
+                            image_.Key?.Dispose();
+                        }
                     }
                 }
             }
