@@ -559,7 +559,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 {
                     try
                     {
-                        Process.GetProcessById(trainPythonProcessId).Kill();
+                        Process.GetProcessById(trainPythonProcessId).Kill(true);
                     }
                     catch (Exception)
                     {
@@ -614,7 +614,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
                         if ((DateTime.Now - start).TotalSeconds > 180)
                         {
-                            p?.Kill();
+                            p?.Kill(true);
                         }
                     }
                 }
