@@ -143,6 +143,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 while (_IsExportTrainingLoop)
                 {
                     Thread.Sleep(5000);
+                    if (stopToken.IsCancellationRequested) break;
                     try
                     {
                         var losses = this.History.GetTrainingLog();
@@ -153,8 +154,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                             // minimum at index 49, this gives 50, and 400 - 50 = 350 > 300 stops
                             // training.
                             var minEpoch = losses.IndexOf(minLoss) + 1;
-                            // A cancelled token is only noticed here, after at least one loss
-                            // exists.
+                            // A token cancelled during the loss check is also noticed here.
                             if (losses.Count - minEpoch > StopEpochCount || stopToken.IsCancellationRequested)
                             {
                                 await StopAsync().ConfigureAwait(true);
