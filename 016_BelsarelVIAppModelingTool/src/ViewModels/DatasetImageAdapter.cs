@@ -488,7 +488,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     }
                     LogManager.Logger.Debug($"{nameof(DatasetImageAdapter)}.{nameof(LoadROIs)}()終了... 2/2", null);
 
-                    HasROI = ROIs?.Any() ?? false;
+                    HasROI = _rois?.Any() ?? false;
                 }
                 catch (Exception ex)
                 {
