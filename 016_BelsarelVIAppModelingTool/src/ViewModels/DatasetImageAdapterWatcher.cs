@@ -331,8 +331,15 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public void Stop()
         {
             // Only pauses events. Slots and lock entries stay claimed until Dispose.
-            _lockInfoUpdateWatcher.EnableRaisingEvents = false;
-            _workingInfoUpdateWatcher.EnableRaisingEvents = false;
+            if (_lockInfoUpdateWatcher != null)
+            {
+                _lockInfoUpdateWatcher.EnableRaisingEvents = false;
+            }
+
+            if (_workingInfoUpdateWatcher != null)
+            {
+                _workingInfoUpdateWatcher.EnableRaisingEvents = false;
+            }
         }
 
         /// <summary>
@@ -380,7 +387,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
             if (Directory.Exists(targetDirectoryPath))
             {
-                var editFiles = Directory.GetFiles(targetDirectoryPath, "*" + EditingFileExtension, SearchOption.TopDirectoryOnly);
+                var editFiles = Directory.GetFiles(targetDirectoryPath, "EditCancel_*.meicl", SearchOption.TopDirectoryOnly);
 
                 foreach (var editFile in editFiles)
                 {
@@ -536,10 +543,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     continue;
                 }
 
-                break;
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
