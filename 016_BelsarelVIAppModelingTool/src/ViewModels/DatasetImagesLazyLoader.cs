@@ -26,15 +26,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             // The previous load is cancelled and awaited first, so two loops never run together.
             Cancel();
 
-            if (_task?.IsCompleted == false)
-            {
-                await _task.ConfigureAwait(false);
-            }
+            var previous = _task ?? Task.FromResult(0);
 
             _cancelToken = new CancellationTokenSource();
             var token = _cancelToken.Token;
 
-            _task = Task.Run(() =>
+            _task = previous.ContinueWith(_ =>
             {
                 // The delay is in milliseconds. Cancellation is not seen while sleeping, only
                 // between images.
@@ -54,7 +51,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     // タスクをスレッドプールに返す
                     Thread.Sleep(1);
                 }
-            }, token);
+            }, token, TaskContinuationOptions.LazyCancellation, TaskScheduler.Default);
         }
 
         public static void Cancel()
