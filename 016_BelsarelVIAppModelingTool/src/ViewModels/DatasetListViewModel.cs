@@ -454,9 +454,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             }
                             finally
                             {
-                                // Shows the full workspace list whether the rename succeeded,
+                                // Shows the filtered workspace list whether the rename succeeded,
                                 // failed or was aborted.
-                                Datasets = AppConfig.CurrentWorkspace.Datasets.ToList();
+                                Datasets = ConditionDatasets();
                                 _datasetChangesWatcher.Start();
                             }
                         }
@@ -533,9 +533,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             }
                             finally
                             {
-                                // Shows the full workspace list whether the removal succeeded,
+                                // Shows the filtered workspace list whether the removal succeeded,
                                 // failed or was aborted.
-                                Datasets = AppConfig.CurrentWorkspace.Datasets.ToList();
+                                Datasets = ConditionDatasets();
                                 _datasetChangesWatcher.Start();
                             }
                         }
@@ -613,7 +613,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 // Any failure is logged and reported; Datasets then keeps its previous value.
                 AppConfig.CurrentWorkspace.ReloadDatasets();
-                Datasets = AppConfig.CurrentWorkspace.Datasets.ToList();
+                Datasets = ConditionDatasets();
             }
             catch (Exception ex)
             {
