@@ -151,7 +151,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 progressMessageParameter = new ProgressMessageParameter
                 {
                     Message = string.Format(CultureInfo.CurrentCulture, _res.GetValue<string>("Strings.String.EvaluatingMessage"), taskData.Name),
-                    MessageDetail = databaseImages[0].FileName,
+                    MessageDetail = databaseImages.FirstOrDefault()?.FileName ?? "",
                     IsIndeterminate = false,
                     MaxValue = databaseImages.Count,
                     Worker = async (cancellationToken, updateProgress) =>
