@@ -137,9 +137,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     var message = new MessageParameter() { Message = this.resource.GetValue<string>("ExportReportErrorMessage") };
                     var parameters = new DialogParameters();
                     parameters.Add("MessageParameter", message);
-                    this.commonPopup.ShowDialog("MessageViewModel", parameters, (result) =>
+                    await this.CurrentDispatcher.BeginInvoke(() =>
                     {
-                        return;
+                        this.commonPopup.ShowDialog("MessageViewModel", parameters, (result) =>
+                        {
+                            return;
+                        });
                     });
                 }
                 finally
