@@ -561,8 +561,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         // データベースが特にバックアップファイルで作成された可能性があるので、移動中はリトライする。
                         for (var retry = 100; retry >= 0; retry--)
                         {
-                            // The loop counts 100 down to 0, so up to 101 attempts with no wait
-                            // between them. Errors are swallowed until the last attempt, which
+                            // The loop counts 100 down to 0, so up to 101 attempts with a short
+                            // wait between them. Errors are swallowed until the last attempt, which
                             // rethrows.
                             try
                             {
@@ -585,6 +585,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 {
                                     throw;
                                 }
+
+                                System.Threading.Thread.Sleep(100);
                             }
                         }
                     };
