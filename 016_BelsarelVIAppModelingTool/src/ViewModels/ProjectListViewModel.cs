@@ -756,7 +756,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                     }
                                     finally
                                     {
-                                        Projects = AppConfig.CurrentWorkspace.Projects.ToList();
+                                        Projects = GetFilteredProjects();
                                         DirectoryWatcher_.Start();
                                     }
                                 }
@@ -823,7 +823,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 }
                                 finally
                                 {
-                                    Projects = AppConfig.CurrentWorkspace.Projects.ToList();
+                                    Projects = GetFilteredProjects();
                                     DirectoryWatcher_.Start();
                                 }
                             }
@@ -1001,7 +1001,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             {
                 // On failure the current list stays as it was, and the error is logged and shown.
                 AppConfig.CurrentWorkspace.ReloadProjects();
-                Projects = AppConfig.CurrentWorkspace.Projects.ToList();
+                Projects = GetFilteredProjects();
             }
             catch (Exception ex)
             {
