@@ -584,6 +584,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                         }
                         else
                         {
+                            bool isRemoved = false;
                             try
                             {
                                 // The workspace lock and watcher are released and the right-hand
@@ -599,10 +600,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 // and added back afterwards, so the registration uses the new
                                 // name.
                                 AppConfig.RemoveWorkspace(AppConfig.CurrentWorkspace);
+                                isRemoved = true;
                                 AppConfig.CurrentWorkspace.RenameWorkspace(
                                     workspceName);
                                 this.CurrentWorkspaceName = AppConfig.CurrentWorkspace.Name;
                                 AppConfig.AddWorkspace(AppConfig.CurrentWorkspace);
+                                isRemoved = false;
 
                                 AppConfig.WorkspaceNameHistory.Register(AppConfig.CurrentWorkspace.Name);
 
@@ -616,6 +619,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             catch (Exception ex)
                             {
                                 LogManager.Logger.Error("ワークスペース名変更異常。", ex);
+                                if (isRemoved)
+                                {
+                                    AppConfig.AddWorkspace(AppConfig.CurrentWorkspace);
+                                }
                                 DialogParameters param = new()
                                 {
                                     { "MessageParameter", new MessageParameter()
