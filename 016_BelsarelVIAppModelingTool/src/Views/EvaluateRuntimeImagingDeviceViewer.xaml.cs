@@ -987,6 +987,7 @@ namespace Belsarel.VI.App.ModelingTool.Views {
 
             DeviceManager imagingDeviceManager = null;
             CompositeImageParameter compositeImageParameter = null;
+            CancellationTokenSource tokenSource = null;
             try {
                 LogManager.Logger.Debug("撮像デバイス取得開始。");
                 // デバイスマネージャ作成
@@ -1044,8 +1045,9 @@ namespace Belsarel.VI.App.ModelingTool.Views {
                 LogManager.Logger.Debug("撮像処理開始取得開始。");
                 // The token is created only after a device has been chosen, so cancelling during
                 // device loading finds no token to cancel.
-                this._cancellationTokenSource = new CancellationTokenSource();
-                var token = this._cancellationTokenSource.Token;
+                tokenSource = new CancellationTokenSource();
+                this._cancellationTokenSource = tokenSource;
+                var token = tokenSource.Token;
 
                 // Dependency properties can only be read on the UI thread. These values are copied
                 // before the loop moves to a pool thread and are refreshed through the dispatcher
@@ -1099,11 +1101,9 @@ namespace Belsarel.VI.App.ModelingTool.Views {
                                         });
                                     }
 
-                                    // If no runtime was set when the loop started, it is fetched
-                                    // again on the UI thread before each capture.
-                                    if (predictRuntime == null) {
-                                        this.Dispatcher.Invoke(() => { predictRuntime = this.PredictRuntime; });
-                                    }
+                                    // The runtime is fetched again on the UI thread before each
+                                    // capture, so a swapped model is used from the next frame.
+                                    this.Dispatcher.Invoke(() => { predictRuntime = this.PredictRuntime; });
 
                                     IImage capturedImage = null;
                                     // 撮像
@@ -1274,12 +1274,15 @@ namespace Belsarel.VI.App.ModelingTool.Views {
                 }, token).ConfigureAwait(true);
             }
             finally {
-                // This runs on the UI thread because of ConfigureAwait(true). It clears the
-                // capturing flag and releases the token and the device manager on every exit,
-                // including the no-device return.
-                this.IsCapturing = false;
-                this._cancellationTokenSource?.Dispose();
-                this._cancellationTokenSource = null;
+                // This runs on the UI thread because of ConfigureAwait(true). It releases this
+                // session's token and the device manager on every exit, including the no-device
+                // return, and clears the capturing flag only if no newer session has started.
+                if (this._cancellationTokenSource == tokenSource) {
+                    this.IsCapturing = false;
+                    this._cancellationTokenSource = null;
+                }
+
+                tokenSource?.Dispose();
                 imagingDeviceManager?.Dispose();
                 imagingDeviceManager = null;
 
@@ -1309,6 +1312,7 @@ namespace Belsarel.VI.App.ModelingTool.Views {
             }
 
             if (disposing) {
+                this._cancellationTokenSource?.Cancel();
                 this._cancellationTokenSource?.Dispose();
                 this._cancellationTokenSource = null;
             }
