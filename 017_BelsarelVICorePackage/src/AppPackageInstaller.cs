@@ -191,6 +191,9 @@ namespace Belsarel.VI.Core.Package {
 										response.EnsureSuccessStatusCode();
 
 										// ダウンロードバイトデータ件数取得
+										if (response.StatusCode != System.Net.HttpStatusCode.PartialContent) {
+											totalRead = 0;
+										}
 										if (response.Headers.AcceptRanges.Count == 0) {
 											// Rageリクエスト非対応(同じReageリクエストでTRUE/FALSEが返されることがある)
 											retryable = false;
