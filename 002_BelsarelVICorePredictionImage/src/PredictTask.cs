@@ -418,6 +418,10 @@ namespace Belsarel.VI.Core.Prediction.Image
 
                                 var clsRegion = new SegmentationClassOutput() { ClassName = scoreMap.Key, ScoreMap = new ScoreMap(img.ToBytes(".png")) };
                                 segRegion.Classes.Add(clsRegion);
+                                if (!ReferenceEquals(img, scoreMap.Value))
+                                {
+                                    img.Dispose();
+                                }
                             }
                             taskOutput.Regions.Add(segRegion);
                         }
