@@ -94,5 +94,23 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             Assert.Equal(met ? "NG" : "OK", output.TotalResult);
             Assert.Equal(met, Assert.Single(Assert.Single(output.ItemOutputs).ConditionOutputs).Result);
         }
+
+        [Theory]
+        [InlineData(LogicalOperator.None, 1)]
+        [InlineData(LogicalOperator.And, 2)]
+        public void Evaluate_ChainWithoutOrMatchesWhenEveryConditionHolds(LogicalOperator logicalOperator, int conditions)
+        {
+            var item = new TaskInspectionItem { MatchedValue = "NG" };
+            ITaskOutput taskOutput = null;
+            for (int i = 0; i < conditions; i++)
+            {
+                var (made, condition) = Make(Kind.Classification, true);
+                condition.LogicalOperator = logicalOperator;
+                item.AppendCondition(condition);
+                taskOutput = made;
+            }
+
+            Assert.Equal("NG", item.Evaluate(taskOutput, "OK").Result);
+        }
     }
 }
