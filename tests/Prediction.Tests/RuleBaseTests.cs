@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Belsarel.VI.Core.Data;
+using Belsarel.VI.Core.Engine;
 using Belsarel.VI.Core.Prediction.Image.RuleBase.Alignment;
 using Belsarel.VI.Core.Prediction.Image.RuleBase.ImageProcessing;
 using Belsarel.VI.Core.Prediction.Image.RuleBase.LuminanceClassification;
@@ -78,6 +79,30 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
                 var count = TestImages.CountNonZero(map);
                 Assert.InRange(count, 27 * 27, 30 * 30);
                 output.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ScoreMapTask_KeepsOnlyTheScoresOfARoiThatLieInsideTheImage()
+        {
+            var dataList = new ScoreMapProcessingDataList();
+            dataList.Add(new ScoreMapProcessingData(ScoreMapProcessingMethod.Input, null, 0));
+            var task = new RuleBaseTask(dataList, null, null, null, "score", null);
+
+            // The 32-wide ROI starts at X 48 of a 64-wide image, so its right half lies outside.
+            using (var original = TestImages.Make(64, 64, 3))
+            using (var roi = TestImages.Make(32, 64, 3))
+            using (var buffer = new ProcessingImageBuffer(roi, false)
+            {
+                BoundingBox = new BoundingBox { Rect = new System.Drawing.Rectangle(48, 0, 32, 64) },
+                Output = new ImageSegmenterOutput { ScoreMaps = new Dictionary<string, IImage> { { "defect", TestImages.Make(32, 64, 1, background: 255) } } },
+            })
+            {
+                var buffers = task.Process(original, new List<ProcessingImageBuffer> { buffer }, new List<Output.ITaskOutput>());
+
+                var map = ((ImageSegmenterOutput)Assert.Single(buffers).Output).ScoreMaps["defect"];
+                Assert.Equal(16 * 64, TestImages.CountNonZero(map));
+                buffers[0].Dispose();
             }
         }
 
