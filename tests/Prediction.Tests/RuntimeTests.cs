@@ -109,6 +109,25 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             }
         }
 
+        [Fact]
+        public void Predict_GrandchildOutputKeepsItsOwnParentName()
+        {
+            using (var runtime = MakeRuntime())
+            using (var image = TestImages.Make(32, 32, 3, background: 230))
+            {
+                var gray = runtime.Tasks[0];
+                var dataList = new ImageProcessingDataList();
+                dataList.Add(new ImageProcessingData(ImageProcessingMethod.Input, null, 0));
+                var middle = new RuleBaseTask(dataList, null, new CropNoneProcessor(), null, "middle", null);
+                middle.Children.Add(gray.Children[0]);
+                gray.Children[0] = middle;
+                runtime.ScriptTask.UseScript = false;
+                runtime.Initialize(Path.Combine(_location, "PredictRuntime.json"), scriptParameterType: typeof(TestScriptParameter));
+
+                Assert.Equal("middle", runtime.Predict(image).TaskOutputs.Single(task => task.Name == "classify").ParentTaskName);
+            }
+        }
+
         [Theory]
         [InlineData(false, 230, "NG")]
         [InlineData(true, 20, "OK")]
