@@ -30,6 +30,23 @@ namespace Imaging.Tests
             Assert.False(second.UseItem);
         }
 
+        private class DeviceWithoutImageTypes : Belsarel.VI.Core.Imaging.Nikon.NikonImagingDevice
+        {
+            public DeviceWithoutImageTypes() : base(new Belsarel.VI.Core.Imaging.Nikon.NikonImagingDeviceConfig(ModelType.D810)) { }
+
+            public override IEnumerable<IImageType> MultiCaptureImageTypes => new List<IImageType>();
+        }
+
+        [Fact]
+        public void InitializeItems_ForADeviceWithoutImageTypesLeavesNoItems()
+        {
+            var parameter = new CompositeImageParameter();
+
+            parameter.InitializeItems(new DeviceWithoutImageTypes());
+
+            Assert.Empty(parameter.CompositeImageItems);
+        }
+
         [Fact]
         public void ColorTiling_ChannelItemsOnOneTileConflictOnlyWithTheSameChannelOrFullColour()
         {
