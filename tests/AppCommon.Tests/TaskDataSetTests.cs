@@ -1,5 +1,7 @@
+using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
 using Belsarel.VI.Core.Serialization;
 
 namespace Belsarel.VI.App.Common.Tests
@@ -37,6 +39,33 @@ namespace Belsarel.VI.App.Common.Tests
             Assert.Equal(new[] { "Sort", "Defects" }, loaded.GetParentTasks(loadedSegmentation).Select(t => t.Name));
             // No display adapter can be listed here, so every task runs on the CPU.
             Assert.Equal(new[] { "CPU", "CPU" }, loaded.RuntimeDeviceConfigs.Single().TaskConfigs.Select(c => c.DeviceName));
+        }
+
+        [Fact]
+        public void HierarchyOfTasksWhoseParentWasRemovedEnds()
+        {
+            var dataSet = new TaskDataSet { TaskDataSetName = "Line 1" };
+            var root = new TaskData { Name = "Sort", TaskType = TaskType.Classification };
+            dataSet.AppendTask(root);
+            dataSet.AppendTask(new TaskData { Name = "Defects", TaskType = TaskType.Segmentation, ParentTaskName = "Sort" });
+            dataSet.RemoveTask(root);
+
+            var hierarchy = Task.Run(dataSet.GetHierarchyTaskDictionary);
+
+            Assert.True(hierarchy.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void TaskInsertedAfterTheInputImageTaskGetsItsRuntimeEntryAfterThoseBeforeIt()
+        {
+            var dataSet = new TaskDataSet { TaskDataSetName = "Line 1" };
+            dataSet.AppendTask(new TaskData { Name = "Input", TaskType = TaskType.InputImage });
+            dataSet.AppendTask(new TaskData { Name = "Sort", TaskType = TaskType.Classification, ParentTaskName = "Input" });
+            dataSet.RuntimeDeviceConfigs.Add(RuntimeDeviceConfig.CreateDefaultConfig(dataSet, "Default"));
+
+            dataSet.InsertTask(2, new TaskData { Name = "Defects", TaskType = TaskType.Segmentation, ParentTaskName = "Input" });
+
+            Assert.Equal(new[] { "Sort", "Defects" }, dataSet.RuntimeDeviceConfigs.Single().TaskConfigs.Select(c => c.TaskName));
         }
     }
 }
