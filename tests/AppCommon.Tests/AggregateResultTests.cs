@@ -73,5 +73,24 @@ namespace Belsarel.VI.App.Common.Tests
                 $"a.png,{other.ToStringRegion()},True,NoAnnotation,,NG,0.8,scratch",
             }, File.ReadAllLines(csvPath, Encoding.UTF8));
         }
+
+        [Fact]
+        public async Task ClassificationCsvSkipsAnImageNotPredictedYet()
+        {
+            using var temp = new TempFolder();
+            var images = new List<IDatasetImage>
+            {
+                new SampleDatasetImage { FileName = "new.png", AnnotationData = new ClassificationAnnotationData() },
+            };
+            var header = new AggregateClassificationResultHeader
+            {
+                FileName = "File", Region = "Region", IsTrain = "Train", JudgmentHeader = "Judgment",
+                AnnotationClassName = "Annotation", PredictionClassName = "Prediction", PredictionClassScore = "Score", ImageComment = "Comment",
+            };
+
+            var csvPath = await AggregateResultProvider.ExportClassificationCsvAsync(images, header, temp.File("result.csv"));
+
+            Assert.Equal(new[] { "File,Region,Train,Judgment,Annotation,Prediction,Score,Comment" }, File.ReadAllLines(csvPath, Encoding.UTF8));
+        }
     }
 }
