@@ -26,5 +26,15 @@ namespace Belsarel.VI.App.Common.Tests
             Assert.Equal(TrainingProgressType.PredictModel, last.ProgressStage);
             Assert.True(last.IsCompleted);
         }
+
+        [Fact]
+        public void TrainingLogSkipsALineStillBeingWritten()
+        {
+            using var temp = new TempFolder();
+            var history = TrainingHistory.Create(temp.File("20260101_120000"), "Sort");
+            File.WriteAllText(history.TrainingLogFilePath, "epoch,loss\n1,0.5\n2,0.25\n3");
+
+            Assert.Equal(new[] { 0.5, 0.25 }, history.GetTrainingLog());
+        }
     }
 }
