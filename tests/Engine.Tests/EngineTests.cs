@@ -67,11 +67,13 @@ namespace Belsarel.VI.Core.Engine.Tests
         [InlineData(400, 330)]
         [InlineData(300, 200)]
         [InlineData(301, 199)]
+        [InlineData(150, 400)]
+        [InlineData(400, 150)]
         public void LibTorchSegmenterTilesALargeImageIntoAScoreMapOfItsSize(int width, int height)
         {
             // UsableMemory 1000 gives 192-pixel tiles (step 144), so these images are predicted in
             // tiles: 400 x 330 has an interior column, 300 x 200 and 301 x 199 end with a tile that
-            // already covers the edge.
+            // already covers the edge, and 150 x 400 and 400 x 150 have tiles spanning a whole side.
             using var segmenter = new LibTorchImageSegmenter { ModelFilePath = CreateModelFile(), OutputClassNames = new[] { "Defect", "Background" }, UsableMemory = 1000 };
             segmenter.Load(_runtimeDirectory, "cpu");
             using var image = CreateImage(width, height, (x, y) => (x + y) % 256);
@@ -86,6 +88,18 @@ namespace Belsarel.VI.Core.Engine.Tests
             difference.AbsoluteDifference(image);
             Assert.Equal(0, difference.Max());
             output.Dispose();
+        }
+
+        [Fact]
+        public void AnomalyDetectorSplitCoversAnImageWhoseExcessDoesNotDivideEvenly()
+        {
+            using var image = CreateImage(97, 70, (x, y) => 0);
+
+            var tiles = PythonImageAnomalyDetector.GetSplitImage(image, new Size(32, 32));
+
+            Assert.Equal((97, 70), (tiles.Values.Max(rect => rect.Right), tiles.Values.Max(rect => rect.Bottom)));
+            foreach (var tile in tiles.Keys)
+                tile.Dispose();
         }
 
         [Fact]
