@@ -647,7 +647,7 @@ namespace Belsarel.VI.App.Common.Components
 
         private void DatasetImageRegions_SelectAnnotationImageRequested(object sender, SelectImageEventArgs e)
         {
-            this.SelectAnnotationImageRequested.Invoke(this, e);
+            this.SelectAnnotationImageRequested?.Invoke(this, e);
         }
 
         public IProcessingParameters ProcessingParameters
