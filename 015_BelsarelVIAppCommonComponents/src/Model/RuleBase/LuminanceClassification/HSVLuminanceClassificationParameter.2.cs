@@ -39,7 +39,9 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
             set
             {
                 // Every assignment notifies listeners, even when the same object is assigned.
+                if (this.hueHistogramRangeParameter != null) { this.hueHistogramRangeParameter.Updated -= this.UpdateHistogramRangeParameter; }
                 this.SetProperty(ref this.hueHistogramRangeParameter, value);
+                if (value != null) { value.Updated += this.UpdateHistogramRangeParameter; }
                 this.UpdateRuleBaseParameterEventArgs?.Invoke(this, new UpdateRuleBaseParameterEventArgs(this.RuleBaseType, this));
             }
         }
@@ -52,7 +54,9 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
             get => this.saturationHistogramRangeParameter;
             set
             {
+                if (this.saturationHistogramRangeParameter != null) { this.saturationHistogramRangeParameter.Updated -= this.UpdateHistogramRangeParameter; }
                 this.SetProperty(ref this.saturationHistogramRangeParameter, value);
+                if (value != null) { value.Updated += this.UpdateHistogramRangeParameter; }
                 this.UpdateRuleBaseParameterEventArgs?.Invoke(this, new UpdateRuleBaseParameterEventArgs(this.RuleBaseType, this));
             }
         }
@@ -65,7 +69,9 @@ namespace Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassificati
             get => this.valueHistogramRangeParameter;
             set
             {
+                if (this.valueHistogramRangeParameter != null) { this.valueHistogramRangeParameter.Updated -= this.UpdateHistogramRangeParameter; }
                 this.SetProperty(ref this.valueHistogramRangeParameter, value);
+                if (value != null) { value.Updated += this.UpdateHistogramRangeParameter; }
                 this.UpdateRuleBaseParameterEventArgs?.Invoke(this, new UpdateRuleBaseParameterEventArgs(this.RuleBaseType, this));
             }
         }
