@@ -96,10 +96,10 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.LuminanceC
             {
                 SetProperty(ref this.selectedClassName, value);
 
-                // The parameter must already be set, because it is dereferenced here. It is
-                // written even when the value is unchanged, so the model always follows the
-                // selection.
-                this.grayscaleLuminanceClassificationParameter.ClassName = this.selectedClassName;
+                // While a parameter is set, it is written even when the value is unchanged, so
+                // the model always follows the selection.
+                if (this.grayscaleLuminanceClassificationParameter != null)
+                    this.grayscaleLuminanceClassificationParameter.ClassName = this.selectedClassName;
             }
         }
 
