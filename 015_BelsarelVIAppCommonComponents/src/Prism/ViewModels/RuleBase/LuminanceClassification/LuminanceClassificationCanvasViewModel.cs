@@ -543,7 +543,7 @@ namespace Belsarel.VI.App.Common.Components.Prism.ViewModels.RuleBase.LuminanceC
             ROIMaskImage = null;
             BackgroundPainter?.Dispose();
             BackgroundPainter = null;
-            foreach (var buffer in ProcessingImageBuffers)
+            foreach (var buffer in ProcessingImageBuffers ?? new List<ProcessingImageBuffer>())
             {
                 buffer?.Dispose();
             }
