@@ -1,9 +1,12 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Belsarel.VI.App.Common;
+using Belsarel.VI.App.Common.Components.Model.RuleBase;
 using Belsarel.VI.App.Common.Components.Model.RuleBase.LuminanceClassification;
 using Belsarel.VI.App.Common.Components.Model.RuleBase.ScoreMapProcessing;
 using Belsarel.VI.Core.Data;
+using Belsarel.VI.Core.Prediction.Image.RuleBase;
+using Belsarel.VI.Core.Prediction.Image.RuleBase.ImageProcessing;
 using Belsarel.VI.Core.Prediction.Image.RuleBase.LuminanceClassification;
 using Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing;
 
@@ -37,6 +40,17 @@ namespace Components.Tests
 
             var rgb = (RGBLuminanceClassification)((LuminanceClassificationData)block.ToRuleBaseData()).LuminanceClassification;
             Assert.Equal(new[] { 0.1, 0.2, 0.3 }, new[] { rgb.RedHistogramRange.MinBorder, rgb.GreenHistogramRange.MinBorder, rgb.BlueHistogramRange.MinBorder });
+        }
+
+        [Fact]
+        public void ANewTaskWithNoBlocksOpensEmpty()
+        {
+            var task = new TaskData { Name = "Filter", TaskType = TaskType.ImageProcessing, RuleBaseDataList = new ImageProcessingDataList() };
+
+            var list = new RuleBaseBlockList(RuleBaseType.ImageProcessing, task, default);
+
+            Assert.Empty(list.RuleBaseBlocks);
+            Assert.Null(list.SelectedRuleBaseBlock);
         }
 
         [Fact]
