@@ -64,6 +64,33 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         }
 
         [Fact]
+        public void RenamingTheLoadedDatasetToItsOwnNameKeepsItsAnnotationsAndPredictions()
+        {
+            using var folder = new TestFolder();
+            var (_, dataset, project, task) = CreateClassificationProject(folder);
+            Annotate(project, task, dataset.Images.First(), "OK");
+            var annotationPath = project.GetDatasetAnnotationDirectoryPath(dataset.Name);
+            var predictionPath = project.GetDatasetPredictionDirectoryPath(dataset.Name);
+            Directory.CreateDirectory(predictionPath);
+
+            project.RenameDataset(dataset.Name);
+
+            Assert.True(Directory.Exists(annotationPath) && Directory.Exists(predictionPath));
+        }
+
+        [Fact]
+        public void AnImageWhoseNameStartsWithAnotherImagesStemIsAddedBesideIt()
+        {
+            using var folder = new TestFolder();
+            var (_, dataset, _, _) = CreateClassificationProject(folder);
+            // "spot.%" also matches "spot.v2.png", and "dark_2.%" matches "darkx2.png".
+            foreach (var name in new[] { "spot.v2.png", "spot.png", "darkx2.png", "dark_2.png" })
+                dataset.ImportImageFile(folder.MakeImage("in/" + name, 32, 24, (x, y) => 40), null);
+
+            Assert.Equal(new[] { "bright.png", "dark.png", "dark_2.png", "darkx2.png", "spot.png", "spot.v2.png" }, dataset.Images.Select(i => i.FileName).OrderBy(n => n, System.StringComparer.Ordinal));
+        }
+
+        [Fact]
         public void AnnotationsAreSavedReadBackAndAClassRenamedInAnnotationsAndPredictions()
         {
             using var folder = new TestFolder();
