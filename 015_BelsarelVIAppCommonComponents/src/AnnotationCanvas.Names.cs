@@ -12,7 +12,7 @@ namespace Belsarel.VI.App.Common.Components
 {
     /// <summary>
     /// The pieces of AnnotationCanvas name some members by other names: the renamed fields of
-    /// AnnotationCanvas.xaml.cs, .2, .4 and .5 (qe ... sr) and the element names of .3 and .7. Each
+    /// AnnotationCanvas.xaml.cs, .ImageUpdates, .ClassesAndNavigation and .CommandCircle (qe ... sr) and the element names of .PredictionAndPainting and .SubImagesAndROIs. Each
     /// name here refers to the member it stands for, in the order the fields are declared.
     /// </summary>
     public partial class AnnotationCanvas

@@ -10,7 +10,7 @@ using Prism.Services.Dialogs;
 
 namespace Belsarel.VI.App.ModelingTool.ViewModels
 {
-    // The constructor (.2) wires the commands to handler names; the pieces hold the handlers under
+    // The constructor (PropertiesAndConstructor) wires the commands to handler names; the pieces hold the handlers under
     // other names. Each handler here hands on to the piece that does the work.
     public partial class EditProjectViewModel
     {

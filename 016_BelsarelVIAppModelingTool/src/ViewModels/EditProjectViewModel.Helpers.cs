@@ -228,7 +228,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             }
         }
 
-        // The repeats of .7's apply handlers in .3 (left out) under the names .3's callers use.
+        // The repeats of ApplyToImages's apply handlers (ApplyToImages.Repeat, left out) under the names their callers use.
         private void ClassificationClassApply(IList<DatasetImageAdapter> images) => ApplyClasss(images);
 
         private void ApplyDetectStatus(IList<DatasetImageAdapter> images) => OnApplyError(images);

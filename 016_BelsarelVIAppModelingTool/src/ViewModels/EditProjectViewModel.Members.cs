@@ -14,7 +14,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
     // piece that their constructor assignments show; the other names stand here for those fields.
     public partial class EditProjectViewModel
     {
-        // Services (.8, .9, .10, .Events name them so).
+        // Services (ReportExport, Training, DatabaseUpdates, Events name them so).
         private IResourceReader resources => _resourceReader;
         private IResourceReader resource => _resourceReader;
         private IResourceReader _res => _resourceReader;

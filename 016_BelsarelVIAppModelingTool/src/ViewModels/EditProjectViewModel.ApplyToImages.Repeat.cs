@@ -1,5 +1,5 @@
 // The project editor's first version of applying annotations to many images: repeats of
-// .7's ApplyClasss, OnApplyError and ImportSegmentationTrainFrag (which the commands reach),
+// ApplyToImages's ApplyClasss, OnApplyError and ImportSegmentationTrainFrag (which the commands reach),
 // written against an inference API no part holds. Kept out of the build (see the csproj).
 using GongSolutions.Wpf.DragDrop;
 using Belsarel.VI.App.Common;

@@ -1,4 +1,4 @@
-// The project editor's second Drop/DragOver pair, moved out of .7 unchanged: a repeat of .2's
+// The project editor's second Drop/DragOver pair, moved out of ApplyToImages unchanged: a repeat of PropertiesAndConstructor's
 // (which the view binds), written against image services no part holds. Kept out of the build
 // (see the csproj).
 using System;
