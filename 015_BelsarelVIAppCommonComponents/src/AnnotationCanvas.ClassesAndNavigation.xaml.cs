@@ -43,8 +43,8 @@ namespace Belsarel.VI.App.Common.Components
 
         private ClassData FindClassData(string name)
         {
-            // The first key in sf whose name matches ordinally wins.
-            foreach (var item in sf)
+            // The first key in addedClasses whose name matches ordinally wins.
+            foreach (var item in addedClasses)
             {
                 if (item.Key.ClassName == name)
                 {
@@ -59,14 +59,14 @@ namespace Belsarel.VI.App.Common.Components
         {
             if (EditImage.TaskData.IsTraining)
             {
-                DialogServices.ShowMessageDialog(ro.GetValue<string>("DATASET_EXECTUTING_IMG_TRAIN"), "", MessageStyle.OK);
+                DialogServices.ShowMessageDialog(resource.GetValue<string>("DATASET_EXECTUTING_IMG_TRAIN"), "", MessageStyle.OK);
                 return;
             }
 
-            // sj keeps the display state so PreviewKeyDownProcess can restore it whatever way the
+            // isDisplayAnnotationBeforeEdit keeps the display state so PreviewKeyDownProcess can restore it whatever way the
             // edit ends.
-            sj = rb.IsDisplayAnnotation;
-            rb.IsDisplayAnnotation = false;
+            isDisplayAnnotationBeforeEdit = classingCanvas.IsDisplayAnnotation;
+            classingCanvas.IsDisplayAnnotation = false;
             ClassNameChangeBox.Text = SelectedClassData.ClassName;
             ClassNameChangeBox.Select(0, ClassNameChangeBox.Text.Length);
             ClassNameChangeBox.Visibility = Visibility.Visible;
@@ -84,10 +84,10 @@ namespace Belsarel.VI.App.Common.Components
         {
             var newText = ClassNameChangeBox.Text;
 
-            // When sk is set, this confirm comes from ClassAddButton_Click, and it skips the
+            // When changingClass is set, this confirm comes from ClassAddButton_Click, and it skips the
             // duplicate dialog and the empty-name cancel. PreviewKeyDownProcess then ignores
             // duplicates but still keeps the box open on an empty name.
-            if (sk != null)
+            if (changingClass != null)
             {
                 PreviewKeyDownProcess(Key.Enter);
                 return;
@@ -97,7 +97,7 @@ namespace Belsarel.VI.App.Common.Components
             // box open.
             if (IsDuplicatedClassName(newText))
             {
-                DialogServices.ShowMessageDialog(string.Format(CultureInfo.CurrentCulture, ro.GetValue<string>("DELETE_ERROR_CLASS_ALREADY_EXIST"), newText), "", MessageStyle.OK);
+                DialogServices.ShowMessageDialog(string.Format(CultureInfo.CurrentCulture, resource.GetValue<string>("DELETE_ERROR_CLASS_ALREADY_EXIST"), newText), "", MessageStyle.OK);
                 PreviewKeyDownProcess(Key.Escape);
                 return;
             }
@@ -118,7 +118,7 @@ namespace Belsarel.VI.App.Common.Components
 
         /// <summary>
         /// Only Enter and Escape end editing; every other key falls through so the text box
-        /// receives it. Enter with a duplicate (when sk is null) or empty name returns early and
+        /// receives it. Enter with a duplicate (when changingClass is null) or empty name returns early and
         /// leaves the edit UI open.
         /// </summary>
         private void PreviewKeyDownProcess(Key key)
@@ -132,7 +132,7 @@ namespace Belsarel.VI.App.Common.Components
             {
                 var className = ClassNameChangeBox.Text;
 
-                if (IsDuplicatedClassName(className) && sk == null)
+                if (IsDuplicatedClassName(className) && changingClass == null)
                 {
                     return;
                 }
@@ -146,21 +146,21 @@ namespace Belsarel.VI.App.Common.Components
                 // annotation against the old classes.
                 SaveSelectedImageAnnotationRequested?.Invoke(this, EventArgs.Empty);
 
-                if (sk != null)
+                if (changingClass != null)
                 {
-                    EditImage.TaskData.AppendClass(sk);
+                    EditImage.TaskData.AppendClass(changingClass);
                 }
 
-                // In the add flow SelectedClassData is sk, so the class just appended is the one
+                // In the add flow SelectedClassData is changingClass, so the class just appended is the one
                 // renamed.
                 EditImage.TaskData.RenameClass(SelectedClassData, className);
 
                 RefreshClassComboBox();
             }
-            else if (sk != null)
+            else if (changingClass != null)
             {
-                EditImage.TaskData.RemoveClass(sk);
-                SelectedClassData = sl;
+                EditImage.TaskData.RemoveClass(changingClass);
+                SelectedClassData = previousSelectedClass;
             }
 
             ClassNameChangeBox.Visibility = Visibility.Collapsed;
@@ -179,19 +179,19 @@ namespace Belsarel.VI.App.Common.Components
                 ClassColorChangeButton.IsEnabled = true;
             }
 
-            rb.ForceFocus();
+            classingCanvas.ForceFocus();
 
-            // This restores the display state saved in sj when editing began. Clearing sk makes
+            // This restores the display state saved in isDisplayAnnotationBeforeEdit when editing began. Clearing changingClass makes
             // the next confirm a plain rename.
-            rb.IsDisplayAnnotation = sj;
-            sk = null;
+            classingCanvas.IsDisplayAnnotation = isDisplayAnnotationBeforeEdit;
+            changingClass = null;
         }
 
         private bool IsDuplicatedClassName(string className)
         {
-            // rp counts as taken even when no class in ClassList has that name. Matching uses
+            // notJudgedText counts as taken even when no class in ClassList has that name. Matching uses
             // string ==, which is ordinal and case-sensitive.
-            if (className == rp)
+            if (className == notJudgedText)
             {
                 return true;
             }
@@ -210,15 +210,15 @@ namespace Belsarel.VI.App.Common.Components
         {
             if (EditImage.TaskData.IsTraining)
             {
-                DialogServices.ShowMessageDialog(ro.GetValue<string>("DATASET_EXECTUTING_IMG_ADDCLASS"), "", MessageStyle.OK);
+                DialogServices.ShowMessageDialog(resource.GetValue<string>("DATASET_EXECTUTING_IMG_ADDCLASS"), "", MessageStyle.OK);
                 return;
             }
 
-            // sl keeps the current selection for Escape. The rename UI is reused to name the new
+            // previousSelectedClass keeps the current selection for Escape. The rename UI is reused to name the new
             // class.
-            sl = SelectedClassData;
-            sk = EditImage.TaskData.GetNewClass();
-            SelectedClassData = sk;
+            previousSelectedClass = SelectedClassData;
+            changingClass = EditImage.TaskData.GetNewClass();
+            SelectedClassData = changingClass;
             PerformClick(ClassNameEditButton);
 
         }
@@ -226,7 +226,7 @@ namespace Belsarel.VI.App.Common.Components
         {
             if (EditImage.TaskData.IsTraining)
             {
-                DialogServices.ShowMessageDialog(ro.GetValue<string>("DATASET_EXECTUTING_IMG_DELCLASS"), "", MessageStyle.OK);
+                DialogServices.ShowMessageDialog(resource.GetValue<string>("DATASET_EXECTUTING_IMG_DELCLASS"), "", MessageStyle.OK);
                 return;
             }
 
@@ -235,10 +235,10 @@ namespace Belsarel.VI.App.Common.Components
             // reselection below.
             if (EditImage.TaskData.ClassList.Count <= 2)
             {
-                DialogServices.ShowMessageDialog(ro.GetValue<string>("DELETE_ERROR_CLASS_SHORTAGE"), "", MessageStyle.OK);
+                DialogServices.ShowMessageDialog(resource.GetValue<string>("DELETE_ERROR_CLASS_SHORTAGE"), "", MessageStyle.OK);
                 return;
             }
-            var result = DialogServices.ShowMessageDialog(string.Format(CultureInfo.CurrentCulture, ro.GetValue<string>("DELETE_RETRY_CLASS_DELETE"), clsData.ClassName), "", MessageStyle.YesNo);
+            var result = DialogServices.ShowMessageDialog(string.Format(CultureInfo.CurrentCulture, resource.GetValue<string>("DELETE_RETRY_CLASS_DELETE"), clsData.ClassName), "", MessageStyle.YesNo);
             if (result != ButtonResult.Yes)
             {
                 return;
@@ -280,8 +280,8 @@ namespace Belsarel.VI.App.Common.Components
 
             var newColor = ColorConverter.ToDrawingColor(result.Parameters.GetValue<Color>("SelectedColor"));
             EditImage.TaskData.UpdateClassColor(SelectedClassData, newColor);
-            // sf is updated as well, so the repaint uses the new colour without rebuilding sf.
-            sf[SelectedClassData] = newColor;
+            // addedClasses is updated as well, so the repaint uses the new colour without rebuilding addedClasses.
+            addedClasses[SelectedClassData] = newColor;
 
             Refresh();
         }
@@ -355,8 +355,8 @@ namespace Belsarel.VI.App.Common.Components
 
         private void UpdateNavigateFocusRect()
         {
-            // A negative ry or rz leaves the rectangle untouched.
-            if (ry < 0 || rz < 0)
+            // A negative previousVirtualImageWidth or previousVirtualImageHeight leaves the rectangle untouched.
+            if (previousVirtualImageWidth < 0 || previousVirtualImageHeight < 0)
             {
                 return;
             }
@@ -365,14 +365,14 @@ namespace Belsarel.VI.App.Common.Components
             {
                 NavigateFocusRect.Fill = new SolidColorBrush(Colors.Red);
                 NavigateFocusRect.Stroke = new SolidColorBrush(Colors.White);
-                // ROI pixels scale to navigator units. With ry 200, image width 1000, ROI width
+                // ROI pixels scale to navigator units. With previousVirtualImageWidth 200, image width 1000, ROI width
                 // 250 and left 100, the width is 50 and the left is 20.
-                double roiWidth = ry * SelectedROI.Rect.Width / ImageSize.Width;
-                double roiHeight = rz * SelectedROI.Rect.Height / ImageSize.Height;
+                double roiWidth = previousVirtualImageWidth * SelectedROI.Rect.Width / ImageSize.Width;
+                double roiHeight = previousVirtualImageHeight * SelectedROI.Rect.Height / ImageSize.Height;
                 NavigateFocusRect.Width = roiWidth;
                 NavigateFocusRect.Height = roiHeight;
-                Canvas.SetLeft(NavigateFocusRect, ry / ImageSize.Width * SelectedROI.Rect.Left);
-                Canvas.SetTop(NavigateFocusRect, rz / ImageSize.Height * SelectedROI.Rect.Top);
+                Canvas.SetLeft(NavigateFocusRect, previousVirtualImageWidth / ImageSize.Width * SelectedROI.Rect.Left);
+                Canvas.SetTop(NavigateFocusRect, previousVirtualImageHeight / ImageSize.Height * SelectedROI.Rect.Top);
                 // The rotation is around the rectangle's centre, using the ROI's own angle.
                 NavigateFocusRect.RenderTransform = new RotateTransform
                 {
@@ -387,33 +387,33 @@ namespace Belsarel.VI.App.Common.Components
             NavigateFocusRect.Stroke = new SolidColorBrush(Colors.White);
             var scrollViewer = ScrollWheelViewer.ScrollViewer;
 
-            // This is the visible fraction of ry, less the stroke. With ry 200, stroke 1, viewport
+            // This is the visible fraction of previousVirtualImageWidth, less the stroke. With previousVirtualImageWidth 200, stroke 1, viewport
             // 500 and extent 2000, the width is 199 × 0.25 = 49.75. When zoomed out past the
             // content, the full width is used.
-            double width = (ry - NavigateFocusRect.StrokeThickness) * scrollViewer.ViewportWidth / scrollViewer.ExtentWidth;
+            double width = (previousVirtualImageWidth - NavigateFocusRect.StrokeThickness) * scrollViewer.ViewportWidth / scrollViewer.ExtentWidth;
             if (scrollViewer.ExtentWidth < scrollViewer.ViewportWidth)
             {
-                width = ry - NavigateFocusRect.StrokeThickness;
+                width = previousVirtualImageWidth - NavigateFocusRect.StrokeThickness;
             }
-            // A zero extent with a zero viewport gives NaN, and ry below the stroke gives a
-            // negative width. Both fall back to ry.
+            // A zero extent with a zero viewport gives NaN, and previousVirtualImageWidth below the stroke gives a
+            // negative width. Both fall back to previousVirtualImageWidth.
             if (width < 0 || double.IsNaN(width))
             {
-                width = ry;
+                width = previousVirtualImageWidth;
             }
 
-            double height = rz * scrollViewer.ViewportHeight / scrollViewer.ExtentHeight;
+            double height = previousVirtualImageHeight * scrollViewer.ViewportHeight / scrollViewer.ExtentHeight;
             if (scrollViewer.ExtentHeight < scrollViewer.ViewportHeight)
             {
-                height = rz;
+                height = previousVirtualImageHeight;
             }
 
             NavigateFocusRect.Width = width;
             NavigateFocusRect.Height = height;
-            // The offset is a fraction of the extent. With offset 1000 of extent 2000 and ry 200,
+            // The offset is a fraction of the extent. With offset 1000 of extent 2000 and previousVirtualImageWidth 200,
             // left is 100.
-            Canvas.SetLeft(NavigateFocusRect, scrollViewer.HorizontalOffset / scrollViewer.ExtentWidth * ry);
-            Canvas.SetTop(NavigateFocusRect, scrollViewer.VerticalOffset / scrollViewer.ExtentHeight * rz);
+            Canvas.SetLeft(NavigateFocusRect, scrollViewer.HorizontalOffset / scrollViewer.ExtentWidth * previousVirtualImageWidth);
+            Canvas.SetTop(NavigateFocusRect, scrollViewer.VerticalOffset / scrollViewer.ExtentHeight * previousVirtualImageHeight);
             NavigateFocusRect.RenderTransform = new RotateTransform
             {
                 Angle = 0,
@@ -456,17 +456,17 @@ namespace Belsarel.VI.App.Common.Components
             {
                 // With nothing selected, next and previous both start at the first ROI. An empty
                 // so leaves the selection null.
-                SelectedROI = so?.FirstOrDefault().Key;
+                SelectedROI = roiButtonCanvasMap?.FirstOrDefault().Key;
                 return;
             }
 
-            if (so?.Any() != true) return;
+            if (roiButtonCanvasMap?.Any() != true) return;
 
             // This wraps from last to first. A selection not found in so also yields the first
             // ROI.
-            var next = so.First().Key;
+            var next = roiButtonCanvasMap.First().Key;
             bool select = false;
-            foreach (var item in so.Keys)
+            foreach (var item in roiButtonCanvasMap.Keys)
             {
                 if (select)
                 {
@@ -487,16 +487,16 @@ namespace Belsarel.VI.App.Common.Components
         {
             if (SelectedROI == null)
             {
-                SelectedROI = so?.FirstOrDefault().Key;
+                SelectedROI = roiButtonCanvasMap?.FirstOrDefault().Key;
                 return;
             }
 
-            if (so?.Any() != true) return;
+            if (roiButtonCanvasMap?.Any() != true) return;
 
             // This wraps from first to last. A selection not found in so yields the last ROI.
-            var previous = so.Last().Key;
+            var previous = roiButtonCanvasMap.Last().Key;
             bool select = false;
-            foreach (var item in so.Keys.Reverse())
+            foreach (var item in roiButtonCanvasMap.Keys.Reverse())
             {
                 if (select)
                 {
@@ -517,28 +517,28 @@ namespace Belsarel.VI.App.Common.Components
             if (ui != null)
             {
                 // Capture keeps moves and release coming when the pointer leaves the canvas
-                // mid-drag. sn is the grab point inside the canvas.
-                sm = true;
-                sn = e.GetPosition(ui);
+                // mid-drag. mousePoint_Tray is the grab point inside the canvas.
+                isPreviewMouseDown_Tray = true;
+                mousePoint_Tray = e.GetPosition(ui);
                 ui.CaptureMouse();
             }
         }
         private void DragableCanvasMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (sm)
+            if (isPreviewMouseDown_Tray)
             {
                 (sender as UIElement).ReleaseMouseCapture();
-                sm = false;
+                isPreviewMouseDown_Tray = false;
             }
         }
         private void DragableCanvasMouseMove(object sender, MouseEventArgs e)
         {
-            if (sm)
+            if (isPreviewMouseDown_Tray)
             {
                 Point mousePointNow = Mouse.GetPosition((FrameworkElement)DragableCnavas.Parent);
                 // Subtracting the grab point keeps the canvas from jumping its corner to the
                 // pointer.
-                var resultPoint = new Point(mousePointNow.X - sn.X, mousePointNow.Y - sn.Y);
+                var resultPoint = new Point(mousePointNow.X - mousePoint_Tray.X, mousePointNow.Y - mousePoint_Tray.Y);
                 MoveAnnotationCanvasPosition(resultPoint);
             }
         }

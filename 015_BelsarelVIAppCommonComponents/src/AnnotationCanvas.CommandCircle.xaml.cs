@@ -144,7 +144,7 @@ namespace Belsarel.VI.App.Common.Components
                             dataCommandGroup.CommandItems.Add(new CommandItem
                             {
                                 Name = this.DetectStatusChangeButton.Name,
-                                TooltipComment = ro.GetValue<string>("#DetectStatusTrainTarget"),
+                                TooltipComment = resource.GetValue<string>("#DetectStatusTrainTarget"),
                                 IconImageSource = this.DetectStatus_ChangeImage.Source,
                                 IconBackGroundCornerRadius = 40.0,
                                 IconBackGroundColor = System.Windows.Media.Color.FromArgb(128, 50, 240, 50),
@@ -198,7 +198,7 @@ namespace Belsarel.VI.App.Common.Components
                     };
                     // One menu item per entry, each with a background taken from the entry's ARGB
                     // value.
-                    foreach (var x in sf)
+                    foreach (var x in addedClasses)
                     {
                         classCommandGroup.CommandItems.Add(new CommandItem
                         {
@@ -241,7 +241,7 @@ namespace Belsarel.VI.App.Common.Components
                             new CommandItem
                             {
                                 Name = this.PaintButton.Name,
-                                TooltipComment = ro.GetValue<string>("#BrushButtonDisplay"),
+                                TooltipComment = resource.GetValue<string>("#BrushButtonDisplay"),
                                 IconImageSource = this.PaintButtonImage.Source,
                                 IconImageMargin = 8,
                                 IconBackGroundCornerRadius = 40.0,
@@ -453,7 +453,7 @@ namespace Belsarel.VI.App.Common.Components
             }
             AnnotationStateChangedCommand?.Execute(EditImage);
             Info("変更を適用しました。");
-            rt = SelectedClass;
+            selectedPredictDetectClass = SelectedClass;
             RefreshEditImage();
         }
 
@@ -500,7 +500,7 @@ namespace Belsarel.VI.App.Common.Components
             }
             AnnotationStateChangedCommand?.Execute(EditImage);
             Info("変更を適用しました。");
-            rt = SelectedClass;
+            selectedPredictDetectClass = SelectedClass;
             RefreshEditImage();
         }
 
@@ -525,11 +525,11 @@ namespace Belsarel.VI.App.Common.Components
         {
             ListView listView = sender as ListView;
             if (listView == null) { return; }
-            // Assumes the i-th child of rh matches the i-th list row. Children of other types
+            // Assumes the i-th child of roiCanvas matches the i-th list row. Children of other types
             // still take up an index. A SelectedIndex of -1 paints every box BlueViolet.
-            for (int i = 0; i < this.rh.Children.Count; i++)
+            for (int i = 0; i < this.roiCanvas.Children.Count; i++)
             {
-                if (this.rh.Children[i] is BoundingBoxRectangleLight roiBorder)
+                if (this.roiCanvas.Children[i] is BoundingBoxRectangleLight roiBorder)
                 {
                     roiBorder.BoundingBoxBorderColor = listView.SelectedIndex == i ? System.Windows.Media.Colors.Green : Colors.BlueViolet;
                 }
@@ -541,25 +541,25 @@ namespace Belsarel.VI.App.Common.Components
 
         protected virtual void Dispose(bool disposing)
         {
-            // The sr flag makes a second Dispose do nothing. Fields are released only when
+            // The disposed flag makes a second Dispose do nothing. Fields are released only when
             // disposing is true. When it is false, only the flag is set.
-            if (!this.sr)
+            if (!this.disposed)
             {
                 if (disposing == true)
                 {
-                    qe?.Dispose();
-                    qe = null;
-                    qq?.Dispose();
-                    qq = null;
-                    rv?.Dispose();
-                    rv = null;
-                    rw?.Dispose();
-                    rw = null;
-                    rr?.Dispose();
-                    rr = null;
+                    _backgroundImage?.Dispose();
+                    _backgroundImage = null;
+                    painter?.Dispose();
+                    painter = null;
+                    superPixelCancelTokenSource?.Dispose();
+                    superPixelCancelTokenSource = null;
+                    predictTokenSource?.Dispose();
+                    predictTokenSource = null;
+                    superPixelTokenSource?.Dispose();
+                    superPixelTokenSource = null;
                 }
 
-                this.sr = true;
+                this.disposed = true;
             }
         }
         public void Dispose()

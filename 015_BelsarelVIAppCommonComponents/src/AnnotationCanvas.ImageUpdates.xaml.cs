@@ -94,21 +94,21 @@ namespace Belsarel.VI.App.Common.Components
             switch (TaskType)
             {
                 case TaskType.Classification:
-                    rb.ForceFocus();
+                    classingCanvas.ForceFocus();
                     if (BackgroundImage != null) return;
 
-                    rb.IsSetableClass = false;
+                    classingCanvas.IsSetableClass = false;
                     return;
 
                 case TaskType.Segmentation:
                 case TaskType.AnomalyDetection:
                 case TaskType.TextDetection:
-                    qy.ForceFocus();
+                    paintingCanvas.ForceFocus();
                     if (BackgroundImage != null) return;
 
-                    if (qy.PaintingMode != PaintingModes.None)
+                    if (paintingCanvas.PaintingMode != PaintingModes.None)
                     {
-                        qy.PaintingMode = PaintingModes.None;
+                        paintingCanvas.PaintingMode = PaintingModes.None;
                     }
 
                     return;
@@ -128,18 +128,18 @@ namespace Belsarel.VI.App.Common.Components
         public Size ImageSize
         {
             // The size text is refreshed on every set. The thumbnail box is recomputed only when
-            // qx does not already have this size.
-            get => sa;
+            // mainGrid does not already have this size.
+            get => previousVirtualOriginalImageSize;
             private set
             {
-                sa = value;
+                previousVirtualOriginalImageSize = value;
 
                 ImageInformationText.Text = ToSizeText(ImageSize.Width, ImageSize.Height);
 
-                if (qx.Width == ImageSize.Width && qx.Height == ImageSize.Height) return;
+                if (mainGrid.Width == ImageSize.Width && mainGrid.Height == ImageSize.Height) return;
 
-                qx.Width = ImageSize.Width;
-                qx.Height = ImageSize.Height;
+                mainGrid.Width = ImageSize.Width;
+                mainGrid.Height = ImageSize.Height;
 
                 var boundingBox = (FrameworkElement) NavigateFocusRect.Parent;
 
@@ -157,8 +157,8 @@ namespace Belsarel.VI.App.Common.Components
                     boundingBox.Width = boundingBox.Height * ((double) ImageSize.Width / ImageSize.Height);
                 }
 
-                ry = boundingBox.Width;
-                rz = boundingBox.Height;
+                previousVirtualImageWidth = boundingBox.Width;
+                previousVirtualImageHeight = boundingBox.Height;
             }
         }
 
@@ -197,19 +197,19 @@ namespace Belsarel.VI.App.Common.Components
 
         /// <summary>
         /// Rebuilds the editing state for EditImage. UpdateImages must run first, because imageSize
-        /// below is read from rc after it has loaded the new image. All editors are hidden, then
+        /// below is read from backgroundImageCanvas after it has loaded the new image. All editors are hidden, then
         /// only the one matching TaskType is shown.
         /// </summary>
         private void Reset()
         {
             UpdateImages();
             UpdateOverlayCanvas();
-            var imageSize = rc.ImageSize;
+            var imageSize = backgroundImageCanvas.ImageSize;
 
-            qy.Visibility = Visibility.Collapsed;
-            qz.Visibility = Visibility.Collapsed;
-            ra.Visibility = Visibility.Collapsed;
-            rb.Visibility = Visibility.Collapsed;
+            paintingCanvas.Visibility = Visibility.Collapsed;
+            annotationImageCanvas.Visibility = Visibility.Collapsed;
+            overlayImageCanvas.Visibility = Visibility.Collapsed;
+            classingCanvas.Visibility = Visibility.Collapsed;
             CursorImage.Visibility = Visibility.Collapsed;
             SetROIs(EditImage?.ROIs, null);
             if (EditImage != null)
@@ -231,10 +231,10 @@ namespace Belsarel.VI.App.Common.Components
                     {
                         var data = (ClassificationAnnotationData) EditImage.AnnotationData;
 
-                        rb.Visibility = Visibility.Visible;
-                        if (rc != null)
+                        classingCanvas.Visibility = Visibility.Visible;
+                        if (backgroundImageCanvas != null)
                         {
-                            rb.ImageSize = imageSize;
+                            classingCanvas.ImageSize = imageSize;
                         }
 
                         var classBoundingBoxes = new Dictionary<IBoundingBox, ClassData>();
@@ -287,25 +287,25 @@ namespace Belsarel.VI.App.Common.Components
                         }
 
                         ClassColors = EditImage.TaskData.GetClassColors();
-                        rb.ClassedBoundingBoxes = classBoundingBoxes;
+                        classingCanvas.ClassedBoundingBoxes = classBoundingBoxes;
 
                         UpdateStatusView();
                         SyncSelectClassValues();
-                        SetCursorColor(EditImage.TaskData.GetClassColors(), rt);
+                        SetCursorColor(EditImage.TaskData.GetClassColors(), selectedPredictDetectClass);
 
-                        rb.CanvasScale = ScrollWheelViewer.Scale;
+                        classingCanvas.CanvasScale = ScrollWheelViewer.Scale;
                         
                         // Cursor and swatch are recoloured only when the class under the mouse has
-                        // a colour in sf.
-                        if (_mouseLocateClass != null && sf.ContainsKey(_mouseLocateClass))
+                        // a colour in addedClasses.
+                        if (_mouseLocateClass != null && addedClasses.ContainsKey(_mouseLocateClass))
                         {
-                            var brush = new SolidColorBrush(ColorConverter.ToMediaColor(sf[_mouseLocateClass]));
+                            var brush = new SolidColorBrush(ColorConverter.ToMediaColor(addedClasses[_mouseLocateClass]));
                             CursorImage.BorderBrush = brush;
                             ClassColorRectangle.Fill = brush;
                         }
 
-                        rm.Visibility = Visibility.Collapsed;
-                        rn.Visibility = Visibility.Collapsed;
+                        contourCanvas.Visibility = Visibility.Collapsed;
+                        contourMaskImageCanvas.Visibility = Visibility.Collapsed;
                         break;
                     }
 
@@ -315,42 +315,42 @@ namespace Belsarel.VI.App.Common.Components
                     {
                         var data = (SegmentationAnnotationData) EditImage.AnnotationData;
 
-                        qy.Visibility = Visibility.Visible;
+                        paintingCanvas.Visibility = Visibility.Visible;
                         // The handler is detached while the stored annotation is loaded and
                         // reattached afterwards. Any change raised by SetBinaryPaintedImage is
                         // therefore not handled. The -= before += also keeps repeated resets from
                         // subscribing twice.
-                        qy.PaintedImageChanged -= PaintedImageCanvas_PaintedImageChanged;
-                        if (rc != null)
+                        paintingCanvas.PaintedImageChanged -= PaintedImageCanvas_PaintedImageChanged;
+                        if (backgroundImageCanvas != null)
                         {
-                            qy.ImageSize = imageSize;
+                            paintingCanvas.ImageSize = imageSize;
                         }
 
-                        qy.SetBinaryPaintedImage(data.AnnotationImage?.Clone());
+                        paintingCanvas.SetBinaryPaintedImage(data.AnnotationImage?.Clone());
                         SetThumbnailRects();
 
                         SelectedDetectStatusText = StatusToString(data.DetectStatus);
 
                         SyncSelectClassValues();
 
-                        qy.CanvasScale = ScrollWheelViewer.Scale;
+                        paintingCanvas.CanvasScale = ScrollWheelViewer.Scale;
 
-                        qy.PenColor = ColorConverter.ToMediaColor(EditImage.TaskData.AnnotationColor);
-                        PenColorEllipse.Fill = new SolidColorBrush(qy.PenColor);
-                        qy.PaintedImageChanged += PaintedImageCanvas_PaintedImageChanged;
+                        paintingCanvas.PenColor = ColorConverter.ToMediaColor(EditImage.TaskData.AnnotationColor);
+                        PenColorEllipse.Fill = new SolidColorBrush(paintingCanvas.PenColor);
+                        paintingCanvas.PaintedImageChanged += PaintedImageCanvas_PaintedImageChanged;
 
-                        if (qy.PaintingMode == PaintingModes.SuperPixel)
+                        if (paintingCanvas.PaintingMode == PaintingModes.SuperPixel)
                         {
-                            rm.Visibility = Visibility.Visible;
+                            contourCanvas.Visibility = Visibility.Visible;
 
-                            rn.Visibility = Visibility.Visible;
+                            contourMaskImageCanvas.Visibility = Visibility.Visible;
                         }
 
                         break;
                     }
                 }
 
-                IsDisplayEditCanvas = qg;
+                IsDisplayEditCanvas = isDisplayEditCanvas;
             }
             else
             {
@@ -367,8 +367,8 @@ namespace Belsarel.VI.App.Common.Components
             ContourMaskImage?.Dispose();
             ContourMaskImage = null;
 
-            qy.SuperPixel?.Dispose();
-            qy.SuperPixel = null;
+            paintingCanvas.SuperPixel?.Dispose();
+            paintingCanvas.SuperPixel = null;
 
             if (SuperPixelParameter.IsAuto &&
                 EditImage != null &&
@@ -376,12 +376,12 @@ namespace Belsarel.VI.App.Common.Components
             )
             {
                 ExecuteSuperPixel();
-                // Returning here leaves rm and rn as they are. Every other path collapses them.
+                // Returning here leaves contourCanvas and contourMaskImageCanvas as they are. Every other path collapses them.
                 return;
             }
 
-            rm.Visibility = Visibility.Collapsed;
-            rn.Visibility = Visibility.Collapsed;
+            contourCanvas.Visibility = Visibility.Collapsed;
+            contourMaskImageCanvas.Visibility = Visibility.Collapsed;
         }
 
         private void DatasetImage_SubImageUpdated(object sender, EventArgs e)
@@ -399,7 +399,7 @@ namespace Belsarel.VI.App.Common.Components
             accsGrid.TaskImageViewModelList.SelectionTaskChanged += accsGrid.SelectionTaskChanged;
             // Pushes the list's current image straight away instead of waiting for the next update
             // event.
-            accsGrid.qy.SetMultiSegmentationImage(accsGrid.TaskImageViewModelList.MultiSegmentationImage);
+            accsGrid.paintingCanvas.SetMultiSegmentationImage(accsGrid.TaskImageViewModelList.MultiSegmentationImage);
         }
 
         private static void UserCustomPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -428,33 +428,33 @@ namespace Belsarel.VI.App.Common.Components
                 // The text box shows the file name without extension. A null here, from no image
                 // or a missing file, hides the common tool.
                 selectedImageDirectoryPath = Path.GetFileNameWithoutExtension(EditImage.ImageFilePath);
-                if (sb == EditImage.ImageFilePath)
+                if (loadedImageFilePath == EditImage.ImageFilePath)
                 {
                     isSameImage = true;
                 }
                 else
                 {
-                    qe?.Dispose();
-                    qe = null;
+                    _backgroundImage?.Dispose();
+                    _backgroundImage = null;
                     BlobImageViewer.SetCurrentValue(BlobImageViewer.TargetImageProperty, null);
                 }
             }
             else
             {
-                qe?.Dispose();
-                qe = null;
+                _backgroundImage?.Dispose();
+                _backgroundImage = null;
                 BlobImageViewer.SetCurrentValue(BlobImageViewer.TargetImageProperty, null);
             }
 
             if (!isSameImage)
             {
-                rc.SetImage(BackgroundImage, null);
+                backgroundImageCanvas.SetImage(BackgroundImage, null);
                 UpdateSubImages();
             }
 
             // Updated even when the file is missing, so a later call with an existing file always
             // reloads.
-            sb = EditImage?.ImageFilePath;
+            loadedImageFilePath = EditImage?.ImageFilePath;
             BackgroundImageFileNameTextBox.Text = selectedImageDirectoryPath;
             BackgroundImageFileNameTextBox.ToolTip = BackgroundImageFileNameTextBox.Text;
             if (selectedImageDirectoryPath != null)
@@ -465,18 +465,18 @@ namespace Belsarel.VI.App.Common.Components
             switch (TaskType)
             {
                 case TaskType.Classification:
-                    rb.ImageSize = rc.ImageSize;
+                    classingCanvas.ImageSize = backgroundImageCanvas.ImageSize;
                     break;
 
                 case TaskType.Segmentation:
                 case TaskType.AnomalyDetection:
                 case TaskType.TextDetection:
-                    qy.ImageSize = rc.ImageSize;
+                    paintingCanvas.ImageSize = backgroundImageCanvas.ImageSize;
                     break;
             }
 
-            // Set after rc.SetImage so it reads the new image's size.
-            ImageSize = rc.ImageSize;
+            // Set after backgroundImageCanvas.SetImage so it reads the new image's size.
+            ImageSize = backgroundImageCanvas.ImageSize;
 
             if (EditImage != null)
             {
@@ -532,13 +532,13 @@ namespace Belsarel.VI.App.Common.Components
 
             if (BackgroundImage != null && OverlayImage != null)
             {
-                // The overlay is drawn at qe's size, not its own. UpdateResizedInformation shows
+                // The overlay is drawn at _backgroundImage's size, not its own. UpdateResizedInformation shows
                 // the overlay's own size when the two differ.
-                re.SetImage(OverlayImage, new Size(qe.Width, qe.Height));
+                finalImageCanvas.SetImage(OverlayImage, new Size(_backgroundImage.Width, _backgroundImage.Height));
             }
             else
             {
-                re.SetImage(null, null);
+                finalImageCanvas.SetImage(null, null);
             }
 
             RaisePropertyChanged("");
@@ -546,13 +546,13 @@ namespace Belsarel.VI.App.Common.Components
 
         private void UpdateResizedInformation()
         {
-            if (qe == null || OverlayImage == null)
+            if (_backgroundImage == null || OverlayImage == null)
             {
                 ImageResizedInformation.Visibility = Visibility.Collapsed;
                 return;
             }
 
-            if (qe.Width != OverlayImage.Width || qe.Height != OverlayImage.Height)
+            if (_backgroundImage.Width != OverlayImage.Width || _backgroundImage.Height != OverlayImage.Height)
             {
                 ImageResizedInformation.Visibility = Visibility.Visible;
                 ImageInformationResizedText.Text = ToSizeText(OverlayImage.Width, OverlayImage.Height);
@@ -566,8 +566,8 @@ namespace Belsarel.VI.App.Common.Components
         {
             // Every prediction view is reset first. Only the panels for the current prediction
             // type are shown again.
-            rg.SetImage(null, null);
-            rh.Children.Clear();
+            predictionResultImageCanvas.SetImage(null, null);
+            roiCanvas.Children.Clear();
             DisplayPredictResultCheckBox.Visibility = Visibility.Visible;
             ApplyPredictionButton.Visibility = Visibility.Collapsed;
             PredictionDetailPanel.Visibility = Visibility.Collapsed;
@@ -610,23 +610,23 @@ namespace Belsarel.VI.App.Common.Components
         }
 
         /// <summary>
-        /// Steps the zoom through the blobs in sc, one per click. sd is the next index and wraps to
+        /// Steps the zoom through the blobs in predictionBlobs, one per click. selectedBlobIndex is the next index and wraps to
         /// 0 once it reaches the count, which also covers a list that shrank since the last click.
         /// </summary>
         private void BackTopItemButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var blobs = sc;
+            var blobs = predictionBlobs;
             if (blobs == null) return;
 
             if (!blobs.Any()) return;
 
-            if (sd >= blobs.Count)
+            if (selectedBlobIndex >= blobs.Count)
             {
-                sd = 0;
+                selectedBlobIndex = 0;
             }
 
             var margin = (int) (Math.Min(ImageSize.Width, ImageSize.Height) * 0.1);
-            var cvBlob = blobs[sd];
+            var cvBlob = blobs[selectedBlobIndex];
 
             // できるだけ広く取る
             var examineWidth = cvBlob.Rect.Width + (int) (cvBlob.Rect.Width * 2.0);
@@ -652,12 +652,12 @@ namespace Belsarel.VI.App.Common.Components
                 Angle = 0.0
             });
 
-            sd++;
+            selectedBlobIndex++;
         }
 
         private void DetectStatusCheck_Click(object sender, RoutedEventArgs e)
         {
-            SelectedDetectStatusText = StatusToString(se);
+            SelectedDetectStatusText = StatusToString(segmentationDetectStatus);
         }
     }
 }

@@ -53,9 +53,9 @@ namespace Belsarel.VI.App.Common.Components
                             subImage.Freeze();
 
                             var backgroundSource = backgroundImageClone.ToBitmapSource();
-                            var rb = new DrawingGroup();
+                            var drawingGroup = new DrawingGroup();
 
-                            using (var dc = rb.Open())
+                            using (var dc = drawingGroup.Open())
                             {
                                 dc.DrawRectangle(new ImageBrush(backgroundSource), null, new System.Windows.Rect(0, 0, this.ImageSize.Width, this.ImageSize.Height));
 
@@ -78,11 +78,11 @@ namespace Belsarel.VI.App.Common.Components
                                 }
                             }
 
-                            var rt = new DrawingImage(rb);
-                            RenderOptions.SetBitmapScalingMode(rt, BitmapScalingMode.LowQuality);
-                            rt.Freeze();
+                            var drawingImage = new DrawingImage(drawingGroup);
+                            RenderOptions.SetBitmapScalingMode(drawingImage, BitmapScalingMode.LowQuality);
+                            drawingImage.Freeze();
 
-                            canvasImage = rt;
+                            canvasImage = drawingImage;
                         });
                         this.HasSubImage = true;
                     }

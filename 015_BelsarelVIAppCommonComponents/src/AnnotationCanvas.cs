@@ -131,7 +131,7 @@ namespace Belsarel.VI.App.Common.Components
         /// <summary>
         /// タスク別表示言語リソース
         /// </summary>
-        string taskContentLanguageCode;
+        string notJudgedText;
 
         SuperPixelParameter superPixelParameter;
 
@@ -144,7 +144,7 @@ namespace Belsarel.VI.App.Common.Components
         /// <summary>
         /// 編集対象の画像ファイル名
         /// </summary>
-        string selectedClassTagName;
+        string lastShownTaskName;
 
         /// <summary>
         /// ボタンのキャンセルトークン
@@ -158,7 +158,7 @@ namespace Belsarel.VI.App.Common.Components
         double previousVirtualImageHeight = -1;
         Size previousVirtualOriginalImageSize = new Size(-1, -1);
 
-        string imageOverlayRectangleCursorText;
+        string loadedImageFilePath;
 
         IList<Belsarel.VI.Core.Data.IBlob> predictionBlobs;
 
@@ -180,7 +180,7 @@ namespace Belsarel.VI.App.Common.Components
 
         ClassData selectedClass;
 
-        bool isClassNameEditing = false;
+        bool isDisplayAnnotationBeforeEdit = false;
 
         /// <summary>
         /// 変更中のクラス

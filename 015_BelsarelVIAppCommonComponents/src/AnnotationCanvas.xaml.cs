@@ -94,9 +94,9 @@ namespace Belsarel.VI.App.Common.Components
                 // painted region. A dialog is shown and the setter calls itself with the Detected
                 // text. That inner call takes the Detected branch, so it recurses only one level,
                 // and a painted image never stays Idling or Rejection.
-                if (status != DetectStatus.Detect && qy?.HasAnnotationRegion == true)
+                if (status != DetectStatus.Detect && paintingCanvas?.HasAnnotationRegion == true)
                 {
-                    DialogServices.ShowMessageDialog(ro.GetValue<string>("AnnotationCanvas_PaintedAnimationExistsSwitchingWillBePredicted"));
+                    DialogServices.ShowMessageDialog(resource.GetValue<string>("AnnotationCanvas_PaintedAnimationExistsSwitchingWillBePredicted"));
 
                     SelectedDetectStatusText = this.GetDetectStatusText(DetectStatus.Detect);
 
@@ -107,10 +107,10 @@ namespace Belsarel.VI.App.Common.Components
         // 判定ステータスのテクストリスト
         public IList<string> DetectStatusTextList
         {
-            get { return qu; }
+            get { return detectStatusTextList; }
             private set
             {
-                qu = value;
+                detectStatusTextList = value;
                 OnPropertyChanged();
             }
         }
@@ -118,10 +118,10 @@ namespace Belsarel.VI.App.Common.Components
         // セグメンテーションタスクの描画方法をヒートマップにするか
         public bool SelectedSegmentationDrawingHeatmap
         {
-            get { return qv; }
+            get { return selectedSegmentationDrawingHeatmap; }
             set
             {
-                qv = value;
+                selectedSegmentationDrawingHeatmap = value;
                 OnPropertyChanged();
                 ImageNavigateChangeFrameVisibility();
                 // Results are shown while at least one drawing method is on. Both setters
@@ -139,10 +139,10 @@ namespace Belsarel.VI.App.Common.Components
         // セグメンテーションタスクの描画方法を矩形にするか
         public bool SelectedSegmentationDrawingRectangle
         {
-            get { return qw; }
+            get { return selectedSegmentationDrawingRectangle; }
             set
             {
-                qw = value;
+                selectedSegmentationDrawingRectangle = value;
                 OnPropertyChanged();
                 ImageNavigateChangeFrameVisibility();
                 if (SelectedSegmentationDrawingHeatmap || SelectedSegmentationDrawingRectangle)
@@ -184,10 +184,10 @@ namespace Belsarel.VI.App.Common.Components
         /// </summary>
         public SuperPixelParameter SuperPixelParameter
         {
-            get { return rq; }
+            get { return superPixelParameter; }
             set
             {
-                rq = value;
+                superPixelParameter = value;
                 OnPropertyChanged();
             }
         }
@@ -223,10 +223,10 @@ namespace Belsarel.VI.App.Common.Components
         // ReSharper disable once UnusedProperty.Global
         public bool IsTextDetectionAutoRun
         {
-            get { return rs; }
+            get { return classPredictRequesting; }
             set
             {
-                rs = value;
+                classPredictRequesting = value;
                 OnPropertyChanged();
             }
         }
@@ -247,78 +247,78 @@ namespace Belsarel.VI.App.Common.Components
         /// </summary>
         public AnnotationCanvas()
         {
-            qf = true;
-            qg = true;
-            qh = true;
-            qj = 0.6;
-            qk = 0.6;
-            ql = true;
-            qv = true;
-            qx = new Grid();
-            qy = new PaintingCanvas();
-            // The qz and ra overlays are translucent and skip hit testing, so mouse input passes
+            annotationToolHiddenInAnomalyDetection = true;
+            isDisplayEditCanvas = true;
+            isDisplayPreprocessing = true;
+            cacheSubImageOpacity = 0.6;
+            subImageOpacity = 0.6;
+            isDisplayPredictResult = true;
+            selectedSegmentationDrawingHeatmap = true;
+            mainGrid = new Grid();
+            paintingCanvas = new PaintingCanvas();
+            // The annotationImageCanvas and overlayImageCanvas overlays are translucent and skip hit testing, so mouse input passes
             // through to the canvases beneath them.
-            qz = new ImageCanvas() { Opacity = 0.6, IsHitTestVisible = false };
-            ra = new ImageCanvas() { Opacity = 0.6, IsHitTestVisible = false };
-            rb = new ClassingCanvas();
-            rc = new ImageCanvas();
-            rd = new ImageCanvas() { Opacity = 0.6 };
-            re = new ImageCanvas();
-            rf = new Canvas() { IsHitTestVisible = true };
-            rg = new ImageCanvas();
-            rh = new Canvas();
-            ri = new ImageCanvas() { Opacity = 0.7 };
-            rj = new Canvas();
-            rk = new Canvas() { IsHitTestVisible = false };
-            rl = new ImageCanvas() { Opacity = 0.7 };
-            rm = new Canvas() { IsHitTestVisible = false };
-            rn = new ImageCanvas() { Opacity = 0.7 };
-            ry = -1d;
-            rz = -1d;
-            sa = new System.Drawing.Size(-1, -1);
-            sj = true;
+            annotationImageCanvas = new ImageCanvas() { Opacity = 0.6, IsHitTestVisible = false };
+            overlayImageCanvas = new ImageCanvas() { Opacity = 0.6, IsHitTestVisible = false };
+            classingCanvas = new ClassingCanvas();
+            backgroundImageCanvas = new ImageCanvas();
+            subImageCanvas = new ImageCanvas() { Opacity = 0.6 };
+            finalImageCanvas = new ImageCanvas();
+            predictionImageCanvas = new Canvas() { IsHitTestVisible = true };
+            predictionResultImageCanvas = new ImageCanvas();
+            roiCanvas = new Canvas();
+            roiImageCanvas = new ImageCanvas() { Opacity = 0.7 };
+            annotationRegionCanvas = new Canvas();
+            imageOverlayCanvas = new Canvas() { IsHitTestVisible = false };
+            settingImageCanvas = new ImageCanvas() { Opacity = 0.7 };
+            contourCanvas = new Canvas() { IsHitTestVisible = false };
+            contourMaskImageCanvas = new ImageCanvas() { Opacity = 0.7 };
+            previousVirtualImageWidth = -1d;
+            previousVirtualImageHeight = -1d;
+            previousVirtualOriginalImageSize = new System.Drawing.Size(-1, -1);
+            isDisplayAnnotationBeforeEdit = true;
 
             InitializeComponent();
-            ro = new ResourceDictionaryReader(null);
-            // GetDetectStatusText returns rp for Idling, so it has to be loaded before the status
+            resource = new ResourceDictionaryReader(null);
+            // GetDetectStatusText returns notJudgedText for Idling, so it has to be loaded before the status
             // list and the selected status text are set below.
-            rp = ro.GetValue<string>("AnnotationCanvas_NotJudged");
-            sg = TaskData.GetUnknownClass(rp);
+            notJudgedText = resource.GetValue<string>("AnnotationCanvas_NotJudged");
+            noneCategoryClass = TaskData.GetUnknownClass(notJudgedText);
 
             InitializeCanvas();
 
             // Child order sets z-order, with later children drawn on top. The base image canvases
-            // sit at the bottom, then rf and the painting canvas. Next come the annotation (qz)
-            // and prediction (ra) overlays and the classing canvas, and rk and rm go topmost.
-            qx.Children.Clear();
-            qx.Children.Add(rc);
-            qx.Children.Add(re);
-            qx.Children.Add(rd);
-            rf.Children.Add(rg);
-            rf.Children.Add(rh);
-            rk.Children.Add(ri);
-            rk.Children.Add(rl);
-            rk.Children.Add(rj);
-            rm.Children.Add(rn);
-            qx.Children.Add(rf);
-            qx.Children.Add(qy);
-            qx.Children.Add(qz);
-            qx.Children.Add(ra);
-            qx.Children.Add(rb);
-            qx.Children.Add(rk);
-            qx.Children.Add(rm);
+            // sit at the bottom, then predictionImageCanvas and the painting canvas. Next come the annotation (annotationImageCanvas)
+            // and prediction (overlayImageCanvas) overlays and the classing canvas, and imageOverlayCanvas and contourCanvas go topmost.
+            mainGrid.Children.Clear();
+            mainGrid.Children.Add(backgroundImageCanvas);
+            mainGrid.Children.Add(finalImageCanvas);
+            mainGrid.Children.Add(subImageCanvas);
+            predictionImageCanvas.Children.Add(predictionResultImageCanvas);
+            predictionImageCanvas.Children.Add(roiCanvas);
+            imageOverlayCanvas.Children.Add(roiImageCanvas);
+            imageOverlayCanvas.Children.Add(settingImageCanvas);
+            imageOverlayCanvas.Children.Add(annotationRegionCanvas);
+            contourCanvas.Children.Add(contourMaskImageCanvas);
+            mainGrid.Children.Add(predictionImageCanvas);
+            mainGrid.Children.Add(paintingCanvas);
+            mainGrid.Children.Add(annotationImageCanvas);
+            mainGrid.Children.Add(overlayImageCanvas);
+            mainGrid.Children.Add(classingCanvas);
+            mainGrid.Children.Add(imageOverlayCanvas);
+            mainGrid.Children.Add(contourCanvas);
 
             // Both the painting and classing canvases feed the same AnnotationChanged handler,
             // which branches on TaskType rather than on the sender.
-            qy.InternallyPenSizeChanged += PaintingCanvas_InternallyPenSizeChanged;
-            qy.PaintedImageChanged += AnnotationChanged;
-            qy.PaintedModeChanged += PaintedModeChanged;
-            rb.AnnotationChanged += AnnotationChanged;
-            this.rb.MouseEnter += ClassingCanvas_MouseEnter;
-            this.rb.MouseLeave += ClassingCanvas_MouseLeave;
-            this.rb.MouseMove += ClassingCanvas_MouseMove;
+            paintingCanvas.InternallyPenSizeChanged += PaintingCanvas_InternallyPenSizeChanged;
+            paintingCanvas.PaintedImageChanged += AnnotationChanged;
+            paintingCanvas.PaintedModeChanged += PaintedModeChanged;
+            classingCanvas.AnnotationChanged += AnnotationChanged;
+            this.classingCanvas.MouseEnter += ClassingCanvas_MouseEnter;
+            this.classingCanvas.MouseLeave += ClassingCanvas_MouseLeave;
+            this.classingCanvas.MouseMove += ClassingCanvas_MouseMove;
 
-            this.ScrollWheelViewer.ContentElement = qx;
+            this.ScrollWheelViewer.ContentElement = mainGrid;
             this.ScrollWheelViewer.ScaleChanged += ScrollWheelViewer_ScaleChanged;
             this.ScrollWheelViewer.ScrollChanged += (sender, e) =>
             {
@@ -348,12 +348,12 @@ namespace Belsarel.VI.App.Common.Components
 
             this.OnPropertyChanged(nameof(TaskType));
 
-            qq = new BackgroundPainter();
-            qr = BackgroundType.Stripe;
+            painter = new BackgroundPainter();
+            backgroundType = BackgroundType.Stripe;
 
             // The super-pixel overlay stays hidden until the painting mode becomes SuperPixel.
-            rm.Visibility = Visibility.Collapsed;
-            rn.Visibility = Visibility.Collapsed;
+            contourCanvas.Visibility = Visibility.Collapsed;
+            contourMaskImageCanvas.Visibility = Visibility.Collapsed;
             // The update handler is attached only to this instance.
             SuperPixelParameter = new SuperPixelParameter();
             SuperPixelParameter.SuperPixelParameterUpdated += SuperPixelParameter_OnSuperPixelParameterUpdated;
@@ -369,14 +369,14 @@ namespace Belsarel.VI.App.Common.Components
         {
             // Centering the origin makes a -1 scale mirror the content in place rather than about
             // its top-left corner.
-            this.qx.RenderTransformOrigin = new Point(0.5, 0.5);
+            this.mainGrid.RenderTransformOrigin = new Point(0.5, 0.5);
             this.ThumbnailNavigateImage.RenderTransformOrigin = new Point(0.5, 0.5);
 
             // Only a true flag mirrors. False or null keeps a scale of 1.
             int horizontalFlag = (this.IsImageHorizontalFlip == true) == true ? -1 : 1;
             int verticalFlag = (this.IsImageVerticalFlip == true) == true ? -1 : 1;
             // The thumbnail gets the same flip so the navigator matches the main view.
-            this.qx.RenderTransform = new ScaleTransform() { ScaleX = horizontalFlag, ScaleY = verticalFlag };
+            this.mainGrid.RenderTransform = new ScaleTransform() { ScaleX = horizontalFlag, ScaleY = verticalFlag };
             this.ThumbnailNavigateImage.RenderTransform = new ScaleTransform() { ScaleX = horizontalFlag, ScaleY = verticalFlag };
         }
 
@@ -454,7 +454,7 @@ namespace Belsarel.VI.App.Common.Components
             switch (detectStatus)
             {
                 case DetectStatus.Detect:
-                    // FindResource throws when the key is missing. Idling text comes from rp
+                    // FindResource throws when the key is missing. Idling text comes from notJudgedText
                     // instead.
                     return (String)FindResource("AnnotationCanvas_Detected");
 
@@ -462,7 +462,7 @@ namespace Belsarel.VI.App.Common.Components
                     return (String)FindResource("AnnotationCanvas_Rejection");
 
                 default:
-                    return rp;
+                    return notJudgedText;
             }
         }
         
@@ -485,14 +485,14 @@ namespace Belsarel.VI.App.Common.Components
                         // The classes are rebuilt from the classing canvas on every change, so
                         // boxes removed on the canvas also disappear from the annotation data.
                         annotationData.Classes.Clear();
-                        foreach (KeyValuePair<IBoundingBox, ClassData> pair in rb.ClassedBoundingBoxes)
+                        foreach (KeyValuePair<IBoundingBox, ClassData> pair in this.classingCanvas.ClassedBoundingBoxes)
                         {
                             annotationData.Classes.Add(pair.Key, pair.Value);
                         }
                         AnnotationStateChangedCommand?.Execute(this.EditImage);
 
                         OnPropertyChanged(nameof(CurrentAnnotationImage));
-                        rt = targetClass;
+                        selectedPredictDetectClass = targetClass;
                     }
                     // Classification returns before UpdateAnnotationRegionCanvas. Only painted
                     // tasks refresh the highlight overlay.
@@ -507,7 +507,7 @@ namespace Belsarel.VI.App.Common.Components
                         // binary image is stored in its place.
                         annotationData.AnnotationImage?.Dispose();
                         annotationData.AnnotationImage = null;
-                        annotationData.AnnotationImage = this.qy.BinaryPaintedImage;
+                        annotationData.AnnotationImage = this.paintingCanvas.BinaryPaintedImage;
                         // Painting any region forces the status to Detected. Erasing everything
                         // does not move the status back.
                         if (annotationData.AnnotationImage != null && annotationData.HasAnnotationImageRegion == true)
@@ -545,15 +545,15 @@ namespace Belsarel.VI.App.Common.Components
 
                 case PaintingModes.SuperPixel:
                     {
-                        rm.Visibility = Visibility.Visible;
-                        rn.Visibility = Visibility.Visible;
+                        contourCanvas.Visibility = Visibility.Visible;
+                        contourMaskImageCanvas.Visibility = Visibility.Visible;
                     }
                     break;
 
                 default:
                     {
-                        rm.Visibility = Visibility.Collapsed;
-                        rn.Visibility = Visibility.Collapsed;
+                        contourCanvas.Visibility = Visibility.Collapsed;
+                        contourMaskImageCanvas.Visibility = Visibility.Collapsed;
                     }
                     break;
             }
@@ -593,14 +593,14 @@ namespace Belsarel.VI.App.Common.Components
                     this.EditImage.SubImageUpdated += this.TargetImageLoadCompleted;
                 }
 
-                // ru holds the last shown task name. The class-change animation plays only when
+                // lastShownTaskName holds the last shown task name. The class-change animation plays only when
                 // the name differs.
-                if (this.ru == this.EditImage?.TaskData.Name)
+                if (this.lastShownTaskName == this.EditImage?.TaskData.Name)
                 {
                     return;
                 }
                 ((Storyboard)this.Resources["AnnotationCanvasClassChangingAnimation"]).Begin();
-                this.ru = this.EditImage?.TaskData.Name;
+                this.lastShownTaskName = this.EditImage?.TaskData.Name;
             });
         }
 
@@ -635,12 +635,12 @@ namespace Belsarel.VI.App.Common.Components
                 this.EditImage.SubImageUpdated += this.TargetImageLoadCompleted;
             }
 
-            if (this.ru == this.EditImage?.TaskData.Name)
+            if (this.lastShownTaskName == this.EditImage?.TaskData.Name)
             {
                 return;
             }
             ((Storyboard)this.Resources["AnnotationCanvasClassChangingAnimation"]).Begin();
-            this.ru = this.EditImage?.TaskData.Name;
+            this.lastShownTaskName = this.EditImage?.TaskData.Name;
         }
 
         private void UserSettingsChanged(object sender, EventArgs e)
@@ -667,9 +667,9 @@ namespace Belsarel.VI.App.Common.Components
             // Cancelling the previous run lets a newer edit stop an older task at its next token
             // check. The token is captured before Task.Run, so each task watches only its own
             // source.
-            this.rv?.Cancel();
-            this.rv = new CancellationTokenSource();
-            CancellationToken token = this.rv.Token;
+            this.superPixelCancelTokenSource?.Cancel();
+            this.superPixelCancelTokenSource = new CancellationTokenSource();
+            CancellationToken token = this.superPixelCancelTokenSource.Token;
 
             Color renderColor = Color.Red;
             Task.Run(() =>
@@ -677,7 +677,7 @@ namespace Belsarel.VI.App.Common.Components
                 IImage zoomedMaskImage = null;
                 // The task works on the clone and disposes it in finally. An all-zero or missing
                 // mask skips drawing, so the overlay is cleared.
-                IImage paintedImage = this.qy?.BinaryPaintedImage?.Clone();
+                IImage paintedImage = this.paintingCanvas?.BinaryPaintedImage?.Clone();
                 try
                 {
                     if (paintedImage == null || paintedImage.Max() <= 0)
@@ -733,13 +733,13 @@ namespace Belsarel.VI.App.Common.Components
                 }
                 finally
                 {
-                    this.rv = null;
+                    this.superPixelCancelTokenSource = null;
                     // Invoke waits until the overlay has taken the image, and only then does the
                     // code below dispose the images. When nothing was produced (empty, cancelled
                     // or failed), the overlay is cleared and AnnotationRegionElement is collapsed.
                     this.Dispatcher.Invoke(() =>
                     {
-                        this.qz.SetImage(zoomedMaskImage, null);
+                        this.annotationImageCanvas.SetImage(zoomedMaskImage, null);
                         if (zoomedMaskImage == null)
                         {
                             this.AnnotationRegionElement.Visibility = Visibility.Collapsed;
@@ -762,9 +762,9 @@ namespace Belsarel.VI.App.Common.Components
         /// </summary>
         private void UpdatePredictionRegionCanvas()
         {
-            this.rw?.Cancel();
-            this.rw = new CancellationTokenSource();
-            CancellationToken token = this.rw.Token;
+            this.predictTokenSource?.Cancel();
+            this.predictTokenSource = new CancellationTokenSource();
+            CancellationToken token = this.predictTokenSource.Token;
 
             Color renderColor = Color.Red;
             // Read on the calling thread, so the task uses the image that was selected when the
@@ -833,10 +833,10 @@ namespace Belsarel.VI.App.Common.Components
                 }
                 finally
                 {
-                    this.rw = null;
+                    this.predictTokenSource = null;
                     this.Dispatcher.Invoke(() =>
                     {
-                        this.ra.SetImage(rectImage,null);
+                        this.overlayImageCanvas.SetImage(rectImage,null);
                     });
 
                     rectImage?.Dispose();
@@ -849,7 +849,7 @@ namespace Belsarel.VI.App.Common.Components
         {
             // Scrolls back to the vertical offset stored when Shift froze zoom and pan. The new
             // pen size arrives as the sender and is shown through its ToString text.
-            this.ScrollWheelViewer.ScrollToVerticalOffset(rx);
+            this.ScrollWheelViewer.ScrollToVerticalOffset(previousImageZoom);
             PenSizeComboBox.Text = sender.ToString();
         }
 
@@ -871,7 +871,7 @@ namespace Belsarel.VI.App.Common.Components
                 // key-down events for a held Shift therefore do not overwrite it.
                 if (!this.ScrollWheelViewer.IsZoomPanFrozen)
                 {
-                    rx = this.ScrollWheelViewer.VerticalOffset;
+                    previousImageZoom = this.ScrollWheelViewer.VerticalOffset;
                     this.ScrollWheelViewer.IsZoomPanFrozen = true;
                 }
             }
