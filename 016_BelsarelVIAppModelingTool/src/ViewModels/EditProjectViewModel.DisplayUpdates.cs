@@ -504,14 +504,15 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private void DoSetFilteredImageGroupNameFilters()
         {
             var filterNames = Dataset!.ImageGroups.Select(item => item.Name).ToList();
-            // The aqa entry is added only when there are at least two groups, and apz is always
-            // added. Groups A and B give "", A, B, aqa, apz. Group A alone gives "", A, apz, and
-            // no groups give "", apz.
+            // The categorizeFilterValue entry is added only when there are at least two groups, and
+            // noGroupFilterValue is always added. Groups A and B give "", A, B, categorizeFilterValue,
+            // noGroupFilterValue. Group A alone gives "", A, noGroupFilterValue, and no groups give "",
+            // noGroupFilterValue.
             if (filterNames.Count > 1)
             {
-                filterNames.Add(aqa);
+                filterNames.Add(categorizeFilterValue);
             }
-            filterNames.Add(apz);
+            filterNames.Add(noGroupFilterValue);
             filterNames.Insert(0, string.Empty);
             FilteredImageGroupNameFilters = filterNames;
         }

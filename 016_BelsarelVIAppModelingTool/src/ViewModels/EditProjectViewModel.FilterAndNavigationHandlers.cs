@@ -219,14 +219,14 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 List<DatabaseImage> filteredDatabaseImages;
 
                 LogManager.Logger.Debug("フィルタリング処理する直前");
-                // When the group filter equals aqa, the checked entries of
+                // When the group filter equals categorizeFilterValue, the checked entries of
                 // ImageGroupFilterCheckStates are used instead of one group name. A group filter
-                // equal to apz is passed as null.
-                if (this.ImageGroupNameFilter != this.aqa)
+                // equal to noGroupFilterValue is passed as null.
+                if (this.ImageGroupNameFilter != this.categorizeFilterValue)
                 {
                     filteredDatabaseImages = Dataset.FindImagesByFilter(
                         ImageFileNameFilter, ImageCommentFilter,
-                        ImageGroupNameFilter == this.apz ? null : ImageGroupNameFilter,IsImageFileNameFilterCaseSensitive);
+                        ImageGroupNameFilter == this.noGroupFilterValue ? null : ImageGroupNameFilter,IsImageFileNameFilterCaseSensitive);
                 }
                 else
                 {

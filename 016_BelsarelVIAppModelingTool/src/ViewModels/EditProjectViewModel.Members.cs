@@ -9,9 +9,8 @@ using System.Windows.Threading;
 
 namespace Belsarel.VI.App.ModelingTool.ViewModels
 {
-    // The pieces of the project editor name the same services and state differently: the
-    // renamed ones (apv, apw, ...) are joined in the pieces to the readable fields of the main
-    // piece that their constructor assignments show; the other names stand here for those fields.
+    // The pieces of the project editor name the same services and state differently; the other
+    // names stand here for the main piece's fields.
     public partial class EditProjectViewModel
     {
         // Services (ReportExport, Training, DatabaseUpdates, Events name them so).
@@ -46,29 +45,29 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
         // Backing fields of the properties in the pieces.
         private int aog;
-        private DetectStatus? aop;
-        private bool aoq;
-        private string aor = "";
-        private IEnumerable<string> aos;
-        private IEnumerable<string> aow;
-        private IEnumerable<string> aox;
-        private string aoy;
-        private bool aoz;
-        private bool apd;
-        private bool ape;
-        private bool apf;
-        private bool apg;
-        private string aph;
-        private bool api;
-        private IReadOnlyList<IDatasetImage> apj;
-        private string apk;
-        private string apl;
-        private IReadOnlyList<string> apm;
-        private bool apn;
-        private string apo;
-        private IReadOnlyDictionary<SortOrderType, string> app;
-        private DelegateCommand apr;
-        private bool apt;
+        private DetectStatus? _detectStatusTypeFilter;
+        private bool _displayNoROIImage;
+        private string _imageGroupNameFilter = "";
+        private IEnumerable<string> _filteredImageGroupNameFilters;
+        private IEnumerable<string> _filteredImageCommentFilters;
+        private IEnumerable<string> _classFilters;
+        private string _classFilter;
+        private bool _isInversionFilter;
+        private bool _isAnnotationShow;
+        private bool _isTrainingShow;
+        private bool _isRuleBaseShow;
+        private bool _isPauseTraining;
+        private string _statusBarText;
+        private bool _statusBarProgressBar;
+        private IReadOnlyList<IDatasetImage> _dashboardDatasetImages;
+        private string _exportFilePath;
+        private string _initialReportExportFileName;
+        private IReadOnlyList<string> _reportExportFileNames;
+        private bool _isDescendingOrder;
+        private string _selectedSortOrderType;
+        private IReadOnlyDictionary<SortOrderType, string> _sortOrderTypeDictionary;
+        private DelegateCommand _backToDashboardCommand;
+        private bool _isEditableDataset;
 
         // Filtering, refreshing and saving under the names the pieces call them by.
         private void ApplyImageFilter() => ApplyFilter();
@@ -86,7 +85,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private Dispatcher EventAggregator => _uiDispatcher;
         private bool alreadyDisposed { get => _isDisposed; set => _isDisposed = value; }
         private Belsarel.VI.Core.Prediction.Image.Preprocessing.TemporaryPreprocessing tmpPreprocessing { get => _temporaryPreprocessing; set => _temporaryPreprocessing = value; }
-        private string imageGroupNameFilter { get => aor; set => aor = value; }
+        private string imageGroupNameFilter { get => _imageGroupNameFilter; set => _imageGroupNameFilter = value; }
 
         // State the pieces keep that no piece declares.
         private DatasetImageAdapter _currentDatasetImageAdapter;
@@ -94,7 +93,6 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         private bool _highlightKeywords;
         private DispatcherTimer timer;
         private TaskData copySourceTaskData;
-        private string categorizeFilterValue => aqa;
 
         // Held only to be released when the editor closes; nothing in the pieces opens them.
         private IDisposable _displayLog;
@@ -109,7 +107,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         public bool IsHighlightKeywordsEnbaled => _highlightKeywords;
 
         // Resource strings read in the constructor.
-        private string apz;
-        private string aqa;
+        private string noGroupFilterValue;
+        private string categorizeFilterValue;
     }
 }

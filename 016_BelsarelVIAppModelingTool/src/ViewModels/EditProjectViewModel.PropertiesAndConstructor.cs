@@ -45,11 +45,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aos;
+				return _filteredImageGroupNameFilters;
 			}
 			set
 			{
-				SetProperty(ref aos, value);
+				SetProperty(ref _filteredImageGroupNameFilters, value);
 				// With zero or one image group the check-state list stays null, because a group
 				// filter has nothing to choose between. Otherwise each group gets a fresh view
 				// model with an empty image list, wired to the check-state handler.
@@ -112,11 +112,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aow;
+				return _filteredImageCommentFilters;
 			}
 			set
 			{
-				SetProperty(ref aow, value);
+				SetProperty(ref _filteredImageCommentFilters, value);
 			}
 		}
 
@@ -124,11 +124,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aox;
+				return _classFilters;
 			}
 			set
 			{
-				SetProperty(ref aox, value);
+				SetProperty(ref _classFilters, value);
 			}
 		}
 
@@ -136,11 +136,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aoy;
+				return _classFilter;
 			}
 			set
 			{
-				SetProperty(ref aoy, value);
+				SetProperty(ref _classFilter, value);
 				ApplyImageFilter();
 			}
 		}
@@ -149,11 +149,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aoz;
+				return _isInversionFilter;
 			}
 			set
 			{
-				SetProperty(ref aoz, value);
+				SetProperty(ref _isInversionFilter, value);
 				ApplyImageFilter();
 			}
 		}
@@ -166,19 +166,19 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		/// </summary>
 		private void ImageFilterClear(bool nimForceChange)
 		{
-			aoy = null;
+			_classFilter = null;
 			RaisePropertyChanged("ClassFilter");
 			if (nimForceChange)
 			{
 				_imageFileNameFilter = "";
 				RaisePropertyChanged("ImageFileNameFilter");
 			}
-			aop = null;
+			_detectStatusTypeFilter = null;
 			RaisePropertyChanged("DetectStatusTypeFilter");
 			ImageGroupNameFilter = "";
 			_imageCommentFilter = "";
 			RaisePropertyChanged("ImageCommentFilter");
-			aoz = false;
+			_isInversionFilter = false;
 			RaisePropertyChanged("IsInversionFilter");
 			ApplyImageFilter();
 		}
@@ -228,11 +228,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apd;
+				return _isAnnotationShow;
 			}
 			set
 			{
-				SetProperty(ref apd, value);
+				SetProperty(ref _isAnnotationShow, value);
 			}
 		}
 
@@ -240,11 +240,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return ape;
+				return _isTrainingShow;
 			}
 			set
 			{
-				SetProperty(ref ape, value);
+				SetProperty(ref _isTrainingShow, value);
 			}
 		}
 
@@ -252,11 +252,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apf;
+				return _isRuleBaseShow;
 			}
 			set
 			{
-				SetProperty(ref apf, value);
+				SetProperty(ref _isRuleBaseShow, value);
 			}
 		}
 
@@ -274,11 +274,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apg;
+				return _isPauseTraining;
 			}
 			set
 			{
-				SetProperty(ref apg, value);
+				SetProperty(ref _isPauseTraining, value);
 			}
 		}
 
@@ -286,11 +286,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return aph;
+				return _statusBarText;
 			}
 			set
 			{
-				SetProperty(ref aph, value);
+				SetProperty(ref _statusBarText, value);
 			}
 		}
 
@@ -298,11 +298,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return api;
+				return _statusBarProgressBar;
 			}
 			set
 			{
-				SetProperty(ref api, value);
+				SetProperty(ref _statusBarProgressBar, value);
 			}
 		}
 
@@ -310,11 +310,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apk;
+				return _exportFilePath;
 			}
 			set
 			{
-				SetProperty(ref apk, value);
+				SetProperty(ref _exportFilePath, value);
 			}
 		}
 
@@ -322,11 +322,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apl;
+				return _initialReportExportFileName;
 			}
 			set
 			{
-				SetProperty(ref apl, value);
+				SetProperty(ref _initialReportExportFileName, value);
 			}
 		}
 
@@ -334,17 +334,17 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apm;
+				return _reportExportFileNames;
 			}
 			set
 			{
-				SetProperty(ref apm, value);
+				SetProperty(ref _reportExportFileNames, value);
 				// Assigning a non-empty list picks its first entry as the export path and starts
 				// the export immediately. A null or empty list changes the property but exports
 				// nothing.
-				if (apm != null && apm.Any())
+				if (_reportExportFileNames != null && _reportExportFileNames.Any())
 				{
-					ExportFilePath = apm[0];
+					ExportFilePath = _reportExportFileNames[0];
 					ExportReportViewCommandExecuted();
 				}
 			}
@@ -354,11 +354,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apj;
+				return _dashboardDatasetImages;
 			}
 			set
 			{
-				SetProperty(ref apj, value);
+				SetProperty(ref _dashboardDatasetImages, value);
 			}
 		}
 
@@ -366,16 +366,16 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apn;
+				return _isDescendingOrder;
 			}
 			set
 			{
 				// The equality guard stops the filter from being reapplied when IsAscendingOrder
 				// forwards a value that is already set.
-				if (apn != value)
+				if (_isDescendingOrder != value)
 				{
-					SetProperty(ref apn, value);
-					// IsAscendingOrder has no field of its own and is derived from apn, so its
+					SetProperty(ref _isDescendingOrder, value);
+					// IsAscendingOrder has no field of its own and is derived from _isDescendingOrder, so its
 					// binding must be told separately.
 					RaisePropertyChanged("IsAscendingOrder");
 					ApplyImageFilter();
@@ -387,7 +387,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return !apn;
+				return !_isDescendingOrder;
 			}
 			set
 			{
@@ -399,11 +399,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apo;
+				return _selectedSortOrderType;
 			}
 			set
 			{
-				SetProperty(ref apo, value);
+				SetProperty(ref _selectedSortOrderType, value);
 				ApplyImageFilter();
 			}
 		}
@@ -423,11 +423,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			get
 			{
 				// The dictionary is built lazily and rebuilt whenever it is missing or empty.
-				if (app == null || !app.Any())
+				if (_sortOrderTypeDictionary == null || !_sortOrderTypeDictionary.Any())
 				{
-					app = SortImages.GetSortOrderTypeDictionary();
+					_sortOrderTypeDictionary = SortImages.GetSortOrderTypeDictionary();
 				}
-				return app;
+				return _sortOrderTypeDictionary;
 			}
 		}
 
@@ -495,11 +495,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apr;
+				return _backToDashboardCommand;
 			}
 			set
 			{
-				SetProperty(ref apr, value);
+				SetProperty(ref _backToDashboardCommand, value);
 			}
 		}
 
@@ -531,11 +531,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		{
 			get
 			{
-				return apt;
+				return _isEditableDataset;
 			}
 			set
 			{
-				SetProperty(ref apt, value);
+				SetProperty(ref _isEditableDataset, value);
 			}
 		}
 
@@ -657,8 +657,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			ShowEvaluateRuntimeViewCommand = new DelegateCommand(ShowEvaluateRuntimeView);
 			SaveAnnotationCommand = new DelegateCommand(SaveAnnotationExecute);
 			PredictRequestFromAnnotationCommand = new DelegateCommand(RequestPredictFromAnnotation);
-			apz = resourceReader.GetValue<string>("WarningMessage");
-			aqa = resourceReader.GetValue<string>("DefaultDatasetName");
+			noGroupFilterValue = resourceReader.GetValue<string>("WarningMessage");
+			categorizeFilterValue = resourceReader.GetValue<string>("DefaultDatasetName");
 			_imageSwitcher = new ImageSwitcher();
 			_imageSwitcher.ImageSwitched = (EventHandler<SwitchImageEventArgs>)Delegate.Combine(_imageSwitcher.ImageSwitched, new EventHandler<SwitchImageEventArgs>(delegate(object sender, SwitchImageEventArgs args)
 			{

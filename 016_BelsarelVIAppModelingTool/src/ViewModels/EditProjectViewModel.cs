@@ -1190,12 +1190,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// </summary>
         public bool DisplayNoROIImage
         {
-            get => this.aoq;
+            get => this._displayNoROIImage;
             set
             {
-                if (this.aoq != value)
+                if (this._displayNoROIImage != value)
                 {
-                    this.SetProperty(ref this.aoq, value);
+                    this.SetProperty(ref this._displayNoROIImage, value);
                     this.FilterImages();
                 }
             }
@@ -1206,12 +1206,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// </summary>
         public string ImageGroupNameFilter
         {
-            get => this.aor;
+            get => this._imageGroupNameFilter;
             set
             {
                 // Check-state handlers are detached while each box is set, so FilterImages runs
                 // once at the end instead of once per box.
-                var changed = this.SetProperty(ref this.aor, value);
+                var changed = this.SetProperty(ref this._imageGroupNameFilter, value);
                 if (this.ImageGroupFilterCheckStates?.Any() == true)
                 {
                     // The no-group name checks every group.
@@ -1232,7 +1232,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                             // fire FilterImages() only once after all.
                             checkState.CheckStateChanged -= this.ImageGroupFilterCheckStates_CheckStateChanged;
                             // Otherwise only the group whose Name equals the filter stays checked.
-                            checkState.IsChecked = this.aor == checkState.Name;
+                            checkState.IsChecked = this._imageGroupNameFilter == checkState.Name;
                             checkState.CheckStateChanged += this.ImageGroupFilterCheckStates_CheckStateChanged;
                         }
                     }
