@@ -351,7 +351,7 @@ namespace Belsarel.VI.Core.Engine.Python
                             handle,
                             ProcessInformationClass.ProcessBasicInformation,
                             ref pbi,
-                            (uint)pbi.Size,
+                            pbi.Size,
                             ref returnLength);
                         // Any nonzero status leaves parentId at 0. Windows pids are 32-bit values,
                         // so narrowing through uint keeps the id intact.

@@ -130,7 +130,7 @@ namespace Belsarel.VI.App.Common.Components
         /// </summary>
         public static readonly DependencyProperty OverlayImageSourceOpacityProperty = DependencyProperty.Register(
             "OverlayImageSourceOpacity", typeof(double), typeof(ImagingViewer),
-            new FrameworkPropertyMetadata((double)0.8, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (s, e) =>
+            new FrameworkPropertyMetadata(0.8, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (s, e) =>
             {
 
             }));

@@ -65,7 +65,7 @@ namespace Belsarel.VI.App.Common.Components
             get { return (double)GetValue(LowerValueProperty); }
             set
             {
-                SetValue(LowerValueProperty, (double)value);
+                SetValue(LowerValueProperty, value);
             }
         }
         public double UpperValue
@@ -73,7 +73,7 @@ namespace Belsarel.VI.App.Common.Components
             get { return (double)GetValue(UpperValueProperty); }
             set
             {
-                SetValue(UpperValueProperty, (double)value);
+                SetValue(UpperValueProperty, value);
             }
         }
         public double Maximum

@@ -1303,10 +1303,10 @@ namespace Belsarel.VI.App.Common.Components
             // The background colour is matched within ±8 per channel, with green's upper bound at
             // +9. Color.FromArgb throws ArgumentException when a bound leaves 0..255, so the
             // resource colour must keep each channel in 8..247 (green 8..246).
-            var mColor = System.Drawing.Color.FromArgb((int)(tmp.R - tolerance),
-                (int)(tmp.G - tolerance), (int)(tmp.B - tolerance));
-            var pColor = System.Drawing.Color.FromArgb((int)(tmp.R + tolerance), (int)(tmp.G + tolerance + 1),
-                (int)(tmp.B + tolerance));
+            var mColor = System.Drawing.Color.FromArgb(tmp.R - tolerance,
+                tmp.G - tolerance, tmp.B - tolerance);
+            var pColor = System.Drawing.Color.FromArgb(tmp.R + tolerance, tmp.G + tolerance + 1,
+                tmp.B + tolerance);
             return GetMaskRect(EditerCanvas, mColor, pColor);
         }
 

@@ -17,7 +17,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
             if (images == null)
                 return null;
 
-            var result = images.ToList() as List<DatasetImageAdapter>;
+            var result = images.ToList();
             if (result == null || !result.Any())
                 return result;
             

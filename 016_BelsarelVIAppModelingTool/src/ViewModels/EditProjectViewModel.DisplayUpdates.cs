@@ -167,7 +167,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                     predictionResult.ConsiderProcessingParameters(taskdata);
                                     lock (lockobj)
                                     {
-                                        image.SavePrediction((SegmentationPredictionData)predictionResult, dbAccessor);
+                                        image.SavePrediction(predictionResult, dbAccessor);
                                     }
                                 }
                             }
@@ -336,7 +336,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         {
             // This saves the annotation of the image that was shown before the switch. Images that
             // are not DatasetImageAdapter, or that have no annotation data, are not saved.
-            var preTaskImageViewModel = e.PreviousTaskImageViewModel as TaskImageViewModel;
+            var preTaskImageViewModel = e.PreviousTaskImageViewModel;
             if (!(preTaskImageViewModel?.Image is DatasetImageAdapter preDatasetImage))
             {
                 return;

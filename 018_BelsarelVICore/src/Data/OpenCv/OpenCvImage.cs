@@ -23,7 +23,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
         public int Width => Mat.Cols;
         public int Height => Mat.Rows;
         public int ChannelNum => Mat.Channels();
-        public int ElemSize1 => (int)Mat.ElemSize1();
+        public int ElemSize1 => Mat.ElemSize1();
         public IntPtr Data => Mat.Data;
 
         #region Constructors
