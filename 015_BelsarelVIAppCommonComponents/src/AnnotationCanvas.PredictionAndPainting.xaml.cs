@@ -300,8 +300,7 @@ namespace Belsarel.VI.App.Common.Components
                             // 1.0.
                             var resizeRatio = Math.Min((double)maxPixelSize / (imageCore.Width * imageCore.Height), 1.0);
 
-                            var superPixel = imageCore.CreateSuperPixel(regionSize, ruler, numIterations, minElementSize, resizeRatio);
-                            return superPixel;
+                            return imageCore.CreateSuperPixel(regionSize, ruler, numIterations, minElementSize, resizeRatio);
                         }
                 }
 

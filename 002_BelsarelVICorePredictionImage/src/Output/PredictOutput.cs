@@ -93,8 +93,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Output
                 throw new ArgumentNullException(nameof(filePath));
             }
             // This overload takes a file path. LoadFromJson takes the JSON text itself.
-            var customImagePredictor = JsonSerializer.Deserialize<PredictOutput>(filePath);
-            return customImagePredictor;
+            return JsonSerializer.Deserialize<PredictOutput>(filePath);
         }
 
         /// <summary>
@@ -109,8 +108,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Output
             {
                 throw new ArgumentNullException(nameof(json));
             }
-            var customImagePredictor = JsonSerializer.FromJsonString<PredictOutput>(json);
-            return customImagePredictor;
+            return JsonSerializer.FromJsonString<PredictOutput>(json);
         }
     }
 }

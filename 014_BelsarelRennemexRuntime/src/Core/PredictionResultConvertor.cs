@@ -50,8 +50,7 @@ namespace Belsarel.Rennemex.Runtime.Core
             try
             {
                 // 結果シリアライズ
-                string jsonString = JsonSerializer.ToJsonString(predictionResultExpander.PredictOutput);
-                return jsonString;
+                return JsonSerializer.ToJsonString(predictionResultExpander.PredictOutput);
             }
             catch (Exception ex)
             {
@@ -76,8 +75,7 @@ namespace Belsarel.Rennemex.Runtime.Core
                     PredictOutput predictOutput = JsonSerializer.Deserialize<PredictOutput>(savePath);
                     // Rebuilding through the constructor recreates the task results from the
                     // stored output.
-                    PredictionResult predictionResult = new PredictionResult(predictOutput);
-                    return predictionResult;
+                    return new PredictionResult(predictOutput);
                 }
                 catch (Exception ex)
                 {
@@ -96,8 +94,7 @@ namespace Belsarel.Rennemex.Runtime.Core
                 try
                 {
                     PredictOutput predictOutput = JsonSerializer.FromJsonString<PredictOutput>(jsonString);
-                    PredictionResult predictionResult = new PredictionResult(predictOutput);
-                    return predictionResult;
+                    return new PredictionResult(predictOutput);
                 }
                 catch (Exception ex)
                 {

@@ -74,8 +74,7 @@ namespace Belsarel.VI.Core.Prediction.Image.RuleBase.LuminanceClassification
                     classifierHistogram.AddClassScore(_UnknownClassName, 100.0);
                 }
 
-                LuminanceClassificationOutputData luminanceClassificationOutput = new LuminanceClassificationOutputData(luminanceClassificationInputData.Image, classifierHistogram);
-                return luminanceClassificationOutput;
+                return new LuminanceClassificationOutputData(luminanceClassificationInputData.Image, classifierHistogram);
             }
             catch(Exception ex)
             {
@@ -95,11 +94,10 @@ namespace Belsarel.VI.Core.Prediction.Image.RuleBase.LuminanceClassification
                 throw new ArgumentNullException(nameof(processingImageBuffer));
             }
 
-            LuminanceClassificationInputData luminanceClassificationInputData = new LuminanceClassificationInputData(
+            return new LuminanceClassificationInputData(
                 processingImageBuffer.Image,
                 new ClassifierHistogram(),
                 processingImageBuffer.MaskImage);
-            return luminanceClassificationInputData;
         }
 
         private void UpdateClassScore(ClassifierHistogram classifierHistogram)

@@ -88,9 +88,7 @@ namespace Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing
                     outputScoreMaps.Add(key, value);
                 }
 
-                ScoreMapProcessingOutputData scoreMapProcessingOutputData =
-                    new ScoreMapProcessingOutputData(inputImage, outputScoreMaps);
-                return scoreMapProcessingOutputData;
+                return new ScoreMapProcessingOutputData(inputImage, outputScoreMaps);
             }
             catch(Exception ex)
             {

@@ -61,10 +61,9 @@ namespace Belsarel.VI.Core.Prediction.Image.RuleBase.ScoreMapProcessing
             IReadOnlyDictionary<string, IImage> scoreMaps = ScoreMaps?.ToDictionary(
                 e => e.Key,
                 e => e.Value?.Clone());
-            IImageProcessingOutput output = new ScoreMapProcessingOutputData(
+            return new ScoreMapProcessingOutputData(
                 inputImage,
                 scoreMaps);
-            return output;
         }
 
         protected virtual void Dispose(bool disposing)
