@@ -267,9 +267,9 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 // scaled to 256, e.g. 1024x512 gives a factor of 0.25 and 256x128. "cat.jpg"
                 // becomes "cat_THUMBNAIL.png". Smaller images keep a null thumbnail name, so the
                 // image itself serves as thumbnail.
-                if (openCvImage.Width > 256.0 || openCvImage.Height > 256.0)
+                if (openCvImage.Width > ThumbnailMaxSize || openCvImage.Height > ThumbnailMaxSize)
                 {
-                    double num = ((openCvImage.Width > openCvImage.Height) ? (256.0 / openCvImage.Width) : (256.0 / openCvImage.Height));
+                    double num = ((openCvImage.Width > openCvImage.Height) ? (ThumbnailMaxSize / openCvImage.Width) : (ThumbnailMaxSize / openCvImage.Height));
                     openCvImage.Resize((int)((double)openCvImage.Width * num), (int)((double)openCvImage.Height * num), ResizeMode.Fast);
                     text2 = Path.GetFileNameWithoutExtension(text) + "_THUMBNAIL.png";
                     openCvImage.SaveImage(Path.Combine(ThumbnailsDirectoryPath, text2));
