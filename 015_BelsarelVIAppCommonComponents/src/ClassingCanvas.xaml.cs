@@ -268,10 +268,10 @@ namespace Belsarel.VI.App.Common.Components
 
         private void DrawClassedRegion(Belsarel.VI.Core.Data.IBoundingBox region, ClassData annotationClass, ClassData predictClass)
         {
-            var aaa = TaskColor.GetClassColor(annotationClass, this.ClassColors);
-            var backgroundColor = System.Windows.Media.Color.FromArgb(aaa.A, aaa.R, aaa.G, aaa.B);
-            var baaa = TaskColor.GetClassColor(predictClass, this.ClassColors);
-            var predictColor = System.Windows.Media.Color.FromArgb(baaa.A, baaa.R, baaa.G, baaa.B);
+            var annotationClassColor = TaskColor.GetClassColor(annotationClass, this.ClassColors);
+            var backgroundColor = System.Windows.Media.Color.FromArgb(annotationClassColor.A, annotationClassColor.R, annotationClassColor.G, annotationClassColor.B);
+            var predictClassColor = TaskColor.GetClassColor(predictClass, this.ClassColors);
+            var predictColor = System.Windows.Media.Color.FromArgb(predictClassColor.A, predictClassColor.R, predictClassColor.G, predictClassColor.B);
 
             // The existing rectangle keeps its position, size, rotation and click handler; only
             // the classes, colours and visibility change.
