@@ -142,10 +142,8 @@ namespace Belsarel.VI.Core.Prediction.Image.Preprocessing
 									// A zeroed, full-size grayscale canvas lets the buffer's mask
 									// be placed at its original position and angle, then cut with
 									// the same box as the image.
-									IImage zeroedImage = originalImage.CreateZeroedImage();
-									maskImage = zeroedImage.CreateGrayscaledImage();
-									if (!ReferenceEquals(zeroedImage, maskImage))
-										zeroedImage.Dispose();
+									using (IImage zeroedImage = originalImage.CreateZeroedImage())
+										maskImage = zeroedImage.CreateGrayscaledImage();
 									maskImage.PasteRotatedImage(imageBuffer.MaskImage, imageBuffer.BoundingBox.Rect.X, imageBuffer.BoundingBox.Rect.Y, imageBuffer.BoundingBox.Angle);
 
 									cropedMaskImage = maskImage.CropRotatedRect(box.Rect.X, box.Rect.Y, box.Rect.Width, box.Rect.Height, box.Angle);
