@@ -75,13 +75,14 @@ namespace Belsarel.VI.App.Common.Components
         {
             get
             {
-                var canvasScale = CanvasScale;
-                if (canvasScale == 0)
-                    canvasScale = 0.0001;
-
-                return canvasScale * PenSize;
+                return NonZeroCanvasScale * PenSize;
             }
         }
+
+        /// <summary>
+        /// CanvasScale, with a zero scale replaced by 0.0001.
+        /// </summary>
+        private double NonZeroCanvasScale => CanvasScale == 0 ? 0.0001 : CanvasScale;
 
         private double _canvasScale = 1;
         /// <summary>
@@ -670,7 +671,7 @@ namespace Belsarel.VI.App.Common.Components
                     // This size ignores PenSize: it is 1/70 of the shorter image side, scaled to
                     // the screen for the default attributes.
                     var newPenSize = GetOptimalPenSize();
-                    var newDefaultPenSize = newPenSize * (CanvasScale == 0 ? 0.0001 : CanvasScale);
+                    var newDefaultPenSize = newPenSize * NonZeroCanvasScale;
 
                     var strokeDrawingAttributes = new DrawingAttributes
                     {
@@ -739,7 +740,7 @@ namespace Belsarel.VI.App.Common.Components
                     UseCustomCursor = false;
                     // The size comes from the image size, not PenSize, and is used for both stroke
                     // and default attributes.
-                    var blobSize = GetOptimalPenSize() * (CanvasScale == 0 ? 0.0001 : CanvasScale);
+                    var blobSize = GetOptimalPenSize() * NonZeroCanvasScale;
                     var blobStrokeDrawingAttributes = new DrawingAttributes
                     {
                         Width = blobSize,
