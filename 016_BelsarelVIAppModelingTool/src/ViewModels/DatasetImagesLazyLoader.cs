@@ -23,10 +23,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 throw new ArgumentNullException(nameof(images));
             }
 
-            // The previous load is cancelled and awaited first, so two loops never run together.
+            // The previous load is cancelled first, and the new one runs after it ends, so two
+            // loops never run together.
             Cancel();
 
-            var previous = _task ?? Task.FromResult(0);
+            var previous = _task ?? Task.CompletedTask;
 
             _cancelToken = new CancellationTokenSource();
             var token = _cancelToken.Token;
