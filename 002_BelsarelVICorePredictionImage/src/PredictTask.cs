@@ -471,7 +471,7 @@ namespace Belsarel.VI.Core.Prediction.Image
                                 var itemRect = item.ROI.Rect;
                                 if (this.ResizeSize != null)
                                 {
-                                    double rWidth = (this.ResizeSize > 0) ? this.ResizeSize.Value : 1.0 / this.ResizeSize.Value;
+                                    double rWidth = (this.ResizeSize > 0) ? this.ResizeSize.Value : -1.0 / this.ResizeSize.Value;
                                     itemRect = new Rectangle((int)(itemRect.X * rWidth), (int)(itemRect.Y * rWidth), (int)(itemRect.Width * rWidth), (int)(itemRect.Height * rWidth));
                                 }
 

@@ -156,5 +156,48 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
                 Assert.Equal(verdict, reloaded.TaskOutputs.Single(task => task.Name == "classify").InspectionOutput.TotalResult);
             }
         }
+
+        /// <summary>
+        /// A text detector stand-in that finds one text at a fixed box of whatever image it is given.
+        /// </summary>
+        private class FixedBoxTextDetector : IImagePredictor
+        {
+            public ImagePredictorType Type => ImagePredictorType.TextDetection;
+            public int? UsableMemory { get; set; }
+            public string Device { get; set; }
+            public DeviceType DeviceType => DeviceType.CPU;
+            public int DeviceIndex => 0;
+            public int BatchSize { get; set; } = 1;
+            public void Load(string runtimeLocation, string device = "", string pythonPath = null) { }
+            public void Dispose() { }
+
+            public IList<IImagePredictorOutput> Predict(IReadOnlyList<IImage> images)
+            {
+                return images.Select(image => (IImagePredictorOutput)new ImageTextDetectorOutput(image, new[]
+                {
+                    new ImageTextDetectorOutputItem("A", "A", new BoundingBox { Rect = new System.Drawing.Rectangle(10, 20, 30, 40) }, 0.9),
+                })).ToList();
+            }
+        }
+
+        [Fact]
+        public void Process_TextBoxOfAnEnlargedImage_IsScaledBackToTheOriginal()
+        {
+            // ResizeSize -2 doubles the image before detection, so the box found at (10, 20, 30, 40)
+            // lies at (5, 10, 15, 20) in the original.
+            using (var task = new PredictTask(false, -2, null, false, null, null, null, new CropNoneProcessor(), null, new FixedBoxTextDetector(), "text"))
+            using (var image = TestImages.Make(40, 40, 3))
+            {
+                var taskOutputs = new List<ITaskOutput>();
+                var buffer = new ProcessingImageBuffer(image, false) { BoundingBox = new BoundingBox { Rect = new System.Drawing.Rectangle(0, 0, 40, 40) } };
+                foreach (var result in task.Process(image, new[] { buffer }, taskOutputs))
+                {
+                    result.Dispose();
+                }
+
+                var text = Assert.IsType<TextDetectionTaskOutput>(Assert.Single(taskOutputs));
+                Assert.Equal(new System.Drawing.Rectangle(5, 10, 15, 20), Assert.Single(Assert.Single(text.Regions).Items).Rect);
+            }
+        }
     }
 }
