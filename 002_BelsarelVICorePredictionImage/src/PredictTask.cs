@@ -390,18 +390,17 @@ namespace Belsarel.VI.Core.Prediction.Image
                                     Data.IImage rotatedImage = null;
                                     try
                                     {
-                                        rotatedImage = img.CreateZeroedImage();
+                                        rotatedImage = originalImage.CreateZeroedImage(img.ChannelNum);
                                         // For a rotated ROI, the map is pasted onto a zeroed
-                                        // canvas of its own size, rotated by the ROI angle at the
-                                        // ROI position, and then cut to the rotated rectangle.
+                                        // canvas of the original image size, rotated by the ROI
+                                        // angle at the ROI position, and then cut back out of it,
+                                        // so only the part inside the original image is kept.
                                         rotatedImage.PasteRotatedImage(img, segRegion.ROI.X, segRegion.ROI.Y, segRegion.ROI.Angle);
-                                        rotatedImage.CropRotatedRect(segRegion.ROI.X, segRegion.ROI.Y, segRegion.ROI.Width, segRegion.ROI.Height, segRegion.ROI.Angle);
-                                        img = rotatedImage;
+                                        img = rotatedImage.CropRotatedRect(segRegion.ROI.X, segRegion.ROI.Y, segRegion.ROI.Width, segRegion.ROI.Height, segRegion.ROI.Angle);
                                     }
-                                    catch
+                                    finally
                                     {
                                         (rotatedImage as IDisposable).Dispose();
-                                        throw;
                                     }
                                 }
                                 #endregion

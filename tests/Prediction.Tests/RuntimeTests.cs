@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Belsarel.VI.Core.Data;
+using Belsarel.VI.Core.Data.OpenCv;
 using Belsarel.VI.Core.Engine;
 using Belsarel.VI.Core.Prediction.Image.Inspection;
 using Belsarel.VI.Core.Prediction.Image.Output;
@@ -197,6 +198,53 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
 
                 var text = Assert.IsType<TextDetectionTaskOutput>(Assert.Single(taskOutputs));
                 Assert.Equal(new System.Drawing.Rectangle(5, 10, 15, 20), Assert.Single(Assert.Single(text.Regions).Items).Rect);
+            }
+        }
+
+        /// <summary>
+        /// A segmenter stand-in that scores every pixel of whatever image it is given at 255.
+        /// </summary>
+        private class FullScoreSegmenter : IImagePredictor
+        {
+            public ImagePredictorType Type => ImagePredictorType.Segmentation;
+            public int? UsableMemory { get; set; }
+            public string Device { get; set; }
+            public DeviceType DeviceType => DeviceType.CPU;
+            public int DeviceIndex => 0;
+            public int BatchSize { get; set; } = 1;
+            public void Load(string runtimeLocation, string device = "", string pythonPath = null) { }
+            public void Dispose() { }
+
+            public IList<IImagePredictorOutput> Predict(IReadOnlyList<IImage> images)
+            {
+                return images.Select(image => (IImagePredictorOutput)new ImageSegmenterOutput
+                {
+                    InputImage = image,
+                    ScoreMaps = new Dictionary<string, IImage> { ["defect"] = TestImages.Make(image.Width, image.Height, 1, background: 255) },
+                }).ToList();
+            }
+        }
+
+        [Fact]
+        public void Process_ScoreMapOfARotatedRegionInsideTheImage_IsKeptWhole()
+        {
+            // The region (5, 5, 30, 30) turned by 10 degrees lies wholly inside the 40 x 40 image.
+            using (var task = new PredictTask(false, null, null, false, null, null, null, new CropNoneProcessor(), null, new FullScoreSegmenter(), "segment"))
+            using (var image = TestImages.Make(40, 40, 3))
+            using (var regionImage = TestImages.Make(30, 30, 3))
+            {
+                var taskOutputs = new List<ITaskOutput>();
+                var buffer = new ProcessingImageBuffer(regionImage, false) { BoundingBox = new BoundingBox { Rect = new System.Drawing.Rectangle(5, 5, 30, 30), Angle = 10 } };
+                foreach (var result in task.Process(image, new[] { buffer }, taskOutputs))
+                {
+                    result.Dispose();
+                }
+
+                var segmentation = Assert.IsType<SegmentationTaskOutput>(Assert.Single(taskOutputs));
+                using (var scoreMap = new OpenCvImage(Assert.Single(Assert.Single(segmentation.Regions).Classes).ScoreMap.ImageBytes.ToArray()))
+                {
+                    Assert.Equal(30 * 30, TestImages.CountNonZero(scoreMap));
+                }
             }
         }
     }
