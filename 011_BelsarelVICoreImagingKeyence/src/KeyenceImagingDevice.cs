@@ -8,11 +8,6 @@ using Keyence.NET;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Data.OpenCv;
 using Belsarel.VI.Core.Logging;
-using Bitmap = System.Drawing.Bitmap;
-using BitmapData = System.Drawing.Imaging.BitmapData;
-using SystemColor = System.Drawing.Color;
-using PixelFormat = System.Drawing.Imaging.PixelFormat;
-using Rectangle = System.Drawing.Rectangle;
 using SystemImage = System.Drawing.Image;
 
 namespace Belsarel.VI.Core.Imaging.Keyence
@@ -23,14 +18,6 @@ namespace Belsarel.VI.Core.Imaging.Keyence
     /// </summary>
     public class KeyenceImagingDevice : ImagingDevice<KeyenceImagingDeviceConfig>
     {
-        /// <summary>
-        /// P/Invoke to kernel32; copies a raw block of bytes with no stride or format conversion.
-        /// </summary>
-        private static class NativeMethods
-        {
-            [DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
-            internal static extern void RtlMoveMemory(IntPtr Destination, IntPtr Source, [MarshalAs(UnmanagedType.U4)] uint Length);
-        }
         private bool _isStartedCapturing;
         private int _captureCount;
         private KglDeviceInfo _deviceInfo;
@@ -239,43 +226,27 @@ namespace Belsarel.VI.Core.Imaging.Keyence
                     return null;
                 }
 
-                // Re-reads Format so the bitmap layout follows the device's current format. An
+                // Re-reads Format so the image layout follows the device's current format. An
                 // unsupported format throws and ends in the catch, returning null.
                 SetSaveImagePixelFormat();
-                Bitmap bmp = null;
-                BitmapData bmpData = null;
-                if (_pixelFormat == 1)//Mono8
+                // The frame holds packed rows: one byte a pixel for Mono8 and BayerRG8, two
+                // (little-endian, 12 bits used) for Mono12.
+                IImage image;
+                if (_pixelFormat == 4)//BayerRG8, demosaiced to BGR
                 {
-                    bmp = new Bitmap(_width, _height, PixelFormat.Format8bppIndexed);//输出为Format8bppIndexed
-                    var pal = bmp.Palette;
-                    // Index j maps to grey (j, j, j), so 8-bit values display as grey levels
-                    // rather than the default palette colours.
-                    for (int j = 0; j < 256; j++)
-                        pal.Entries[j] = SystemColor.FromArgb(j, j, j);
-                    bmp.Palette = pal;
-                    bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, PixelFormat.Format8bppIndexed);
+                    var raw = new byte[_width * _height];
+                    Marshal.Copy(buffer.getDataPointer(), raw, 0, raw.Length);
+                    image = OpenCvImage.BayerRgToRgb(_width, _height, raw);
                 }
-                else if (_pixelFormat == 3)//Mono12
+                else
                 {
-                    bmp = new Bitmap(_width, _height, PixelFormat.Format24bppRgb);//输出为Format24bppRgb
-                    bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+                    image = new OpenCvImage(buffer.getDataPointer(), 1, _width, _height, _pixelFormat == 3 ? 16 : 8);
                 }
-                else //RGB
-                {
-                    bmp = new Bitmap(_width, _height, PixelFormat.Format32bppArgb);//输出为 Format32bppArgb
-                    bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
-                }
-                uint acqSize = buffer.getAcquiredSize();
-                // The acquired size must not exceed Stride × height. Rows line up only when Stride
-                // equals width × bytes per pixel. For example, 8-bit width 1001 gives Stride 1004.
-                NativeMethods.RtlMoveMemory(bmpData.Scan0, buffer.getDataPointer(), acqSize);
-
-                bmp.UnlockBits(bmpData);
-                // The bitmap holds its own copy of the pixels, so the native buffer can be freed
+                // The image holds its own copy of the pixels, so the native buffer can be freed
                 // before the image is returned.
                 buffer.free();
 
-                return new OpenCvImage(bmp);
+                return image;
             }
             catch(Exception e)
             {
@@ -367,7 +338,7 @@ namespace Belsarel.VI.Core.Imaging.Keyence
         }
 
         /// <summary>
-        /// Codes read by Capture: 1 Mono8, 3 Mono12, 4 Bayer. Code 4 takes Capture's 32-bit branch.
+        /// Codes read by Capture: 1 Mono8, 3 Mono12, 4 Bayer. Code 4 is demosaiced to BGR.
         /// Any other Format throws.
         /// </summary>
         private void SetSaveImagePixelFormat()

@@ -68,6 +68,32 @@ namespace Imaging.Tests
         }
 
         [Fact]
+        public void Keyence_CapturesEachFrameFormat_WithItsDepthChannelsAndRows()
+        {
+            using var manager = new KeyenceImagingDeviceManager();
+            manager.Initialize();
+            var device = (KeyenceImagingDevice)Assert.Single(manager.Devices);
+            // In sequence mode a scene whose image types cannot be read is skipped, so setup goes on to the pixel format.
+            device.Config.ParameterSetSequenceEnable = true;
+            // The stand-in's frames are packed rows; in the first, byte i is i + i / 640.
+            foreach (var (format, channels, elemSize) in new[] { ("Mono8", 1, 1), ("Mono12", 1, 2), ("BayerRG8", 3, 1) })
+            {
+                device.Config.SetDeviceConfigFile(SettingsFile(".VJ_conf", $"Format={format}\nWidth=321\nHeight=200\n"));
+                device.StartCapturing();
+                using (var image = (Belsarel.VI.Core.Data.OpenCv.OpenCvImage)device.Capture())
+                {
+                    Assert.Equal((321, 200, channels, elemSize), (image.Width, image.Height, image.ChannelNum, image.ElemSize1));
+                    if (format == "Mono8")
+                    {
+                        var i = 5 * 321 + 7;
+                        Assert.Equal((byte)(i + i / 640), image.Mat.At<byte>(5, 7));
+                    }
+                }
+                device.StopCapturing();
+            }
+        }
+
+        [Fact]
         public void Windows_FindsCamera_CapturesInConfiguredMediaType()
         {
             using var manager = new WindowsDeviceManager();
