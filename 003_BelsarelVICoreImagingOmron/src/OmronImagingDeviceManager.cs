@@ -95,7 +95,7 @@ namespace Belsarel.VI.Core.Imaging.Omron
         /// <summary>
         /// Handling Main Dispose Events
         /// 
-        /// Releases the camera API and disposes of all registered devices.
+        /// Stops and disposes of all registered devices, then releases the camera API.
         /// </summary>
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
@@ -103,8 +103,8 @@ namespace Belsarel.VI.Core.Imaging.Omron
             if (_disposed)
                 return;
 
-            _stApi.Dispose();
             Clear();
+            _stApi.Dispose();
 
             _disposed = true;
         }
