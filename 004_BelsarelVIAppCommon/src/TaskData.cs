@@ -266,12 +266,10 @@ namespace Belsarel.VI.App.Common
                         case TaskType.Classification:
                         case TaskType.LuminanceClassification:
                             {
-                                // ClassNames is null when there are no classes, so a
-                                // classification task needs at least one class before this getter
-                                // first runs.
+                                // With no classes (ClassNames is null) the condition names no class (empty).
                                 var c = new ClassificationInspectionItemCondition
                                 {
-                                    ClassName = ClassNames.First(),
+                                    ClassName = ClassNames?.First() ?? string.Empty,
                                 };
 
                                 item.AppendCondition(c);
@@ -666,9 +664,9 @@ namespace Belsarel.VI.App.Common
                         if (condition is ClassificationInspectionItemCondition c)
                         {
                             // Every classification condition is moved to the first remaining
-                            // class, not only those that named the removed one. At least one class
-                            // must remain, because ClassNames is null otherwise.
-                            c.ClassName = ClassNames.First();
+                            // class, not only those that named the removed one. With no class
+                            // left (ClassNames is null) it names no class (empty).
+                            c.ClassName = ClassNames?.First() ?? string.Empty;
                             continue;
                         }
                     }

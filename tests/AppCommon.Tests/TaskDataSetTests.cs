@@ -42,6 +42,25 @@ namespace Belsarel.VI.App.Common.Tests
         }
 
         [Fact]
+        public void RemovingTheLastClassLeavesNoClassNamesAndConditionsOnNoClass()
+        {
+            var inspected = new TaskData { Name = "Sort", TaskType = TaskType.Classification };
+            var ok = new ClassData("OK", Color.Lime);
+            inspected.AppendClass(ok);
+            var condition = (Belsarel.VI.Core.Prediction.Image.Inspection.ClassificationInspectionItemCondition)inspected.TaskInspector.Items.Single().Conditions.Single();
+            inspected.RemoveClass(ok);
+            Assert.Null(inspected.ClassNames);
+            Assert.Equal(string.Empty, condition.ClassName);
+
+            // RemoveClass first builds the default inspector, after the last class went.
+            var uninspected = new TaskData { Name = "Grade", TaskType = TaskType.Classification };
+            var ng = new ClassData("NG", Color.Red);
+            uninspected.AppendClass(ng);
+            uninspected.RemoveClass(ng);
+            Assert.Null(uninspected.ClassNames);
+        }
+
+        [Fact]
         public void HierarchyOfTasksWhoseParentWasRemovedEnds()
         {
             var dataSet = new TaskDataSet { TaskDataSetName = "Line 1" };
