@@ -119,8 +119,8 @@ namespace Belsarel.VI.App.Common.Components
                             Comment = item.TooltipComment
                         };
 
-                    // IsEnable only changes the fill here; the command handler below is attached
-                    // regardless.
+                    // A disabled item is drawn greyed out here, and the handler below is attached
+                    // only to enabled items.
                     if (item.IsEnable == false)
                     {
                         // 有効時と無効時では色が変わるが、まずは半透明にしとく
@@ -136,7 +136,7 @@ namespace Belsarel.VI.App.Common.Components
                         shape.InsideRadius = shape.InsideRadius + rad;
                     }
 
-                    if (item.MouseUpCommand != null)
+                    if (item.IsEnable && item.MouseUpCommand != null)
                     {
                         // The command runs on right-button release; a left click does nothing.
                         shape.MouseRightButtonUp += (x, e) =>
