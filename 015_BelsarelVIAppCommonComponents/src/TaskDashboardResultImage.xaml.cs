@@ -6,6 +6,7 @@ using Belsarel.VI.Core.Data.OpenCv;
 using System.IO;
 using System.Linq;
 using System.Runtime;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -72,6 +73,12 @@ namespace Belsarel.VI.App.Common.Components
         /// </summary>
         private bool previewMode = true;
 
+        /// <summary>
+        /// Cancelled by each Update, so a background load started for the previous region or
+        /// parameters writes nothing into the tile.
+        /// </summary>
+        private CancellationTokenSource updateTokenSource;
+
         public TaskDashboardResultImage()
         {
             InitializeComponent();
@@ -82,6 +89,9 @@ namespace Belsarel.VI.App.Common.Components
         /// </summary>
         private void Update()
         {
+            updateTokenSource?.Cancel();
+            updateTokenSource?.Dispose();
+            updateTokenSource = new CancellationTokenSource();
             ImageNameTextBlock.Text = null;
             SourceImage.Source = null;
             OverlayImage.Source = null;
@@ -131,8 +141,9 @@ namespace Belsarel.VI.App.Common.Components
             SegmentationScoreTextBlock.Text = DatasetImageRegion.Score.ToString("F2");
 
             var imagePath = DatasetImageRegion.ImagePath;
+            var token = updateTokenSource.Token;
             // Image loading and blob analysis run off the UI thread; controls are touched only
-            // inside Dispatcher.Invoke.
+            // inside Dispatcher.Invoke, and not at all once a later Update has cancelled the token.
             await Task.Run(() =>
             {
                 var defects = new List<IImage>();
@@ -197,6 +208,7 @@ namespace Belsarel.VI.App.Common.Components
                         // the finally block disposes them.
                         Dispatcher.Invoke(() =>
                         {
+                            if (token.IsCancellationRequested) return;
                             SourceImage.Source = image.ToBitmapSource();
                             OverlayImage.Source = heatMap.ToBitmapSource();
                             SegmentationRegionCountTextBlock.Text = regionCount.ToString();
@@ -277,6 +289,7 @@ namespace Belsarel.VI.App.Common.Components
 
             var seriesList = new List<PieChartSeries>();
             var imagePath = DatasetImageRegion.ImagePath;
+            var token = updateTokenSource.Token;
             await Task.Run(() =>
             {
                 if (regionClassData != null)
@@ -307,6 +320,7 @@ namespace Belsarel.VI.App.Common.Components
                 {
                     Dispatcher.Invoke(() =>
                     {
+                        if (token.IsCancellationRequested) return;
                         SourceImage.Source = cropImage.ToBitmapSource();
                         OverlayImage.Source = null;
                     });
@@ -317,7 +331,8 @@ namespace Belsarel.VI.App.Common.Components
                 }
             }).ConfigureAwait(true);
             // ConfigureAwait(true) resumes on the UI thread, so the pie chart can be set here
-            // directly.
+            // directly unless a later Update has cancelled the token.
+            if (token.IsCancellationRequested) return;
             ClassificationCorrectPieChart.Visibility = Visibility.Visible;
             ClassificationCorrectPieChart.SeriesList = seriesList;
         }
