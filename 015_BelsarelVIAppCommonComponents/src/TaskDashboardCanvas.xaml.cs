@@ -1720,11 +1720,12 @@ namespace Belsarel.VI.App.Common.Components
                     double cnt = 0;
                     foreach (var d in unknownList)
                     {
-                        // Floors the score to the step below it, compares that to i, and counts a
-                        // match. For example, 0.37 gives (int)7.4 = 7, so it is counted where the
-                        // computed 0.35 equals i. Each Unknown image adds to at most one point,
-                        // which makes this series a per-bucket count rather than a running total.
-                        if ((int)(GetDoubtableScore(d) / step) * step == i)
+                        // Floors the score to the step below it and counts a match with this
+                        // point's index. For example, 0.37 gives (int)7.4 = 7, so it is counted at
+                        // the point for 0.35, whose accumulated i rounds to index 7. Each Unknown
+                        // image adds to at most one point, which makes this series a per-bucket
+                        // count rather than a running total.
+                        if ((int)(GetDoubtableScore(d) / step) == (int)Math.Round(i / step))
                         {
                             cnt++;
                         }
