@@ -1845,10 +1845,11 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 // on the UI thread, where the bound properties are set.
                 await _asyncLock.WaitAsync().ConfigureAwait(true);
 
-                var targetImage = databaseImage.LoadImage();
+                IImage targetImage = null;
                 try
                 {
                     IsProcessing = true;
+                    targetImage = databaseImage.LoadImage();
                     OriginalImage = BitmapSourceConverter.ToBitmapSource(targetImage);
                     // 前回表示画像の不要データを非表示にしておく
                     {
