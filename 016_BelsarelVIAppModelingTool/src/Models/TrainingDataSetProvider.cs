@@ -636,13 +636,13 @@ namespace Belsarel.VI.App.ModelingTool.Models
                                     LogManager.Logger.Error("学習画像前分が間違えてます。", ex);
                                     processedParentImage?.Dispose();
                                     processedAnomalyImage?.Dispose();
-                                    preAnnotationImage?.Dispose();
                                     throw;
                                 }
                                 finally
                                 {
-                                    // Only the crops leave this loop, so the full-size parent copy
-                                    // is always disposed here.
+                                    // Only the crops leave this loop, so the full-size annotation
+                                    // and parent copies are always disposed here.
+                                    preAnnotationImage?.Dispose();
                                     preParentImage?.Dispose();
                                 }
                             }
