@@ -361,7 +361,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
 
             if (Histories[taskName].Count > 0)
             {
-                return Histories[taskName][Histories[taskName].Count - 1];
+                return Histories[taskName][0];
             }
             return null;
         }
