@@ -302,20 +302,19 @@ namespace Belsarel.VI.Core.Prediction.Image
                                     else
                                     {
                                         // A rotated ROI is always pasted at its position and
-                                        // angle, then cropped back to the rotated rectangle.
+                                        // angle onto a zeroed image of the original image's size,
+                                        // then cropped back to the rotated rectangle, so only the
+                                        // part inside the original image is kept.
                                         IImage pastedImage = default;
                                         try
                                         {
-                                            pastedImage = scoreMap.CreateZeroedImage();
+                                            pastedImage = originalImage.CreateZeroedImage(scoreMap.ChannelNum);
                                             pastedImage.PasteRotatedImage(scoreMap, region.ROI.X, region.ROI.Y, region.ROI.Angle);
-                                            pastedImage.CropRotatedRect(region.ROI);
-                                            scoreMap = pastedImage;
+                                            scoreMap = pastedImage.CropRotatedRect(region.ROI);
                                         }
-                                        catch
+                                        finally
                                         {
                                             pastedImage?.Dispose();
-
-                                            throw;
                                         }
                                     }
 

@@ -82,26 +82,29 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             }
         }
 
-        [Fact]
-        public void ScoreMapTask_KeepsOnlyTheScoresOfARoiThatLieInsideTheImage()
+        [Theory]
+        // The 32-wide ROI starts at X 48 of a 64-wide image, so its right half lies outside.
+        [InlineData(48, 0, 32, 64, 0.0, 16 * 64)]
+        // The 32 x 32 ROI turned by 10 degrees lies wholly inside the image.
+        [InlineData(16, 16, 32, 32, 10.0, 32 * 32)]
+        public void ScoreMapTask_KeepsOnlyTheScoresOfARoiThatLieInsideTheImage(int x, int y, int width, int height, double angle, int kept)
         {
             var dataList = new ScoreMapProcessingDataList();
             dataList.Add(new ScoreMapProcessingData(ScoreMapProcessingMethod.Input, null, 0));
             var task = new RuleBaseTask(dataList, null, null, null, "score", null);
 
-            // The 32-wide ROI starts at X 48 of a 64-wide image, so its right half lies outside.
             using (var original = TestImages.Make(64, 64, 3))
-            using (var roi = TestImages.Make(32, 64, 3))
+            using (var roi = TestImages.Make(width, height, 3))
             using (var buffer = new ProcessingImageBuffer(roi, false)
             {
-                BoundingBox = new BoundingBox { Rect = new System.Drawing.Rectangle(48, 0, 32, 64) },
-                Output = new ImageSegmenterOutput { ScoreMaps = new Dictionary<string, IImage> { { "defect", TestImages.Make(32, 64, 1, background: 255) } } },
+                BoundingBox = new BoundingBox { Rect = new System.Drawing.Rectangle(x, y, width, height), Angle = angle },
+                Output = new ImageSegmenterOutput { ScoreMaps = new Dictionary<string, IImage> { { "defect", TestImages.Make(width, height, 1, background: 255) } } },
             })
             {
                 var buffers = task.Process(original, new List<ProcessingImageBuffer> { buffer }, new List<Output.ITaskOutput>());
 
                 var map = ((ImageSegmenterOutput)Assert.Single(buffers).Output).ScoreMaps["defect"];
-                Assert.Equal(16 * 64, TestImages.CountNonZero(map));
+                Assert.Equal(kept, TestImages.CountNonZero(map));
                 buffers[0].Dispose();
             }
         }
