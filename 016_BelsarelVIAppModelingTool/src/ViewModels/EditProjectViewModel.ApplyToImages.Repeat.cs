@@ -192,7 +192,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 									}
 									while (currentIndex++ < images.Count - 1);
 
-									for (int i = 0; i < OpenCvAnomalyDetector.InitialWindowLength; i++)
+									for (int i = 0; i < OpenCvAnomalyDetector.InitialWindowLength && windowedCount < images.Count; i++)
 									{
 										int remainder = windowedCount % workingCount;
 										int quotient = windowedCount / workingCount;
