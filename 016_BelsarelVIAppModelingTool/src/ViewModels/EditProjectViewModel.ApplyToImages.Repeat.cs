@@ -171,16 +171,16 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 											}
 											lock (_itemsLock)
 											{
-												var index = Images.IndexOf(images2[idx]);
+												var view = Images.ToList();
 
 												if (ImageView != null)
 												{
-													var view = ImageView.Items.Cast<DatasetImageAdapter>().ToList();
-													index = view.IndexOf(images2[idx]);
+													view = ImageView.Items.Cast<DatasetImageAdapter>().ToList();
 												}
 
+												var index = view.IndexOf(images2[idx]);
 												if (index >= 0)
-													InvokeOnUiThread(() => Images[index].LastModified = images2[idx].LastModified);
+													InvokeOnUiThread(() => view[index].LastModified = images2[idx].LastModified);
 											}
 										}
 
