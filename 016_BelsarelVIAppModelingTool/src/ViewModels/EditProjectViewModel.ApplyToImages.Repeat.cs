@@ -305,9 +305,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
 			_dialogService.ShowDialog(DialogIds.MessageViewModel, p, result =>
 			{
-				// Closing the dialog without a button result is treated like No.
-				if (result.Parameters.Any(x => x.Key == ParameterKeys.ButtonResult) == false
-				|| result.Parameters.GetValue<ButtonResult>(ParameterKeys.ButtonResult) == ButtonResult.No)
+				// Anything but Yes, closing the dialog included, is treated like No.
+				if (result.Result != ButtonResult.Yes)
 					return;
 
 				var skipped = new List<string>();
