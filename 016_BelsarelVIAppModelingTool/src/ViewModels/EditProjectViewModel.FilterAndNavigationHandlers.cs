@@ -69,7 +69,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// </summary>
         private void OnNavigateFromOutsideButtonManagementClicked()
         {
-            if (TaskDataSet.IsTraining)
+            // Having no TaskDataSet counts as not training.
+            if (TaskDataSet?.IsTraining == true)
             {
                 DialogParameters parameters =
                     new DialogParameters();
