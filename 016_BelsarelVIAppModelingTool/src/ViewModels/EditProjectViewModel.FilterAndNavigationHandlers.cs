@@ -641,10 +641,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     return;
                 }
 
-                // The information image is skipped when its task name matches the selected image's
-                // task, even if it is a different image. With no selected image it is always
-                // saved.
-                if (informationImage.TaskData.Name == SelectedImage?.TaskData.Name)
+                // The information image is skipped only when it is the selected image, which was
+                // saved above. With no selected image it is always saved.
+                if (ReferenceEquals(informationImage, SelectedImage))
                 {
                     return;
                 }
