@@ -256,8 +256,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 			}
 			catch (Exception e)
 			{
-				new DialogParameters { { "MessageParameter", new MessageParameter { Message = resources.GetValue<string>("StopTrainingErrorMessage") } } };
-				
+				LogManager.Logger.Error("トレーニング中止異常。", e);
+				var parameters = new DialogParameters { { "MessageParameter", new MessageParameter { Message = resources.GetValue<string>("StopTrainingErrorMessage") } } };
+				await dispatcher.BeginInvoke(() => dialogService.ShowDialog("MessageViewModel", parameters, (result) => { }));
 			}
 		}
 		/// <summary>
