@@ -93,11 +93,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
 				_dialogService.ShowDialog(DialogIds.ApplyAnnotationViewModel, parameters, result =>
 				{
+					if (result.Result == ButtonResult.OK)
+						detectStatus = statusDict[result.Parameters.GetValue<string>(ParameterKeys.SelectedStatus)];
 				});
 			}
 
-			// Apply only runs when the caller supplied a status. The dialog branch above does not
-			// set detectStatus.
+			// Apply runs when the caller supplied a status or one was chosen with OK in the
+			// dialog above.
 			if (detectStatus.HasValue)
 			{
 				Msg.Logger.Debug(Lang.LogModeingAgent_ApplyModel_Start, null);
