@@ -457,11 +457,9 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 // too.
                 if (resultFiles.Contains(anotationFilename))
                 {
-                    var name = Path.GetFileNameWithoutExtension(fileName);
-                    // Matching is by name without extension, so with both "a.png" and "a.bmp"
-                    // present, both resolve to the first match and the second Add throws on the
-                    // duplicate key.
-                    var targetImage = images.Where(data => Path.GetFileNameWithoutExtension(data.FileName) == name).FirstOrDefault();
+                    // The label belongs to the image whose full file name it carries, so "a.png"
+                    // and "a.bmp" each take their own label file.
+                    var targetImage = images.Where(data => data.FileName == fileName).FirstOrDefault();
                     addableFiles.Add(targetImage, this.selectFolder.FolderName + "\\" + anotationFilename);
                 }
             }
