@@ -238,10 +238,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 		async Task StopTraining(TaskData selectedTaskData)
 		{
 			// Waits for any trial prediction to finish before stopping. The loop polls every 100
-			// ms and blocks the calling thread while it does.
+			// ms without blocking the calling thread, where the prediction finishes.
 			while (trainingTaskPredictor?.IsPredicting ?? false)
 			{
-				Thread.Sleep(100);
+				await Task.Delay(100);
 			}
 
 			try
