@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Belsarel.VI.App.Common;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.App.ModelingTool.ViewModels;
 using Belsarel.VI.Core.Data.OpenCv;
 using Belsarel.VI.Core.Prediction.Image.Preprocessing;
+using Prism.Regions;
 
 namespace Belsarel.VI.App.ModelingTool.Tests
 {
@@ -130,6 +134,38 @@ namespace Belsarel.VI.App.ModelingTool.Tests
 
             using var processor = new MaskFixedProcessor(path);
             Assert.Equal((32, 24), (processor.MaskFixedImage.Width, processor.MaskFixedImage.Height));
+        }
+
+        [Fact]
+        public void TheManagementButtonOfAnEditorWithNoTaskSetOpensTheDatasetsManagement()
+        {
+            using var folder = new TestFolder();
+            var (workspace, dataset, _, _) = CreateClassificationProject(folder);
+            var config = (AppConfig)RuntimeHelpers.GetUninitializedObject(typeof(AppConfig));
+            config.CurrentWorkspace = workspace;
+            var regions = new RecordingRegionManager();
+            // The editor with the dataset chosen and no task set loaded.
+            var editor = (EditProjectViewModel)RuntimeHelpers.GetUninitializedObject(typeof(EditProjectViewModel));
+            typeof(EditProjectViewModel).GetField("_appConfig", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, config);
+            typeof(EditProjectViewModel).GetField("_datasetName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, dataset.Name);
+            typeof(EditProjectViewModel).GetField("_regionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, regions);
+
+            typeof(EditProjectViewModel).GetMethod("OnNavigateFromOutsideButtonManagementClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+
+            Assert.Equal("ManagementView", Assert.Single(regions.Sources));
+        }
+
+        private sealed class RecordingRegionManager : IRegionManager
+        {
+            public List<string> Sources { get; } = new List<string>();
+
+            public void RequestNavigate(string regionName, string source) => Sources.Add(source);
+
+            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => Sources.Add(source);
+
+            public void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => Sources.Add(source.OriginalString);
+
+            public IRegionManager CreateRegionManager() => this;
         }
     }
 }
