@@ -159,11 +159,13 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
         }
 
         /// <summary>
-        /// A text detector stand-in that finds one text at a fixed box of whatever image it is given.
+        /// A predictor stand-in of the given type that answers each image it is given with the given output.
         /// </summary>
-        private class FixedBoxTextDetector : IImagePredictor
+        private class FixedPredictor : IImagePredictor
         {
-            public ImagePredictorType Type => ImagePredictorType.TextDetection;
+            private readonly Func<IImage, IImagePredictorOutput> _Predict;
+            public FixedPredictor(ImagePredictorType type, Func<IImage, IImagePredictorOutput> predict) => (Type, _Predict) = (type, predict);
+            public ImagePredictorType Type { get; }
             public int? UsableMemory { get; set; }
             public string Device { get; set; }
             public DeviceType DeviceType => DeviceType.CPU;
@@ -171,14 +173,7 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             public int BatchSize { get; set; } = 1;
             public void Load(string runtimeLocation, string device = "", string pythonPath = null) { }
             public void Dispose() { }
-
-            public IList<IImagePredictorOutput> Predict(IReadOnlyList<IImage> images)
-            {
-                return images.Select(image => (IImagePredictorOutput)new ImageTextDetectorOutput(image, new[]
-                {
-                    new ImageTextDetectorOutputItem("A", "A", new BoundingBox { Rect = new System.Drawing.Rectangle(10, 20, 30, 40) }, 0.9),
-                })).ToList();
-            }
+            public IList<IImagePredictorOutput> Predict(IReadOnlyList<IImage> images) => images.Select(_Predict).ToList();
         }
 
         [Fact]
@@ -186,7 +181,10 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
         {
             // ResizeSize -2 doubles the image before detection, so the box found at (10, 20, 30, 40)
             // lies at (5, 10, 15, 20) in the original.
-            using (var task = new PredictTask(false, -2, null, false, null, null, null, new CropNoneProcessor(), null, new FixedBoxTextDetector(), "text"))
+            using (var task = new PredictTask(false, -2, null, false, null, null, null, new CropNoneProcessor(), null, new FixedPredictor(ImagePredictorType.TextDetection, image => new ImageTextDetectorOutput(image, new[]
+                {
+                    new ImageTextDetectorOutputItem("A", "A", new BoundingBox { Rect = new System.Drawing.Rectangle(10, 20, 30, 40) }, 0.9),
+                })), "text"))
             using (var image = TestImages.Make(40, 40, 3))
             {
                 var taskOutputs = new List<ITaskOutput>();
@@ -201,35 +199,15 @@ namespace Belsarel.VI.Core.Prediction.Image.Tests
             }
         }
 
-        /// <summary>
-        /// A segmenter stand-in that scores every pixel of whatever image it is given at 255.
-        /// </summary>
-        private class FullScoreSegmenter : IImagePredictor
-        {
-            public ImagePredictorType Type => ImagePredictorType.Segmentation;
-            public int? UsableMemory { get; set; }
-            public string Device { get; set; }
-            public DeviceType DeviceType => DeviceType.CPU;
-            public int DeviceIndex => 0;
-            public int BatchSize { get; set; } = 1;
-            public void Load(string runtimeLocation, string device = "", string pythonPath = null) { }
-            public void Dispose() { }
-
-            public IList<IImagePredictorOutput> Predict(IReadOnlyList<IImage> images)
-            {
-                return images.Select(image => (IImagePredictorOutput)new ImageSegmenterOutput
-                {
-                    InputImage = image,
-                    ScoreMaps = new Dictionary<string, IImage> { ["defect"] = TestImages.Make(image.Width, image.Height, 1, background: 255) },
-                }).ToList();
-            }
-        }
-
         [Fact]
         public void Process_ScoreMapOfARotatedRegionInsideTheImage_IsKeptWhole()
         {
             // The region (5, 5, 30, 30) turned by 10 degrees lies wholly inside the 40 x 40 image.
-            using (var task = new PredictTask(false, null, null, false, null, null, null, new CropNoneProcessor(), null, new FullScoreSegmenter(), "segment"))
+            using (var task = new PredictTask(false, null, null, false, null, null, null, new CropNoneProcessor(), null, new FixedPredictor(ImagePredictorType.Segmentation, image => new ImageSegmenterOutput
+                {
+                    InputImage = image,
+                    ScoreMaps = new Dictionary<string, IImage> { ["defect"] = TestImages.Make(image.Width, image.Height, 1, background: 255) },
+                }), "segment"))
             using (var image = TestImages.Make(40, 40, 3))
             using (var regionImage = TestImages.Make(30, 30, 3))
             {

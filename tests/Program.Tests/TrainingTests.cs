@@ -69,24 +69,10 @@ namespace Belsarel.VI.App.ModelingTool.Tests
 
             var manager = new TrainingManager(project.TrainingDirectoryPath, project.TaskDataSet.Tasks);
             var (listedNewer, listedOlder) = (manager.Histories["AI"][0], manager.Histories["AI"][1]);
+            Assert.Same(listedNewer, manager.GetLastHistory("AI"));
             Assert.True(await manager.RestoreHistory(listedOlder, project.GetTrainingDatasetProvider(listedOlder), PythonPath));
             Assert.Equal((true, false), (listedOlder.IsTrainFinished, listedNewer.IsTrainFinished));
             Assert.True(File.Exists(listedOlder.ModelFilePath));
-        }
-
-        [Fact]
-        public async Task TheLastHistoryOfATaskIsItsNewestRun()
-        {
-            using var folder = new TestFolder();
-            var (_, project, _, newer) = await TrainClassificationProject(folder);
-            // An older run of the task, in an earlier day's folder.
-            var older = TrainingHistory.Load(Directory.GetFiles(newer.Location, "*" + TrainingHistory.TrainingHistoryFileExtension).Single());
-            older.Location = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(newer.Location), "20200101")).FullName;
-            older.TrainingInformation.StartTime = new DateTime(2020, 1, 1);
-            older.Save();
-
-            var manager = new TrainingManager(project.TrainingDirectoryPath, project.TaskDataSet.Tasks);
-            Assert.Equal(newer.TrainingInformation.StartTime, manager.GetLastHistory("AI").TrainingInformation.StartTime);
         }
     }
 }
