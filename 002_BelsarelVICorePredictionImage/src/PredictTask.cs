@@ -58,8 +58,8 @@ namespace Belsarel.VI.Core.Prediction.Image
 
         /// <summary>
         /// リサイズサイズ。
-        /// 1以上：拡大
-        /// -1以下：縮小
+        /// 1以上：縮小
+        /// -1以下：拡大
         /// null：リサイズしない
         /// </summary>
         [DataMember(Name = "resizeSize")]
@@ -96,7 +96,7 @@ namespace Belsarel.VI.Core.Prediction.Image
         #region コンストラクタ
 
         ///<param name="isGrayscale">グレースケール化の有無</param>
-        ///<param name="resizeSize">リサイズサイズ。1以上：拡大。-1以下：縮小。null:リサイズなし</param>
+        ///<param name="resizeSize">リサイズサイズ。1以上：縮小。-1以下：拡大。null:リサイズなし</param>
         ///<param name="applyHistTileSize">輝度補正タイルサイズ（nullの場合はヒストグラム補正しない）</param>
         ///<param name="useDifference">差分画像を使用するか</param>
         ///<param name="differenceTemplateImageFilePath">差分対象とする画像のファイル名</param>
