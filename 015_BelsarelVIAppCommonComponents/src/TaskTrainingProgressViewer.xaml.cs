@@ -417,6 +417,7 @@ namespace Belsarel.VI.App.Common.Components
                 this.imageWatchTokenSource?.Cancel();
                 this.imageWatchTokenSource?.Dispose();
                 this.imageWatchTokenSource = new CancellationTokenSource();
+                var tokenSource = this.imageWatchTokenSource;
 
                 var images = this.Images;
 
@@ -522,8 +523,13 @@ namespace Belsarel.VI.App.Common.Components
                 }
                 finally
                 {
-                    this.imageWatchTokenSource?.Dispose();
-                    this.imageWatchTokenSource = null;
+                    // Only this run's own source is released; a later call that replaced it has
+                    // already disposed it.
+                    if (this.imageWatchTokenSource == tokenSource)
+                    {
+                        this.imageWatchTokenSource.Dispose();
+                        this.imageWatchTokenSource = null;
+                    }
 
                     // アニメーション停止
                     var ani = (Storyboard)this.Resources["TrainingImagesFlashAnimation"];
