@@ -562,6 +562,7 @@ namespace Belsarel.VI.App.Common.Components
                 this.progressWatchTokenSource?.Cancel();
                 this.progressWatchTokenSource?.Dispose();
                 this.progressWatchTokenSource = new CancellationTokenSource();
+                var tokenSource = this.progressWatchTokenSource;
 
                 if (this.TrainingHistory != null)
                 {
@@ -617,8 +618,13 @@ namespace Belsarel.VI.App.Common.Components
                     }
                     finally
                     {
-                        this.progressWatchTokenSource?.Dispose();
-                        this.progressWatchTokenSource = null;
+                        // Only this run's own source is released; a later call that replaced it
+                        // has already disposed it.
+                        if (this.progressWatchTokenSource == tokenSource)
+                        {
+                            this.progressWatchTokenSource.Dispose();
+                            this.progressWatchTokenSource = null;
+                        }
                     }
                 }
             }
