@@ -691,9 +691,11 @@ namespace Belsarel.VI.App.Common.Components
             {
                 if (disposing)
                 {
+                    this.imageWatchTokenSource?.Cancel();
                     this.imageWatchTokenSource?.Dispose();
                     this.imageWatchTokenSource = null;
 
+                    this.progressWatchTokenSource?.Cancel();
                     this.progressWatchTokenSource?.Dispose();
                     this.progressWatchTokenSource = null;
                 }
