@@ -272,8 +272,8 @@ namespace Belsarel.VI.App.Common.Components
                         if (newTaskData is not null)
                         {
                             newTaskData.ProcessingParametersValueUpdated += dashboard.ProcessingParameters_ProcessingParametersValueUpdated;
+                            dashboard.LoadingTaskType = newTaskData.TaskType;
                         }
-                        dashboard.LoadingTaskType = newValue.TaskData.TaskType;
                     }
                 }
             }));
