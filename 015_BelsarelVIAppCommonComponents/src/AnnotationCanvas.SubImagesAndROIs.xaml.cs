@@ -112,7 +112,10 @@ namespace Belsarel.VI.App.Common.Components
             this.CancellationTokenSource?.Cancel();
             this.CancellationTokenSource?.Dispose();
             this.CancellationTokenSource = new CancellationTokenSource();
-            CancellationToken token = this.CancellationTokenSource.Token;
+            // Kept locally so the finally block clears the field only when no later request has
+            // replaced it with a newer source.
+            var tokenSource = this.CancellationTokenSource;
+            CancellationToken token = tokenSource.Token;
 
             WaitingCircle.Visibility = Visibility.Visible;
             this.SuperPixelButton.Background = Brushes.White;
@@ -191,8 +194,11 @@ namespace Belsarel.VI.App.Common.Components
             }
             finally
             {
-                this.CancellationTokenSource?.Dispose();
-                this.CancellationTokenSource = null;
+                if (this.CancellationTokenSource == tokenSource)
+                {
+                    this.CancellationTokenSource.Dispose();
+                    this.CancellationTokenSource = null;
+                }
             }
         }
 
