@@ -242,6 +242,8 @@ namespace Belsarel.VI.App.Common.Components
             SuperPixelButton.Background = Brushes.Transparent;
             SuperPixelParameterStackPanel.Visibility = Visibility.Visible;
             SuperPixelCancelStackPanel.Visibility = Visibility.Collapsed;
+            Fill.Visibility = Visibility.Visible;
+            Line.Visibility = Visibility.Visible;
 
             // The painting mode is Idling while a superpixel prediction runs. Only in that case is
             // superpixel mode restored with its contour overlay. Otherwise the user's current tool

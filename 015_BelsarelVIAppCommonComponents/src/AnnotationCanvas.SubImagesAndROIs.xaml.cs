@@ -125,8 +125,8 @@ namespace Belsarel.VI.App.Common.Components
             Fill.Visibility = Visibility.Hidden;
             Line.Visibility = Visibility.Hidden;
             // Superpixel painting is parked at Idling while the result is missing. It is switched
-            // back only if the mode is still Idling when the result arrives, so a mode picked
-            // meanwhile is kept.
+            // back only if the mode is still Idling when the run ends, so a mode picked meanwhile
+            // is kept.
             if (this.CalculationTarget.PaintingMode == PaintingModes.SuperPixel)
             {
                 this.CalculationTarget.PaintingMode = PaintingModes.Idling;
@@ -194,10 +194,12 @@ namespace Belsarel.VI.App.Common.Components
             }
             finally
             {
+                // While the source is still this run's own, the run releases it and leaves the
+                // waiting state as the Cancel button does. This also covers an empty or failed run
+                // and a missing EditImage, where no result reached the UI.
                 if (this.CancellationTokenSource == tokenSource)
                 {
-                    this.CancellationTokenSource.Dispose();
-                    this.CancellationTokenSource = null;
+                    this.CancelSuperPixelPrediction();
                 }
             }
         }
