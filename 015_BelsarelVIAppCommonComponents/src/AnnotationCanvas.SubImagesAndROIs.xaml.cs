@@ -135,7 +135,8 @@ namespace Belsarel.VI.App.Common.Components
             try
             {
                 // If the token is already cancelled, Task.Run throws TaskCanceledException. The
-                // catch below logs it and rethrows.
+                // catch below only logs it and any other error, because an exception escaping an
+                // async void method is rethrown on the UI thread.
                 await Task.Run(() =>
                 {
                     var superPixel = this.CalculateUndefinedSuperPixel();
@@ -190,7 +191,6 @@ namespace Belsarel.VI.App.Common.Components
             catch (Exception ex)
             {
                 LogManager.Logger.Error("スーパーピクセル処理異常。", ex);
-                throw;
             }
             finally
             {
