@@ -311,10 +311,15 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
             // With a null RegionImageSize, the lifted comparison with 1 is false and the null test
             // takes over. Either way, sizes below 1 fall back to the control's smaller side minus
             // two scroll bar widths. For example, a 300 x 200 control with a 17 px bar gives 200 -
-            // 34 = 166.
-            ActualRegionImageSize = RegionImageSize < 1 || RegionImageSize == null
+            // 34 = 166. Before layout the control's size is 0, so a size that is not positive
+            // keeps the one in use (50 at first).
+            double regionImageSize = RegionImageSize < 1 || RegionImageSize == null
                 ? Math.Min(ActualHeight, ActualWidth) - scrollBarWidth * 2
                 : (double)RegionImageSize;
+            if (regionImageSize > 0)
+            {
+                ActualRegionImageSize = regionImageSize;
+            }
 
             if (OriginalImage != null && PredictionTaskResults?.Any() == true)
             {
@@ -652,7 +657,7 @@ namespace Belsarel.Rennemex.Runtime.ViewControls
 
         /// <summary>
         /// Holds the size actually used for region images. It starts at 50 and is set on each
-        /// reload, from RegionImageSize or the control's measured size.
+        /// reload, from RegionImageSize or the control's measured size, when that size is positive.
         /// </summary>
         public static readonly DependencyProperty ActualRegionImageSizeProperty =
             DependencyProperty.Register(
