@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Belsarel.VI.App.ModelingTool.Models;
+using Belsarel.VI.App.ModelingTool.ViewModels;
 
 namespace Belsarel.VI.App.ModelingTool.Tests
 {
@@ -53,6 +57,23 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             Assert.Equal(new[] { "a(1).png", "a.png" }, dataset.Images.Select(i => i.FileName).OrderBy(n => n, System.StringComparer.Ordinal));
             using var imported = new Core.Data.OpenCv.OpenCvImage(Path.Combine(dataset.ImagesDirectoryPath, "a(1).png"));
             Assert.Equal(20, imported.Width);
+        }
+
+        [Fact]
+        public void ApplyingACommentAfterClearingTheFiltersOffersTheWholeCommentHistory()
+        {
+            using var folder = new TestFolder();
+            var (_, dataset, _, _) = ProjectTests.CreateClassificationProject(folder);
+            // The editor after "clear filters": the comment filter is null.
+            var editor = (EditDatasetViewModel)RuntimeHelpers.GetUninitializedObject(typeof(EditDatasetViewModel));
+            editor.AppConfig = new AppConfig();
+            typeof(EditDatasetViewModel).GetField("dataset", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, dataset);
+            typeof(EditDatasetViewModel).GetField("selectedImages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, dataset.Images.ToList());
+            typeof(EditDatasetViewModel).GetField("selectedImageComment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, "scratch");
+
+            typeof(EditDatasetViewModel).GetMethod("applyCommentExecute", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+
+            Assert.Equal(new[] { "scratch" }, editor.FilteredImageCommentFilters.ToList());
         }
     }
 }

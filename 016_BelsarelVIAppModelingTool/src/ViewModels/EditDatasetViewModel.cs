@@ -2512,7 +2512,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 if (!string.IsNullOrEmpty(this.SelectedImageComment))
                 {
                     this.AppConfig.ImageCommentFilterHistory.Register(this.SelectedImageComment);
-                    this.FilteredImageCommentFilters = this.AppConfig.ImageCommentFilterHistory.Items.Where(item => item.Contains(this.ImageCommentFilter, StringComparison.CurrentCultureIgnoreCase));
+                    this.FilteredImageCommentFilters = this.AppConfig.ImageCommentFilterHistory.Items.Where(item => item.Contains(this.ImageCommentFilter ?? "", StringComparison.CurrentCultureIgnoreCase));
                 }
             }
             catch (Exception ex)
