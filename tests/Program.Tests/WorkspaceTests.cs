@@ -75,5 +75,16 @@ namespace Belsarel.VI.App.ModelingTool.Tests
 
             Assert.Equal(new[] { "scratch" }, editor.FilteredImageCommentFilters.ToList());
         }
+
+        [Fact]
+        public void ChoosingACompositeParameterOutsideCaptureModeStartsNoCapture()
+        {
+            // Outside capture mode there is no device manager; the parameter box's binding may still reset its choice.
+            var editor = (EditDatasetViewModel)RuntimeHelpers.GetUninitializedObject(typeof(EditDatasetViewModel));
+
+            typeof(EditDatasetViewModel).GetProperty("SelectedCompositeImageParameter").SetValue(editor, null);
+
+            Assert.Null(typeof(EditDatasetViewModel).GetField("captureTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor));
+        }
     }
 }

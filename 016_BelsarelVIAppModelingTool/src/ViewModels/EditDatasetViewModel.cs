@@ -574,7 +574,7 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
             get => this.selectedCompositeImageParameter;
             set
             {
-                // Every assignment restarts the capture loop with the current manager. A null
+                // Every assignment restarts the capture loop with the current manager, if any. A null
                 // value is not registered as the latest, and the restart then falls back to the
                 // first device and its first usable parameter.
                 this.SetProperty(ref this.selectedCompositeImageParameter, value);
@@ -978,8 +978,8 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
         /// Starts the live composite capture loop. With updateDeivces true it re-enumerates
         /// devices, creates a fresh temporary folder path and temporary image list, and restores
         /// the last used parameter. With false it reuses the current manager and
-        /// SelectedCompositeImageParameter. This async void method stays suspended on captureTask
-        /// until the loop ends.
+        /// SelectedCompositeImageParameter, and returns when there is no manager. This async void
+        /// method stays suspended on captureTask until the loop ends.
         /// </summary>
         private async void CreateImagingDeviceManager(bool updateDeivces)
         {
@@ -1050,6 +1050,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                 else
                 {
                     imagingDeviceManager = this.ImagingDeviceManager;
+                    if (imagingDeviceManager == null)
+                    {
+                        return;
+                    }
                     compositeImageParameter = this.SelectedCompositeImageParameter;
                 }
 
