@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Belsarel.VI.App.ModelingTool.Models;
 using Belsarel.VI.App.ModelingTool.ViewModels;
 
@@ -85,6 +87,29 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             typeof(EditDatasetViewModel).GetProperty("SelectedCompositeImageParameter").SetValue(editor, null);
 
             Assert.Null(typeof(EditDatasetViewModel).GetField("captureTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor));
+        }
+
+        [Fact]
+        public void DisposingTheEditorDuringLiveCaptureEndsTheCaptureLoop()
+        {
+            var editor = (EditDatasetViewModel)RuntimeHelpers.GetUninitializedObject(typeof(EditDatasetViewModel));
+            var reserve = new CancellationTokenSource();
+            var token = reserve.Token;
+            // The capture loop's shape: it runs until its token is cancelled.
+            var loop = Task.Run(() =>
+            {
+                while (!token.IsCancellationRequested)
+                {
+                    Thread.Sleep(50);
+                }
+                return true;
+            });
+            typeof(EditDatasetViewModel).GetField("thumnailImageUpdateReserve", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, reserve);
+            typeof(EditDatasetViewModel).GetField("captureTask", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, loop);
+
+            editor.Dispose();
+
+            Assert.True(loop.Wait(5000));
         }
     }
 }

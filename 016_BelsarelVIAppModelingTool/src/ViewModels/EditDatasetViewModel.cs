@@ -2726,10 +2726,16 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                     this.lockFile?.Dispose();
                     this.lockFile = null;
 
+                    // The live capture loop is cancelled, not waited for; its task is disposed
+                    // only once it has finished.
+                    this.thumnailImageUpdateReserve?.Cancel();
                     this.thumnailImageUpdateReserve?.Dispose();
                     this.thumnailImageUpdateReserve = null;
 
-                    this.captureTask?.Dispose();
+                    if (this.captureTask?.IsCompleted == true)
+                    {
+                        this.captureTask.Dispose();
+                    }
                     this.captureTask = null;
 
                     this.captureImage?.Dispose();
