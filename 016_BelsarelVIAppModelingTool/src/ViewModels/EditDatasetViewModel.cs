@@ -1685,12 +1685,12 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
                                 token.ThrowIfCancellationRequested();
                             }
 
-                            // Strips the key and its separator, leaving the path relative to the
-                            // dropped directory's parent. Example: key D:\in and file
-                            // D:\in\set\a\b.png give set\a\b.png. That becomes set_a_b.png with
-                            // CombineDirectoryName and b.png with IgnoreDirectoryName. A loose
-                            // file keeps its own name.
-                            var relativeFilePath = filePath.Remove(0, directoryPath.Length + 1);
+                            // Takes the path relative to the key, the dropped directory's
+                            // parent. Example: key D:\in and file D:\in\set\a\b.png give
+                            // set\a\b.png. That becomes set_a_b.png with CombineDirectoryName and
+                            // b.png with IgnoreDirectoryName. A loose file keeps its own name. A
+                            // drive root key such as D:\ already ends with a separator.
+                            var relativeFilePath = Path.GetRelativePath(directoryPath, filePath);
 
                             string assemble_AppName = null;
                             if (string.IsNullOrEmpty(Path.GetDirectoryName(relativeFilePath)))
