@@ -258,9 +258,10 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 runtimePrecisionMap = FileUtils.ToValidFileName(taskData.Name) + precisionMapExt;
 
                 //Set quantization precisions if supported.
+                // They are the IR's weights, so they go beside the IR model as <task>.bin, as OpenVINO
+                // names its weights (model.bin); with no extension of their own they took the precision map's name.
                 var outputQuantizationPrecision = Path.Combine(Path.GetDirectoryName(outputModelFile), "quantization");
-                var quantizationPrecisionExt = Path.GetExtension(outputQuantizationPrecision);
-                var runtimeQuantizationPrecision = FileUtils.ToValidFileName(taskData.Name) + quantizationPrecisionExt;
+                var runtimeQuantizationPrecision = FileUtils.ToValidFileName(taskData.Name) + Path.GetExtension(TrainingHistory.OpenVinoNetWeightFileName);
 
                 // The precision map and quantization files are copied only as a pair. If either is
                 // missing, neither is copied, yet OpenVINO predictors still receive
