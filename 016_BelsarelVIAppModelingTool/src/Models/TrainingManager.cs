@@ -863,15 +863,15 @@ namespace Belsarel.VI.App.ModelingTool.Models
                     if (freeMemory < 0)
                     {
                         // This branch runs only when free memory is not positive. A negative value
-                        // returns 2, while exactly zero falls through to return 0.
+                        // returns 2, while exactly zero falls through to the minimum below.
                         return 2;
                     }
                 }
             }
 
-            // The result is 0 for any device other than CPU or GPU, for task types without a case,
-            // and for zero free memory. The caller writes it into BatchSize unchanged.
-            return 0;
+            // Any device other than CPU or GPU, task types without a case (object measurement) and
+            // zero free memory get the trainable minimum, as the CPU does; 0 cannot train.
+            return MinTrainableBatchSize;
         }
 
         #endregion プライベートメソッド
