@@ -52,6 +52,22 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         }
 
         [Fact]
+        public void AnAnomalyTileOfARoiSmallerThanTheCropSizeIsCutInsideTheImage()
+        {
+            using var folder = new TestFolder();
+            var (_, dataset, project, task) = ProjectTests.CreateClassificationProject(folder, TaskType.AnomalyDetection);
+            // The 32x24 image is smaller than the least crop size, 64x64; its label marks the left columns.
+            var adapter = ProjectTests.Annotate(project, task, dataset.Images.First(), "OK");
+            adapter.ImportSegmentationLabel(folder.MakeImage("label.png", 32, 24, (x, y) => x < 4 ? 255 : 0));
+            adapter.SaveAnnotation(project.GetAnnotationDbAccessor());
+
+            var provider = project.GetTrainingDatasetProvider(task);
+            provider.Export(new[] { new DatasetImageAdapter(dataset.Images.First(), task, provider.ROIImageProvider) });
+            var tile = Directory.GetFiles(Path.Combine(provider.TrainingDirectoryPath, "Images", "Detects")).Single();
+            Assert.EndsWith("_0_0.png", tile);
+        }
+
+        [Fact]
         public async Task RestoringAnOlderHistoryMarksItAndOnlyItFinished()
         {
             using var folder = new TestFolder();

@@ -976,7 +976,8 @@ namespace Belsarel.VI.App.ModelingTool.Models
         /// <summary>
         /// Moves the rectangle back inside maxsize without changing its size; the Right and Bottom
         /// checks run after Left and Top, so they win. Example: width 500, X 400, W 256 gives X
-        /// 244.
+        /// 244. A side longer than maxsize is cut to it from 0, so a ROI smaller than the crop
+        /// size gives a tile of the whole ROI and no crop outside the image.
         /// </summary>
         private static Rectangle TrimRectangleImage(Rectangle rectangle, Size maxsize)
         {
@@ -1002,7 +1003,7 @@ namespace Belsarel.VI.App.ModelingTool.Models
                 trimmed.Y = maxsize.Height - rectangle.Height;
             }
 
-            return trimmed;
+            return Rectangle.Intersect(trimmed, new Rectangle(Point.Empty, maxsize));
         }
 
         /// <summary>
