@@ -137,7 +137,7 @@ namespace Belsarel.VI.App.ModelingTool.Tests
         }
 
         [Fact]
-        public void TheManagementButtonOfAnEditorWithNoTaskSetOpensTheDatasetsManagement()
+        public void TheManagementButtonOfAnEditorWithNoTaskSetOpensTheDatasetsManagementAndDisposesItsDatasetFileWatcher()
         {
             using var folder = new TestFolder();
             var (workspace, dataset, _, _) = CreateClassificationProject(folder);
@@ -149,19 +149,31 @@ namespace Belsarel.VI.App.ModelingTool.Tests
             typeof(EditProjectViewModel).GetField("_appConfig", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, config);
             typeof(EditProjectViewModel).GetField("_datasetName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, dataset.Name);
             typeof(EditProjectViewModel).GetField("_regionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, regions);
+            // The editor's watcher of the dataset's database file, as choosing the dataset starts it.
+            var watcher = new FileEditWatcher(dataset.DatabaseFilePath);
+            watcher.Start();
+            typeof(EditProjectViewModel).GetField("_datasetEditWatcher", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, watcher);
 
             typeof(EditProjectViewModel).GetMethod("OnNavigateFromOutsideButtonManagementClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
 
             Assert.Equal("ManagementView", Assert.Single(regions.Sources));
+            Assert.True((bool)typeof(FileEditWatcher).GetField("disposedValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher));
+            Assert.Single(regions.Parameters.Single().Where(parameter => parameter.Key == "DatabaseImageWatcher"));
         }
 
         private sealed class RecordingRegionManager : IRegionManager
         {
             public List<string> Sources { get; } = new List<string>();
 
+            public List<NavigationParameters> Parameters { get; } = new List<NavigationParameters>();
+
             public void RequestNavigate(string regionName, string source) => Sources.Add(source);
 
-            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => Sources.Add(source);
+            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters)
+            {
+                Sources.Add(source);
+                Parameters.Add(navigationParameters);
+            }
 
             public void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => Sources.Add(source.OriginalString);
 

@@ -95,10 +95,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 
             navParameters.Add(DataName.DatasetSelected.ToString(), Dataset);
             // _datasetImageAdapterWatcher is handed to the management view as a parameter, so the field is cleared here
-            // without disposing it.
-            navParameters.Add("DatabaseImageWatcher", _datasetImageAdapterWatcher);
+            // without disposing it. _datasetEditWatcher reloads this editor and is handed to no one, so it is disposed.
             navParameters.Add("DatabaseImageWatcher", _datasetImageAdapterWatcher);
 
+            _datasetEditWatcher?.Dispose();
             _datasetEditWatcher = null;
 
             _datasetImageAdapterWatcher = null;
