@@ -312,9 +312,10 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 					return;
 
 				var skipped = new List<string>();
+				var done = 0;
 
-				// An exception stops the remaining conversions, but finally still reports the
-				// result, listing only the skips collected so far.
+				// An exception stops the remaining conversions; the label that threw and those
+				// after it are listed with the skips, and finally still reports the result.
 				try
 				{
 					foreach (var kv in addableFiles)
@@ -324,11 +325,13 @@ namespace Belsarel.VI.App.ModelingTool.ViewModels
 							skipped.Add(kv.Key.FileName);
 						else
 							kv.Key.LastModified = DateTimeOffset.Now;
+						done++;
 					}
 				}
 				catch (Exception ex)
 				{
 					Msg.Logger.Error(ex.Message, ex);
+					skipped.AddRange(addableFiles.Keys.Skip(done).Select(image => image.FileName));
 				}
 				finally
 				{
